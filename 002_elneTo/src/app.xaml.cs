@@ -469,6 +469,10 @@ namespace elneTo
         // only by file name.
         GB.connstr = "Data Source=" + GB.pathPermanentDb + "GiornaleDiBordo.sdf";
         GB.connstrFlussi = "Data Source=" + GB.pathPermanentDb + "GiornaleDiBordoFlussi.sdf";
+        // At first installation the databases are created from the schema scripts.
+        System.IO.Directory.CreateDirectory(GB.pathPermanentDb);
+        if (!System.IO.File.Exists(GB.pathPermanentDb + "GiornaleDiBordo.sdf")) businessLayer.Utility.aggiornaDB("schemaGiornaleDiBordo.sql");
+        if (!System.IO.File.Exists(GB.pathPermanentDb + "GiornaleDiBordoFlussi.sdf")) businessLayer.Utility.aggiornaDB("schemaGiornaleDiBordoFlussi.sql", GB.connstrFlussi);
 
         Log.LogWrite("===============================", Log.logType.info, "", "");
         Log.LogWrite("Avvio applicazione, ver. " + GB.versioneSoftware+" OS:"+GB.versioneOS+" - "+GB.hardwareSpecs, Log.logType.info, "", "");

@@ -17,11 +17,6 @@ namespace System.Data.SqlServerCe
 
         public SqlCeCommand() { }
 
-        public SqlCeCommand(string commandText)
-        {
-            CommandText = commandText;
-        }
-
         public SqlCeCommand(string commandText, SqlCeConnection connection)
         {
             CommandText = commandText;
@@ -70,8 +65,6 @@ namespace System.Data.SqlServerCe
 
         protected override DbParameter CreateDbParameter() { return new SqlCeParameter(); }
 
-        public new SqlCeParameter CreateParameter() { return new SqlCeParameter(); }
-
         public override void Prepare() { }
 
         public override void Cancel() { }
@@ -94,10 +87,10 @@ namespace System.Data.SqlServerCe
 
         public new SqlCeDataReader ExecuteReader()
         {
-            return ExecuteReader(CommandBehavior.Default);
+            return Execute(CommandBehavior.Default);
         }
 
-        public new SqlCeDataReader ExecuteReader(CommandBehavior behavior)
+        private SqlCeDataReader Execute(CommandBehavior behavior)
         {
             SqliteCommand command = BuildCommand();
             try { return new SqlCeDataReader(command.ExecuteReader(behavior), command); }
@@ -110,7 +103,7 @@ namespace System.Data.SqlServerCe
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            return ExecuteReader(behavior);
+            return Execute(behavior);
         }
 
         private SqliteCommand BuildCommand()

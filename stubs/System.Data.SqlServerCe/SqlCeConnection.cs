@@ -53,17 +53,17 @@ namespace System.Data.SqlServerCe
             if (path.Length == 0)
                 throw new InvalidOperationException("The ConnectionString property has not been initialized.");
             if (inner != null) inner.Dispose();
-            var sqlite = new SqliteConnectionStringBuilder();
-            sqlite.DataSource = path;
-            sqlite.Version = 3;
+            // Write-ahead logging ("Journal Mode", which Mono.Data.Sqlite sets on every open) lets
+            // a reader on one connection run beside a writer on another, as SQL Server Compact's
+            // row locking does.
+            var sqlite = new DbConnectionStringBuilder();
+            sqlite["Data Source"] = path;
+            sqlite["Version"] = "3";
+            sqlite["Journal Mode"] = "WAL";
             inner = new SqliteConnection(sqlite.ConnectionString);
             try
             {
                 inner.Open();
-                // Write-ahead logging lets a reader on one connection run beside a writer on
-                // another, as SQL Server Compact's row locking does.
-                using (var pragma = new SqliteCommand("PRAGMA journal_mode=WAL", inner))
-                    pragma.ExecuteNonQuery();
             }
             catch (SqliteException e)
             {

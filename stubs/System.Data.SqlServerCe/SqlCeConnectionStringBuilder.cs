@@ -8,11 +8,6 @@ namespace System.Data.SqlServerCe
     {
         public SqlCeConnectionStringBuilder() { }
 
-        public SqlCeConnectionStringBuilder(string connectionString)
-        {
-            ConnectionString = connectionString;
-        }
-
         public string DataSource
         {
             get { object value; return TryGetValue("Data Source", out value) ? (string)value : ""; }

@@ -16,9 +16,6 @@ namespace System.Data.SqlServerCe
             SelectCommand = selectCommand;
         }
 
-        public SqlCeDataAdapter(string selectCommandText, SqlCeConnection selectConnection)
-            : this(new SqlCeCommand(selectCommandText, selectConnection)) { }
-
         public new SqlCeCommand SelectCommand
         {
             get { return (SqlCeCommand)base.SelectCommand; }

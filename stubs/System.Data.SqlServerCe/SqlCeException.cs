@@ -14,8 +14,6 @@ namespace System.Data.SqlServerCe
     {
         internal const int E_FAIL = -2147467259;
 
-        public SqlCeException(string message) : this(message, null) { }
-
         public SqlCeException(string message, Exception innerException) : base(message, innerException)
         {
             HResult = E_FAIL;

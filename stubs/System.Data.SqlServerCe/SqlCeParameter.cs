@@ -27,11 +27,6 @@ namespace System.Data.SqlServerCe
             SqlDbType = dbType;
         }
 
-        public SqlCeParameter(string parameterName, SqlDbType dbType, int size) : this(parameterName, dbType)
-        {
-            Size = size;
-        }
-
         public override string ParameterName
         {
             get { return parameterName; }
@@ -117,8 +112,9 @@ namespace System.Data.SqlServerCe
 
         /// <summary>
         /// The value handed to SQLite: null becomes DBNull, enums their number, DateTime ISO text
-        /// ("yyyy-MM-dd HH:mm:ss[.fff]") that SQLite compares and that reads back as DateTime in
-        /// DATETIME columns; text set on a DateTime parameter is read in the current culture.
+        /// ("yyyy-MM-dd HH:mm:ss[.fff]", the fraction without trailing zeros, as GETDATE() is written)
+        /// that SQLite compares in date order and that reads back as DateTime in DATETIME columns;
+        /// text set on a DateTime parameter is read in the current culture.
         /// </summary>
         internal object SqliteValue()
         {

@@ -47,11 +47,6 @@ namespace System.Data.SqlServerCe
             return Add(new SqlCeParameter(parameterName, type));
         }
 
-        public SqlCeParameter Add(string parameterName, SqlDbType type, int size)
-        {
-            return Add(new SqlCeParameter(parameterName, type, size));
-        }
-
         public SqlCeParameter AddWithValue(string parameterName, object value)
         {
             return Add(new SqlCeParameter(parameterName, value));

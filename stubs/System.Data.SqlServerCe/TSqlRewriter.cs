@@ -13,8 +13,9 @@ namespace System.Data.SqlServerCe
     /// <list type="bullet">
     /// <item>[N]'text' + x, x + 'text' (and the rest of such a chain) → ||; other '+' stay arithmetic.</item>
     /// <item>SELECT [DISTINCT] TOP n|(n) ... → SELECT ... LIMIT n, at the end of the statement or subquery.</item>
+    /// <item>A JOIN b JOIN c ON x ON y (SQL Server's nested join) → A JOIN (b JOIN c ON x) ON y.</item>
     /// <item>@@IDENTITY → last_insert_rowid().</item>
-    /// <item>GETDATE() → datetime('now','localtime').</item>
+    /// <item>GETDATE() → the local time as text, to the millisecond (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')).</item>
     /// <item>CONVERT(DATETIME, x, 120|121|20|21) → x (ISO text already).</item>
     /// <item>CONVERT(DATETIME, x[, 103]) → ISO text 'yyyy-MM-dd HH:mm:ss' from 'dd/MM/yyyy[ HH:mm[:ss]]';
     ///   a value that is already ISO text (a DateTime parameter) is left as it is.</item>
@@ -27,6 +28,8 @@ namespace System.Data.SqlServerCe
     ///   SQLite autoincrements only an INTEGER PRIMARY KEY, whose values Mono.Data.Sqlite gives as
     ///   Int64; SqlCeDataReader hands them out as Int32. Such a table must not declare its key again
     ///   in a separate PRIMARY KEY constraint.</item>
+    /// <item>CREATE TABLE / ALTER TABLE: text columns (NVARCHAR, NCHAR, VARCHAR, CHAR, NTEXT, TEXT) get
+    ///   COLLATE NOCASE, as SQL Server Compact compares text without regard to case.</item>
     /// </list>
     /// DATETIME values are stored as ISO text ('yyyy-MM-dd HH:mm:ss[.fff]'), which SQLite compares
     /// in date order and Mono.Data.Sqlite reads back as DateTime in DATETIME columns.
@@ -38,8 +41,10 @@ namespace System.Data.SqlServerCe
             if (string.IsNullOrEmpty(sql)) return sql;
             List<Token> tokens = Tokenize(sql);
             tokens = RewriteIdentityColumns(tokens);
+            tokens = RewriteTextCollation(tokens);
             tokens = RewriteConcatenation(tokens);
             tokens = RewriteTop(tokens);
+            tokens = RewriteNestedJoins(tokens);
             return RewriteCalls(tokens, 0, tokens.Count);
         }
 
@@ -188,6 +193,44 @@ namespace System.Data.SqlServerCe
             return result;
         }
 
+        private static readonly HashSet<string> TextTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "NVARCHAR", "NCHAR", "VARCHAR", "CHAR", "NTEXT", "TEXT"
+        };
+
+        /// <summary>In CREATE TABLE and ALTER TABLE statements a text column type is followed by COLLATE NOCASE.</summary>
+        private static List<Token> RewriteTextCollation(List<Token> tokens)
+        {
+            var result = new List<Token>();
+            bool ddl = false;
+            for (int i = 0; i < tokens.Count; i++)
+            {
+                Token t = tokens[i];
+                result.Add(t);
+                if (t.Is(";")) { ddl = false; continue; }
+                if ((t.Is("CREATE") || t.Is("ALTER")) && Next(tokens, i + 1) < tokens.Count && tokens[Next(tokens, i + 1)].Is("TABLE"))
+                {
+                    ddl = true;
+                    continue;
+                }
+                if (!ddl || t.Kind != Kind.Word || !TextTypes.Contains(t.Text)) continue;
+                int before = Previous(tokens, i);
+                if (before < 0 || (tokens[before].Kind != Kind.Word && tokens[before].Kind != Kind.Name) || tokens[before].Is("AS")) continue;
+                int last = i, open = Next(tokens, i + 1);
+                if (open < tokens.Count && tokens[open].Is("("))
+                {
+                    last = Closing(tokens, open, tokens.Count);
+                    if (last >= tokens.Count) continue;
+                    result.AddRange(tokens.GetRange(i + 1, last - i));
+                }
+                int after = Next(tokens, last + 1);
+                if (after >= tokens.Count || !tokens[after].Is("COLLATE"))
+                    result.Add(new Token(Kind.Word, " COLLATE NOCASE"));
+                i = last;
+            }
+            return result;
+        }
+
         // ---- string concatenation ----------------------------------------------------------
 
         private static readonly HashSet<string> ChainBreakers = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
@@ -297,6 +340,48 @@ namespace System.Data.SqlServerCe
             result.Insert(at, new Token(Kind.Word, " LIMIT " + count));
         }
 
+        // ---- nested joins ------------------------------------------------------------------------
+
+        private static readonly HashSet<string> JoinStarts = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "CROSS"
+        };
+
+        /// <summary>
+        /// "JOIN b [AS x] JOIN c [AS y] ON ... ON ...": the joins after b take the next ONs, and the
+        /// ON left over belongs to the first JOIN; the tables in between are put in brackets.
+        /// </summary>
+        private static List<Token> RewriteNestedJoins(List<Token> tokens)
+        {
+            var result = new List<Token>(tokens);
+            for (int i = 0; i < result.Count; i++)
+            {
+                if (!result[i].Is("JOIN")) continue;
+                int table = Next(result, i + 1);
+                if (table >= result.Count || (result[table].Kind != Kind.Word && result[table].Kind != Kind.Name)) continue;
+                int after = Next(result, table + 1);
+                if (after < result.Count && result[after].Is("AS")) after = Next(result, Next(result, after + 1) + 1);
+                else if (after < result.Count && (result[after].Kind == Kind.Word || result[after].Kind == Kind.Name)
+                         && !JoinStarts.Contains(result[after].Text) && !result[after].Is("ON"))
+                    after = Next(result, after + 1);
+                if (after >= result.Count || !JoinStarts.Contains(result[after].Text)) continue;
+
+                int depth = 0, pending = 0, end = -1;
+                for (int j = after; j < result.Count && end < 0; j++)
+                {
+                    if (result[j].Is("(")) depth++;
+                    else if (result[j].Is(")")) { if (--depth < 0) break; }
+                    else if (depth == 0 && result[j].Is("JOIN")) pending++;
+                    else if (depth == 0 && result[j].Is("ON")) { if (pending > 0) pending--; else end = j; }
+                }
+                if (end < 0) continue;
+                int close = Previous(result, end) + 1;
+                result.Insert(close, new Token(Kind.Sign, ")"));
+                result.Insert(table, new Token(Kind.Sign, "("));
+            }
+            return result;
+        }
+
         // ---- functions and @@IDENTITY ---------------------------------------------------------
 
         private static string RewriteCalls(List<Token> tokens, int from, int to)
@@ -355,12 +440,18 @@ namespace System.Data.SqlServerCe
             return args;
         }
 
+        /// <summary>
+        /// The local time to the millisecond, written as SqlCeParameter writes a DateTime
+        /// ('yyyy-MM-dd HH:mm:ss[.fff]' without trailing zeros), so that the two compare as dates.
+        /// </summary>
+        private const string Now = "rtrim(rtrim(strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime'), '0'), '.')";
+
         private static string Call(string name, List<string> args)
         {
             switch (name)
             {
                 case "GETDATE":
-                    return args.Count == 0 ? "datetime('now','localtime')" : null;
+                    return args.Count == 0 ? "(" + Now + ")" : null;
                 case "CONVERT":
                     return args.Count == 2 || args.Count == 3 ? Convert(args[0], args[1], args.Count == 3 ? args[2] : null) : null;
                 case "DATEADD":

@@ -9,7 +9,6 @@ using elneTo.core;
 using static elneTo.App;
 using elneTo.dataLayer;
 using System.Security.Cryptography;
-using CefSharp.Web;
 
 namespace elneTo.browser
 {

@@ -13,7 +13,7 @@ using System.Xml.XPath;
 
 namespace elneTo.businessLayer
 {
-    class Api
+    partial class Api
     {
         /// <summary>
         /// Metodo che utilizza il webservice per ottenere la lista delle imbarcazioni dell'armatore

@@ -1,6 +1,5 @@
 using elneTo.core;
 using System;
-using System.Device.Location;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -22,7 +21,7 @@ namespace elneTo.businessLayer {
             result.Ex = null;
             result.Error = false;
             try {
-                j<String> aa = new j<string>(App.GB.ir);
+                var aa = new { ir = App.GB.ir };
 
                 Request pr = new Request();
                 Request.RequestResult r = await pr.SoapRequest(App.GB.url, App.GB.API_VERIFICA_ABILITAZIONE_ENTRATA_USCITA, aa, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
@@ -109,7 +108,7 @@ namespace elneTo.businessLayer {
             result.Ex = null;
             result.Error = false;
             try {
-                j<String> aa = new j<string>(App.GB.ir);
+                var aa = new { ir = App.GB.ir };
 
                 Request pr = new Request();
                 Request.RequestResult r = await pr.SoapRequest(App.GB.url, App.GB.API_VERIFICA_PREGRESSO, aa, TimeSpan.FromMilliseconds(App.GB.requestTimeout));

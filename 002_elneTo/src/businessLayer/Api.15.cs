@@ -24,7 +24,7 @@ namespace elneTo.businessLayer
 
             try
             {
-                dynamic elements = new k<string, string, string>(elneTo.App.GB.ir, tipo_sezione, data_ora_sezione);
+                dynamic elements = new { ir = elneTo.App.GB.ir, tipo_sezione = tipo_sezione, data_ora_sezione = data_ora_sezione };
                 Request.RequestResult requestResult = await new Request().SoapRequest(elneTo.App.GB.url, elneTo.App.GB.API_VERIFICA_SOVRAPPOSIZIONE_VIAGGI, elements, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
                 if (requestResult.Error)
                 {
@@ -115,7 +115,7 @@ namespace elneTo.businessLayer
                 // to "" and 0.
                 string db_version = "";
                 int versione_db = 0;
-                dynamic elements = new l();
+                dynamic elements = new { };
                 Request.RequestResult requestResult = await new Request().SoapRequest(elneTo.App.GB.url, elneTo.App.GB.API_CONTROLLO_VERSIONI_DB, elements, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
                 if (requestResult.Error)
                 {

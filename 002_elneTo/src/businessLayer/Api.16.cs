@@ -9,7 +9,6 @@ using log4net;
 
 using elneTo.core;
 using elneTo.dataLayer;
-using elneTo.presentationLayer;
 
 namespace elneTo.businessLayer {
 	partial class Api {

@@ -6,10 +6,8 @@ using System.ComponentModel;
 using System.Xml;
 using elneTo.core;
 using elneTo.dataLayer;
-using elneTo.core.XMLBridge;
 using System.Windows.Input;
 using System.Windows;
-using elneTo.core.XMLBridge.Base;
 
 namespace elneTo.businessLayer
 {        
@@ -36,7 +34,7 @@ namespace elneTo.businessLayer
                 DL_MV2J_JFO_TONNO_ROSSO mv2j_JFO_TONNO_ROSSO = new DL_MV2J_JFO_TONNO_ROSSO();
                 int num_versione = 0;               
 
-                dynamic req = new j<string>(App.GB.ir);
+                dynamic req = new { ir = App.GB.ir };
 
                 elneTo.core.Request Req = new elneTo.core.Request();
 
@@ -211,7 +209,7 @@ namespace elneTo.businessLayer
                 int num_versione = 0;
                 List<DL_MV2J_PAES.ListaGlobalePaesi> listaGlobalePaesi_TEMP = new System.Collections.Generic.List<DL_MV2J_PAES.ListaGlobalePaesi>();
 
-                dynamic req = new l();
+                dynamic req = new { };
 
                 elneTo.core.Request Req = new elneTo.core.Request();
 
@@ -355,155 +353,6 @@ namespace elneTo.businessLayer
             }
             
             return r;
-        }
-
-        public async Task<elneTo.core.Request.RequestResult> DownloadUpdateCFGlobale(BackgroundWorker bgw)
-        {            
-            var r = new core.Request.RequestResult();
-            var r1 = new core.Request.RequestResult();
-
-            r.ResultString = "";
-            r.Ex = null;
-            r.Error = false;
-
-            Mouse.OverrideCursor = Cursors.Wait;
-
-            bgw.ReportProgress(0, "Connessione in corso, attendere...");            
-
-            try
-            {
-                DL_MV2J_CF mv2j_cf = new DL_MV2J_CF();
-                DL_MV2J_DB_VERSIONI mv2j_DB_VERSIONI = new DL_MV2J_DB_VERSIONI();
-                int num_versione = 0;
-
-                dynamic req = new m();
-
-                elneTo.core.Request Req = new elneTo.core.Request();
-
-                r1 = await Req.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_CF, req, TimeSpan.FromMilliseconds((int)App.GB.requestTimeout));
-
-                if (r1.Error)
-                {
-                    Mouse.OverrideCursor = Cursors.Arrow;
-                    r.ResultString = "Errore durante l'aggiornamento dei Caricamenti FAO, controllare la connessione di rete.\n(" + r1.ResultString + ")";
-                    r.Error = true;
-
-                    return r;
-                }
-
-                XmlDocument xmlDoc = new XmlDocument();
-
-                xmlDoc.LoadXml(r1.ResultString);
-
-                r.Error = true;
-                r.ResultString = "Errore dal Server, riprovare successivamente.";
-
-                // One Fattore instance is reused for every row. A tag that is missing from an
-                // element keeps the previous row's value instead of becoming empty.
-                Fattore fattore = new Fattore();                
-                
-                foreach (XmlNode childrenNode in xmlDoc.DocumentElement.ChildNodes)
-                {
-                    if (childrenNode.Name.Equals("esito"))
-                    {
-                        // As with JFO, "Dati non trovati" counts as success. The table is cleared
-                        // and the version is still recorded.
-                        if ((childrenNode.InnerText != "ok") && (childrenNode.InnerText != "Dati non trovati"))
-                        {
-                            r.ResultString = childrenNode.InnerText;
-                            r.Error = true;
-
-                            break;
-                        }
-
-                        r.Error = false;
-                        r.ResultString = "";
-
-                        // A true return from delete() is taken as a failed deletion.
-                        if (mv2j_cf.delete())
-                        {
-                            r.ResultString = "Errore cancellazione Caricamenti FAO.";
-                            r.Error = true;
-
-                            break;
-                        }
-                    }
-                    
-                    if (childrenNode.Name.Equals("versione_db"))
-                    {   
-                        if (!string.IsNullOrEmpty(childrenNode.InnerText))
-                            num_versione = int.Parse(childrenNode.InnerText);
-                    }
-
-                    if (childrenNode.Name.Equals("elemento_db"))
-                    {
-                        foreach (XmlNode childrenNode1 in childrenNode.ChildNodes)
-                        {
-                            if (childrenNode1.Name == "id")
-                                fattore.FA_ID1 = childrenNode1.InnerText;
-
-                            if (childrenNode1.Name == "cod_sigla")
-                                fattore.FA_CODSIGLA = childrenNode1.InnerText;
-
-                            if (childrenNode1.Name == "anno")
-                                fattore.FA_ANNO = childrenNode1.InnerText;
-
-                            if (childrenNode1.Name == "cod_paese")
-                                fattore.FA_CODPAESE = childrenNode1.InnerText;
-
-                            if (childrenNode1.Name == "divisioni")
-                                fattore.FA_DIVISIONI = childrenNode1.InnerText;
-
-                            if (childrenNode1.Name == "attrezzatura_id")
-                                fattore.FA_ATTREZZID1 = childrenNode1.InnerText;
-
-                            if (childrenNode1.Name == "tipo_area_id")
-                                fattore.FA_TIPOAREA = childrenNode1.InnerText;
-
-                            if (childrenNode1.Name == "data_campagna")
-                                fattore.FA_DATACAMPAGNA = childrenNode1.InnerText;
-                        }
-
-                        // Rows go straight into the table as they are parsed, so an exception
-                        // partway through leaves a partial set with no version update.
-                        mv2j_cf.insert(fattore.FA_ID1, fattore.FA_CODSIGLA, fattore.FA_ANNO, fattore.FA_CODPAESE, fattore.FA_DIVISIONI,
-                                        fattore.FA_ATTREZZID1, fattore.FA_TIPOAREA, fattore.FA_DATACAMPAGNA);
-                    }
-                }
-
-                Mouse.OverrideCursor = Cursors.Arrow;
-                bgw.ReportProgress(0, "Completato");
-
-                if (!r.Error)
-                {
-                    // The string is already empty whenever Error is false. Clearing it again keeps
-                    // the success result free of text.
-                    r.ResultString = "";
-
-                    // The version key comes from App.GB.versioneGLOBALE_CARICAMENTI_FAO. The row
-                    // is inserted if absent and updated otherwise.
-                    string id_versione = mv2j_DB_VERSIONI.selectID(App.GB.versioneGLOBALE_CARICAMENTI_FAO);
-                    
-                    if (string.IsNullOrEmpty(id_versione))
-                        mv2j_DB_VERSIONI.insert(App.GB.versioneGLOBALE_CARICAMENTI_FAO, num_versione, false.ToString());
-                    else
-                        mv2j_DB_VERSIONI.update(App.GB.versioneGLOBALE_CARICAMENTI_FAO, num_versione, false.ToString());
-
-                    
-                    bgw.ReportProgress(0, "Caricamenti FAO Completato");
-                }
-            }
-            catch (Exception ex)
-            {
-                Mouse.OverrideCursor = Cursors.Arrow;
-                // Any parse or database exception is reported as a network problem, with the
-                // exception message appended.
-                r.ResultString = "Errore durante l'aggiornamento dei Caricamenti FAO, verificare la connessione di rete.\n\n(" + ex.Message + ")";
-                r.Error = true;
-            }
-
-            return r;
-            
         }
     }
 }

@@ -1,5 +1,3 @@
-using CefSharp.Wpf;
-using elneTo.businessLayer.sensInt;
 using elneTo.dataLayer;
 using log4net;
 using log4net.Repository.Hierarchy;
@@ -13,7 +11,6 @@ using System.ComponentModel;
 using System.Net.NetworkInformation;
 using System.Net.Http.Headers;
 using Microsoft.Win32.TaskScheduler;
-using elneTo.dataLayer.sensInt;
 using elneTo.core;
 
 namespace elneTo.businessLayer {
@@ -38,7 +35,7 @@ namespace elneTo.businessLayer {
 
                 Int32 versioneDati = 0;
 
-                dynamic aree = new SoapParameters();
+                dynamic aree = new { };
                 Request requestBase = new Request();
                 requestResult = await requestBase.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_RIMORCHIATORI, aree, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
 
@@ -150,7 +147,7 @@ namespace elneTo.businessLayer {
 
                 Int32 versioneDati = 0;
 
-                dynamic specie = new SoapParameters();
+                dynamic specie = new { };
                 Request requestBase = new Request();
                 requestResult = await requestBase.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_SPECIE, specie, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
 
@@ -252,129 +249,6 @@ namespace elneTo.businessLayer {
                 returnVal.Error = true;
             }
 
-            return returnVal;
-        }
-
-        /// <summary>
-        /// Funzione che recupera le specie scienza
-        /// </summary>
-        /// <param name="bgw"></param>
-        /// <returns></returns>
-        public async Task<Request.RequestResult> WebinfoSpecieScienza(System.ComponentModel.BackgroundWorker bgw) {
-            Request.RequestResult returnVal = new Request.RequestResult();
-            returnVal.ResultString = "";
-            returnVal.Ex = null;
-            returnVal.Error = false;
-
-            Request.RequestResult requestResult = new Request.RequestResult();
-            Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-
-            bgw.ReportProgress(0, "Connessione in corso, attendere...");
-            try {
-                DL_MV2JSPECSENS dL_MV2JSPECSENS = new DL_MV2JSPECSENS();
-                DL_MV2J_DB_VERSIONI dL_MV2J_DB_VERSIONI = new DL_MV2J_DB_VERSIONI();
-
-                Int32 versioneDati = 0;
-
-                // Unlike the other two requests, which pass an empty SoapParameters, this request
-                // sends a M_API_AGGIORNA_SENSITIVITY object as its parameters.
-                dynamic sens = new MatrixClient.M_API_AGGIORNA_SENSITIVITY();
-                Request requestBase = new Request();
-                requestResult = await requestBase.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_SENSITIVITY, sens, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
-
-                if (requestResult.Error) {
-                    Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-                    returnVal.ResultString = "Errore nell'aggiornamento delle Specie, controllare che sia presente la connessione Internet.\n(" + requestResult.ResultString + ")";
-                    returnVal.Error = true;
-                    return returnVal;
-                }
-
-                XmlDocument xDoc = new XmlDocument();
-                xDoc.LoadXml(requestResult.ResultString);
-
-                // As with species, the total includes the non-data nodes, so the counter never
-                // starts at 1 for the first row.
-                Int32 totNodi = xDoc.DocumentElement.ChildNodes.Count;
-                Int32 nodiArrivati = 0;
-
-                // The result starts out as an error and is cleared only by an "esito" of "ok", so
-                // a reply missing that node is reported as a server error.
-                returnVal.Error = true;
-                returnVal.ResultString = "Errore dal Server, riprovare successivamente.";
-
-                foreach (XmlNode x in xDoc.DocumentElement.ChildNodes) {
-                    nodiArrivati++;
-                    if (x.Name.Equals("esito")) {
-                        if (x.InnerText != "ok") {
-                            Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-                            returnVal.ResultString = "Errore dal Server: " + x.InnerText;
-                            returnVal.Error = true;
-                            break;
-                        }
-                        returnVal.Error = false;
-                        returnVal.ResultString = "";
-
-                        //Cancello i vecchi dati
-                        if (dL_MV2JSPECSENS.deleteSpecieScienza()) {
-                            // The message goes to a message box, so the caller sees Error true
-                            // with an empty ResultString.
-                            MessageBoxEx.Show("Impossibile aggiornare le specie scienza, riprovare successivamente.", "Aggiornamento Specie", MessageBoxButton.OK, MessageBoxImage.Hand);
-                            returnVal.Error = true;
-                            break;
-                        }
-                    }
-                    if (x.Name.Equals("versione_db")) {
-                        if (!String.IsNullOrEmpty(x.InnerText)) versioneDati = Int32.Parse(x.InnerText);
-                    }
-
-                    if (x.Name.Equals("elemento_db")) {
-                        SpecieScienza item = new SpecieScienza();
-
-                        foreach (XmlNode p in x.ChildNodes) {
-                            if (p.Name == "species_id") item.species_id = p.InnerText;
-                            if (p.Name == "scientific_name") item.scientific_name = p.InnerText;
-                            if (p.Name == "iccat_id") item.iccat_id = p.InnerText;
-                            if (p.Name == "valid") item.valid = p.InnerText;
-                            if (p.Name == "creation_time") item.creation_time = p.InnerText;
-                        }
-
-                        bgw.ReportProgress(0, "Aggiorna Specie " + nodiArrivati.ToString() + " di " + totNodi.ToString() + " (" + item.scientific_name + ")");
-                        dL_MV2JSPECSENS.inserisciCodiceSpecSens(item);
-                    }
-                }
-
-                Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-                bgw.ReportProgress(0, "Completato");
-
-                if (returnVal.Error) {
-                    return returnVal;
-                }
-
-                bgw.ReportProgress(0, "Aggiorna versioni, attendere...");
-                // The version row is keyed "SPECIESCIENZA", which is separate from the "SPECIE"
-                // row written by WebinfoSpecie.
-                String versione = dL_MV2J_DB_VERSIONI.selectID("SPECIESCIENZA");
-
-                if (String.IsNullOrEmpty(versione))
-                    dL_MV2J_DB_VERSIONI.insert("SPECIESCIENZA", versioneDati, "False"); else
-                    dL_MV2J_DB_VERSIONI.update("SPECIESCIENZA", versioneDati, "False");
-
-                // This clears the same aggiornaDBspecie flag as WebinfoSpecie, so whichever of the
-                // two succeeds last leaves it false.
-                App.GB.aggiornaDBspecie = false;
-
-                return returnVal;
-            }
-            catch (Exception ex) {
-                Exception e = ex;
-                Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
-                MessageBoxEx.Show("Errore durante il recupero dei dati, provare successivamente.\n\n(" + e.Message + ")", "Aggiornamento Specie", MessageBoxButton.OK, MessageBoxImage.Hand);
-                returnVal.Error = true;
-            }
-
-            // This point is reached only through the catch. It resets the cursor again before
-            // returning the error result.
-            Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
             return returnVal;
         }
     }

@@ -36,7 +36,7 @@ namespace elneTo.businessLayer
 				string descrizione = "";
 				string flagSovranita = "";
 				int versioneDb = 0;
-				dynamic parametri = new l();
+				dynamic parametri = new { };
 				Request request = new Request();
 				// requestTimeout is read as milliseconds. A reply with Error set returns before
 				// any local data is touched.
@@ -196,7 +196,7 @@ namespace elneTo.businessLayer
 				string codeGsa = "";
 				string codiceFao = "";
 				int versioneDb = 0;
-				dynamic parametri = new l();
+				dynamic parametri = new { };
 				Request request = new Request();
 				Request.RequestResult risposta = await request.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_ZONE_FAO_GSA, parametri, TimeSpan.FromMilliseconds((double)App.GB.requestTimeout));
 				if (risposta.Error)

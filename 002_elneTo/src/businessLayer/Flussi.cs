@@ -396,7 +396,7 @@ namespace elneTo.businessLayer
                 mexPartenza += "</E>";
                 
                 //csv Dichiarazione di sbarco
-                UtilityPdf pdf = new UtilityPdf(App.GB.ir, App.GB.cf);
+                UtilityPdf pdf = new UtilityPdf(App.GB.ir, App.GB.cf, null);
                 pdf.csvDichiarazioneSbarco();
             }
 

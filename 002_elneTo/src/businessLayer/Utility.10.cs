@@ -1,12 +1,10 @@
 using DocumentFormat.OpenXml.Office2013.Drawing.ChartStyle;
 using elneTo.core;
 using elneTo.dataLayer;
-using IWshRuntimeLibrary;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlServerCe;
-using System.Device.Location;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;

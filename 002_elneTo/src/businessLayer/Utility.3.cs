@@ -7,7 +7,6 @@ using System.Windows;
 using elneTo.dataLayer;
 using elneTo.dataLayer.businessLayer;
 using log4net.Repository.Hierarchy;
-using elneTo.WCFLayer;
 
 namespace elneTo.businessLayer
 {

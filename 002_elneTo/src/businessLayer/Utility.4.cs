@@ -392,8 +392,9 @@ namespace elneTo.businessLayer
         /// Verifiche se ci sono modifiche al database da effettuare in base alla versione
         /// </summary>
         /// <param name="fileName">Il nome del file che contiene il codice sql da eseguire</param>
+        /// <param name="connessione">La stringa di connessione del database (se manca, App.GB.connstr)</param>
         /// <returns></returns>
-        public static bool aggiornaDB(string fileName)
+        public static bool aggiornaDB(string fileName, string connessione = null)
 
         {
             // Statements run one by one on a single command. Empty lines are skipped.
@@ -401,7 +402,7 @@ namespace elneTo.businessLayer
             string[] sqlstringArray = ss.getSqlStringLines(fileName);
 
             SqlCeConnection conn = null;
-            conn = new SqlCeConnection(App.GB.connstr);
+            conn = new SqlCeConnection(connessione ?? App.GB.connstr);
             conn.Open();
             SqlCeCommand cmd = conn.CreateCommand();
 

@@ -4,7 +4,7 @@ using System.Data.SqlServerCe;
 using System.Globalization;
 using System.Windows;
 using elneTo.core;
-using elneTo.core.Request;
+using static elneTo.core.Request;
 using elneTo.dataLayer;
 using System.Threading.Tasks;
 using elneTo.dataLayer.businessLayer;
@@ -173,7 +173,7 @@ namespace elneTo.businessLayer
                         return false;
                     }
 
-                    updateResult = await update.VerificaSovrapposizioneViaggio(dataVerifica.ToString("dd/MM/yyy HH:mm"), tipo_sezione);
+                    updateResult = await Api.cerca_data_ora_corsa(dataVerifica.ToString("dd/MM/yyy HH:mm"), tipo_sezione);
                     // Only the exact result "S" counts as an overlap. Any other result string lets
                     // the date through.
                     if ((updateResult.ResultString) == "S")

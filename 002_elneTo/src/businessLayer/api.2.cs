@@ -1,6 +1,5 @@
 using elneTo.core;
 using elneTo.dataLayer;
-using elneTo.utils;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using System;
@@ -9,7 +8,6 @@ using System.Data;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Xml;
-using static elneTo.baseObj;
 
 namespace elneTo.businessLayer {
     internal partial class Api {

@@ -294,25 +294,25 @@ namespace elneTo.components
             // tables are left untouched and only that step's title is shown; the order is
             // countries, FAO zones, FAO/country links, GSA, FAO/GSA links, effort zones,
             // effort/GSA links.
-            var updateResult = await update.AggiornaPaesi(worker);
+            var updateResult = await update.DownloadUpdatePaesiGlobale(worker);
             if (!updateResult.Error)
             {
-                updateResult = await update.AggiornaZoneFao(worker);
+                updateResult = await update.AggiornaFAO(worker);
                 if (!updateResult.Error)
                 {
-                    updateResult = await update.AggiornaZoneFaoPaesi(worker);
+                    updateResult = await update.aggiornaZoneFaoPaesi(worker);
                     if (!updateResult.Error)
                     {
-                        updateResult = await update.AggiornaGSA(worker);
+                        updateResult = await update.MV_API_AGGIORNA_GSA(worker);
                         if (!updateResult.Error)
                         {
-                            updateResult = await update.AggiornaZoneFaoGsa(worker);
+                            updateResult = await update.AggiornaGSA(worker);
                             if (!updateResult.Error)
                             {
-                                updateResult = await update.AggiornaZoneDiSforzo(worker);
+                                updateResult = await update.aggiornaZone(worker);
                                 if (!updateResult.Error)
                                 {
-                                    updateResult = await update.AggiornaZoneDiSforzoGSA(worker);
+                                    updateResult = await update.aggiornaZoneGsa(worker);
                                     if (updateResult.Error)
                                     {
                                         MessageBoxEx.Show(updateResult.ResultString, "Aggiornamento Zone di Sforzo/GSA", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -398,13 +398,13 @@ namespace elneTo.components
 
             // Tugs, then companies, then JFO; success exits early, so the code below runs only
             // after a failure and always ends with the generic retry message.
-            var updateResult = await update.AggiornaRimorchiatori(worker);
+            var updateResult = await Api.WebinfoRimorchiatori(worker);
             if (!updateResult.Error)
             {
-                updateResult = await update.AggiornaAziendeTonnoRosso(worker);
+                updateResult = await update.updateAziendeTonnoRosso(worker);
                 if (!updateResult.Error)
                 {
-                    updateResult = await update.AggiornaJFOTonnoRosso(worker);
+                    updateResult = await update.DownloadUpdateJfoTonnoRosso(worker);
                     if (!updateResult.Error)
                     {
                         AggiornamentoGrafica(mode.stop, "");
@@ -452,7 +452,7 @@ namespace elneTo.components
 
             Api update = new Api();
 
-            var updateResult = await update.AggiornaAttrezzi(worker);
+            var updateResult = await Api.updateAttrezzi(worker);
 
             if (updateResult.Error)
             {
@@ -480,14 +480,14 @@ namespace elneTo.components
 
             // Unlike the zone chain, sensitive species are updated even when the species update
             // fails; each failure shows its own box.
-            var updateResult = await update.AggiornaSpecie(worker);
+            var updateResult = await update.WebinfoSpecie(worker);
 
             if (updateResult.Error)
             {
                 MessageBoxEx.Show(updateResult.ResultString, "Aggiornamento Specie", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
 
-            updateResult = await update.AggiornaSpecieSensibili(worker);
+            updateResult = await update.aggiornaDBspecieSensibili(worker);
 
             if (updateResult.Error)
             {
@@ -512,7 +512,7 @@ namespace elneTo.components
 
             Api update = new Api();
 
-            var updateResult = await update.AggiornaPesoVivo(worker);
+            var updateResult = await update.aggiornaDBfattorePesoVivo(worker);
             if (updateResult.Error)
             {
                 MessageBoxEx.Show(updateResult.ResultString, "Aggiornamento Peso Vivo", MessageBoxButton.OK, MessageBoxImage.Exclamation);

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using log4net;
 using elneTo.core;
 using elneTo.businessLayer;
-using elneTo.usercontrol;
 using elneTo.dataLayer;
 using elneTo.Resources;
 using System.Windows.Controls.Primitives;

@@ -10,7 +10,6 @@ using elneTo.dataLayer.businessLayer;
 using System.Windows.Media.Animation;
 using elneTo.dataLayer;
 using System.Data;
-using elneTo.util;
 using elneTo.businessLayer;
 
 namespace elneTo.components

@@ -9,10 +9,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using elneTo.dataLayer;
 using elneTo.dataLayer.businessLayer;
-using elneTo.preferences;
-using elneTo.convalidaDati;
 using elneTo.excel;
-using elneTo.stampa;
 #pragma warning restore CS0105
 
 namespace elneTo.components

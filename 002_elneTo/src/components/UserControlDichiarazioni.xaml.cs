@@ -226,7 +226,7 @@ namespace elneTo.components
                 // Disabled during each await so a second click cannot start another check loop at
                 // the same time.
                 btnPartenza.IsEnabled = false;
-                updateResult = await update.VerificaAvvio();
+                updateResult = await Api.CheckBK();
                 // mode.stop also runs VerificaPulsanti and restarts the timer, so the button state
                 // is refreshed after each attempt.
                 aggiornamentoGrafica(mode.stop, "");
@@ -276,7 +276,7 @@ namespace elneTo.components
             if (contatoreErrori < 3)
             {
                 aggiornamentoGrafica(mode.start, "Verifica presenza in WhiteList, attendere...");
-                updateResult = await update.VerificaWhiteList();
+                updateResult = await update.getListaWhiteList();
                 if (updateResult.Error)
                 {
                     aggiornamentoGrafica(mode.start, updateResult.ResultString);
@@ -284,7 +284,7 @@ namespace elneTo.components
                 }
 
                 aggiornamentoGrafica(mode.start, "Aggiorna int. campionamento Zona di Sforzo, attendere...");
-                updateResult = await update.AggiornaCampionamentoSforzo();
+                updateResult = await update.MV_API_AGGIORNA_INT_CAMP_SFORZO();
                 if (updateResult.Error)
                 {
                     aggiornamentoGrafica(mode.start, updateResult.ResultString);

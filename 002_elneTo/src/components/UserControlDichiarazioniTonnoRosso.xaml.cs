@@ -245,7 +245,7 @@ namespace elneTo.components
 
                 aggiornamentoGrafica(mode.text, "Verifica controlli formali di partenza da Server, attendere...");
                 Api update = new Api();
-                var updateResult = await update.VerificaAvvio();
+                var updateResult = await Api.CheckBK();
                 // mode.stop restores the buttons and restarts the timer before any result is
                 // shown, so the message boxes below appear over a refreshed screen.
                 aggiornamentoGrafica(mode.stop, "");
@@ -274,7 +274,7 @@ namespace elneTo.components
                 //-------------
 
                 aggiornamentoGrafica(mode.start, "Verifica presenza in WhiteList, attendere...");
-                updateResult = await update.VerificaWhiteList();
+                updateResult = await update.getListaWhiteList();
                 // A whitelist error, a sampling-update error or a message-check error is only
                 // reported. None of them blocks navigation to Partenza.
                 if (updateResult.Error)
@@ -289,7 +289,7 @@ namespace elneTo.components
 
                 //-------------
                 aggiornamentoGrafica(mode.start, "Aggiorna int. campionamento Zona di Sforzo, attendere...");
-                updateResult = await update.AggiornaCampionamentoSforzo();
+                updateResult = await update.MV_API_AGGIORNA_INT_CAMP_SFORZO();
                 if (updateResult.Error)
                 {
                     aggiornamentoGrafica(mode.start, updateResult.ResultString);

@@ -81,13 +81,13 @@ namespace elneTo.components
                     // Parsed with it-IT culture, so a comma is the decimal separator. That matches
                     // the FormatException message below.
                     double qtaModificata = double.Parse(qta.Text, new CultureInfo("it-IT"));
-                    double qtaContModificata = double.Parse(elneTo.Text, new CultureInfo("it-IT"));
+                    double qtaContModificata = double.Parse(qtaCont.Text, new CultureInfo("it-IT"));
                     // Convert.ToInt32 rounds to the nearest integer, with ties going to even.
                     // Example: 100/30 = 3.33 gives 3 labels; 100/40 = 2.5 gives 2; 100/60 = 1.67
                     // gives 2.
                     int rapp = Convert.ToInt32(qtaModificata / qtaContModificata);
                     // The weight is labels × capacity. Example: 3 × 30 = 90 kg, leaving 10 kg.
-                    int peso = rapp * Convert.ToInt32(elneTo.Text);
+                    int peso = rapp * Convert.ToInt32(qtaCont.Text);
                     // The remainder is taken from wtEtichettabile, not from the value typed in
                     // qta.
                     decimal pesoRimanente = wtEtichettabile - peso;
@@ -96,7 +96,7 @@ namespace elneTo.components
                     // runs.
                     string esemplare = "";
                     MessageBoxResult result = MessageBoxResult.None;
-                    result = MessageBoxEx.Show("Il sistema sta preparando " + rapp + " " + etichette + " da " + elneTo.Text + " kg l'una per un totale di " + peso + " kg ?", "Conferma", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
+                    result = MessageBoxEx.Show("Il sistema sta preparando " + rapp + " " + etichette + " da " + qtaCont.Text + " kg l'una per un totale di " + peso + " kg ?", "Conferma", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
                     if (result == MessageBoxResult.OK)
                     {
                         if (!esemplare.Equals("") && !esemplare.Equals("0"))
@@ -104,11 +104,11 @@ namespace elneTo.components
                             string esemplari = (Convert.ToInt32(esemplare) > 1 ? "esemplari" : "esemplare");
                             // Column order must match the dsLista table: description, weight,
                             // specimens, label count, capacity.
-                            dsListaDettagli.Tables[0].Rows.Add(new Object[] { (rapp == 1 ? "" : rapp + " ") + etichette + " da " + elneTo.Text + " kg per un totale di " + peso + " kg e" + esemplare + " " + esemplari, peso, esemplare, rapp, Convert.ToInt32(elneTo.Text) });
+                            dsListaDettagli.Tables[0].Rows.Add(new Object[] { (rapp == 1 ? "" : rapp + " ") + etichette + " da " + qtaCont.Text + " kg per un totale di " + peso + " kg e" + esemplare + " " + esemplari, peso, esemplare, rapp, Convert.ToInt32(qtaCont.Text) });
                         }
                         else
                         {
-                            dsListaDettagli.Tables[0].Rows.Add(new Object[] { (rapp == 1 ? "" : rapp + " ") + etichette + " da " + elneTo.Text + " kg per un totale di " + peso + " kg", peso, esemplare, rapp, Convert.ToInt32(elneTo.Text) });
+                            dsListaDettagli.Tables[0].Rows.Add(new Object[] { (rapp == 1 ? "" : rapp + " ") + etichette + " da " + qtaCont.Text + " kg per un totale di " + peso + " kg", peso, esemplare, rapp, Convert.ToInt32(qtaCont.Text) });
 
                         }
                         App.GB.dsLista = dsListaDettagli;
@@ -122,7 +122,7 @@ namespace elneTo.components
                         // On Cancel, capacity is cleared and the base weight is restored, so the
                         // user can pick a new capacity.
                         wtEtichettabile = wtProParziale;
-                        elneTo.Text = "";
+                        qtaCont.Text = "";
                     }
                 }
                 catch (FormatException)
@@ -189,21 +189,21 @@ namespace elneTo.components
             }
 
             //verifiche contenitori: la capacità non deve superare il peso da etichettare
-            else if (Utility_di_validazione.isEmpty(elneTo.Text))
+            else if (Utility_di_validazione.isEmpty(qtaCont.Text))
             {
                 if (!muto)
                     MessageBoxEx.Show("Il 'campo capacità' è un campo obbligatorio.", "Etichettatura multipla", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
                 return false;
             }
-            else if (!Utility_di_validazione.ValoreFloatPositivo(elneTo.Text))
+            else if (!Utility_di_validazione.ValoreFloatPositivo(qtaCont.Text))
             {
                 if (!muto)
                     MessageBoxEx.Show("Il campo 'Capacità' accetta soltanto numeri interi e positivi.", "Etichettatura multipla", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
                 return false;
             }
-            else if (Utility.ConverteToDecimal(qta.Text) < Utility.ConverteToDecimal(elneTo.Text))
+            else if (Utility.ConverteToDecimal(qta.Text) < Utility.ConverteToDecimal(qtaCont.Text))
             {
-                elneTo.Text = "";
+                qtaCont.Text = "";
                 MessageBoxEx.Show("La capacità del contenitore non deve superare la quantità della partita presentata da etichettare, ossia " + wtProParziale + " kg.", "Etichettatura multipla", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
                 return false;
             }

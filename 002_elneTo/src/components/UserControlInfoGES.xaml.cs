@@ -8,7 +8,6 @@ using System.Windows.Input;
 using elneTo.dataLayer;
 using elneTo.dataLayer.businessLayer;
 using elneTo.businessLayer;
-using elneTo.modules;
 using elneTo.Resources;
 using System.Windows.Threading;
 using System.Windows.Automation.Provider;

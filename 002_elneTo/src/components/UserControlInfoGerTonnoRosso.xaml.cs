@@ -9,7 +9,6 @@ using elneTo.Resources;
 using elneTo.dataLayer;
 using elneTo.dataLayer.businessLayer;
 using elneTo.Views;
-using elneTo.dataLayer.entities;
 using System.Threading.Tasks;
 using NodaTime.Text;
 

@@ -177,7 +177,7 @@ namespace elneTo.components
                             // If the exempt-departure notification fails, the flag stays set and
                             // nothing is queued, so the next attempt retries the notification
                             // first.
-                            var updateResult = await update.NotificaPartenzaInDeroga();
+                            var updateResult = await Api.VerificaPresenzaInWhiteListDinamico();
 
                             if (updateResult.Error)
                             {

@@ -9,7 +9,6 @@ using elneTo.components;
 using elneTo.businessLayer;
 using elneTo.dataLayer;
 using elneTo.Views;
-using elneTo.classes;
 using elneTo.core;
 using elneTo.Resources;
 

@@ -1,7 +1,5 @@
 #pragma warning disable CS0105
-using elneTo.convalidaDati;
 using elneTo.dataLayer;
-using elneTo.registratoreElettronico.offshore;
 using System;
 using System.Data;
 using System.Windows;

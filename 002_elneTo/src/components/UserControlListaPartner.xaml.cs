@@ -71,7 +71,7 @@ namespace elneTo.components
         /// </summary>
         private void buttonAggiungiNavePartner_Click(object sender, RoutedEventArgs e)
         {
-            core.ViewState.getInstance().getViewState_STATIC(Resources.path.INFOPARTNER, "GDB", "vs=", App.GB.pagina);
+            core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.INFOPARTNER, "GDB", "vs=", App.GB.pagina);
         }
 
         private void buttonEliminaNavePartner_Click(object sender, RoutedEventArgs e)
@@ -126,7 +126,7 @@ namespace elneTo.components
             
             if (listaNaviPartner.HasItems)
             {
-                core.ViewState.getInstance().getViewState_STATIC(Resources.path.LISTASPECIEPESCA, "GDB", "vs=", App.GB.pagina);
+                core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.LISTASPECIEPESCA, "GDB", "vs=", App.GB.pagina);
             }
             else
                 MessageBoxEx.Show("E' necessario inserire almeno una nave partner.",
@@ -199,7 +199,7 @@ namespace elneTo.components
                 // when this screen reappears.
                 App.GB.progressivoNavePartner = navePartner["CONT_PFP"].ToString();
 
-                core.ViewState.getInstance().getViewState_STATIC(Resources.path.MODIFICANAVEPARTNER, "GDB", "vs=", App.GB.pagina);
+                core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.MODIFICANAVEPARTNER, "GDB", "vs=", App.GB.pagina);
             }
 
         }
@@ -213,9 +213,9 @@ namespace elneTo.components
             if (listaNaviPartner.HasItems)
             {
                 if(App.GB.isAttrezzoGesGer)
-                    core.ViewState.getInstance().getViewState_STATIC(Resources.path.LISTAPESCATEGESGER, "GDB", "vs=", App.GB.pagina);
+                    core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.LISTAPESCATEGESGER, "GDB", "vs=", App.GB.pagina);
                 else
-                    core.ViewState.getInstance().getViewState_STATIC(Resources.path.MODIFICAPESCATA, "GDB", "vs=", App.GB.pagina);
+                    core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.MODIFICAPESCATA, "GDB", "vs=", App.GB.pagina);
 
             }
             else

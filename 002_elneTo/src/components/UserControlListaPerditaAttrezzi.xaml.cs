@@ -99,7 +99,7 @@ namespace elneTo.components
                 App.GB.codiceAttrezzoPerdita = attrezzoABordo["GE"].ToString();
                 App.GB.nomeAttrezzoPerdita = attrezzoABordo["DENOM"].ToString() + attrezzoABordo["VALORI"].ToString();
                 App.GB.caratteristicheAttrezzoPerduto = new string[] { attrezzoABordo["ME"].ToString(), attrezzoABordo["TL"].ToString(), attrezzoABordo["QG"].ToString() };
-                core.ViewState.getInstance().getViewState_STATIC(Resources.path.PERDITAATTREZZO, "GDB", "vs=", App.GB.pagina);
+                core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.PERDITAATTREZZO, "GDB", "vs=", App.GB.pagina);
             }
             
         }
@@ -122,7 +122,7 @@ namespace elneTo.components
                 App.GB.caratteristicheAttrezzoPerduto = new string[] { attrezzoPerso["ME"].ToString(), attrezzoPerso["TL"].ToString(), attrezzoPerso["QG"].ToString() };
                 App.GB.attrezzoParz = attrezzoPerso["FLAG_ATTREZZOPARZ"].ToString();
                 App.GB.attrezzoPerditaInserito = true;
-                core.ViewState.getInstance().getViewState_STATIC(Resources.path.PERDITAATTREZZO, "GDB", "vs=", App.GB.pagina);
+                core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.PERDITAATTREZZO, "GDB", "vs=", App.GB.pagina);
             }
         }
 
@@ -181,14 +181,14 @@ namespace elneTo.components
         {
 
             if (App.GB.correzione)//Restituisco la normale vista 
-                core.ViewState.getInstance().getViewState_STATIC(Resources.path.OPERAZIONI, "GDB", "vs=", App.GB.pagina);
+                core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.OPERAZIONI, "GDB", "vs=", App.GB.pagina);
             else if (App.GB.tonnoRosso.Equals("1")) {
-                core.ViewState.getInstance().getViewState_STATIC(Resources.path.DICHIARAZIONITONNOROSSO, "GDB", "vs=", App.GB.pagina);
+                core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.DICHIARAZIONITONNOROSSO, "GDB", "vs=", App.GB.pagina);
             }
             else
             {
                 //Torno ai pulsanti impostati
-                core.ViewState.getInstance().getViewState_STATIC(Resources.path.DICHIARAZIONI, "GDB", "vs=", App.GB.pagina);
+                core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.DICHIARAZIONI, "GDB", "vs=", App.GB.pagina);
             }
         }
 

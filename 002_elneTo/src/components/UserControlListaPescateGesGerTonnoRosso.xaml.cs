@@ -4,11 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-using elneTo.BL;
 using elneTo.core;
 using elneTo.Resources;
 using elneTo.dataLayer;
-using elneTo.core.log4net;
 using elneTo.Views;
 using elneTo.businessLayer;
 

@@ -2,13 +2,11 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using elneTo.core;
-using elneTo.Globals;
 using elneTo.Views;
 using elneTo.Resources;
 using System.Windows.Threading;
 using elneTo.dataLayer;
 using System.Data;
-using elneTo.EliminaSbarco;
 using elneTo;
 
 namespace elneTo.components

@@ -47,9 +47,9 @@ namespace elneTo.components
             InitializeComponent();
             ((MainView)App.GB.pagina).AssegnaControllo().NewMessage += new Action<string>(MessageHandler);
 
-            Webpart.SetupPagina(headerHome: true,
-                headerToHome: true, headerMenu: true, footerIndietro: true, xmlMenu: false, creaStack: false, urlSfondo: "",
-                titoloMaschera: "Dichiarazione di Trasbordo", messaggioPersonalizzato: "", messaggioErrore: "", sottoTitoloMaschera: ""
+            Webpart.SetupPagina(Indietro: true,
+                Armatore: true, Info: true, Continua: true, Aux: false, GPS: false, Bottom: "",
+                Titolo: "Dichiarazione di Trasbordo", TestoContinua: "", TestoAux: ""
                 );
             // Records where this screen came from and sets the species presentation screen as the
             // next destination, before any button navigates.

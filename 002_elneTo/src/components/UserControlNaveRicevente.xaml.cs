@@ -44,9 +44,9 @@ namespace elneTo.components
             InitializeComponent();
             ((MainView)App.GB.pagina).AssegnaControllo().NewMessage += new Action<string>(MessageHandler);
 
-            Webpart.SetupPagina(headerHome: true,
-                headerToHome: true, headerMenu: true, footerIndietro: true, xmlMenu: false, creaStack: false, urlSfondo: "",
-                titoloMaschera: "Dichiarazione di Trasbordo", messaggioPersonalizzato: "", messaggioErrore: "", sottoTitoloMaschera: ""
+            Webpart.SetupPagina(Indietro: true,
+                Armatore: true, Info: true, Continua: true, Aux: false, GPS: false, Bottom: "",
+                Titolo: "Dichiarazione di Trasbordo", TestoContinua: "", TestoAux: ""
                 );
             // Unlike the giving screen, only the back target is recorded here; the destination is
             // chosen in buttonPresPesce_Click.

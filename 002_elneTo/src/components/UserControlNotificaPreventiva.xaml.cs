@@ -1,4 +1,3 @@
-using elneTo.componentsVM;
 using elneTo.core;
 using elneTo.Resources;
 using System;

@@ -43,7 +43,7 @@ namespace elneTo.components
 
             App.GB.BackViewState = App.GB.ViewState;
             ((MainView)App.GB.pagina).AssegnaControllo().NewMessage += MessageHandler;
-            Webpart.SetupPagina(layout: true, indietro: false, visione: false, continua: true, aiuto: false, nuovaPescata: true, colonnaSinistra: "", titoloElemento: "Dichiarazione di Operazione di Pesca", titoloHelp: "", sottotitoloHelp: "");
+            Webpart.SetupPagina(Indietro: true, Armatore: false, Info: false, Continua: true, Aux: false, GPS: true, Bottom: "", Titolo: "Dichiarazione di Operazione di Pesca", TestoContinua: "", TestoAux: "");
 
             far = new DL_MV2J_FAR();
             DL_MV2J_DEP tipica = new DL_MV2J_DEP();

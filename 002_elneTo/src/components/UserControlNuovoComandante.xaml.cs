@@ -88,7 +88,7 @@ namespace elneTo.components
                 }
             } else
             {
-                System.Windows.MessageBoxEx.Show("Inserire i valori mancanti.", "Verifica parametri", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
+                MessageBoxEx.Show("Inserire i valori mancanti.", "Verifica parametri", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
             }
         }
 

@@ -140,7 +140,7 @@ namespace elneTo.components
             // Keeps the current view state as the back target before this page takes over.
             App.GB.BackViewState = App.GB.ViewState;
             ((MainView)App.GB.pagina).AssegnaControllo().NewMessage += MessageHandler;
-            Webpart.SetupPagina(tastoCambioMare: true, tastoIndietro: false, tastoContinua: false, tastoAvantiDisabilitato: true, navbarVisibilita: false, uploadVisibility: false, utente: "", titolo: "Presentazione pesce in Sbarco", messaggio: "", testoPulsanteIndietro: "");
+            Webpart.SetupPagina(Indietro: true, Armatore: false, Info: false, Continua: true, Aux: false, GPS: false, Bottom: "", Titolo: "Presentazione pesce in Sbarco", TestoContinua: "", TestoAux: "");
 
             // Bluefin-only fields stay hidden unless the bluefin flag is "1". BFT and SWO still
             // need a specimen count in both cases.

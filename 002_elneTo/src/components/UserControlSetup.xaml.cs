@@ -116,7 +116,7 @@ namespace elneTo.components
             Api update = new Api();
             aggiornamentoGrafica(mode.start, "Autenticazione Armatore, attendere...");
 
-			Request.RequestResult updateResult = await update.AutenticazioneArmatore(ir);
+			Request.RequestResult updateResult = await update.associaArmatore(ir);
 
 			// On failure the message stays in the alert box, and the Cancel button, labelled
 			// "PORTALE", opens the portal link.

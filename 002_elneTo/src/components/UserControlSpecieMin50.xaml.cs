@@ -7,7 +7,6 @@ using System.Windows.Media;
 
 
 using elneTo.core;
-using elneTo.core.animation;
 using elneTo.dataLayer.businessLayer;
 using elneTo.businessLayer;
 using System.Dynamic;

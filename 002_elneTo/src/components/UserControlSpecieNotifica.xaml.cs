@@ -11,9 +11,6 @@ using elneTo.dataLayer;
 
 using elneTo.Resources;
 using elneTo.businessLayer;
-using elneTo.dataLayer.packets;
-using elneTo.dataLayer.packets.request;
-using elneTo.dataLayer.classes;
 
 namespace elneTo.components
 {

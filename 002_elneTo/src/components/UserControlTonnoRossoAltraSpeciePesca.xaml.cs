@@ -1,9 +1,7 @@
 using elneTo.core;
 using elneTo.dataLayer;
 using elneTo.dataLayer.businessLayer;
-using elneTo.desktop;
 using elneTo.Resources;
-using elneTo.Resources.it.drarerel.pescanord;
 using elneTo.Views;
 using Newtonsoft.Json;
 using System;

@@ -10,8 +10,6 @@ using System.Data;
 using elneTo.Resources;
 using static elneTo.dataLayer.DL_MV2JRBTI_SPE;
 using static elneTo.dataLayer.DL_MV2JPNT_SPE;
-using static elneTo.dataLayer.DL_MV2JRPTO_SPE;
-using static elneTo.dataLayer.DL_MV2JRTR_SPE;
 
 namespace elneTo.components
 {

@@ -4,8 +4,8 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
-using App;
-using App.GlobalData;
+using static elneTo.App;
+using static elneTo.App.GlobalData;
 using elneTo.core;
 using elneTo.businessLayer;
 using elneTo.dataLayer;
@@ -435,9 +435,9 @@ namespace elneTo.components
         {
             Api update = new Api();
             Mouse.OverrideCursor = Cursors.Wait;
-            // Any call that reaches the server serves as the connectivity test. saveLOG asks for
-            // the exchange to be written to the log so it can be sent with Invia LOG.
-            Request.RequestResult u = await update.VerificaResiduoTitoloAbilitativo(saveLOG: true);
+            // Any call that reaches the server serves as the connectivity test. testServer gives
+            // the connection-test wording to a network error.
+            Request.RequestResult u = await update.SendClos(testServer: true);
             if (u.Error)
             {
                 MessageBoxEx.Show(u.ResultString, "Test connessione Server", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -1,7 +1,5 @@
-using DlUtility;
 using elneTo.core;
 using elneTo.dataLayer;
-using elneTo.erroriComuni;
 using elneTo.Resources;
 using Microsoft.Win32.TaskScheduler;
 using System;

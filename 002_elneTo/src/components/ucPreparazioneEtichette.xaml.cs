@@ -1,4 +1,3 @@
-using DlUtility;
 using elneTo.core;
 using elneTo.dataLayer;
 using elneTo.dataLayer.businessLayer;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using elneTo.businessLayer;
-using elneTo.businessLayer.Valladex;
 using elneTo.dataLayer;
 using elneTo.Resources;
 
@@ -179,7 +178,7 @@ namespace elneTo.components
 
                 worker.ProgressChanged += Worker_ProgressChanged;
 
-                var response = await new Api().AggiornaPorti(worker, codicePaese);
+                var response = await new Api().aggiornaDBporti(worker, codicePaese);
                 if (response.Error)
                 {
                     MessageBoxEx.Show(response.ResultString,

@@ -12,10 +12,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using elneTo.dataLayer.zebra;
 
 namespace elneTo.components
 {
+    using businessLayer = elneTo.dataLayer.businessLayer;
     public partial class UserControlAttrezzoPartenza : UserControl
     {
         private DL_MV2JFGEA fgea = new DL_MV2JFGEA();

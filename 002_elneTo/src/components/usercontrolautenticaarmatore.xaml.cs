@@ -12,6 +12,7 @@ using elneTo.dataLayer.businessLayer;
 using elneTo.core;
 using elneTo.Views;
 using System.Windows.Threading;
+using elneTo.Resources;
 
 namespace elneTo.components
 {
@@ -226,7 +227,7 @@ namespace elneTo.components
                     aggiornamentoGrafica(mode.text, "Validazione Armatore, attendere...");
                     // Remote check of the key; on error its ResultString is shown and the controls
                     // are re-enabled before returning.
-                    Request.RequestResult updateResult = await update.ValidazioneArmatore(chiaveSw);
+                    Request.RequestResult updateResult = await update.ListaImbarcazioniArmatoreDinamico(chiaveSw);
 
                     //Le chiavi sono indipendenti dalla tipologia di Operazione sicchè non è escluso che la chiave che ho ricevuto in input possa permettermi di scaricare altre informazioni
 

@@ -2,7 +2,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using elneTo.businessLayer;
-using elneTo.businessLayer.Valladex;
 using elneTo.dataLayer;
 using elneTo.Resources;
 using elneTo.Views;

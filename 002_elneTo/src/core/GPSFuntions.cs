@@ -1,4 +1,3 @@
-using elneTo.BL;
 using elneTo.dataLayer;
 using NodaTime.TimeZones;
 using NodaTime;

@@ -1,6 +1,5 @@
 using elneTo.businessLayer;
 using elneTo.core;
-using elneTo.dataLayer.model;
 using System;
 using System.Data;
 using System.Data.SqlServerCe;

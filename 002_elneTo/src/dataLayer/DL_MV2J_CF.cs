@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlServerCe;
 using elneTo.core;
-using elneTo.type;
 
 namespace elneTo.dataLayer
 {

@@ -1,5 +1,4 @@
 using System.Data;
-using elneTo.common;
 using System.Data.SqlClient;
 
 namespace elneTo.dataLayer

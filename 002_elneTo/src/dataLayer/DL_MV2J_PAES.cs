@@ -1,12 +1,10 @@
 using elneTo.core;
-using elneTo.model;
 using elneTo.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlServerCe;
 using System.Windows;
-using static elneTo.businessLayer.BL_MV2J_PAES;
 
 namespace elneTo.dataLayer
 {

@@ -338,7 +338,7 @@ namespace elneTo.dataLayer
                 myCommand.Parameters.AddWithValue("@SN", sn);
                 myCommand.Parameters.AddWithValue("@PROGR", progr);
                 // NQ is converted with the business-layer helper before binding.
-                myCommand.Parameters.AddWithValue("@NQ", businessLayer.Utility.ConverteToDecimal(nq));
+                myCommand.Parameters.AddWithValue("@NQ", elneTo.businessLayer.Utility.ConverteToDecimal(nq));
                 myCommand.Parameters.AddWithValue("@NB", Convert.ToInt32(nb));
                 myCommand.Parameters.AddWithValue("@S6", Convert.ToInt32(s6));
                 myCommand.Parameters.AddWithValue("@S8", Convert.ToInt32(s8));

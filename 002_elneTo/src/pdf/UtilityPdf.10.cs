@@ -2,14 +2,8 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Settings = elneTo.Properties.Settings;
 using System.Windows;
-using elneTo.impianti;
-using elneTo.Reporting;
-using elneTo.DataSets;
 using Newtonsoft.Json;
-using elneTo.impianti.rilievi;
-using elneTo.viewManagerImmagini;
 using System.Drawing.Imaging;
-using gdbCoreLogic;
 
 namespace elneTo.pdf
 {

@@ -9,11 +9,9 @@ using elneTo.dataLayer.businessLayer;
 using System.Data;
 
 using elneTo;
-using elneTo.box;
 using elneTo.dataLayer;
 using elneTo.browser;
 using System.Windows;
-using elneTo.utility;
 
 using Zen.Barcode;
 using System.Drawing;

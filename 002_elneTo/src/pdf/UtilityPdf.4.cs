@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using System.Dynamic;
 using Microsoft.Win32;
 using System.ServiceProcess;
-using System.Device.Location;
 
 namespace elneTo.pdf
 {

@@ -4,10 +4,8 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Windows;
-using elneTo.icss;
 using elneTo.businessLayer;
 using elneTo.dataLayer;
-using elneTo.model;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Zen.Barcode;
@@ -41,11 +39,11 @@ namespace elneTo.pdf
         private string prodotto;
         private string conservazione;
         private string flagSottotaglia;
-        private float lastCellHeigh = 50;
+        private float LAST_CELL_HEIGHT = 50;
 
-        private Font timesRoman = FontFactory.GetFont("Times-Roman", 10, Font.NORMAL, new BaseColor(0, 0, 0));
-        private Font timesRomanBold = FontFactory.GetFont("Times-Roman", 10, Font.BOLD, new BaseColor(0, 0, 0));
-        private Font timesRomanBold12 = FontFactory.GetFont("Times-Roman", 12, Font.BOLD, new BaseColor(0, 0, 0));
+        private Font TIMES_ROMAN = FontFactory.GetFont("Times-Roman", 10, Font.NORMAL, new BaseColor(0, 0, 0));
+        private Font TIMES_ROMAN_BOLD = FontFactory.GetFont("Times-Roman", 10, Font.BOLD, new BaseColor(0, 0, 0));
+        private Font TIMES_ROMAN_BOLD_12 = FontFactory.GetFont("Times-Roman", 12, Font.BOLD, new BaseColor(0, 0, 0));
         private Font timesRomanBold18 = FontFactory.GetFont("Times-Roman", 18, Font.BOLD, new BaseColor(0, 0, 0));
         private Font timesRoman22 = FontFactory.GetFont("Times-Roman", 22, Font.NORMAL, new BaseColor(5, 63, 109));
         private Font timesRoman24 = FontFactory.GetFont("Times-Roman", 24, Font.NORMAL, new BaseColor(5, 63, 109));
@@ -54,7 +52,7 @@ namespace elneTo.pdf
         private Font timesRomanBoldItalic22 = FontFactory.GetFont("Times-Roman", 22, Font.BOLDITALIC, new BaseColor(0, 0, 0));
         private Font timesRomanBoldItalic24 = FontFactory.GetFont("Times-Roman", 24, Font.BOLDITALIC, new BaseColor(0, 0, 0));
         private Font timesRomanBoldItalic18 = FontFactory.GetFont("Times-Roman", 18, Font.BOLDITALIC, new BaseColor(0, 0, 0));
-        private Font timesRomanBold26 = FontFactory.GetFont("Times-Roman", 26, Font.BOLD, new BaseColor(0, 0, 0));
+        private Font TIMES_ROMAN_BOLD_26 = FontFactory.GetFont("Times-Roman", 26, Font.BOLD, new BaseColor(0, 0, 0));
         private Font header26 = FontFactory.GetFont("Times-Roman", 26, Font.BOLD, new BaseColor(5, 63, 109));
         private Font timesRomanBoldItalic26 = FontFactory.GetFont("Times-Roman", 26, Font.BOLDITALIC, new BaseColor(0, 0, 0));
         private BaseColor blu = new BaseColor(5, 63, 109);
@@ -454,7 +452,7 @@ namespace elneTo.pdf
 
         private PdfPCell cellaValoreHeader(string valore)
         {
-            PdfPCell cella = new PdfPCell(new Phrase(valore.ToUpper(), timesRomanBold26));
+            PdfPCell cella = new PdfPCell(new Phrase(valore.ToUpper(), TIMES_ROMAN_BOLD_26));
             cella.Border = 0;
             cella.HorizontalAlignment = 1;
             return cella;

@@ -1,0 +1,155 @@
+using System;
+using System.Data;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using elneTo.core;
+using elneTo.dataLayer;
+using elneTo.Resources;
+
+namespace elneTo.Views
+{
+    /// <summary>
+    /// Pagina principale: intestazione con i pulsanti comuni, area delle schermate
+    /// (ContentCanvasMain) e barra di stato (ContentCanvasStatusBar). Le schermate ricevono i
+    /// comandi dell'intestazione iscrivendosi a AssegnaControllo().NewMessage.
+    /// </summary>
+    public partial class MainView : Page
+    {
+        /// <summary>
+        /// Inoltra alla schermata caricata i comandi dell'intestazione: "Continua", "Indietro",
+        /// "Aux" e, prima che la schermata venga sostituita, "Unload".
+        /// </summary>
+        public class ControlloEventi
+        {
+            public event Action<string> NewMessage;
+
+            public void InviaMessaggio(string messaggio)
+            {
+                Action<string> handler = NewMessage;
+                if (handler != null)
+                    handler(messaggio);
+            }
+        }
+
+        private readonly ControlloEventi controlloEventi = new ControlloEventi();
+        private bool avviata = false;
+        private bool frecciaAnimata = false;
+
+        public MainView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Restituisce sempre lo stesso oggetto, così una schermata si stacca dall'oggetto a cui
+        /// si è iscritta.
+        /// </summary>
+        public ControlloEventi AssegnaControllo()
+        {
+            return controlloEventi;
+        }
+
+        /// <summary>
+        /// Chiamato da Webpart prima di sostituire la schermata: la schermata uscente riceve
+        /// "Unload" e si stacca dai comandi; l'animazione della freccia avviata da lei si ferma.
+        /// </summary>
+        public void LiberaControlloEventi()
+        {
+            cmdContinua.BeginAnimation(UIElement.OpacityProperty, null);
+            frecciaAnimata = false;
+            controlloEventi.InviaMessaggio("Unload");
+        }
+
+        /// <summary>
+        /// Fa lampeggiare il pulsante Continua (la freccia di invio) quando ci sono dichiarazioni
+        /// da inviare.
+        /// </summary>
+        public void AnimazioneFreccia()
+        {
+            // Le schermate la richiamano a ogni controllo periodico: l'animazione in corso continua.
+            if (frecciaAnimata)
+                return;
+            frecciaAnimata = true;
+
+            DoubleAnimation animazione = new DoubleAnimation(1.0, 0.3, new Duration(TimeSpan.FromMilliseconds(700)));
+            animazione.AutoReverse = true;
+            animazione.RepeatBehavior = RepeatBehavior.Forever;
+            cmdContinua.BeginAnimation(UIElement.OpacityProperty, animazione);
+        }
+
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (avviata)
+                return;
+            avviata = true;
+
+            // Barra di stato, creata con App.GB
+            if (App.GB.statusBarControl != null && ContentCanvasStatusBar.Content == null)
+                ContentCanvasStatusBar.Content = App.GB.statusBarControl;
+
+            // La prima schermata si carica dopo che la finestra è visibile, perché un eventuale
+            // MessageBoxEx ha la finestra principale come Owner.
+            Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(PrimaSchermata));
+        }
+
+        /// <summary>
+        /// Prima installazione o nessuna imbarcazione registrata: autenticazione dell'armatore
+        /// (che porta al setup). Altrimenti il menu principale.
+        /// </summary>
+        private void PrimaSchermata()
+        {
+            string pagina = path.OPERAZIONI;
+
+            if (App.GB.primaInstallazione || !CaricaDatiNave())
+                pagina = path.AUTENTICAARMATORE;
+
+            Log.LogWrite("Prima schermata: " + pagina, Log.logType.info);
+            ViewState.getInstance().getViewState_STATIC(pagina, "GDB", "vs=", App.GB.pagina);
+        }
+
+        /// <summary>
+        /// Legge l'imbarcazione registrata (MV2JANAG) in App.GB; false se non ce n'è.
+        /// </summary>
+        private bool CaricaDatiNave()
+        {
+            DataSet ds = new DL_MV2JANAG().select();
+            if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
+                return false;
+
+            DataRow nave = ds.Tables[0].Rows[0];
+            App.GB.ir = nave["IR"].ToString();
+            App.GB.nomeNave = nave["NA"].ToString();
+            App.GB.targa = nave["XR"].ToString();
+
+            txtDatiNave.Text = App.GB.ir + "\n" + App.GB.nomeNave + "\n" + App.GB.targa;
+            return true;
+        }
+
+        private void cmdContinua_Click(object sender, RoutedEventArgs e)
+        {
+            controlloEventi.InviaMessaggio("Continua");
+        }
+
+        private void cmdIndietro_Click(object sender, RoutedEventArgs e)
+        {
+            controlloEventi.InviaMessaggio("Indietro");
+        }
+
+        private void cmdAux_Click(object sender, RoutedEventArgs e)
+        {
+            controlloEventi.InviaMessaggio("Aux");
+        }
+
+        private void cmdInfo_Click(object sender, RoutedEventArgs e)
+        {
+            ViewState.getInstance().getViewState_STATIC(path.ABOUT, "GDB", "vs=", App.GB.pagina);
+        }
+
+        private void cmdArmatore_Click(object sender, RoutedEventArgs e)
+        {
+            ViewState.getInstance().getViewState_STATIC(path.AUTENTICAARMATORE, "GDB", "vs=", App.GB.pagina);
+        }
+    }
+}

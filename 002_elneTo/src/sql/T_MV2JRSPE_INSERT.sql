@@ -1,0 +1,2 @@
+INSERT INTO MV2JRSPE (IR, PROGR, SN, WT, NF, WL, FL, NQ, NB, GE, MM, S6, S8, LT, LG)
+VALUES (@IR, @PROGR, @SN, @WT, @NF, @WL, @FL, @NQ, @NB, @GE, @MM, @S6, @S8, @LT, @LG)
