@@ -32,7 +32,7 @@ namespace GiornaleBordoWinServ
             {
                 RetValue.LastExceptionMessage = DateTime.Now.ToString ( "yyyy-MM-dd HH:mm:ss") + Environment.NewLine+ GlobalVariables.LastException.Message;
                 RetValue.LastExceptionStackTrace = GlobalVariables.LastException.StackTrace;
-                if (RetValue.LastExceptionStackTrace.Length > 8192)
+                if (RetValue.LastExceptionStackTrace != null && RetValue.LastExceptionStackTrace.Length > 8192)
                 {
                     RetValue.LastExceptionStackTrace = RetValue.LastExceptionStackTrace.Substring(0, 8192);
                 }

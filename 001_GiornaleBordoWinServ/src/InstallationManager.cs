@@ -232,7 +232,7 @@ namespace GiornaleBordoWinServ
             FileStream fs = null;
             try
             {
-                fs = new FileStream(AssemblyFullName, FileMode.Open);
+                fs = new FileStream(AssemblyFullName, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(fs);
 
                 bw.Write(GlobalVariables.dllBinary);

@@ -102,6 +102,8 @@ namespace GiornaleBordoWinServ
         {
             // The server is stopped before the logic.
             GioBoWCFManager.Stop();
+            // After a hot reload the running logic is the active instance, not the one loaded at start.
+            workClass = GlobalVariables.WorkActiveInstance ?? workClass;
 
             // Richiedo lo stop della logica del servizio
             if (workClass != null)
@@ -116,6 +118,7 @@ namespace GiornaleBordoWinServ
         {
             //chiusura e rilascio del WCF
             GioBoWCFManager.Stop();
+            workClass = GlobalVariables.WorkActiveInstance ?? workClass;
 
             // Richiedo lo stop della logica del servizio
             if (workClass != null)

@@ -11,9 +11,10 @@ namespace GiornaleBordoWinServManager
     {
         static int Main(string[] args)
         {
-            GioBoWCFClient client = new GioBoWCFClient();
+            GioBoWCFClient client = null;
             try
             {
+                client = new GioBoWCFClient();
                 InfoServicesData info = client.GetServiceInfo();
                 Console.WriteLine("Release: " + info.Release);
                 Console.WriteLine("Ultima trasmissione: " + info.DatiUltimaTrasmissione);
@@ -29,7 +30,7 @@ namespace GiornaleBordoWinServManager
             }
             catch (Exception ex)
             {
-                client.Abort();
+                if (client != null) client.Abort();
                 Console.WriteLine("Servizio non raggiungibile: " + ex.Message);
                 return 1;
             }

@@ -962,6 +962,22 @@ namespace GiornaleBordoWinServ
                             {
                                 // si è verificato un timeout di LA, aggiorna i flussi e continua con la lettura
                                 this.msgStat = messageStatus.noMessage;
+                                try
+                                {
+                                    // Il messaggio non è arrivato alla LES: il tentativo è contato e il flusso torna da inviare.
+                                    gestoreMessaggi.OpenConnection();
+                                    GlobalVariables.LastException = new Exception("Timeout LA per messaggio: " + flussiOut.ID_INVIO.ToString());
+                                    gestoreMessaggi.IncrementaTentativi(flussiOut.IR, flussiOut.ID_INVIO);
+                                    gestoreMessaggi.SetNonTrasmesso(flussiOut.IR, flussiOut.ID_INVIO, flussiOut.DATA_INVIO, flussiOut.TIPO_TRASPORTO);
+                                }
+                                catch (Exception ex)
+                                {
+                                    GlobalRoutines.WriteEventErrorMessage("Errore in aggiornamento flusso dopo il timeout di LA: " + ex.Message);
+                                }
+                                finally
+                                {
+                                    gestoreMessaggi.CloseConnection();
+                                }
                                 this.flussiOut = null;
                                 this.DateTimeMessaggioInviato = DateTime.MinValue;
                                 GlobalRoutines.WriteEventWarningMessage("Si è verificato un timeout di LA");
@@ -1034,7 +1050,7 @@ namespace GiornaleBordoWinServ
                         // Reference numbers are zero-padded to six digits, so ID_INVIO 42 matches
                         // NumRif "000042". A mismatch is only logged, and the state still moves to
                         // ricevutoLA.
-                        if (flussiOut.ID_INVIO.ToString().PadLeft(6, '0') != lastLA.NumRif)
+                        if (flussiOut == null || flussiOut.ID_INVIO.ToString().PadLeft(6, '0') != lastLA.NumRif)
                         {
                             GlobalRoutines.WriteEventWarningMessage("Ricevuto LA con numero di riferimento diverso da quello del messaggio");
                         }
@@ -1049,7 +1065,7 @@ namespace GiornaleBordoWinServ
                         // The state moves to ricevutoRA whatever the reference number is. This
                         // makes sure an EA is sent for every RA received.
                         msgStat = messageStatus.ricevutoRA;
-                        if (flussiOut.ID_INVIO.ToString().PadLeft(6, '0') == lastRA.NumRif)
+                        if (flussiOut != null && flussiOut.ID_INVIO.ToString().PadLeft(6, '0') == lastRA.NumRif)
                         {
                             rotator = "12";
                             try
@@ -1139,10 +1155,10 @@ namespace GiornaleBordoWinServ
                         else
                         {
                             rotator = "18";
-                            // If the RA matched the current report, tracking ends. If not, the
-                            // state goes back to ricevutoLA so the tick keeps waiting for this
-                            // report's own RA.
-                            if (lastRA.NumRif == flussiOut.ID_INVIO.ToString().PadLeft(6, '0'))
+                            // If the RA matched the current report, or no report is in flight,
+                            // tracking ends. If not, the state goes back to ricevutoLA so the tick
+                            // keeps waiting for this report's own RA.
+                            if (flussiOut == null || lastRA.NumRif == flussiOut.ID_INVIO.ToString().PadLeft(6, '0'))
                             {
                                 msgStat = messageStatus.noMessage;
                                 this.flussiOut = null;

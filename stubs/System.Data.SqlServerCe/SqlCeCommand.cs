@@ -1,13 +1,18 @@
 // Stands in for SQL Server Compact (System.Data.SqlServerCe) over SQLite (Mono.Data.Sqlite).
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
     /// <summary>
     /// A SQL statement on a SqlCeConnection. The T-SQL text is rewritten for SQLite
-    /// (TSqlRewriter) when the command runs; SQLite errors come out as SqlCeException.
+    /// (TSqlRewriter) when the command runs; SQLite errors come out as SqlCeException. it-IT date
+    /// text bound to a DATETIME column of an INSERT/UPDATE is stored as ISO text, as SQL Server
+    /// Compact converts it.
     /// </summary>
     public sealed class SqlCeCommand : DbCommand
     {
@@ -120,9 +125,100 @@ namespace System.Data.SqlServerCe
             // SQLite transactions belong to the connection; a finished one is not passed on.
             if (transaction != null && transaction.Inner != null && transaction.Connection == connection)
                 command.Transaction = transaction.Inner;
+            Dictionary<string, string> targets = null;
             foreach (SqlCeParameter parameter in parameters.Items)
-                command.Parameters.Add(new SqliteParameter(SqlCeParameter.Normalize(parameter.ParameterName), parameter.SqliteValue()));
+            {
+                string name = SqlCeParameter.Normalize(parameter.ParameterName);
+                object value = parameter.SqliteValue();
+                string text = value as string;
+                if (text != null && ItalianDate.IsMatch(text))
+                {
+                    if (targets == null) targets = DateTimeTargets(command.Transaction);
+                    DateTime date;
+                    if (targets.ContainsKey(name) && DateTime.TryParseExact(Regex.Replace(text, @"\s+", " "),
+                            new[] { "dd/MM/yyyy", "dd/MM/yyyy HH:mm", "dd/MM/yyyy HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                        value = date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                }
+                command.Parameters.Add(new SqliteParameter(name, value));
+            }
             return command;
+        }
+
+        private static readonly Regex ItalianDate = new Regex(@"^\d{2}/\d{2}/\d{4}(\s+\d{2}:\d{2}(:\d{2})?)?$");
+        private static readonly Regex InsertForm = new Regex(@"^\s*INSERT\s+INTO\s+\[?(\w+)\]?\s*\(([^)]*)\)\s*VALUES\s*\((.*)\)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex UpdateForm = new Regex(@"^\s*UPDATE\s+\[?(\w+)\]?\s+SET\s+(.*?)(\bWHERE\b.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex Assignment = new Regex(@"\[?(\w+)\]?\s*=\s*(@\w+)\s*$");
+
+        /// <summary>
+        /// The parameters that a simple INSERT INTO T (cols) VALUES (@p, ...) or UPDATE T SET col = @p
+        /// stores straight into a DATETIME column of T. SQL Server Compact converts text bound there
+        /// (it-IT 'dd/MM/yyyy[ HH:mm[:ss]]') to a date; SQLite would keep the text as it is.
+        /// </summary>
+        private Dictionary<string, string> DateTimeTargets(SqliteTransaction transaction)
+        {
+            var targets = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var pairs = new List<KeyValuePair<string, string>>();
+            string table = null;
+            Match m = InsertForm.Match(CommandText);
+            if (m.Success)
+            {
+                table = m.Groups[1].Value;
+                string[] columns = m.Groups[2].Value.Split(',');
+                List<string> values = TopLevelItems(m.Groups[3].Value);
+                for (int i = 0; i < columns.Length && i < values.Count; i++)
+                    if (values[i].StartsWith("@", StringComparison.Ordinal) && Regex.IsMatch(values[i], @"^@\w+$"))
+                        pairs.Add(new KeyValuePair<string, string>(columns[i].Trim().Trim('[', ']'), values[i]));
+            }
+            else if ((m = UpdateForm.Match(CommandText)).Success)
+            {
+                table = m.Groups[1].Value;
+                foreach (string item in TopLevelItems(m.Groups[2].Value))
+                {
+                    Match a = Assignment.Match(item);
+                    if (a.Success) pairs.Add(new KeyValuePair<string, string>(a.Groups[1].Value, a.Groups[2].Value));
+                }
+            }
+            if (pairs.Count == 0) return targets;
+
+            HashSet<string> dateColumns;
+            if (!connection.DateTimeColumns.TryGetValue(table, out dateColumns))
+            {
+                dateColumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                bool found = false;
+                using (var pragma = new SqliteCommand("PRAGMA table_info(\"" + table + "\")", connection.Inner, transaction))
+                using (var reader = pragma.ExecuteReader())
+                    while (reader.Read())
+                    {
+                        found = true;
+                        string type = Convert.ToString(reader["type"]).ToUpperInvariant();
+                        if (type == "DATETIME" || type == "SMALLDATETIME") dateColumns.Add(Convert.ToString(reader["name"]));
+                    }
+                // A table not there yet is asked again next time.
+                if (found) connection.DateTimeColumns[table] = dateColumns;
+            }
+            foreach (KeyValuePair<string, string> pair in pairs)
+                if (dateColumns.Contains(pair.Key)) targets[pair.Value] = pair.Key;
+            return targets;
+        }
+
+        /// <summary>The items of a comma-separated list, cut only at commas outside parentheses and quotes.</summary>
+        private static List<string> TopLevelItems(string list)
+        {
+            var items = new List<string>();
+            int depth = 0, start = 0;
+            bool quoted = false;
+            for (int i = 0; i <= list.Length; i++)
+            {
+                if (i == list.Length || (!quoted && depth == 0 && list[i] == ','))
+                {
+                    items.Add(list.Substring(start, i - start).Trim());
+                    start = i + 1;
+                }
+                else if (list[i] == '\'') quoted = !quoted;
+                else if (!quoted && list[i] == '(') depth++;
+                else if (!quoted && list[i] == ')') depth--;
+            }
+            return items;
         }
     }
 }

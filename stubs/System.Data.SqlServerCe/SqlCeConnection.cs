@@ -1,5 +1,6 @@
 // Stands in for SQL Server Compact (System.Data.SqlServerCe) over SQLite (Mono.Data.Sqlite).
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using Mono.Data.Sqlite;
@@ -25,6 +26,9 @@ namespace System.Data.SqlServerCe
         }
 
         internal SqliteConnection Inner { get { return inner; } }
+
+        /// <summary>The DATETIME columns of each table (PRAGMA table_info), read once per table while the connection lives.</summary>
+        internal readonly Dictionary<string, HashSet<string>> DateTimeColumns = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
 
         public override string ConnectionString
         {

@@ -17,8 +17,8 @@ namespace System.Data.SqlServerCe
     /// <item>@@IDENTITY → last_insert_rowid().</item>
     /// <item>GETDATE() → the local time as text, to the millisecond (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')).</item>
     /// <item>CONVERT(DATETIME, x, 120|121|20|21) → x (ISO text already).</item>
-    /// <item>CONVERT(DATETIME, x[, 103]) → ISO text 'yyyy-MM-dd HH:mm:ss' from 'dd/MM/yyyy[ HH:mm[:ss]]';
-    ///   a value that is already ISO text (a DateTime parameter) is left as it is.</item>
+    /// <item>CONVERT(DATETIME, x[, 103]) → ISO text 'yyyy-MM-dd HH:mm:ss' from 'dd/MM/yyyy[  HH:mm[:ss]]'
+    ///   (any run of spaces before the time); a value that is already ISO text (a DateTime parameter) is left as it is.</item>
     /// <item>CONVERT(nvarchar(n), x, 103|108|14|120|121) → dd/MM/yyyy, HH:mm:ss, HH:mm:ss:mmm,
     ///   yyyy-MM-dd HH:mm:ss, yyyy-MM-dd HH:mm:ss.mmm, cut to n characters.</item>
     /// <item>CONVERT(type, x) otherwise → CAST(x AS type).</item>
@@ -498,15 +498,17 @@ namespace System.Data.SqlServerCe
         }
 
         /// <summary>
-        /// 'dd/MM/yyyy', 'dd/MM/yyyy HH:mm' or 'dd/MM/yyyy HH:mm:ss' → 'yyyy-MM-dd HH:mm:ss';
-        /// text that is not in that form (ISO text of a DateTime parameter) is left as it is.
+        /// 'dd/MM/yyyy', 'dd/MM/yyyy HH:mm' or 'dd/MM/yyyy HH:mm:ss' → 'yyyy-MM-dd HH:mm:ss', with
+        /// any run of spaces between date and time; text that is not in that form (ISO text of a
+        /// DateTime parameter) is left as it is.
         /// </summary>
         private static string ItalianDateToIso(string x)
         {
+            string time = "ltrim(substr(" + x + ", 11))";
             return "(CASE WHEN substr(" + x + ", 3, 1) = '/' THEN "
                  + "substr(" + x + ", 7, 4) || '-' || substr(" + x + ", 4, 2) || '-' || substr(" + x + ", 1, 2) || ' ' || "
-                 + "CASE WHEN length(" + x + ") >= 19 THEN substr(" + x + ", 12, 8) "
-                 + "WHEN length(" + x + ") >= 16 THEN substr(" + x + ", 12, 5) || ':00' "
+                 + "CASE WHEN length(" + time + ") >= 8 THEN substr(" + time + ", 1, 8) "
+                 + "WHEN length(" + time + ") >= 5 THEN substr(" + time + ", 1, 5) || ':00' "
                  + "ELSE '00:00:00' END "
                  + "ELSE " + x + " END)";
         }

@@ -1,7 +1,7 @@
 // Stand-in for the satellite terminals SuperNet and Thrane (devices). It speaks the terminal's side
 // of the protocol on its standard input and output; socat joins those to one end of a
 // pseudo-terminal pair, whose other end the service opens as its serial port.
-//   mono TerminaleSatellitare.exe supernet --log FILE [--no-la] [--bt] [--terminale 123456]
+//   mono TerminaleSatellitare.exe supernet --log FILE [--no-la] [--ritardo-ra 2] [--bt] [--terminale 123456]
 //   mono TerminaleSatellitare.exe thrane --log FILE [--signal 5] [--sat 1] [--fail]
 // FILE receives one line per message received and sent, so a run can show what went out.
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for the SuperNet satellite terminal (a device): frames STX text '*' XOR-checksum ETX.
 // ES/<id> -> BS sync reply; EP -> BP position; ET<n>/<message> -> LA<n>, and RA<terminal>/<n> on
-// the first ER after a short delay; EA<n> is logged as acknowledged; with --bt a BT message from
+// the first ER after a delay (--ritardo-ra seconds, default 2; unanswered RAs queue up); EA<n> is logged as acknowledged; with --bt a BT message from
 // the fishing centre follows the first sync reply.
 using System;
 using System.Collections.Generic;
@@ -14,8 +14,7 @@ namespace TerminaleSatellitare
         private readonly Opzioni opzioni;
         private readonly Stream ingresso, uscita;
         private readonly StreamWriter log;
-        private string raInAttesa;
-        private DateTime raDopo;
+        private readonly List<KeyValuePair<DateTime, string>> raInAttesa = new List<KeyValuePair<DateTime, string>>();
         private bool btInviato;
         private int numeroBT;
 
@@ -90,15 +89,14 @@ namespace TerminaleSatellitare
                 log.WriteLine("MESSAGGIO " + numero + " " + testo.Substring(9));
                 if (opzioni.Presente("--no-la")) return;
                 Invia("LA" + numero);
-                raInAttesa = numero;
-                raDopo = ora.AddSeconds(2);
+                raInAttesa.Add(new KeyValuePair<DateTime, string>(ora.AddSeconds(Convert.ToDouble(opzioni.Valore("--ritardo-ra", "2"))), numero));
             }
             else if (testo == "ER")
             {
-                if (raInAttesa != null && ora >= raDopo)
+                if (raInAttesa.Count > 0 && ora >= raInAttesa[0].Key)
                 {
-                    Invia("RA" + opzioni.Valore("--terminale", "123456") + "/" + raInAttesa);
-                    raInAttesa = null;
+                    Invia("RA" + opzioni.Valore("--terminale", "123456") + "/" + raInAttesa[0].Value);
+                    raInAttesa.RemoveAt(0);
                 }
             }
             else if (testo.StartsWith("EA"))
