@@ -93,6 +93,8 @@ namespace GiornaleBordoWinServ
                     GlobalRoutines.WriteEventErrorMessage("SuperNet: errore in apertura della porta " + DllSettings.SuperNetCOMName + " " + superNetManager.lastExecptionMessage());
                 }
                 superNetManager.StartTimer(DllSettings.SuperNetTimeWait > 0 ? DllSettings.SuperNetTimeWait : superNetManager.TimerIntervall);
+                // La posizione del terminale è chiesta una volta all'avvio della logica.
+                superNetManager.positionRequested = true;
 
                 try
                 {

@@ -51,6 +51,8 @@ namespace GiornaleDiBordo.Tests
                 Assert.Contains("RX ES/" + AmbienteServizio.IR, log);
                 Assert.Contains("TX BS/", log);
                 Assert.Contains("ACK 0001", log);
+                Assert.Contains("RX EP", log);
+                Assert.Contains("Ricevuti dati di posizione: long01415.456 lat4051.123", amb.LogServizio);
                 amb.FermaServizio();
             }
         }
