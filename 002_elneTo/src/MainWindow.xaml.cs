@@ -1,5 +1,7 @@
 using System.ComponentModel;
+using System.Device.Location;
 using System.Windows;
+using elneTo.core;
 using elneTo.Views;
 
 namespace elneTo
@@ -10,6 +12,8 @@ namespace elneTo
     /// </summary>
     public partial class MainWindow : Window
     {
+        private GeoCoordinateWatcher windowsLocation = new GeoCoordinateWatcher();
+
         public MainWindow()
         {
             InitializeComponent();
@@ -22,6 +26,28 @@ namespace elneTo
             App.GB.paginaPadre = mainView;
 
             frameMain.Navigate(mainView);
+
+            // Windows Location resta attiva anche con il GNSS Connector, così la Diagnostica sa
+            // subito se è negata quando la si sceglie; la posizione vale solo con WindowsLocation.
+            windowsLocation.StatusChanged += WindowsLocation_StatusChanged;
+            windowsLocation.PositionChanged += WindowsLocation_PositionChanged;
+            windowsLocation.Start();
+        }
+
+        private void WindowsLocation_StatusChanged(object sender, GeoPositionStatusChangedEventArgs e)
+        {
+            App.GB.windowsLocationReady = e.Status == GeoPositionStatus.Ready;
+            App.GB.windowsLocationDeny = e.Status == GeoPositionStatus.Disabled || windowsLocation.Permission == GeoPositionPermission.Denied;
+            if (App.GB.gnssSource == App.GlobalData.gnssTypeSource.WindowsLocation)
+                App.GB.gpsON = App.GB.windowsLocationReady;
+        }
+
+        private void WindowsLocation_PositionChanged(object sender, GeoPositionChangedEventArgs<GeoCoordinate> e)
+        {
+            if (App.GB.gnssSource != App.GlobalData.gnssTypeSource.WindowsLocation || e.Position.Location.IsUnknown)
+                return;
+            App.GB.gpsON = App.GB.windowsLocationReady;
+            GPS.ConversioneWinLocLatLongDataOra(e.Position.Location.Latitude, e.Position.Location.Longitude, e.Position.Timestamp);
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace elneTo.core
             try
             {
                 // stato is 1 while a trip is in progress; the GPS time is kept only with a fix.
-                string gpsTimestamp = App.GB.gpsON ? App.GB.dataGPS : null;
+                string gpsTimestamp = App.GB.gpsON ? App.GB.gpsTime : null;
                 new DL_MV2J_LOG_ACCENSIONI().InserisciLog(nuovoProgrEvento(), (int)evento, Utility.isViaggioInCorso() ? 1 : 0, gpsTimestamp,
                     App.GB.latitudineGradiMinSec, App.GB.longitudineGradiMinSec, (int)App.GB.livelloBatteriaPerc, Utility.getIdTrip(), null);
             }
