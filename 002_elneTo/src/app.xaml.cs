@@ -442,6 +442,7 @@ namespace elneTo
         // than any stored setting.
         GB.versioneSoftware = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
         GB.versioneOS = businessLayer.Utility.OS_Name();
+        GB.windows7Or8Or81 = new businessLayer.Utility().IsWindows7Or8Or81();
         GB.hardwareSpecs = businessLayer.Utility.Hardware_Specs();
 
         // Every path ends with a backslash, so later values are built by plain concatenation. Each

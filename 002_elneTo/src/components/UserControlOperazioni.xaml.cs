@@ -57,6 +57,10 @@ namespace elneTo.components
             // An empty result means no departure exists yet, and the previous code is kept.
             if (progr != "")
                 App.GB.codiceUnivocoPartenza = dep.selectCodiceUnivocoPartenzaInViaggio(progr);
+            // Data della partenza del viaggio in corso (testo it-IT), confrontata in VerificaPulsanti con la fine del periodo pregresso.
+            if (progr != "") App.GB.dataPartenzaPerPregresso = dep.SelectDataPartenza(progr);
+            // Il viaggio in corso prosegue nel modo (pregresso o no) in cui è stato registrato.
+            if (progr != "") App.GB.pregressoViaggioAbilitato = Utility.isViaggioInCorso() && dep.SelectModoPregresso(progr);
         }
 
         public void MessageHandler(string message)

@@ -48,6 +48,8 @@ namespace elneTo.components
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             lblGMT.Content = App.GB.GMT_DEP;
+            // Un viaggio iniziato dal pulsante del pregresso è registrato in modo pregresso.
+            if (App.GB.pregressoArrivaDa) App.GB.pregressoViaggioAbilitato = true;
 
             // Data e ora modificabili solo per chi è in White List o per un viaggio pregresso,
             // come nelle altre dichiarazioni.
@@ -175,6 +177,7 @@ namespace elneTo.components
             }
 
             App.GB.datetimePartenza = dataOra;
+            App.GB.dataPartenza = datePicker.SelectedDate.Value.ToString("dd/MM/yyyy", it);
             App.GB.portoPartenza = App.GB.codicePorto;
             App.GB.nomePorto = "";
             App.GB.primoCaricamentoPagina = true;
