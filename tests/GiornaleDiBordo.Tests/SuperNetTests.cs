@@ -79,7 +79,7 @@ namespace GiornaleDiBordo.Tests
             using (var amb = new AmbienteServizio(impostazioni))
             {
                 AmbienteServizio.ScriviImpostazioni(Path.Combine(amb.Cartella, "GiornaleDiBordoLogic.dll.config"), Porta(amb));
-                amb.AvviaTerminale("supernet", "--ritardo-ra 6");
+                amb.AvviaTerminale("supernet", "--ritardo-ra 10");
                 int primo = amb.AccodaFlusso("<MSG><DT>A</DT></MSG>", TipoTrasporto.SATELLITARE_SUPERNET);
                 int secondo = amb.AccodaFlusso("<MSG><DT>B</DT></MSG>", TipoTrasporto.SATELLITARE_SUPERNET);
                 amb.AvviaServizio();
