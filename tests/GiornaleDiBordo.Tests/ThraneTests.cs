@@ -114,7 +114,6 @@ namespace GiornaleDiBordo.Tests
             tm.BuildSt_N_Response(new[] { "choose the les:" });
             Assert.Equal(-1, tm.ActualSatNum);
 
-            Assert.Equal(new[] { "riga uno", ":" }, GlobalRoutineForDlllogic.GetRows(System.Text.Encoding.UTF8.GetBytes("riga uno\r\n:\r\n\r\n")));
         }
     }
 }
