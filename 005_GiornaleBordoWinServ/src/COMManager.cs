@@ -6,13 +6,14 @@ using System.Threading;
 namespace GiornaleBordoWinServ
 {
     /// <summary>
-    /// Porta seriale del SuperNet. I metodi rendono 0 se riusciti e un valore diverso da 0 in caso
-    /// di errore, la cui causa è letta con lastExecptionMessage.
+    /// Porta seriale del SuperNet (e base di quella dell'antenna Thrane). I metodi rendono 0 se
+    /// riusciti e un valore diverso da 0 in caso di errore (Write: negativo), la cui causa è letta
+    /// con lastExecptionMessage.
     /// </summary>
     public class COMManager
     {
         public SerialPort _serialPort;
-        private Exception lastException;
+        protected Exception lastException;
         private int mTxDelay;
 
         public int Init(string PortName, StopBits stopBit, int baudRate, int dataBits, Handshake handShake, Parity parity, int readTimeout, int writeTimeout, int TxDelay)
@@ -45,7 +46,7 @@ namespace GiornaleBordoWinServ
             catch (Exception ex)
             {
                 lastException = ex;
-                return 1;
+                return -1;
             }
             return 0;
         }
