@@ -470,6 +470,9 @@ namespace elneTo
         // only by file name.
         GB.connstr = "Data Source=" + GB.pathPermanentDb + "GiornaleDiBordo.sdf";
         GB.connstrFlussi = "Data Source=" + GB.pathPermanentDb + "GiornaleDiBordoFlussi.sdf";
+        // La disponibilità della rete, che la partenza verifica prima dei controlli sul server.
+        GB.internetDisponibile = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+        System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += (s, e) => GB.internetDisponibile = e.IsAvailable;
         // At first installation the databases are created from the schema scripts.
         System.IO.Directory.CreateDirectory(GB.pathPermanentDb);
         if (!System.IO.File.Exists(GB.pathPermanentDb + "GiornaleDiBordo.sdf")) businessLayer.Utility.aggiornaDB("schemaGiornaleDiBordo.sql");

@@ -46,8 +46,6 @@ namespace elneTo.components
         {
             if (App.GB == null)
                 return;
-            // La disponibilità della rete, che la partenza verifica prima dei controlli sul server.
-            App.GB.internetDisponibile = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
 
             // GPS
             if (App.GB.gpsON && !string.IsNullOrEmpty(App.GB.gpsLocation))
