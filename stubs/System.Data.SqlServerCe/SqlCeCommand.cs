@@ -11,8 +11,11 @@ namespace System.Data.SqlServerCe
     /// <summary>
     /// A SQL statement on a SqlCeConnection. The T-SQL text is rewritten for SQLite
     /// (TSqlRewriter) when the command runs; SQLite errors come out as SqlCeException. it-IT date
-    /// text bound to a DATETIME column of an INSERT/UPDATE is stored as ISO text, as SQL Server
-    /// Compact converts it.
+    /// text bound to a DATETIME column of an INSERT/UPDATE is stored as ISO text, and it-IT number
+    /// text ("1200,5") bound to a numeric column as that number, as SQL Server Compact converts them.
+    /// SQL Server Compact locks rows, so a write from a second connection goes through while another
+    /// connection holds a transaction open on the same file; SQLite locks the whole file, so such a
+    /// write runs inside that open transaction.
     /// </summary>
     public sealed class SqlCeCommand : DbCommand
     {
@@ -120,10 +123,13 @@ namespace System.Data.SqlServerCe
             if (string.IsNullOrEmpty(CommandText))
                 throw new InvalidOperationException("The CommandText property has not been initialized.");
 
-            var command = new SqliteCommand(TSqlRewriter.Rewrite(CommandText), connection.Inner);
+            SqlCeTransaction open = transaction == null && !Query.IsMatch(CommandText) ? connection.TransactionOfAnother() : null;
+            var command = new SqliteCommand(TSqlRewriter.Rewrite(CommandText), open != null ? open.Connection.Inner : connection.Inner);
             command.CommandTimeout = CommandTimeout;
             // SQLite transactions belong to the connection; a finished one is not passed on.
-            if (transaction != null && transaction.Inner != null && transaction.Connection == connection)
+            if (open != null)
+                command.Transaction = open.Inner;
+            else if (transaction != null && transaction.Inner != null && transaction.Connection == connection)
                 command.Transaction = transaction.Inner;
             Dictionary<string, string> targets = null;
             foreach (SqlCeParameter parameter in parameters.Items)
@@ -131,13 +137,11 @@ namespace System.Data.SqlServerCe
                 string name = SqlCeParameter.Normalize(parameter.ParameterName);
                 object value = parameter.SqliteValue();
                 string text = value as string;
-                if (text != null && ItalianDate.IsMatch(text))
+                if (text != null && (ItalianDate.IsMatch(text) || ItalianNumber.IsMatch(text)))
                 {
-                    if (targets == null) targets = DateTimeTargets(command.Transaction);
-                    DateTime date;
-                    if (targets.ContainsKey(name) && DateTime.TryParseExact(Regex.Replace(text, @"\s+", " "),
-                            new[] { "dd/MM/yyyy", "dd/MM/yyyy HH:mm", "dd/MM/yyyy HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
-                        value = date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                    if (targets == null) targets = ColumnTargets(command);
+                    string type;
+                    if (targets.TryGetValue(name, out type)) value = ToColumnType(text, type);
                 }
                 command.Parameters.Add(new SqliteParameter(name, value));
             }
@@ -145,16 +149,33 @@ namespace System.Data.SqlServerCe
         }
 
         private static readonly Regex ItalianDate = new Regex(@"^\d{2}/\d{2}/\d{4}(\s+\d{2}:\d{2}(:\d{2})?)?$");
-        private static readonly Regex InsertForm = new Regex(@"^\s*INSERT\s+INTO\s+\[?(\w+)\]?\s*\(([^)]*)\)\s*VALUES\s*\((.*)\)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        private static readonly Regex UpdateForm = new Regex(@"^\s*UPDATE\s+\[?(\w+)\]?\s+SET\s+(.*?)(\bWHERE\b.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex ItalianNumber = new Regex(@"^-?\d+(,\d+)?$");
+        private static readonly Regex NumericType = new Regex(@"^(NUMERIC|DECIMAL|FLOAT|REAL|MONEY)\b");
+        private static readonly Regex Query = new Regex(@"^\s*SELECT\b", RegexOptions.IgnoreCase);
+        private static readonly Regex InsertForm = new Regex(@"^\s*INSERT\s+INTO\s*\[?(\w+)\]?\s*\(([^)]*)\)\s*VALUES\s*\((.*)\)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex UpdateForm = new Regex(@"^\s*UPDATE\s*\[?(\w+)\]?\s+SET\s+(.*?)(\bWHERE\b.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex Assignment = new Regex(@"\[?(\w+)\]?\s*=\s*(@\w+)\s*$");
+
+        /// <summary>it-IT date or number text as SQL Server Compact stores it in a column of that type; else the text itself.</summary>
+        private static object ToColumnType(string text, string type)
+        {
+            DateTime date;
+            decimal number;
+            if ((type == "DATETIME" || type == "SMALLDATETIME") && DateTime.TryParseExact(Regex.Replace(text, @"\s+", " "),
+                    new[] { "dd/MM/yyyy", "dd/MM/yyyy HH:mm", "dd/MM/yyyy HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            if (NumericType.IsMatch(type) && ItalianNumber.IsMatch(text)
+                    && decimal.TryParse(text, NumberStyles.Number, CultureInfo.GetCultureInfo("it-IT"), out number))
+                return number;
+            return text;
+        }
 
         /// <summary>
         /// The parameters that a simple INSERT INTO T (cols) VALUES (@p, ...) or UPDATE T SET col = @p
-        /// stores straight into a DATETIME column of T. SQL Server Compact converts text bound there
-        /// (it-IT 'dd/MM/yyyy[ HH:mm[:ss]]') to a date; SQLite would keep the text as it is.
+        /// stores straight into a column of T, with that column's declared type (upper case).
+        /// SQL Server Compact converts text bound there to the column's type; SQLite keeps the text.
         /// </summary>
-        private Dictionary<string, string> DateTimeTargets(SqliteTransaction transaction)
+        private Dictionary<string, string> ColumnTargets(SqliteCommand command)
         {
             var targets = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var pairs = new List<KeyValuePair<string, string>>();
@@ -180,24 +201,22 @@ namespace System.Data.SqlServerCe
             }
             if (pairs.Count == 0) return targets;
 
-            HashSet<string> dateColumns;
-            if (!connection.DateTimeColumns.TryGetValue(table, out dateColumns))
+            Dictionary<string, string> types;
+            if (!connection.ColumnTypes.TryGetValue(table, out types))
             {
-                dateColumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                bool found = false;
-                using (var pragma = new SqliteCommand("PRAGMA table_info(\"" + table + "\")", connection.Inner, transaction))
+                types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                using (var pragma = new SqliteCommand("PRAGMA table_info(\"" + table + "\")", command.Connection, command.Transaction))
                 using (var reader = pragma.ExecuteReader())
                     while (reader.Read())
-                    {
-                        found = true;
-                        string type = Convert.ToString(reader["type"]).ToUpperInvariant();
-                        if (type == "DATETIME" || type == "SMALLDATETIME") dateColumns.Add(Convert.ToString(reader["name"]));
-                    }
+                        types[Convert.ToString(reader["name"])] = Convert.ToString(reader["type"]).ToUpperInvariant();
                 // A table not there yet is asked again next time.
-                if (found) connection.DateTimeColumns[table] = dateColumns;
+                if (types.Count > 0) connection.ColumnTypes[table] = types;
             }
             foreach (KeyValuePair<string, string> pair in pairs)
-                if (dateColumns.Contains(pair.Key)) targets[pair.Value] = pair.Key;
+            {
+                string type;
+                if (types.TryGetValue(pair.Key, out type)) targets[pair.Value] = type;
+            }
             return targets;
         }
 

@@ -27,8 +27,31 @@ namespace System.Data.SqlServerCe
 
         internal SqliteConnection Inner { get { return inner; } }
 
-        /// <summary>The DATETIME columns of each table (PRAGMA table_info), read once per table while the connection lives.</summary>
-        internal readonly Dictionary<string, HashSet<string>> DateTimeColumns = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The declared type of each column of each table (PRAGMA table_info), read once per table while the connection lives.</summary>
+        internal readonly Dictionary<string, Dictionary<string, string>> ColumnTypes = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The open transaction on each database file in this process.</summary>
+        private static readonly Dictionary<string, SqlCeTransaction> openTransactions = new Dictionary<string, SqlCeTransaction>(StringComparer.Ordinal);
+
+        private string FullPath { get { return Path.GetFullPath(FilePath(connectionString)); } }
+
+        /// <summary>The transaction that another connection of this process holds open on the same file, or null.</summary>
+        internal SqlCeTransaction TransactionOfAnother()
+        {
+            SqlCeTransaction open;
+            lock (openTransactions)
+                return openTransactions.TryGetValue(FullPath, out open) && open.Connection != null && open.Connection != this
+                    && open.Connection.State == ConnectionState.Open ? open : null;
+        }
+
+        internal void TransactionEnded(SqlCeTransaction transaction)
+        {
+            lock (openTransactions)
+            {
+                SqlCeTransaction open;
+                if (openTransactions.TryGetValue(FullPath, out open) && open == transaction) openTransactions.Remove(FullPath);
+            }
+        }
 
         public override string ConnectionString
         {
@@ -101,8 +124,11 @@ namespace System.Data.SqlServerCe
         {
             if (State != ConnectionState.Open)
                 throw new InvalidOperationException("BeginTransaction requires an open connection.");
-            try { return new SqlCeTransaction(this, inner.BeginTransaction()); }
+            SqlCeTransaction transaction;
+            try { transaction = new SqlCeTransaction(this, inner.BeginTransaction()); }
             catch (SqliteException e) { throw SqlCeException.From(e); }
+            lock (openTransactions) openTransactions[FullPath] = transaction;
+            return transaction;
         }
 
         public new SqlCeCommand CreateCommand()

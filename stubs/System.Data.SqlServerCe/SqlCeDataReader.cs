@@ -17,7 +17,8 @@ namespace System.Data.SqlServerCe
     /// - an expression whose text is an ISO date and time ("yyyy-MM-dd HH:mm:ss[.f]", e.g.
     ///   MAX(DATA) or GETDATE()) comes back as DateTime.
     /// GetFieldType follows the same rules, so DataAdapter.Fill builds its columns with these types;
-    /// for that the first row is read ahead, and an expression column takes its type from it.
+    /// for that the first row is read ahead, and an expression column takes its type from it (text
+    /// when there is no row).
     /// </summary>
     public sealed class SqlCeDataReader : DbDataReader
     {
@@ -99,6 +100,8 @@ namespace System.Data.SqlServerCe
             if (type == typeof(long) && !IsBigInt(ordinal)) return typeof(int);
             if (type == typeof(string) && onRow && IsExpression(ordinal) && !inner.IsDBNull(ordinal) && IsoDateTime.IsMatch(inner.GetString(ordinal)))
                 return typeof(DateTime);
+            // With no row an expression has no type in SQLite; SQL Server Compact types a constant such as 'NO' AS FLAG as text.
+            if (!onRow && IsExpression(ordinal)) return typeof(string);
             return type;
         }
 

@@ -55,6 +55,7 @@ namespace System.Data.SqlServerCe
 
         private void Finish()
         {
+            connection.TransactionEnded(this);
             inner.Dispose();
             inner = null;
         }
@@ -64,6 +65,7 @@ namespace System.Data.SqlServerCe
             if (disposing && inner != null)
             {
                 // An open transaction is rolled back when it is disposed.
+                connection.TransactionEnded(this);
                 try { inner.Dispose(); } catch (SqliteException) { }
                 inner = null;
             }
