@@ -473,8 +473,11 @@ namespace elneTo
         // La disponibilità della rete, che la partenza verifica prima dei controlli sul server.
         GB.internetDisponibile = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
         System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += (s, e) => GB.internetDisponibile = e.IsAvailable;
-        // At first installation the databases are created from the schema scripts.
+        // At first installation the databases are created from the schema scripts; the PDF and
+        // label folders are created beside the DB folder.
         System.IO.Directory.CreateDirectory(GB.pathPermanentDb);
+        System.IO.Directory.CreateDirectory(GB.pathPDF);
+        System.IO.Directory.CreateDirectory(GB.pathEtichette);
         if (!System.IO.File.Exists(GB.pathPermanentDb + "GiornaleDiBordo.sdf")) businessLayer.Utility.aggiornaDB("schemaGiornaleDiBordo.sql");
         if (!System.IO.File.Exists(GB.pathPermanentDb + "GiornaleDiBordoFlussi.sdf")) businessLayer.Utility.aggiornaDB("schemaGiornaleDiBordoFlussi.sql", GB.connstrFlussi);
 

@@ -1,9 +1,11 @@
 using System;
 using System.Data;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using elneTo.businessLayer;
 using elneTo.core;
 using elneTo.dataLayer;
 using elneTo.Resources;
@@ -98,11 +100,20 @@ namespace elneTo.Views
         /// Prima installazione o nessuna imbarcazione registrata: autenticazione dell'armatore
         /// (che porta al setup). Altrimenti il menu principale.
         /// </summary>
-        private void PrimaSchermata()
+        private async void PrimaSchermata()
         {
+            // Una versione precedente va rimossa prima di proseguire: se l'utente rifiuta (o la
+            // rimozione non riesce) l'applicazione si chiude.
+            if (!new Uninstall().VerificaInstallazione())
+            {
+                App.GB.modoDiUscita = App.GlobalData.modiDiUscita.esciSubito;
+                Application.Current.Shutdown();
+                return;
+            }
+
             string pagina = path.OPERAZIONI;
 
-            if (App.GB.primaInstallazione || !CaricaDatiNave())
+            if (App.GB.primaInstallazione || !await CaricaDatiNave())
                 pagina = path.AUTENTICAARMATORE;
 
             Log.LogWrite("Prima schermata: " + pagina, Log.logType.info);
@@ -110,9 +121,11 @@ namespace elneTo.Views
         }
 
         /// <summary>
-        /// Legge l'imbarcazione registrata (MV2JANAG) in App.GB; false se non ce n'è.
+        /// Legge l'imbarcazione registrata (MV2JANAG) in App.GB e ne verifica sul server le
+        /// abilitazioni che le schermate leggono; false se non ce n'è. Il setup la richiama dopo
+        /// aver registrato l'imbarcazione.
         /// </summary>
-        private bool CaricaDatiNave()
+        public async Task<bool> CaricaDatiNave()
         {
             DataSet ds = new DL_MV2JANAG().select();
             if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
@@ -124,6 +137,18 @@ namespace elneTo.Views
             App.GB.targa = nave["XR"].ToString();
 
             txtDatiNave.Text = App.GB.ir + "\n" + App.GB.nomeNave + "\n" + App.GB.targa;
+
+            // Ogni verifica salva il valore in App.GB e in MV2JANAG; gli errori si mostrano insieme.
+            Api api = new Api();
+            string errori = "";
+            foreach (Func<Task<Request.RequestResult>> verifica in new Func<Task<Request.RequestResult>>[] { Api.ApiVerificaAbilitazioneToRoToRo,
+                api.ApiVerificaAbilitazioneTrapLine, api.VerificaAbilitazioneEntrataUscita, api.VerificaPregresso, () => api.aggiornaTracciaturaZoneDiSforzoTonnoRosso(null) })
+            {
+                Request.RequestResult esito = await verifica();
+                if (esito.Error) errori += esito.ResultString + "\n\n";
+            }
+            if (errori != "")
+                MessageBoxEx.Show(errori.Trim(), "Verifica abilitazioni", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
             return true;
         }
 

@@ -13,7 +13,7 @@ namespace elneTo.businessLayer {
         /// flag in App.GB and the local database, and returns Error=true with a user message on any
         /// failure.
         /// </summary>
-        private async Task<Request.RequestResult> VerificaAbilitazioneEntrataUscita() {
+        public async Task<Request.RequestResult> VerificaAbilitazioneEntrataUscita() {
             Request.RequestResult result;
 
             result = new Request.RequestResult();
@@ -100,7 +100,7 @@ namespace elneTo.businessLayer {
         /// Asks the server whether back-dated entry is enabled and for the blocked date range, then
         /// stores all three values in App.GB and the local database.
         /// </summary>
-        private async Task<Request.RequestResult> VerificaPregresso() {
+        public async Task<Request.RequestResult> VerificaPregresso() {
             Request.RequestResult result;
 
             result = new Request.RequestResult();

@@ -181,6 +181,9 @@ namespace elneTo.components
 						partita = ir + "/" + App.GB.gpsLocalData.ToString("dd.MM.yyyy", new System.Globalization.CultureInfo("it-IT")) + "/" + progressivo.ToString();
 					}
 					new DL_MV2J_ETI().insertPartita(irPartita, dataSbarco, progressivo, partita);
+					// The vessel just written is the one the next screens read, with its
+					// enablements checked on the server.
+					await ((MainView)App.GB.pagina).CaricaDatiNave();
                     // This flag makes the next confirmation run the uninstall script before
                     // inserting.
                     App.GB.aggiornaAnagrafica = true;
