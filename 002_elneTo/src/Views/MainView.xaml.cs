@@ -138,6 +138,17 @@ namespace elneTo.Views
 
             txtDatiNave.Text = App.GB.ir + "\n" + App.GB.nomeNave + "\n" + App.GB.targa;
 
+            // Le abilitazioni salvate dall'ultima verifica valgono finché il server non risponde.
+            Func<string, string, string> salvata = (colonna, predefinita) => nave[colonna].ToString() != "" ? nave[colonna].ToString() : predefinita;
+            App.GB.abilitazioneTonnoRosso = salvata("ABIL_TONNO_ROSSO", "N");
+            App.GB.abilitazioneTrapLine = salvata("ABIL_TRAP_LINE", "N");
+            App.GB.abilitazioneEntrataUscita = salvata("ABIL_ENTRATA_USCITA", "N");
+            App.GB.abilitazioneTracciaturaZSTonnoRosso = salvata("TRACC_TONNO_ROSSO", "N");
+            App.GB.abilitazioneInWhiteList = salvata("WHITE_LIST", "N");
+            App.GB.pregressoAbilitato = salvata("PREGRESSO_ENABLE", "");
+            App.GB.pregressoDataInizio = salvata("PREGRESSO_DATA_INIZIO", "");
+            App.GB.pregressoDataFine = salvata("PREGRESSO_DATA_TERMINE", "");
+
             // Ogni verifica salva il valore in App.GB e in MV2JANAG; gli errori si mostrano insieme.
             Api api = new Api();
             string errori = "";
