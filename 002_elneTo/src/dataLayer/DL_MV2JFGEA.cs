@@ -751,7 +751,7 @@ namespace elneTo.dataLayer
                 conn = new SqlCeConnection(App.GB.connstr);
                 // The gear, operation and gear type tables are joined on PROGR and IR together, so
                 // a gear row must match both values of its operation.
-                String sql = "SELECT FAR.PROGR, GEA.GE, GEA.ME, GEA.QG, GEA.TL, ATT.DENOM + ' - ' + GEA.GE AS DENOM FROM MV2JFGEA AS GEA,MV2J_FAR AS FAR,MV2JATT2 AS ATT WHERE GEA.FLAG_PERDITA IS NULL AND FAR.COD_INVIO IS NULL AND GEA.PROGR = FAR.PROGR AND GEA.IR = FAR.IR AND ATT.CODE2=GEA.GE AND FAR.FLAG_TONNOROSSO=@TONNOROSSO ";
+                String sql = "SELECT FAR.PROGR, GEA.GE, GEA.ME, GEA.QG, GEA.TL, ATT.DENOM + ' - ' + GEA.GE AS DENOM, GEA.TRAP_LINE, GEA.LUN_BRACCIO_TRAP_LINE, GEA.NUM_TRAP_LINE, GEA.LARGH_AMI, GEA.LUNGH_AMI, GEA.TIPO_MAGLIA FROM MV2JFGEA AS GEA,MV2J_FAR AS FAR,MV2JATT2 AS ATT WHERE GEA.FLAG_PERDITA IS NULL AND FAR.COD_INVIO IS NULL AND GEA.PROGR = FAR.PROGR AND GEA.IR = FAR.IR AND ATT.CODE2=GEA.GE AND FAR.FLAG_TONNOROSSO=@TONNOROSSO ";
 
                 SqlCeCommand cmd = new SqlCeCommand(sql, conn);
                 SqlCeDataAdapter da = new SqlCeDataAdapter();

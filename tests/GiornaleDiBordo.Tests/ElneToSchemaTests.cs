@@ -1,0 +1,163 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlServerCe;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+using static GiornaleDiBordo.Tests.ElneToDatabaseTests;
+
+namespace GiornaleDiBordo.Tests
+{
+    /// <summary>
+    /// Column types and queries of elneTo's data layer on the databases built from the schema
+    /// scripts: the landing's live weight, the vertex order of an area, the declaration tables
+    /// of the logbook PDF and the gear on board for the loss screen. The DL methods read App.GB,
+    /// so their SQL (resources, or the literal compiled in the method) is run here with their
+    /// parameters.
+    /// </summary>
+    public class ElneToSchemaTests : IClassFixture<ElneToDatabasi>
+    {
+        private static readonly Assembly elneTo = typeof(elneTo.core.Request).Assembly;
+        private const string IR = "ITA000012345";
+        private readonly ElneToDatabasi db;
+
+        public ElneToSchemaTests(ElneToDatabasi db)
+        {
+            this.db = db;
+        }
+
+        [Fact]
+        public void Sbarco_PesoVivoDelCsv()
+        {
+            CultureInfo prima = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("it-IT");
+            try
+            {
+                Esegui("INSERT INTO MV2JSPEC (CODE, NAME) VALUES ('HKE', 'Nasello')");
+                // DL_MV2JLSPE_PRO.inserisciPresentazioneSbarco: conversion factor 1 (float), 120 kg.
+                Esegui(Sql("T_MV2JLSPE_PRO_INSERISCI.sql"), ("@IR", IR), ("@PROGR", 1), ("@PROGR_SN", "1"), ("@FF", "A"), ("@PS", "FRE"), ("@PR", "WHL"),
+                    ("@TY", "BOX"), ("@NN", 1), ("@AW", 120m), ("@CF", 1f), ("@SN", "HKE"), ("@WT_PRO", 120m), ("@PARTITA", "L1/14.03/2030"));
+                // UtilityPdf.csvPresentazioneSbarco reads DL_MV2JLSPE_PRO.selectSpecie(progr, sn, progrSn).
+                DataRow pro = Leggi(Letterale("DL_MV2JLSPE_PRO", "selectSpecie", 3, "SELECT"), ("@SN", "HKE"), ("@PROGR", "1"), ("@PROGR_SN", "1")).Rows[0];
+                double pesoVivo = Convert.ToDouble(pro["CF"].ToString()) * Convert.ToDouble(pro["AW"].ToString());
+                Assert.Equal(120, pesoVivo);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = prima;
+            }
+        }
+
+        [Fact]
+        public void AreaDaCoordinate_PoligonoDiDodiciVertici()
+        {
+            int[,] vertici = { { 44, 4, 12, 18 }, { 43, 42, 12, 2 }, { 43, 18, 12, 2 }, { 42, 56, 12, 18 }, { 42, 44, 12, 44 }, { 42, 44, 13, 16 },
+                { 42, 56, 13, 42 }, { 43, 18, 13, 58 }, { 43, 42, 13, 58 }, { 44, 4, 13, 42 }, { 44, 16, 13, 16 }, { 44, 16, 12, 44 } };
+            for (int i = 0; i < vertici.GetLength(0); i++)
+                Esegui("INSERT INTO MV2JPUNTI_FAO (CODICE_FAO, PN_ORD, PN_LAT_G, PN_LAT_P, PN_LAT_S, PN_LAT_C, PN_LON_G, PN_LON_P, PN_LON_S, PN_LON_C) VALUES ('37.2.1', @ORD, @LATG, @LATP, 0, 'N', @LONG, @LONP, 0, 'E')",
+                    ("@ORD", i + 1), ("@LATG", vertici[i, 0]), ("@LATP", vertici[i, 1]), ("@LONG", vertici[i, 2]), ("@LONP", vertici[i, 3]));
+
+            // DL_PUNTI.getPoligono: the vertices in the query's order, as PuntoBean.
+            Type puntoBean = elneTo.GetType("elneTo.dataLayer.PuntoBean", true);
+            IList punti = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(puntoBean));
+            foreach (DataRow r in Leggi(Letterale("DL_PUNTI", "getPoligono", 2, "SELECT"), ("@CODICE_FAO", "37.2.1")).Rows)
+            {
+                object p = Activator.CreateInstance(puntoBean, true);
+                foreach (var (campo, colonna) in new[] { ("codice", "CODICE_FAO"), ("latG", "PN_LAT_G"), ("latP", "PN_LAT_P"), ("latS", "PN_LAT_S"), ("latQ", "PN_LAT_C"),
+                    ("longG", "PN_LON_G"), ("longP", "PN_LON_P"), ("longS", "PN_LON_S"), ("longQ", "PN_LON_C") })
+                    puntoBean.GetField(campo).SetValue(p, r[colonna]);
+                punti.Add(p);
+            }
+            Type figura = elneTo.GetType("elneTo.dataLayer.Figura", true);
+            IList aree = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(figura));
+            aree.Add(Activator.CreateInstance(elneTo.GetType("elneTo.dataLayer.Poligono", true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { punti }, null));
+
+            Type dlPunti = elneTo.GetType("elneTo.dataLayer.DL_PUNTI", true);
+            object area = dlPunti.GetMethod("getAreaWhereIsPunto").Invoke(Activator.CreateInstance(dlPunti, true), new object[] { aree, "440000N", "0133000E" });
+            Assert.Equal("37.2.1", area);
+        }
+
+        [Fact]
+        public void PdfGiornale_PartenzaInviata()
+        {
+            // DL_MV2J_DEP.insert, then DL_FLUSSI_OUT.aggiornaCodInvio marks it sent with its code.
+            int progr = Esegui(Sql("T_MV2J_DEP_INSERT.sql"), ("@IR", IR), ("@DA_TI", new DateTime(2030, 3, 12, 6, 30, 0)), ("@PO", "ITANC"), ("@FLAG_TONNOROSSO", "0"), ("@PREGRESSO_ENABLE", "N"), ("@GMT", 3600));
+            Esegui("UPDATE [MV2J_DEP] SET [COD_INVIO]=@COD_INVIO WHERE ([COD_INVIO] IS NULL)", ("@COD_INVIO", "7"));
+
+            // DL_CONSULTAZIONE.selectDichPdf: the declaration tables of DL_UTILITY.selectListaDichiarazioni,
+            // each queried for the send code; UtilityPdf.generatePdf adds one section per row.
+            DataTable tabelle = Leggi(Letterale("DL_UTILITY", "selectListaDichiarazioni", 0, "SELECT"));
+            Assert.Equal(10, tabelle.Rows.Count);
+            var pdf = new List<(string, object)>();
+            foreach (DataRow r in tabelle.Rows)
+            {
+                string tabella = r["TABELLA"].ToString();
+                Assert.NotEqual("", r["DESCRIZIONE"].ToString());
+                foreach (DataRow d in Leggi("SELECT PROGR, COD_INVIO, '[" + tabella + "]' as TABELLA FROM " + tabella + " WHERE [COD_INVIO]=@COD_INVIO", ("@COD_INVIO", "7")).Rows)
+                    pdf.Add((d["TABELLA"].ToString(), d["PROGR"]));
+            }
+            Assert.Equal(new[] { ("[MV2J_DEP]", (object)progr) }, pdf);
+            Assert.Equal("Partenza", tabelle.Select("TABELLA = 'MV2J_DEP'").Single()["DESCRIZIONE"]);
+        }
+
+        [Fact]
+        public void PerditaAttrezzi_AttrezziABordo()
+        {
+            // An unsent fishing operation with a longline on board (DL_MV2J_FAR, DL_MV2JATT2, DL_MV2JFGEA.insert).
+            int progr = Esegui(Sql("T_MV2J_FAR_NEW_INSERT.sql"), ("@IR", IR), ("@DA_TI", new DateTime(2030, 3, 12, 10, 0, 0)), ("@FLAG_TONNOROSSO", "0"), ("@FLAG_PARTNER", "0"));
+            Esegui(Sql("T_MV2JATT2_INSERT.sql"), ("@CODE1", "LL"), ("@CODE2", "LLS"), ("@DENOM", "Palangari fissi"));
+            Esegui(Sql("T_MV2JFGEA_INSERT.sql"), ("@IR", IR), ("@PROGR", Convert.ToInt16(progr)), ("@GE", "LLS"), ("@QG", "200"), ("@TRAP_LINE", "S"),
+                ("@LUN_BRACCIO_TRAP_LINE", "10"), ("@NUM_TRAP_LINE", "2"), ("@LARGH_AMI", "3"), ("@LUNGH_AMI", "5"));
+
+            // UserControlListaPerditaAttrezzi: Utility.listaAttrezziABordo(new DL_MV2JFGEA().listaAttrezziABordo()).
+            DataSet bordo = Leggi(Letterale("DL_MV2JFGEA", "listaAttrezziABordo", 0, "SELECT"), ("@TONNOROSSO", "0")).DataSet;
+            var lista = (DataSet)elneTo.GetType("elneTo.businessLayer.Utility", true).GetMethod("listaAttrezziABordo").Invoke(null, new object[] { bordo });
+            DataRow attrezzo = lista.Tables[0].Rows.Cast<DataRow>().Single();
+            Assert.Equal("Palangari fissi - LLS", attrezzo["DENOM"]);
+            Assert.Equal(" Num. ami/Nasse/Aste: 200 Trap Line : SI Lungh braccio (mt): 10 Numero : 2 Largh ami (mm): 3 Lungh ami (mm): 5", attrezzo["VALORI"]);
+        }
+
+        /// <summary>The SQL literal that a DL method compiles (ldstr), for methods that reach App.GB.</summary>
+        private static string Letterale(string classe, string metodo, int parametri, string inizio)
+        {
+            MethodInfo m = elneTo.GetType("elneTo.dataLayer." + classe, true).GetMethods().Single(x => x.Name == metodo && x.GetParameters().Length == parametri);
+            byte[] il = m.GetMethodBody().GetILAsByteArray();
+            for (int i = 0; i + 4 < il.Length; i++)
+                if (il[i] == 0x72 && il[i + 4] == 0x70 && m.Module.ResolveString(BitConverter.ToInt32(il, i + 1)) is string s && s.StartsWith(inizio, StringComparison.Ordinal))
+                    return s;
+            throw new InvalidOperationException("no SQL in " + classe + "." + metodo);
+        }
+
+        /// <summary>Runs a statement with the given values, the other parameters NULL; returns @@IDENTITY.</summary>
+        private int Esegui(string sql, params (string, object)[] valori)
+        {
+            using (var conn = new SqlCeConnection(db.Connstr))
+            {
+                conn.Open();
+                var cmd = new SqlCeCommand(sql, conn);
+                foreach (string nome in Regex.Matches(sql, @"(?<!@)@\w+").Cast<Match>().Select(x => x.Value).Distinct())
+                    cmd.Parameters.AddWithValue(nome, valori.Where(v => v.Item1 == nome).Select(v => v.Item2).DefaultIfEmpty(DBNull.Value).First());
+                Assert.Equal(1, cmd.ExecuteNonQuery());
+                object id = new SqlCeCommand("SELECT @@IDENTITY", conn).ExecuteScalar();
+                return id is DBNull ? 0 : Convert.ToInt32(id);
+            }
+        }
+
+        private DataTable Leggi(string sql, params (string, object)[] parametri)
+        {
+            var ds = new DataSet();
+            using (var conn = new SqlCeConnection(db.Connstr))
+            {
+                var cmd = new SqlCeCommand(sql, conn);
+                foreach (var (nome, valore) in parametri) cmd.Parameters.AddWithValue(nome, valore);
+                new SqlCeDataAdapter { SelectCommand = cmd }.Fill(ds);
+            }
+            return ds.Tables[0];
+        }
+    }
+}
