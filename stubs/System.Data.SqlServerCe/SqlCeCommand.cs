@@ -164,8 +164,7 @@ namespace System.Data.SqlServerCe
             if ((type == "DATETIME" || type == "SMALLDATETIME") && DateTime.TryParseExact(Regex.Replace(text, @"\s+", " "),
                     new[] { "dd/MM/yyyy", "dd/MM/yyyy HH:mm", "dd/MM/yyyy HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-            if (NumericType.IsMatch(type) && ItalianNumber.IsMatch(text)
-                    && decimal.TryParse(text, NumberStyles.Number, CultureInfo.GetCultureInfo("it-IT"), out number))
+            if (NumericType.IsMatch(type) && decimal.TryParse(text, NumberStyles.Number, CultureInfo.GetCultureInfo("it-IT"), out number))
                 return number;
             return text;
         }

@@ -33,14 +33,15 @@ namespace System.Data.SqlServerCe
         /// <summary>The open transaction on each database file in this process.</summary>
         private static readonly Dictionary<string, SqlCeTransaction> openTransactions = new Dictionary<string, SqlCeTransaction>(StringComparer.Ordinal);
 
-        private string FullPath { get { return Path.GetFullPath(FilePath(connectionString)); } }
+        /// <summary>The full path of the file, taken when the connection opens.</summary>
+        private string fullPath;
 
         /// <summary>The transaction that another connection of this process holds open on the same file, or null.</summary>
         internal SqlCeTransaction TransactionOfAnother()
         {
             SqlCeTransaction open;
             lock (openTransactions)
-                return openTransactions.TryGetValue(FullPath, out open) && open.Connection != null && open.Connection != this
+                return openTransactions.TryGetValue(fullPath, out open) && open.Connection != null && open.Connection != this
                     && open.Connection.State == ConnectionState.Open ? open : null;
         }
 
@@ -49,7 +50,7 @@ namespace System.Data.SqlServerCe
             lock (openTransactions)
             {
                 SqlCeTransaction open;
-                if (openTransactions.TryGetValue(FullPath, out open) && open == transaction) openTransactions.Remove(FullPath);
+                if (openTransactions.TryGetValue(fullPath, out open) && open == transaction) openTransactions.Remove(fullPath);
             }
         }
 
@@ -80,6 +81,7 @@ namespace System.Data.SqlServerCe
             if (path.Length == 0)
                 throw new InvalidOperationException("The ConnectionString property has not been initialized.");
             if (inner != null) inner.Dispose();
+            fullPath = Path.GetFullPath(path);
             // Write-ahead logging ("Journal Mode", which Mono.Data.Sqlite sets on every open) lets
             // a reader on one connection run beside a writer on another, as SQL Server Compact's
             // row locking does.
@@ -127,7 +129,7 @@ namespace System.Data.SqlServerCe
             SqlCeTransaction transaction;
             try { transaction = new SqlCeTransaction(this, inner.BeginTransaction()); }
             catch (SqliteException e) { throw SqlCeException.From(e); }
-            lock (openTransactions) openTransactions[FullPath] = transaction;
+            lock (openTransactions) openTransactions[fullPath] = transaction;
             return transaction;
         }
 
