@@ -41,7 +41,8 @@ namespace GiornaleDiBordo.Tests
                 var client = new GioBoWCFClient(new BasicHttpBinding(), new EndpointAddress("http://localhost:8733/GioBoWCF"));
                 var seconda = client.GetServiceInfo();
                 Assert.Equal("1.0.0.0", seconda.Release);
-                Assert.Null(seconda.InfoMessage);
+                // What the first reading returned has been cleared: a later timer tick may log more.
+                Assert.DoesNotContain("Logica avviata", seconda.InfoMessage ?? "");
 
                 int id = amb.AccodaFlusso("<MSG/>", TipoTrasporto.SATELLITARE_SUPERNET);
                 string ultima = null;
