@@ -12,7 +12,8 @@ namespace System.Data.SqlServerCe
     /// A SQL statement on a SqlCeConnection. The T-SQL text is rewritten for SQLite
     /// (TSqlRewriter) when the command runs; SQLite errors come out as SqlCeException. it-IT date
     /// text bound to a DATETIME column of an INSERT/UPDATE is stored as ISO text, and it-IT number
-    /// text ("1200,5") bound to a numeric column as that number, as SQL Server Compact converts them.
+    /// text ("1200,5") bound to a numeric column as that number, and a number bound to a NUMERIC(p,s)
+    /// column rounded to its scale, as SQL Server Compact converts them.
     /// SQL Server Compact locks rows, so a write from a second connection goes through while another
     /// connection holds a transaction open on the same file; SQLite locks the whole file, so such a
     /// write runs inside that open transaction.
@@ -137,11 +138,11 @@ namespace System.Data.SqlServerCe
                 string name = SqlCeParameter.Normalize(parameter.ParameterName);
                 object value = parameter.SqliteValue();
                 string text = value as string;
-                if (text != null && (ItalianDate.IsMatch(text) || ItalianNumber.IsMatch(text)))
+                if (text != null ? ItalianDate.IsMatch(text) || ItalianNumber.IsMatch(text) : value is double || value is float || value is decimal)
                 {
                     if (targets == null) targets = ColumnTargets(command);
                     string type;
-                    if (targets.TryGetValue(name, out type)) value = ToColumnType(text, type);
+                    if (targets.TryGetValue(name, out type)) value = ToColumnType(value, type);
                 }
                 command.Parameters.Add(new SqliteParameter(name, value));
             }
@@ -153,20 +154,28 @@ namespace System.Data.SqlServerCe
         private static readonly Regex NumericType = new Regex(@"^(NUMERIC|DECIMAL|FLOAT|REAL|MONEY)\b");
         private static readonly Regex Query = new Regex(@"^\s*SELECT\b", RegexOptions.IgnoreCase);
         private static readonly Regex InsertForm = new Regex(@"^\s*INSERT\s+INTO\s*\[?(\w+)\]?\s*\(([^)]*)\)\s*VALUES\s*\((.*)\)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        private static readonly Regex UpdateForm = new Regex(@"^\s*UPDATE\s*\[?(\w+)\]?\s+SET\s+(.*?)(\bWHERE\b.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex NumericScale = new Regex(@"^(NUMERIC|DECIMAL)\s*\(\s*\d+\s*,\s*(\d+)\s*\)");
+        private static readonly Regex UpdateForm = new Regex(@"^\s*UPDATE\s*\[?(\w+)\]?\s*SET\b\s*(.*?)(\bWHERE\b.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex Assignment = new Regex(@"\[?(\w+)\]?\s*=\s*(@\w+)\s*$");
 
-        /// <summary>it-IT date or number text as SQL Server Compact stores it in a column of that type; else the text itself.</summary>
-        private static object ToColumnType(string text, string type)
+        /// <summary>
+        /// it-IT date or number text, or a number, as SQL Server Compact stores it in a column of that
+        /// type: a number in a NUMERIC(p,s) column rounded to s decimals; else the value itself.
+        /// </summary>
+        private static object ToColumnType(object value, string type)
         {
+            string text = value as string;
             DateTime date;
             decimal number;
-            if ((type == "DATETIME" || type == "SMALLDATETIME") && DateTime.TryParseExact(Regex.Replace(text, @"\s+", " "),
+            if (text != null && (type == "DATETIME" || type == "SMALLDATETIME") && DateTime.TryParseExact(Regex.Replace(text, @"\s+", " "),
                     new[] { "dd/MM/yyyy", "dd/MM/yyyy HH:mm", "dd/MM/yyyy HH:mm:ss" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                 return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-            if (NumericType.IsMatch(type) && decimal.TryParse(text, NumberStyles.Number, CultureInfo.GetCultureInfo("it-IT"), out number))
-                return number;
-            return text;
+            if (text != null && NumericType.IsMatch(type) && decimal.TryParse(text, NumberStyles.Number, CultureInfo.GetCultureInfo("it-IT"), out number))
+                value = number;
+            Match scale = NumericScale.Match(type);
+            if (scale.Success && !(value is string))
+                return Math.Round(Convert.ToDecimal(value, CultureInfo.InvariantCulture), int.Parse(scale.Groups[2].Value, CultureInfo.InvariantCulture), MidpointRounding.AwayFromZero);
+            return value;
         }
 
         /// <summary>
