@@ -73,23 +73,34 @@ namespace GiornaleDiBordo.Tests
         }
 
         [Fact]
-        public void Messaggio_InseritoEElencato()
+        public void Messaggio_InseritoLettoEElencato()
         {
             // DL_MV2J_MESSAGGI.insert, then select() as the messages list reads it.
             using (var conn = new SqlCeConnection(db.Connstr))
             {
                 conn.Open();
                 var cmd = new SqlCeCommand(@"INSERT INTO[MV2J_MESSAGGI] ([id_messaggio],[data_messaggio],[data_ricevuto],[titolo],[corpo],[letto]) VALUES (@id_messaggio, @data_messaggio, @data_ricevuto, @titolo, @corpo, @letto);", conn);
-                foreach (var (nome, valore) in new[] { ("@id_messaggio", "41"), ("@data_messaggio", "14/03/2030 18:15:00"), ("@data_ricevuto", "14/03/2030 18:20:00"), ("@titolo", "Avviso"), ("@corpo", "Testo"), ("@letto", "0") })
+                foreach (var (nome, valore) in new[] { ("@id_messaggio", "41"), ("@data_messaggio", "14/03/2030 18:15:00"), ("@data_ricevuto", "14/03/2030 18:20:00"), ("@titolo", "Avviso"), ("@corpo", "Testo"), ("@letto", "False") })
                     cmd.Parameters.AddWithValue(nome, valore);
                 cmd.ExecuteNonQuery();
+            }
+            // The messages screen opens it: DL_MV2J_MESSAGGI.updateLetto(id, local time, "True").
+            using (var conn = new SqlCeConnection(db.Connstr))
+            {
+                conn.Open();
+                var cmd = new SqlCeCommand(ElneToSchemaTests.Letterale("DL_MV2J_MESSAGGI", "updateLetto", 3, "UPDATE"), conn);
+                foreach (var (nome, valore) in new[] { ("@id_messaggio", "41"), ("@data_ricevuto", "15/03/2030 09:00:00"), ("@letto", "True") })
+                    cmd.Parameters.AddWithValue(nome, valore);
+                Assert.Equal(1, cmd.ExecuteNonQuery());
             }
             DataSet recordset = new DataSet();
             using (var conn = new SqlCeConnection(db.Connstr))
                 new SqlCeDataAdapter { SelectCommand = new SqlCeCommand("SELECT * FROM MV2J_MESSAGGI ORDER BY ID_MESSAGGIO DESC", conn) }.Fill(recordset, "MV2J_MESSAGGI");
             DataRow messaggio = recordset.Tables["MV2J_MESSAGGI"].Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["ID_MESSAGGIO"]) == 41);
             Assert.Equal(new DateTime(2030, 3, 14, 18, 15, 0), (DateTime)messaggio["DATA_MESSAGGIO"]);
-            Assert.Equal(new DateTime(2030, 3, 14, 18, 20, 0), (DateTime)messaggio["DATA_RICEVUTO"]);
+            Assert.Equal(new DateTime(2030, 3, 15, 9, 0, 0), (DateTime)messaggio["DATA_RICEVUTO"]);
+            // usercontrolmessaggi counts it as read only when it reads "True".
+            Assert.Equal("True", messaggio["LETTO"].ToString());
         }
 
         [Fact]

@@ -16,7 +16,8 @@ namespace GiornaleDiBordo.Tests
     /// <summary>
     /// Column types and queries of elneTo's data layer on the databases built from the schema
     /// scripts: the landing's live weight, the vertex order of an area, the declaration tables
-    /// of the logbook PDF and the gear on board for the loss screen. The DL methods read App.GB,
+    /// of the logbook PDF, the gear on board for the loss screen, the columns the message builders
+    /// and the PDF's catch list read, and the archives' update flags. The DL methods read App.GB,
     /// so their SQL (resources, or the literal compiled in the method) is run here with their
     /// parameters.
     /// </summary>
@@ -39,13 +40,13 @@ namespace GiornaleDiBordo.Tests
             try
             {
                 Esegui("INSERT INTO MV2JSPEC (CODE, NAME) VALUES ('HKE', 'Nasello')");
-                // DL_MV2JLSPE_PRO.inserisciPresentazioneSbarco: conversion factor 1 (float), 120 kg.
+                // DL_MV2JLSPE_PRO.inserisciPresentazioneSbarco: conversion factor 1.13 (float), 10 kg.
                 Esegui(Sql("T_MV2JLSPE_PRO_INSERISCI.sql"), ("@IR", IR), ("@PROGR", 1), ("@PROGR_SN", "1"), ("@FF", "A"), ("@PS", "FRE"), ("@PR", "WHL"),
-                    ("@TY", "BOX"), ("@NN", 1), ("@AW", 120m), ("@CF", 1f), ("@SN", "HKE"), ("@WT_PRO", 120m), ("@PARTITA", "L1/14.03/2030"));
+                    ("@TY", "BOX"), ("@NN", 1), ("@AW", 10m), ("@CF", 1.13f), ("@SN", "HKE"), ("@WT_PRO", 10m), ("@PARTITA", "L1/14.03/2030"));
                 // UtilityPdf.csvPresentazioneSbarco reads DL_MV2JLSPE_PRO.selectSpecie(progr, sn, progrSn).
                 DataRow pro = Leggi(Letterale("DL_MV2JLSPE_PRO", "selectSpecie", 3, "SELECT"), ("@SN", "HKE"), ("@PROGR", "1"), ("@PROGR_SN", "1")).Rows[0];
                 double pesoVivo = Convert.ToDouble(pro["CF"].ToString()) * Convert.ToDouble(pro["AW"].ToString());
-                Assert.Equal(120, pesoVivo);
+                Assert.Equal("11,3", pesoVivo.ToString());
             }
             finally
             {
@@ -122,8 +123,55 @@ namespace GiornaleDiBordo.Tests
             Assert.Equal(" Num. ami/Nasse/Aste: 200 Trap Line : SI Lungh braccio (mt): 10 Numero : 2 Largh ami (mm): 3 Lungh ami (mm): 5", attrezzo["VALORI"]);
         }
 
+        [Fact]
+        public void MessaggiDaInviare_TonnoRossoENotificaDiRientro()
+        {
+            // A bluefin catch of a joint fishing operation, of a catching vessel and of a transferring vessel.
+            Esegui(Sql("T_MV2JFJCI_SPE_INSERT.sql"), ("@IR", IR), ("@PROGR", "9"), ("@CONT_JCI", "1"), ("@SN", "BFT"), ("@WT", 300.5), ("@NF", 4));
+            Esegui(Sql("T_MV2JFCVO_SPE_INSERT.sql"), ("@IR", IR), ("@PROGR", "9"), ("@CONT_CVO", "1"), ("@SN", "BFT"), ("@WT", 200m), ("@NF", 2));
+            Esegui(Sql("T_MV2JFCVT_SPE_INSERT.sql"), ("@IR", IR), ("@PROGR", "9"), ("@CONT_CVT", "1"), ("@SN", "BFT"), ("@WT", 100m), ("@NF", 1));
+
+            // The message builders (restituisceMessaggio) read every row's WL and FL after WT and NF.
+            foreach (var (classe, parametri) in new[] { ("DL_MV2JFJCI_SPE", 2), ("DL_MV2JFCVO_SPE", 2), ("DL_MV2JFCVT_SPE", 1) })
+            {
+                string sql = Letterale(classe, "restituisceMessaggio", parametri, "SELECT");
+                DataRow r = (sql.Contains("@CONT_CVO") ? Leggi(sql, ("@PROGR", "9"), ("@CONT_CVO", "1")) : Leggi(sql, ("@PROGR", "9"))).Rows.Cast<DataRow>().Single();
+                Assert.Equal("BFT", r["SN"]);
+                Assert.Equal(";;", r["WL"].ToString() + ";" + r["FL"].ToString() + ";");
+            }
+
+            // A prior notice of return (DL_MV2J_PNO.insert): DL_MV2J_PNO.restituisceMessaggio reads the
+            // unsent rows of Utility.selectMessaggio, ten fields each, LT and LG among them.
+            Esegui(Sql("T_MV2J_PNO_INSERT.sql"), ("@IR", IR), ("@PD_PT", "14/03/2030 18:00:00"), ("@DA_TI", "14/03/2030 12:00:00"), ("@PO", "ITANC"), ("@DS", "14/03/2030"), ("@ID_TRIP", "ITA-TRP-1"));
+            DataRow pno = Leggi("SELECT * FROM MV2J_PNO WHERE COD_INVIO is null").Rows.Cast<DataRow>().Single();
+            Assert.Equal("ITANC;;;", pno["PO"] + ";" + pno["LT"] + ";" + pno["LG"] + ";");
+        }
+
+        [Fact]
+        public void OperazioneDiPesca_ListaPescatoConSottotaglia()
+        {
+            // DL_MV2JFSPE.insert, then selectSpeciePesca as UtilityPdf.aggiungiListaPescato reads it.
+            Esegui(Sql("T_MV2JFSPE_INSERT.sql"), ("@IR", IR), ("@PROGR", 11), ("@SN", "HKE"), ("@WT", 12.5m), ("@NF", 0), ("@GE", "OTB"), ("@FLAG_SOTTOTAGLIA", "1"));
+            DataRow r = Leggi(Sql("T_MV2JFSPE_SELECT.sql"), ("@PROGR", "11")).Rows.Cast<DataRow>().Single();
+            Assert.Equal("BMS - SOTTOTAGLIA", r["DESC_SOTTOTAGLIA"].ToString());
+        }
+
+        [Fact]
+        public void VersioniArchivi_AggiornamentoPerNome()
+        {
+            // Api: DL_MV2J_DB_VERSIONI.insert("PORTI_" + code, version, "False"), then updateAggiornare when the server has a newer one.
+            Esegui(Letterale("DL_MV2J_DB_VERSIONI", "insert", 3, "INSERT"), ("@IDDB", "PORTI_ITA"), ("@VERSIONE", 3), ("@AGGIORNAMENTO", false.ToString()));
+            Esegui(Letterale("DL_MV2J_DB_VERSIONI", "updateAggiornare", 2, "UPDATE"), ("@IDDB", "PORTI_ITA"), ("@AGGIORNAMENTO", "True"));
+
+            // The ports screen (selectAggiornamento) and the updates check (select()).
+            Assert.Equal("True", Leggi(Letterale("DL_MV2J_DB_VERSIONI", "selectAggiornamento", 1, "SELECT"), ("@ID", "PORTI_ITA")).Rows[0]["AGGIORNAMENTO"].ToString());
+            DataRow r = Leggi(Letterale("DL_MV2J_DB_VERSIONI", "select", 0, "SELECT")).Rows.Cast<DataRow>().Single(x => x["IDDB"].ToString() == "PORTI_ITA");
+            Assert.Equal(3, Convert.ToInt32(r["VERSIONE"]));
+            Assert.Equal("True", r["AGGIORNAMENTO"].ToString());
+        }
+
         /// <summary>The SQL literal that a DL method compiles (ldstr), for methods that reach App.GB.</summary>
-        private static string Letterale(string classe, string metodo, int parametri, string inizio)
+        internal static string Letterale(string classe, string metodo, int parametri, string inizio)
         {
             MethodInfo m = elneTo.GetType("elneTo.dataLayer." + classe, true).GetMethods().Single(x => x.Name == metodo && x.GetParameters().Length == parametri);
             byte[] il = m.GetMethodBody().GetILAsByteArray();
