@@ -56,8 +56,6 @@ namespace GiornaleDiBordo.Tests
             CreaDatabase("GiornaleDiBordoFlussi.sdf", "schemaGiornaleDiBordoFlussi.sql");
             CreaDatabase("GiornaleDiBordo.sdf", "schemaGiornaleDiBordo.sql");
             Esegui("GiornaleDiBordo.sdf", "INSERT INTO MV2JANAG (IR, NA, PORTACOM, PORTACOMTHRANE) VALUES ('" + IR + "', 'SANTA MARIA', 1, 2)");
-            foreach (string les in new[] { "102", "202", "302", "402" })
-                Esegui("GiornaleDiBordo.sdf", "INSERT INTO MV2JSTAZ (CODICE_LES, CODICE_SAC) VALUES ('" + les + "', '" + les.Substring(0, 1) + "')");
         }
 
         public static void ScriviImpostazioni(string file, Dictionary<string, string> valori)

@@ -17,7 +17,7 @@ namespace GiornaleDiBordo.Tests
     /// Column types and queries of elneTo's data layer on the databases built from the schema
     /// scripts: the landing's live weight, the vertex order of an area, the declaration tables
     /// of the logbook PDF, the gear on board for the loss screen, the columns the message builders
-    /// and the PDF's catch list read, and the archives' update flags. The DL methods read App.GB,
+    /// and the PDF's catch list read, the archives' update flags, and the fixed lists the screens offer. The DL methods read App.GB,
     /// so their SQL (resources, or the literal compiled in the method) is run here with their
     /// parameters.
     /// </summary>
@@ -170,10 +170,45 @@ namespace GiornaleDiBordo.Tests
             Assert.Equal("True", r["AGGIORNAMENTO"].ToString());
         }
 
+        [Fact]
+        public void ListeFisse_DalloSchemaAlleSchermate()
+        {
+            // Utility.getElementFromDb: the return reasons (notice of return, return), the bluefin
+            // transfer means and the gear-loss reasons; each DENOM is what Utility gives its code.
+            Type utility = elneTo.GetType("elneTo.businessLayer.Utility", true);
+            string tutti = Letterale("businessLayer.Utility", "getElementFromDb", 1, "SELECT");
+            foreach (var (tabella, descrizione) in new[] { ("MV2JSCAL", "GetMotivoRientroScalo"), ("MV2J_RT_", "GetDescTrasferimento"), ("MV2J_MG_", "GetMotivoPerdita") })
+            {
+                DataTable lista = Leggi(tutti + tabella);
+                Assert.Equal(4, lista.Rows.Count);
+                foreach (DataRow r in lista.Rows)
+                    Assert.Equal(utility.GetMethod(descrizione).Invoke(null, new object[] { r["CODE"].ToString() }), r["DENOM"]);
+            }
+            Assert.Equal("Sbarco", Leggi(tutti + "MV2JSCAL").Select("CODE = 'LAN'").Single()["DENOM"]);
+            // DL_MV2JFGLS.RitornaMotivoPerdita looks the stored reason up by COMBO.
+            Assert.Equal("Altro", Leggi(Letterale("DL_MV2JFGLS", "RitornaMotivoPerdita", 1, "SELECT"), ("@COMBO", "15")).Rows[0]["DENOM"]);
+
+            // The gear update stores a longline under its category ("55", as DL_MV2J_FAR reads it);
+            // the departure's gear search (DL_MV2JATT2.selectAttrezzo) joins the category's name.
+            Esegui(Sql("T_MV2JATT2_INSERT.sql"), ("@CODE1", "55"), ("@CODE2", "LLD"), ("@DENOM", "Palangari derivanti"), ("@FLAG_ABIL_ITA", "1"), ("@FLAG_LICENZA", "1"));
+            Assert.Equal("Palangari derivanti - Palangari - LLD", Leggi(Sql("T_MV2JATT2_SELECT.sql"), ("@NAME", "%LLD%")).Rows.Cast<DataRow>().Single()["DENOM"]);
+
+            // The landing's presentation screen (popolaCombo): preservation set to "Fresco", the
+            // presentations reordered by their 1st, 4th and 17th rows, the third packaging selected.
+            Assert.NotEmpty(Leggi(Sql("T_MV2J_FF_SELECT.sql")).Rows);
+            Assert.Contains("Fresco", Leggi(Letterale("DL_MV2J_PS", "select", 0, "SELECT"), ("@dataRif", DateTime.Now)).Rows.Cast<DataRow>().Select(r => r["DENOM"]));
+            Assert.True(Leggi(Sql("T_MV2J_PR_SELECT.sql")).Rows.Count >= 17);
+            Assert.True(Leggi(Sql("T_MV2J_TY_SELECT.sql")).Rows.Count >= 3);
+
+            // The departure gear's mesh shapes, a sensitive-species specimen's state and the action taken.
+            foreach (var (classe, metodo) in new[] { ("DL_MV2JATT2", "selectShape"), ("DL_MV2JSPECSENS", "selectStato"), ("DL_MV2JSPECSENS", "selectAzione") })
+                Assert.NotEmpty(Leggi(Letterale(classe, metodo, 0, "SELECT")).Rows);
+        }
+
         /// <summary>The SQL literal that a DL method compiles (ldstr), for methods that reach App.GB.</summary>
         internal static string Letterale(string classe, string metodo, int parametri, string inizio)
         {
-            MethodInfo m = elneTo.GetType("elneTo.dataLayer." + classe, true).GetMethods().Single(x => x.Name == metodo && x.GetParameters().Length == parametri);
+            MethodInfo m = elneTo.GetType(classe.Contains(".") ? "elneTo." + classe : "elneTo.dataLayer." + classe, true).GetMethods().Single(x => x.Name == metodo && x.GetParameters().Length == parametri);
             byte[] il = m.GetMethodBody().GetILAsByteArray();
             for (int i = 0; i + 4 < il.Length; i++)
                 if (il[i] == 0x72 && il[i + 4] == 0x70 && m.Module.ResolveString(BitConverter.ToInt32(il, i + 1)) is string s && s.StartsWith(inizio, StringComparison.Ordinal))
