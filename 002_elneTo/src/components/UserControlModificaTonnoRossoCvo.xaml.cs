@@ -137,7 +137,7 @@ namespace elneTo.components {
                         Convert.ToInt32(numeroS6DaModificare),
                         Convert.ToInt32(numeroS8DaModificare),
                         Utility.ConverteToDecimal(quantitativoTotale_tl),
-                        Convert.ToInt32(numeroTotali_tl)
+                        Utility.ConverteToInteger(numeroTotali_tl)
                         );
 
                     dl_MV2JFCVO_SPE.updateQuantita(App.GB.progressivoPescata,
@@ -149,7 +149,7 @@ namespace elneTo.components {
                         Convert.ToInt32(numeroS6),
                         Convert.ToInt32(numeroS8),
                         Utility.ConverteToDecimal(quantitativoTotale_tl),
-                        Convert.ToInt32(numeroTotali_tl)
+                        Utility.ConverteToInteger(numeroTotali_tl)
                         );
 
                     // Only reached when both writes succeed; the crew returns to the vessel list.

@@ -144,7 +144,7 @@ namespace elneTo.components {
                         Convert.ToInt32(numeroS6DaModificare),
                         Convert.ToInt32(numeroS8DaModificare),
                         Utility.ConverteToDecimal(quantitativoTotaleDaModificare_tl),
-                        Convert.ToInt32(numeroTotaliDaModificare_tl)
+                        Utility.ConverteToInteger(numeroTotaliDaModificare_tl)
                         );
 
                     dl_MV2JFCVT_SPE.updateQuantita(App.GB.progressivoPescata,
@@ -156,7 +156,7 @@ namespace elneTo.components {
                         Convert.ToInt32(numeroS6),
                         Convert.ToInt32(numeroS8),
                         Utility.ConverteToDecimal(quantitativoTotale_tl),
-                        Convert.ToInt32(numeroTotali_tl)
+                        Utility.ConverteToInteger(numeroTotali_tl)
                         );
 
                     // Longline operations continue to the catch summary; all others return to the

@@ -102,7 +102,7 @@ namespace elneTo.components
                         Convert.ToInt32(numeroS6),
                         Convert.ToInt32(numeroS8),
                         Utility.ConverteToDecimal(quantitativoTotale_tl),
-                        Convert.ToInt32(numeroTotali_tl)
+                        Utility.ConverteToInteger(numeroTotali_tl)
                         );
 
                     // After the insert, a pescata with GES/GER gear that is not yet filled in goes

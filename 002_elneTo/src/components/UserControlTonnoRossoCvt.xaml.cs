@@ -100,7 +100,7 @@ namespace elneTo.components
                                            Convert.ToInt32(numeroS6),
                                            Convert.ToInt32(numeroS8),
                                            Convert.ToInt32(quantitativoTotale_tl),
-                                           Convert.ToInt32(numeroTotali_tl)
+                                           Utility.ConverteToInteger(numeroTotali_tl)
                                            );
 
                     // The insert runs first, so navigation happens only after the row is saved. A

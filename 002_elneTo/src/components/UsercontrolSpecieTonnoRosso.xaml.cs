@@ -71,16 +71,13 @@ namespace elneTo.components
                         lblErrore.Content = "Il numero deve essere valorizzato.";
                         return false;
                     }
-                }
 
-                // This runs even when the trap-line fields are collapsed. An empty wt_tl or nf_tl
-                // makes the conversion throw, which lands in the catch and returns false with
-                // Continua still disabled.
-                if (Convert.ToDouble(wt.Text) < Convert.ToDouble(wt_tl.Text) || Convert.ToDouble(nf.Text) < Convert.ToInt32(nf_tl.Text))
-                {
-                    if (!mute) MessageBoxEx.Show("La quantità e il numero totale di esemplari deve essere maggiore di quella cattuyrata con il Trap Line.", "Dichiarazione di Operazione di Pesca", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
-                    lblErrore.Content = "La quantità e il numero totale di esemplari deve essere maggiore di quella catturata con il Trap Line.";
-                    return false;
+                    if (Convert.ToDouble(wt.Text) < Convert.ToDouble(wt_tl.Text) || Convert.ToDouble(nf.Text) < Convert.ToInt32(nf_tl.Text))
+                    {
+                        if (!mute) MessageBoxEx.Show("La quantità e il numero totale di esemplari deve essere maggiore di quella cattuyrata con il Trap Line.", "Dichiarazione di Operazione di Pesca", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
+                        lblErrore.Content = "La quantità e il numero totale di esemplari deve essere maggiore di quella catturata con il Trap Line.";
+                        return false;
+                    }
                 }
 
                 // The portion moved into nets (nq weight, nb count) may not exceed the totals,
@@ -108,8 +105,8 @@ namespace elneTo.components
             }
             catch (Exception)
             {
-                // Any conversion failure, such as text "," or a trap-line field never filled,
-                // counts as invalid; the message label keeps its previous text.
+                // Any conversion failure, such as text ",", counts as invalid; the message label
+                // keeps its previous text.
                 return false;
             }
         }
