@@ -99,7 +99,7 @@ namespace elneTo.components
                                            "EST",
                                            Convert.ToInt32(numeroS6),
                                            Convert.ToInt32(numeroS8),
-                                           Convert.ToInt32(quantitativoTotale_tl),
+                                           Utility.ConverteToDecimal(quantitativoTotale_tl),
                                            Utility.ConverteToInteger(numeroTotali_tl)
                                            );
 
