@@ -17,9 +17,9 @@ namespace GiornaleDiBordo.Tests
     /// Column types and queries of elneTo's data layer on the databases built from the schema
     /// scripts: the landing's live weight, the vertex order of an area, the declaration tables
     /// of the logbook PDF, the gear on board for the loss screen, the columns the message builders
-    /// and the PDF's catch list read, the archives' update flags, and the fixed lists the screens offer. The DL methods read App.GB,
-    /// so their SQL (resources, or the literal compiled in the method) is run here with their
-    /// parameters.
+    /// and the PDF's catch list read, the archives' update flags, and the fixed lists the screens
+    /// offer. The DL methods read App.GB, so their SQL (resources, or the literal compiled in the
+    /// method) is run here with their parameters.
     /// </summary>
     public class ElneToSchemaTests : IClassFixture<ElneToDatabasi>
     {
