@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using System.Windows;
@@ -158,6 +159,12 @@ namespace elneTo.Views
                 Request.RequestResult esito = await verifica();
                 if (esito.Error) errori += esito.ResultString + "\n\n";
             }
+            // Le versioni del server segnano da aggiornare gli archivi locali più vecchi.
+            List<DL_MV2J_DB_VERSIONI.ListaDB> listaDB = new List<DL_MV2J_DB_VERSIONI.ListaDB>();
+            Request.RequestResult versioniServer = await api.verificaAggiornamenti(listaDB);
+            string errVersioni;
+            if (versioniServer.Error) errori += versioniServer.ResultString + "\n\n";
+            else if (!api.AggiornaDBlocali(new DL_MV2J_DB_VERSIONI(), listaDB, out errVersioni)) errori += errVersioni + "\n\n";
             if (errori != "")
                 MessageBoxEx.Show(errori.Trim(), "Verifica abilitazioni", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
             return true;
