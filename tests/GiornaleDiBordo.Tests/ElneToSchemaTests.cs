@@ -17,9 +17,9 @@ namespace GiornaleDiBordo.Tests
     /// Column types and queries of elneTo's data layer on the databases built from the schema
     /// scripts: the landing's live weight, the vertex order of an area, the declaration tables
     /// of the logbook PDF, the gear on board for the loss screen, the columns the message builders
-    /// and the PDF's catch list read, the archives' update flags, and the fixed lists the screens
-    /// offer. The DL methods read App.GB, so their SQL (resources, or the literal compiled in the
-    /// method) is run here with their parameters.
+    /// and the PDF's catch list read, the archives' update flags, the country rows' column order,
+    /// and the fixed lists the screens offer. The DL methods read App.GB, so their SQL (resources,
+    /// or the literal compiled in the method) is run here with their parameters.
     /// </summary>
     public class ElneToSchemaTests : IClassFixture<ElneToDatabasi>
     {
@@ -168,6 +168,16 @@ namespace GiornaleDiBordo.Tests
             DataRow r = Leggi(Letterale("DL_MV2J_DB_VERSIONI", "select", 0, "SELECT")).Rows.Cast<DataRow>().Single(x => x["IDDB"].ToString() == "PORTI_ITA");
             Assert.Equal(3, Convert.ToInt32(r["VERSIONE"]));
             Assert.Equal("True", r["AGGIORNAMENTO"].ToString());
+        }
+
+        [Fact]
+        public void Paesi_NomeECodiceAllePosizioniLette()
+        {
+            // The country update (DL_MV2J_PAES.insert), then DL_MV2J_PAES.select as the transshipment
+            // vessel screens and the partner's edit screen read its selected row: [1] name, [2] code.
+            Esegui(Sql("T_MV2JPAES_INSERT.sql"), ("@CODE", "191"), ("@NOME", "CROAZIA"), ("@SIGLA", "HRV"), ("@FLAG_PORTI", "1"), ("@FLAG_SOLO_SOVRANITA", "0"));
+            DataRowView paese = Leggi(Sql("T_MV2JPAES_SELECT.sql")).DefaultView.Cast<DataRowView>().Single(r => r["SIGLA"].ToString() == "HRV");
+            Assert.Equal(("CROAZIA", "HRV"), (paese[1].ToString(), paese[2].ToString()));
         }
 
         [Fact]

@@ -96,8 +96,8 @@ namespace elneTo.components
 					App.GB.IdUECedTrasbordo = IdUE.Text;
 					App.GB.IdRadioCedTrasbordo = IdRadio.Text;
 					App.GB.IdIMOCedTrasbordo = tbImo.Text;
-					// Reads the country name and code by column position 1 and 2, not by the
-					// NOME/SIGLA names used to bind the combo.
+					// Reads the country name and code by column position 1 and 2, NOME and SIGLA
+					// in the order of the country query.
 					App.GB.nomePaeseCedTrasbordo = data [1].ToString ();
 					App.GB.codicePaeseCedTrasbordo = data [2].ToString ();
 					DL_MV2JTRA datalayer = new DL_MV2JTRA();

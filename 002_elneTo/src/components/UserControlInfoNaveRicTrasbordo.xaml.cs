@@ -86,9 +86,8 @@ namespace elneTo.components {
                     App.GB.IdUERicTrasbordo = IdUE.Text;
                     App.GB.IdRadioRicTrasbordo = IdRadio.Text;
                     App.GB.IdIMORicTrasbordo = tbImo.Text;
-                    // Column positions 1 and 2 are assumed to be the name and code of the country;
-                    // the combo box itself binds by the NOME and SIGLA column names, so a change
-                    // in the query's column order affects only these two lines.
+                    // Column positions 1 and 2 are the country's NOME and SIGLA, in the order of
+                    // the country query.
                     App.GB.nomePaeseRicTrasbordo = dataRow[1].ToString();
                     App.GB.codicePaeseRicTrasbordo = dataRow[2].ToString();
 

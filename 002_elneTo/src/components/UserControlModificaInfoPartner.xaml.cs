@@ -80,8 +80,7 @@ namespace elneTo.components
                 return;
             }
 
-            // Reads the third column of the selected flag row as the identifier to save, not the
-            // SIGLA used as SelectedValuePath.
+            // Reads the third column of the selected flag row, SIGLA, as the code to save.
             String idFS = FS[2].ToString();
 
             if (validaCampi(FS,false) == true)
