@@ -34,9 +34,8 @@ namespace elneTo.components {
             if (!App.GB.tonnoRosso.Equals("1")) {
                 stackTonnoRosso.Visibility = Visibility.Collapsed;
 
-                // When bluefin-tuna mode is off, bluefin and swordfish ask for a specimen count;
-                // the check uses App.GB.codiceSpec.
-                if (App.GB.codiceSpec.Equals("BFT") || App.GB.codiceSpec.Equals("SWO")) {
+                // When bluefin-tuna mode is off, bluefin and swordfish ask for a specimen count.
+                if (App.GB.codiceSpecieTrasbordo.Equals("BFT") || App.GB.codiceSpecieTrasbordo.Equals("SWO")) {
                     numSpeLabel.Visibility = Visibility.Visible;
                     numSpe.Visibility = Visibility.Visible;
                 }
@@ -322,7 +321,7 @@ namespace elneTo.components {
                     return 1.00M;
                 }
                 DL_MV2J_CF clsCF = new DL_MV2J_CF();
-                decimal cons = clsCF.select(App.GB.codiceSpec, codPres, codCons);
+                decimal cons = clsCF.select(App.GB.codiceSpecieTrasbordo, codPres, codCons);
                 if (cons == 0)
                     cons = 1;
                 //calcolo automaticamente il peso vivo, esattamente come quando si fa l'imbarco pesca

@@ -297,7 +297,7 @@ namespace elneTo.components
 
                 DL_MV2J_CF dlconv = new DL_MV2J_CF();
 
-                fattoreDiConversione = dlconv.select(App.GB.codiceSpec, codPres, codCons);
+                fattoreDiConversione = dlconv.select(App.GB.codiceSpecieTrasbordo, codPres, codCons);
 
                 // A factor of zero from the lookup is replaced by 1, so live weight falls back to
                 // the declared quantity.

@@ -107,6 +107,11 @@ namespace elneTo.components
                             .GB
                             .gpsLocalTimeMinuti;
                 }
+
+                // Back from the port search or the vessel screen, the form saved before leaving is
+                // restored, with the port picked in the search.
+                if (App.GB.isTrasbordoModificato)
+                    popolaCampi();
             }
         }
 
