@@ -60,27 +60,53 @@ namespace GiornaleDiBordo.Tests
             int[,] vertici = { { 44, 4, 12, 18 }, { 43, 42, 12, 2 }, { 43, 18, 12, 2 }, { 42, 56, 12, 18 }, { 42, 44, 12, 44 }, { 42, 44, 13, 16 },
                 { 42, 56, 13, 42 }, { 43, 18, 13, 58 }, { 43, 42, 13, 58 }, { 44, 4, 13, 42 }, { 44, 16, 13, 16 }, { 44, 16, 12, 44 } };
             for (int i = 0; i < vertici.GetLength(0); i++)
-                Esegui("INSERT INTO MV2JPUNTI_FAO (CODICE_FAO, PN_ORD, PN_LAT_G, PN_LAT_P, PN_LAT_S, PN_LAT_C, PN_LON_G, PN_LON_P, PN_LON_S, PN_LON_C) VALUES ('37.2.1', @ORD, @LATG, @LATP, 0, 'N', @LONG, @LONP, 0, 'E')",
+                Esegui("INSERT INTO MV2JPUNTI_FAO (CODICE_FAO, PN_ORD, PN_LAT_G, PN_LAT_P, PN_LAT_S, PN_LAT_C, PN_LON_G, PN_LON_P, PN_LON_S, PN_LON_C) VALUES ('DODICI', @ORD, @LATG, @LATP, 0, 'N', @LONG, @LONP, 0, 'E')",
                     ("@ORD", i + 1), ("@LATG", vertici[i, 0]), ("@LATP", vertici[i, 1]), ("@LONG", vertici[i, 2]), ("@LONP", vertici[i, 3]));
 
             // DL_PUNTI.getPoligono: the vertices in the query's order, as PuntoBean.
-            Type puntoBean = elneTo.GetType("elneTo.dataLayer.PuntoBean", true);
-            IList punti = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(puntoBean));
-            foreach (DataRow r in Leggi(Letterale("DL_PUNTI", "getPoligono", 2, "SELECT"), ("@CODICE_FAO", "37.2.1")).Rows)
+            Assert.Equal("DODICI", AreaDelPunto(new[] { "DODICI" }, Letterale("DL_PUNTI", "getPoligono", 2, "SELECT"), "440000N", "0133000E"));
+        }
+
+        [Fact]
+        public void ZoneDaCoordinate_DalloSchema()
+        {
+            // DL_PUNTI.getFAOFromCoordinates / getGSAFromCoordinates: every outline the schema ships
+            // (getAree, getAreeGSA), in code order, the first that holds the point.
+            string[] fao = Leggi(Letterale("DL_PUNTI", "getAree", 0, "SELECT")).Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray();
+            string[] gsa = Leggi(Letterale("DL_PUNTI", "getAreeGSA", 0, "SELECT")).Rows.Cast<DataRow>().Select(r => r[0].ToString()).ToArray();
+            foreach (var (lt, lg, zona, area) in new[] { ("433000N", "0140000E", "37.2.1", "GSA17"), ("403000N", "0133000E", "37.1.3", "GSA10"), ("363000N", "0140000E", "37.2.2", "GSA16"), ("400000N", "0200000W", "27", null) })
             {
-                object p = Activator.CreateInstance(puntoBean, true);
-                foreach (var (campo, colonna) in new[] { ("codice", "CODICE_FAO"), ("latG", "PN_LAT_G"), ("latP", "PN_LAT_P"), ("latS", "PN_LAT_S"), ("latQ", "PN_LAT_C"),
-                    ("longG", "PN_LON_G"), ("longP", "PN_LON_P"), ("longS", "PN_LON_S"), ("longQ", "PN_LON_C") })
-                    puntoBean.GetField(campo).SetValue(p, r[colonna]);
-                punti.Add(p);
+                Assert.Equal(zona, AreaDelPunto(fao, Letterale("DL_PUNTI", "getPoligono", 2, "SELECT"), lt, lg));
+                Assert.Equal(area, AreaDelPunto(gsa, Letterale("DL_PUNTI", "getPoligonoGSA", 2, "SELECT"), lt, lg));
             }
+
+            // A zone typed by hand (DL_MV2J_GSA.VerificaZonaFAO), and the statistical rectangle of
+            // 41°45'N 12°45'E, which getAreaGFCM looks up as 41.5 and 12.5.
+            Assert.NotEqual(0, Convert.ToInt32(Leggi(Letterale("DL_MV2J_GSA", "VerificaZonaFAO", 1, "SELECT"), ("@CODICE_FAO", "37.2.1")).Rows[0][0]));
+            Assert.Equal("M23D7", Leggi(Letterale("DL_PUNTI", "getAreaGFCM", 4, "SELECT"), ("@GRADILAT", 41.5), ("@GRADILON", 12.5)).Rows.Cast<DataRow>().Single()["CELLCODE"]);
+        }
+
+        /// <summary>DL_PUNTI.getAreaWhereIsPunto on one Poligono per code, built from the vertex query's rows as PuntoBean.</summary>
+        private string AreaDelPunto(string[] codici, string vertici, string lt, string lg)
+        {
+            Type puntoBean = elneTo.GetType("elneTo.dataLayer.PuntoBean", true);
             Type figura = elneTo.GetType("elneTo.dataLayer.Figura", true);
             IList aree = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(figura));
-            aree.Add(Activator.CreateInstance(elneTo.GetType("elneTo.dataLayer.Poligono", true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { punti }, null));
-
+            foreach (string codice in codici)
+            {
+                IList punti = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(puntoBean));
+                foreach (DataRow r in Leggi(vertici, (Regex.Match(vertici, @"@\w+").Value, codice)).Rows)
+                {
+                    object p = Activator.CreateInstance(puntoBean, true);
+                    foreach (var (campo, colonna) in new[] { ("codice", r.Table.Columns[0].ColumnName), ("latG", "PN_LAT_G"), ("latP", "PN_LAT_P"), ("latS", "PN_LAT_S"), ("latQ", "PN_LAT_C"),
+                        ("longG", "PN_LON_G"), ("longP", "PN_LON_P"), ("longS", "PN_LON_S"), ("longQ", "PN_LON_C") })
+                        puntoBean.GetField(campo).SetValue(p, r[colonna]);
+                    punti.Add(p);
+                }
+                aree.Add(Activator.CreateInstance(elneTo.GetType("elneTo.dataLayer.Poligono", true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { punti }, null));
+            }
             Type dlPunti = elneTo.GetType("elneTo.dataLayer.DL_PUNTI", true);
-            object area = dlPunti.GetMethod("getAreaWhereIsPunto").Invoke(Activator.CreateInstance(dlPunti, true), new object[] { aree, "440000N", "0133000E" });
-            Assert.Equal("37.2.1", area);
+            return (string)dlPunti.GetMethod("getAreaWhereIsPunto").Invoke(Activator.CreateInstance(dlPunti, true), new object[] { aree, lt, lg });
         }
 
         [Fact]
