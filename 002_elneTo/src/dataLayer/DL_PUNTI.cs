@@ -168,7 +168,7 @@ namespace elneTo.dataLayer
 
         /// <summary>
         /// Seconds are ignored here; only degrees and minutes reach the grid lookup. Hemisphere
-        /// letters "S" and "W" negate the degrees only, not the minutes.
+        /// letters "S" and "W" negate both the degrees and the minutes.
         /// </summary>
         public string getGFCMFromCoordinates(string lat, string lg)
         {
@@ -186,11 +186,13 @@ namespace elneTo.dataLayer
                 if (latQ == "S")
                 {
                     latG = -latG;
+                    latP = -latP;
                 }
 
                 if (longQ == "W")
                 {
                     longG = -longG;
+                    longP = -longP;
                 }
                 return getAreaGFCM(latG, latP, longG, longP);
             }
@@ -228,23 +230,17 @@ namespace elneTo.dataLayer
         }
 
         /// <summary>
-        /// Minutes above 30 move the value up half a degree, so the lookup uses half-degree steps.
-        /// Example: 41°45' gives 41.5, 41°20' stays 41. With negative degrees the half is still
-        /// added, moving toward zero.
+        /// Degrees and minutes, signed alike, are taken down to the half degree at or below, so the
+        /// lookup uses half-degree steps. Example: 41°45' gives 41.5, 41°20' stays 41, 4°45'W
+        /// gives -5.
         /// </summary>
         public string getAreaGFCM(double latG, double latP, double longG, double longP)
         {
             try
             {
                 DataSet ds = new DataSet();
-                if (latP > 30)
-                {
-                    latG += 0.5;
-                }
-                if (longP > 30)
-                {
-                    longG += 0.5;
-                }
+                latG = Math.Floor((latG + latP / 60) * 2) / 2;
+                longG = Math.Floor((longG + longP / 60) * 2) / 2;
                 SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 sqlString query = new sqlString();
                 // Bounds are half-open, south and west inclusive, north and east exclusive, so a
