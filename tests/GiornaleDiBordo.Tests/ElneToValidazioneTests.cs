@@ -107,17 +107,22 @@ namespace GiornaleDiBordo.Tests
         [Fact]
         public void Coordinate()
         {
-            Assert.True(V.checkCorrettezzaCoordinateValue("43", "07", "30", "N", "13", "30", "0", "E"));
-            Assert.True(V.checkCorrettezzaCoordinateValue("90", "0", "0", "s", "180", "00", "00", "w"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("90", "0", "1", "N", "13", "30", "0", "E"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("91", "0", "0", "N", "13", "30", "0", "E"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("43", "60", "0", "N", "13", "30", "0", "E"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("43", "7", "", "N", "13", "30", "0", "E"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("43", "7", "0", "E", "13", "30", "0", "E"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("43", "7", "0", "N", "180", "0", "1", "E"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("43", "7", "0", "N", "13", "-1", "0", "E"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("43", "7", "0", "N", "13", "30", "0", "N"));
-            Assert.False(V.checkCorrettezzaCoordinateValue("4,5", "7", "0", "N", "13", "30", "0", "E"));
+            Assert.True(V.checkCorrettezzaCoordinateValue("43", "30", "00", "N", "014", "06", "00", "E"));
+            Assert.True(V.checkCorrettezzaCoordinateValue("90", "00", "00", "s", "180", "00", "00", "w"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("90", "00", "01", "N", "013", "30", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("91", "00", "00", "N", "013", "30", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "60", "00", "N", "013", "30", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "07", "", "N", "013", "30", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "07", "00", "E", "013", "30", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "07", "00", "N", "180", "00", "01", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "07", "00", "N", "013", "-1", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "07", "00", "N", "013", "30", "00", "N"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("4,", "07", "00", "N", "013", "30", "00", "E"));
+            // Each part at the width DL_PUNTI reads: DDMMSS + N/S, DDDMMSS + E/W.
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "30", "00", "N", "14", "06", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "5", "00", "N", "014", "06", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue("43", "30", "0", "N", "014", "06", "00", "E"));
+            Assert.False(V.checkCorrettezzaCoordinateValue(" 43", "30", "00", "N", "014", "06", "00", "E"));
         }
 
         [Fact]

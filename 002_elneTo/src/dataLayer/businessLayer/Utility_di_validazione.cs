@@ -288,7 +288,8 @@ namespace elneTo.dataLayer.businessLayer
 
         /// <summary>
         /// Latitude 0-90 N/S and longitude 0-180 E/W, minutes and seconds 0-59, nothing beyond
-        /// 90°00'00" or 180°00'00".
+        /// 90°00'00" or 180°00'00". Each part has the width at which the callers join it into
+        /// DDMMSS + N/S and DDDMMSS + E/W: three digits for the longitude degrees, two for the rest.
         /// </summary>
         public static bool checkCorrettezzaCoordinateValue(string gradiLat, string minutiLat, string secondiLat, string orientLat,
                                                            string gradiLong, string minutiLong, string secondiLong, string orientLong)
@@ -335,26 +336,27 @@ namespace elneTo.dataLayer.businessLayer
         private static string erroreCoordinate(string gradiLat, string minutiLat, string secondiLat, string orientLat,
                                                string gradiLong, string minutiLong, string secondiLong, string orientLong)
         {
-            if (!parteCoordinata(gradiLat, 90, out int gLat)) return "Inserire i gradi della latitudine (da 0 a 90).";
-            if (!parteCoordinata(minutiLat, 59, out int mLat)) return "Inserire i minuti della latitudine (da 0 a 59).";
-            if (!parteCoordinata(secondiLat, 59, out int sLat)) return "Inserire i secondi della latitudine (da 0 a 59).";
+            if (!parteCoordinata(gradiLat, 2, 90, out int gLat)) return "Inserire i gradi della latitudine con due cifre (da 00 a 90).";
+            if (!parteCoordinata(minutiLat, 2, 59, out int mLat)) return "Inserire i minuti della latitudine con due cifre (da 00 a 59).";
+            if (!parteCoordinata(secondiLat, 2, 59, out int sLat)) return "Inserire i secondi della latitudine con due cifre (da 00 a 59).";
             string oLat = (orientLat ?? "").Trim().ToUpperInvariant();
             if (oLat != "N" && oLat != "S") return "Selezionare l'orientamento della latitudine (N o S).";
             if (gLat == 90 && (mLat > 0 || sLat > 0)) return "La latitudine non può superare 90° 00' 00\".";
 
-            if (!parteCoordinata(gradiLong, 180, out int gLong)) return "Inserire i gradi della longitudine (da 0 a 180).";
-            if (!parteCoordinata(minutiLong, 59, out int mLong)) return "Inserire i minuti della longitudine (da 0 a 59).";
-            if (!parteCoordinata(secondiLong, 59, out int sLong)) return "Inserire i secondi della longitudine (da 0 a 59).";
+            if (!parteCoordinata(gradiLong, 3, 180, out int gLong)) return "Inserire i gradi della longitudine con tre cifre (da 000 a 180).";
+            if (!parteCoordinata(minutiLong, 2, 59, out int mLong)) return "Inserire i minuti della longitudine con due cifre (da 00 a 59).";
+            if (!parteCoordinata(secondiLong, 2, 59, out int sLong)) return "Inserire i secondi della longitudine con due cifre (da 00 a 59).";
             string oLong = (orientLong ?? "").Trim().ToUpperInvariant();
             if (oLong != "E" && oLong != "W") return "Selezionare l'orientamento della longitudine (E o W).";
             if (gLong == 180 && (mLong > 0 || sLong > 0)) return "La longitudine non può superare 180° 00' 00\".";
             return "";
         }
 
-        private static bool parteCoordinata(string testo, int massimo, out int valore)
+        private static bool parteCoordinata(string testo, int cifre, int massimo, out int valore)
         {
             valore = 0;
-            return int.TryParse((testo ?? "").Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out valore) && valore <= massimo;
+            return testo != null && testo.Length == cifre
+                && int.TryParse(testo, NumberStyles.None, CultureInfo.InvariantCulture, out valore) && valore <= massimo;
         }
     }
 }
