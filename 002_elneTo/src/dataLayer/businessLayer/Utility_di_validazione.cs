@@ -316,11 +316,9 @@ namespace elneTo.dataLayer.businessLayer
             string errore = checkCorrettezzaCoordinateNew(gradiLat, minutiLat, secondiLat, orientLat, gradiLong, minutiLong, secondiLong, orientLong);
             if (errore != "") return errore;
 
-            // DL_PUNTI reads DDMMSS + N/S and DDDMMSS + E/W.
-            string lat = int.Parse(gradiLat.Text.Trim()).ToString("00") + int.Parse(minutiLat.Text.Trim()).ToString("00")
-                       + int.Parse(secondiLat.Text.Trim()).ToString("00") + orientLat.Text.Trim().ToUpperInvariant();
-            string lg = int.Parse(gradiLong.Text.Trim()).ToString("000") + int.Parse(minutiLong.Text.Trim()).ToString("00")
-                      + int.Parse(secondiLong.Text.Trim()).ToString("00") + orientLong.Text.Trim().ToUpperInvariant();
+            // The parts already have the widths DL_PUNTI reads: DDMMSS + N/S and DDDMMSS + E/W.
+            string lat = gradiLat.Text + minutiLat.Text + secondiLat.Text + orientLat.Text.Trim().ToUpperInvariant();
+            string lg = gradiLong.Text + minutiLong.Text + secondiLong.Text + orientLong.Text.Trim().ToUpperInvariant();
             try
             {
                 if (new DL_PUNTI().getFAOFromCoordinates(lat, lg) == null)
