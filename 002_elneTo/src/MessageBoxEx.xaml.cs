@@ -19,8 +19,8 @@ namespace elneTo
         private static MessageBoxEx cMessageBox;
 
         /// <summary>
-        /// Static, so a second dialog opened before this one closes overwrites it. It is never
-        /// reset, so closing the window without a button returns the previous call's choice.
+        /// Static, so a second dialog opened before this one closes overwrites it. It is reset to
+        /// None before each dialog, so closing the window without a button returns None.
         /// </summary>
         private static MessageBoxResult result = MessageBoxResult.OK;
 
@@ -284,6 +284,7 @@ namespace elneTo
 
             // This blocks until one of the click handlers closes the window. The handler sets the
             // static result before the call returns.
+            result = MessageBoxResult.None;
             cMessageBox.ShowDialog();
 
             return result;
