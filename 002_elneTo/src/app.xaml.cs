@@ -415,6 +415,7 @@ namespace elneTo
     }
 
     public static GlobalData GB;
+    private static bool mutexIstanzaAcquisita = false;
 
     /// <summary>
     /// This runs before OnStartup, so GB is fully set up even in a second instance that is about to
@@ -539,6 +540,7 @@ namespace elneTo
       // returns false at once, because the mutex is held elsewhere.
       if (GlobalData.mutexIstanza.WaitOne(TimeSpan.Zero, true))
       {
+        mutexIstanzaAcquisita = true;
         base.OnStartup(e);
       }
       else
@@ -552,8 +554,8 @@ namespace elneTo
     }
 
     /// <summary>
-    /// ReleaseMutex throws if the calling thread does not own that mutex. The catch rethrows, so
-    /// any such failure skips base.OnExit.
+    /// mutexIstanza is released only when OnStartup acquired it, and a release of the shared mutex
+    /// that this thread does not hold is ignored, so base.OnExit is reached.
     /// </summary>
     protected override void OnExit(ExitEventArgs e)
     {
@@ -564,13 +566,14 @@ namespace elneTo
         // in this process.
         if (GlobalData.mutexIstanza != null)
         {
-          GlobalData.mutexIstanza.ReleaseMutex();
+          if (mutexIstanzaAcquisita)
+            GlobalData.mutexIstanza.ReleaseMutex();
           GlobalData.mutexIstanza.Dispose();
         }
 
         if (GlobalData.mutex != null)
         {
-          GlobalData.mutex.ReleaseMutex();
+          try { GlobalData.mutex.ReleaseMutex(); } catch (ApplicationException) { }
           GlobalData.mutex.Dispose();
         }
       }
