@@ -166,6 +166,7 @@ namespace elneTo.businessLayer
 				Mouse.OverrideCursor = Cursors.Wait;
 				bgw.ReportProgress(0, "Aggiorna DB, attendere...");
 				dlFao.inserisciFao(listaFao);
+				Mouse.OverrideCursor = Cursors.Arrow;
 				bgw.ReportProgress(0, "Completato");
 				return result;
 			}
