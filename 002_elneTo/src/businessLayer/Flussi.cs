@@ -209,7 +209,7 @@ namespace elneTo.businessLayer
                 adoSelect.Fill(ds, "ID_INVIO");
 
                 //se trova qualcosa restituisce il valore campo
-                if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
+                if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0 || ds.Tables[0].Rows[0]["ID_INVIO"] == DBNull.Value)
                 {
                     return codice;
                 }
