@@ -247,14 +247,14 @@ namespace elneTo.businessLayer
 
         /// <summary>
         /// The version string is set only for network deployments; otherwise the previous value
-        /// stays. Substring(0, 3) throws when the Major or Minor number has fewer than three
-        /// digits, for example 5 or 12.
+        /// stays. Major and Minor are each left-padded with zeros to three digits and cut to the
+        /// first three, for example 5 becomes 005 and 12 becomes 012.
         /// </summary>
         public static void getVersioneSoftware()
         {
             if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
             {
-                App.GB.versioneSoftware = "A_W" + System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion.Major.ToString().Substring(0, 3)  + System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion.Minor.ToString().Substring(0, 3);
+                App.GB.versioneSoftware = "A_W" + System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion.Major.ToString().PadLeft(3, '0').Substring(0, 3)  + System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion.Minor.ToString().PadLeft(3, '0').Substring(0, 3);
             }
         }
 
