@@ -53,7 +53,7 @@ namespace elneTo.businessLayer
                     "AND (DA_TI <= CONVERT(DATETIME, @data2, 103)))) " +
                     " UNION SELECT SN, WT, NF, PROGR FROM MV2JFJCI_SPE WHERE (PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= CONVERT(DATETIME, @data1" +
                     ", 103)) AND (FAR.DA_TI <= CONVERT(DATETIME, @data2, 103)) AND " +
-                    " (CVT.IR_CVT = @ir))) " +
+                    " (CVT.IR_CVT = @ir)))) " +
                     " AS TOT, MV2JSPEC, (SELECT DA_TI, PROGR, LG, LT FROM MV2J_FAR WHERE (PROGR IN " +
                     "(SELECT PROGR FROM MV2J_FAR " +
                     " WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)) AND (DA_TI <= CONVERT(DATETIME, @data2, 103))))) AS FAR " +
@@ -90,9 +90,8 @@ namespace elneTo.businessLayer
             finally
             {
                 // If the MV2J_DEP constructor or the first lookup throws, ceConnection is still
-                // null when this runs. Close then raises NullReferenceException, which hides the
-                // original error.
-                ceConnection.Close();
+                // null when this runs, so Close is skipped.
+                if (ceConnection != null) ceConnection.Close();
             }
             // After an error has been shown, the DataSet is returned empty, or filled as far as it
             // got, and callers are not told about the failure.
@@ -146,20 +145,20 @@ namespace elneTo.businessLayer
     "SELECT TOT.SN, SUM(TOT.WT ) as TOTALE, TOT.DENOM, MV2JSPEC.NAME, TOT.FLAG_SOTTOTAGLIA " +
     "FROM ( " +
     "SELECT SN, WT, 'DEP' AS DENOM, FLAG_SOTTOTAGLIA FROM MV2JDSPE WHERE (PROGR = @progr) " +
-    " UNION " +
+    " UNION ALL " +
     " SELECT SN, SUM(WT) AS WT, 'FAR' AS DENOM, FLAG_SOTTOTAGLIA FROM MV2JFSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_FAR WHERE " +
     " (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) )) GROUP BY SN, FLAG_SOTTOTAGLIA " +
-    " UNION " +
+    " UNION ALL " +
     " SELECT SN, WT, 'TRA_P' AS DENOM, 0 AS FLAG_SOTTOTAGLIA FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND IRT = @ir)) " +
-    "UNION " +
+    "UNION ALL " +
     "SELECT SN, - SUM(WT) AS WT, 'TRA_N' AS DENOM, 0 AS FLAG_SOTTOTAGLIA FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= CONVERT(DATETIME, @dataProgr, 103) AND RF = @ir)) GROUP BY SN " +
-    "UNION " +
+    "UNION ALL " +
     "SELECT SN, WT, 'TRAS_P' AS DENOM, 0 AS FLAG_SOTTOTAGLIA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND REC = @ir)) " +
-    "UNION " +
+    "UNION ALL " +
     "SELECT SN, - WT AS WT, 'TRAS_N' AS DENOM, 0 AS FLAG_SOTTOTAGLIA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND (DON = @ir)))  " +
-    "UNION " +
+    "UNION ALL " +
     "SELECT SN, - WT AS WT, 'DIS' AS DENOM, 0 AS FLAG_SOTTOTAGLIA FROM MV2JSSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS WHERE DA_TI >= CONVERT(DATETIME, @dataProgr, 103))) " +
-    "UNION " +
+    "UNION ALL " +
     "SELECT SN, - SUM(WT) AS WT, 'LAN' AS DENOM, FLAG_SOTTOTAGLIA FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)))) GROUP BY SN, FLAG_SOTTOTAGLIA ) AS TOT, MV2JSPEC WHERE TOT.SN=MV2JSPEC.CODE GROUP BY TOT.SN, TOT.DENOM, MV2JSPEC.NAME, TOT.FLAG_SOTTOTAGLIA) " +
     "AS A GROUP BY A.SN, A.NAME, A.FLAG_SOTTOTAGLIA) AS DEF WHERE DEF.TOT > 0 AND DEF.SN <>'BFT' ", ceConnection);
                     addParameter(objCmdSelect, "@progr", progr);
@@ -186,7 +185,7 @@ namespace elneTo.businessLayer
             }
             finally
             {
-                ceConnection.Close();
+                if (ceConnection != null) ceConnection.Close();
             }
             return companydataset;
         }
@@ -236,15 +235,15 @@ namespace elneTo.businessLayer
                    "COALESCE(A.AREA_GSA, '') AS AREA_GSA FROM ( SELECT TOT.SN, SUM(TOT.WT ) as TOTALE, SUM(TOT.NF ) as TOTALENF, SUM(TOT.NQ ) as TOTALENQ, SUM(TOT.NB ) as TOTALENB, SUM(TOT.S6 ) as TOTALES6, SUM(TOT.S8 ) as TOTALES8, TOT.DENOM, MV2JSPEC.NAME,TOT.GE,TOT.ZONA_FAO AS ZONA_FAO," +
                    "COALESCE(TOT.AREA_GSA, '') AS AREA_GSA " +
                   "FROM( SELECT SN, WT,NF,NQ,NB,S6,S8, 'DEP' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JDSPE WHERE (PROGR = @progr) " +
-                 "UNION " +
+                 "UNION ALL " +
                   "SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, SUM(S6) AS S6, SUM(S8) AS S8, 'FAR' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JFJCI_SPE WHERE " +
                   "(PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND (CVT.IR_CVT = @ir) )) " +
                    "GROUP BY SN, NF, NQ, NB, S6, S8,GE,ZONA_FAO,AREA_GSA " +
-                   "UNION " +
+                   "UNION ALL " +
                   "SELECT SN, SUM(WT) AS WT,SUM(NF) AS NF,SUM(NQ) AS NQ,SUM(NB) AS NB,0 AS S6,0 AS S8, 'FAR2' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JFSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_FAR WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) )) GROUP BY SN, NF, NQ, NB,GE,ZONA_FAO,AREA_GSA " +
-                   "UNION " +
+                   "UNION ALL " +
                   "SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRA_P' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND IRT = @ir)) " +
-                   "UNION " +
+                   "UNION ALL " +
                   "SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM,GE,ZONA_FAO,AREA_GSA  " +
                     "FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= CONVERT(DATETIME, @dataProgr, 103) AND RF = @ir)) GROUP BY SN, NF, NQ, NB, S6, S8,GE,ZONA_FAO,AREA_GSA ";
                     // With flagTonnorosso "1", outgoing transhipments are read from MV2JRBTI_SPE
@@ -252,23 +251,23 @@ namespace elneTo.businessLayer
                     // other flag subtracts the MV2JRSPE rows where this vessel is DON.
                     if (flagTonnorosso.Equals("1"))
                     {
-                        query += "UNION " +
+                        query += "UNION ALL " +
                        "SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM,GE,ZONA_FAO,AREA_GSA  FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND REC = @ir)) " +
-                       "UNION " +
+                       "UNION ALL " +
                        "SELECT SN, - SUM(WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRAS_N' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)))) GROUP BY SN,GE,ZONA_FAO,AREA_GSA ";
                     }
                     else
                     {
-                        query += "UNION " +
+                        query += "UNION ALL " +
                        "SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND REC = @ir)) " +
-                       "UNION " +
+                       "UNION ALL " +
                        "SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'TRAS_N' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND (DON = @ir)))  ";
                     }
 
                     // A row is kept when the net weight or any one of the counts is above zero, so
                     // a species whose weight nets to zero still shows while it has a count left.
                     query +=
-                   "UNION " +
+                   "UNION ALL " +
                   "SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE DA_TI >= CONVERT(DATETIME, @dataProgr, 103))) GROUP BY SN,GE,ZONA_FAO,AREA_GSA" +
                   ") AS TOT, MV2JSPEC WHERE TOT.SN=MV2JSPEC.CODE GROUP BY TOT.SN, TOT.DENOM, MV2JSPEC.NAME,TOT.GE,TOT.ZONA_FAO,TOT.AREA_GSA) AS A GROUP BY A.SN, A.NAME,A.GE,A.ZONA_FAO,A.AREA_GSA) AS DEF WHERE DEF.TOT > 0 OR (DEF.TOTNF >0 OR DEF.TOTNQ > 0 OR DEF.TOTNB > 0 OR DEF.TOTS6 > 0 OR DEF.TOTS8 > 0 )";
                     SqlCeCommand objCmdSelect = new SqlCeCommand(query, ceConnection);
@@ -294,7 +293,7 @@ namespace elneTo.businessLayer
             }
             finally
             {
-                ceConnection.Close();
+                if (ceConnection != null) ceConnection.Close();
             }
             return companydataset;
         }
@@ -375,34 +374,34 @@ namespace elneTo.businessLayer
                     "FROM ( SELECT TOT.SN, SUM(TOT.WT ) as TOTALE, SUM(TOT.NF ) as TOTALENF, SUM(TOT.NQ ) as TOTALENQ, SUM(TOT.NB ) as TOTALENB, SUM(TOT.S6 ) as TOTALES6, SUM(TOT.S8 ) as TOTALES8, TOT.DENOM, MV2JSPEC.NAME,TOT.GE,TOT.ZONA_FAO AS ZONA_FAO," +
                    "COALESCE(TOT.AREA_GSA, '') AS AREA_GSA " +
                      "FROM( SELECT SN, WT,NF,NQ,NB,S6,S8, 'DEP' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JDSPE WHERE (PROGR = @progr AND SN = @specie) " +
-                 "UNION " +
+                 "UNION ALL " +
                   "SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, SUM(S6) AS S6, SUM(S8) AS S8, 'FAR' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JFJCI_SPE WHERE " +
                   "(PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND (CVT.IR_CVT = @ir) ) AND SN = @specie) " +
                    " GROUP BY SN, NF, NQ, NB, S6, S8,GE,ZONA_FAO,AREA_GSA " +
-                   "UNION " +
+                   "UNION ALL " +
                   "SELECT SN, SUM(WT) AS WT,SUM(NF) AS NF,SUM(NQ) AS NQ,SUM(NB) AS NB,0 AS S6,0 AS S8, 'FAR2' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JFSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_FAR WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) ) AND SN = @specie) GROUP BY SN, NF, NQ, NB,GE,ZONA_FAO,AREA_GSA " +
-                   "UNION " +
+                   "UNION ALL " +
                   "SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRA_P' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND IRT = @ir) AND SN = @specie) " +
-                   "UNION " +
+                   "UNION ALL " +
                   "SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM,GE,ZONA_FAO,AREA_GSA  " +
                        "FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= CONVERT(DATETIME, @dataProgr, 103) AND RF = @ir) AND SN = @specie) GROUP BY SN, NF, NQ, NB, S6, S8,GE,ZONA_FAO,AREA_GSA ";
                     if (flagTonnorosso.Equals("1"))
                     {
-                        query += "UNION " +
+                        query += "UNION ALL " +
                        "SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM,GE,ZONA_FAO,AREA_GSA  FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND REC = @ir)  AND SN = @specie) " +
-                       "UNION " +
+                       "UNION ALL " +
                        "SELECT SN, - SUM(WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRAS_N' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103))) AND SN = @specie) GROUP BY SN,GE,ZONA_FAO,AREA_GSA ";
                     }
                     else
                     {
-                        query += "UNION " +
+                        query += "UNION ALL " +
                        "SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND REC = @ir)  AND SN = @specie) " +
-                       "UNION " +
+                       "UNION ALL " +
                        "SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'TRAS_N' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND (DON = @ir)) AND SN = @specie) ";
                     }
 
                     query +=
-                   "UNION " +
+                   "UNION ALL " +
                   "SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE DA_TI >= CONVERT(DATETIME, @dataProgr, 103)) AND SN = @specie) GROUP BY SN,GE,ZONA_FAO,AREA_GSA" +
                   ") AS TOT, MV2JSPEC WHERE TOT.SN=MV2JSPEC.CODE GROUP BY TOT.SN, TOT.DENOM, MV2JSPEC.NAME,TOT.GE,TOT.ZONA_FAO,TOT.AREA_GSA) AS A GROUP BY A.SN, A.NAME,A.GE,A.ZONA_FAO,A.AREA_GSA) AS DEF WHERE DEF.TOT > 0 OR (DEF.TOTNF >0 OR DEF.TOTNQ > 0 OR DEF.TOTNB > 0 OR DEF.TOTS6 > 0 OR DEF.TOTS8 > 0 )";
                     SqlCeCommand objCmdSelect = new SqlCeCommand(query, ceConnection);
@@ -431,7 +430,7 @@ namespace elneTo.businessLayer
             }
             finally
             {
-                ceConnection.Close();
+                if (ceConnection != null) ceConnection.Close();
             }
             return companydataset;
         }
