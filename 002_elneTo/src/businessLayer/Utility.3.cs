@@ -74,15 +74,15 @@ namespace elneTo.businessLayer
                                         "FROM " +
                                         "( " +
                                         "SELECT SN, WT,NF,NQ,NB,S6,S8, 'DEP' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JDSPE WHERE (PROGR = " + progrDep + ") AND FLAG_SOTTOTAGLIA='0' " +
-                                        "UNION " +
+                                        "UNION ALL " +
                                         "SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, SUM(S6) AS S6, SUM(S8) AS S8, 'FAR' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                                         "FROM MV2JFJCI_SPE WHERE (PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= CONVERT(DATETIME, @dataDEP, 103)) AND (CVT.IR_CVT = @ir) )) GROUP BY SN, NF, NQ, NB, S6, S8,GE,ZONA_FAO,AREA_GSA " +
-                                        "UNION " +
+                                        "UNION ALL " +
                                         "SELECT SN, SUM(WT) AS WT,SUM(NF) AS NF,SUM(NQ) AS NQ,SUM(NB) AS NB,0 AS S6,0 AS S8, 'FAR2' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                                         "FROM MV2JFSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_FAR WHERE (DA_TI >= CONVERT(DATETIME, @dataDEP, 103)) )) AND FLAG_SOTTOTAGLIA='0'  GROUP BY SN, NF, NQ, NB,GE,ZONA_FAO,AREA_GSA " +
-                                        "UNION " +
+                                        "UNION ALL " +
                                         "SELECT SN, WT,NF,NQ,NB,S6,S8,'TRA_P' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= CONVERT(DATETIME, @dataDEP, 103)) AND IRT = @ir)) " +
-                                        "UNION " +
+                                        "UNION ALL " +
                                         "SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                                         "FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= CONVERT(DATETIME, @dataDEP, 103) AND RF = @ir)) GROUP BY SN, NF, NQ, NB, S6, S8,GE,ZONA_FAO,AREA_GSA ";
 
@@ -91,10 +91,10 @@ namespace elneTo.businessLayer
                         // vessel is DON.
                         if (flagTonnorosso.Equals("1"))
                         {
-                            sql += "UNION " +
+                            sql += "UNION ALL " +
                            "SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                            "FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataDEP, 103)) AND REC = @ir)) " +
-                            "UNION " +
+                            "UNION ALL " +
                            "SELECT SN, -SUM(WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRAS_N' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                            "FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataDEP, 103)))) GROUP BY SN,GE,ZONA_FAO,AREA_GSA ";
 
@@ -102,16 +102,16 @@ namespace elneTo.businessLayer
                         }
                         else
                         {
-                            sql += "UNION " +
+                            sql += "UNION ALL " +
                                 "SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataDEP, 103)) AND REC = @ir)) " +
-                                "UNION " +
+                                "UNION ALL " +
                                 "SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'TRAS_N' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                                 "FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @dataDEP, 103)) AND (DON = @ir))) ";
 
                         }
                         // Landings are always subtracted. Only the regular (FLAG_SOTTOTAGLIA='0')
                         // rows count here; undersized stock is computed separately.
-                        sql += "UNION " +
+                        sql += "UNION ALL " +
                                 "SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                                 "FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE DA_TI >= CONVERT(DATETIME, @dataDEP, 103))) AND FLAG_SOTTOTAGLIA='0' GROUP BY SN,GE,ZONA_FAO,AREA_GSA " +
                                 ") AS TOT, MV2JSPEC " +
@@ -186,29 +186,29 @@ namespace elneTo.businessLayer
                         row = getDataFormattata(x1[0].ToString());
 
                         string sql = "SELECT SN, WT, NF, NQ, NB, S6, S8, 'DEP' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JDSPE WHERE (PROGR = " + progrDepPrecedente + ") AND FLAG_SOTTOTAGLIA='0' " +
-                        "UNION " +
+                        "UNION ALL " +
                         "SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, SUM(S6) AS S6, SUM(S8) AS S8, 'FAR' AS DENOM, GE, ZONA_FAO, AREA_GSA " +
                         "FROM MV2JFJCI_SPE WHERE (PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= @dataDEP) AND (CVT.IR_CVT = @ir))) GROUP BY SN, NF, NQ, NB, S6, S8, GE, ZONA_FAO, AREA_GSA " +
-                        "UNION " +
+                        "UNION ALL " +
                         "SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, 0 AS S6, 0 AS S8, 'FAR2' AS DENOM, GE, ZONA_FAO, AREA_GSA " +
                         "FROM MV2JFSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_FAR WHERE (DA_TI >= @dataDEP))) AND FLAG_SOTTOTAGLIA='0' GROUP BY SN, NF, NQ, NB, GE, ZONA_FAO, AREA_GSA " +
-                        "UNION " +
+                        "UNION ALL " +
                         "SELECT SN, WT, NF, NQ, NB, S6, S8, 'TRA_P' AS DENOM, GE, ZONA_FAO, AREA_GSA " +
                         "FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= @dataDEP) AND IRT = @ir)) " +
-                        "UNION " +
+                        "UNION ALL " +
                         "SELECT SN, -SUM(WT) AS WT, -SUM(NF) AS NF, -SUM(NQ) AS NQ, -SUM(NB) AS NB, -SUM(S6) AS S6, -SUM(S8) AS S8, 'TRA_N' AS DENOM, GE, ZONA_FAO, AREA_GSA " +
                         "FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= @dataDEP AND RF = @ir)) GROUP BY SN, NF, NQ, NB, S6, S8, GE, ZONA_FAO, AREA_GSA ";
 
                         if (flagTonnorosso.Equals("1"))
                         {
-                            sql += "UNION SELECT SN, WT, NF, NQ, NB, S6, S8, 'TRAS_P' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= @dataDEP) AND REC = @ir)) UNION SELECT SN, -SUM(WT) AS WT, -SUM(NF) AS NF, -SUM(NQ) AS NQ, -SUM(NB) AS NB, -SUM(S6) AS S6, -SUM(S8) AS S8, 'TRAS_N' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= @dataDEP))) GROUP BY SN, GE, ZONA_FAO, AREA_GSA ";
+                            sql += "UNION ALL SELECT SN, WT, NF, NQ, NB, S6, S8, 'TRAS_P' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= @dataDEP) AND REC = @ir)) UNION ALL SELECT SN, -SUM(WT) AS WT, -SUM(NF) AS NF, -SUM(NQ) AS NQ, -SUM(NB) AS NB, -SUM(S6) AS S6, -SUM(S8) AS S8, 'TRAS_N' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= @dataDEP))) GROUP BY SN, GE, ZONA_FAO, AREA_GSA ";
                         }
                         else
                         {
-                            sql += "UNION SELECT SN, WT, NF, NQ, NB, S6, S8, 'TRAS_P' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= @dataDEP) AND REC = @ir)) UNION SELECT SN, -WT AS WT, -NF AS NF, -NQ AS NQ, -NB AS NB, -S6 AS S6, -S8 AS S8, 'TRAS_N' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= @dataDEP) AND (DON = @ir))) ";
+                            sql += "UNION ALL SELECT SN, WT, NF, NQ, NB, S6, S8, 'TRAS_P' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= @dataDEP) AND REC = @ir)) UNION ALL SELECT SN, -WT AS WT, -NF AS NF, -NQ AS NQ, -NB AS NB, -S6 AS S6, -S8 AS S8, 'TRAS_N' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= @dataDEP) AND (DON = @ir))) ";
                         }
 
-                        sql += "UNION SELECT SN, -SUM(WT) AS WT, -SUM(NF) AS NF, -SUM(NQ) AS NQ, -SUM(NB) AS NB, -SUM(S6) AS S6, -SUM(S8) AS S8, 'LAN' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE DA_TI >= @dataDEP)) AND FLAG_SOTTOTAGLIA='0' GROUP BY SN, GE, ZONA_FAO, AREA_GSA ";
+                        sql += "UNION ALL SELECT SN, -SUM(WT) AS WT, -SUM(NF) AS NF, -SUM(NQ) AS NQ, -SUM(NB) AS NB, -SUM(S6) AS S6, -SUM(S8) AS S8, 'LAN' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE DA_TI >= @dataDEP)) AND FLAG_SOTTOTAGLIA='0' GROUP BY SN, GE, ZONA_FAO, AREA_GSA ";
 
                         // The subtraction runs only when a latest deposit exists. With none, the
                         // result is the plain running stock since progrDepPrecedente.
@@ -218,7 +218,7 @@ namespace elneTo.businessLayer
                             // earlier one. The result is what was on board between the two
                             // deposits and not deposited again, so a species fully re-deposited
                             // nets to zero and is dropped by the final filter.
-                            sql += "UNION SELECT SN, -WT AS WT, -NF AS NF, -NQ AS NQ, -NB AS NB, -S6 AS S6, -S8 AS S8, 'DEP' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JDSPE WHERE (PROGR = " + progrDep + ") AND FLAG_SOTTOTAGLIA='0' ";
+                            sql += "UNION ALL SELECT SN, -WT AS WT, -NF AS NF, -NQ AS NQ, -NB AS NB, -S6 AS S6, -S8 AS S8, 'DEP' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JDSPE WHERE (PROGR = " + progrDep + ") AND FLAG_SOTTOTAGLIA='0' ";
                         }
                         string sql2 = "SELECT DEF.SN AS SN, DEF.NAME AS NAME , DEF.TOT AS TOTALE, DEF.TOTNF AS TOTALENF , DEF.TOTNQ AS TOTALENQ, DEF.TOTNB AS TOTALENB, DEF.TOTS6 AS TOTALES6, DEF.TOTS8 AS TOTALES8, DEF.GE AS GE, DEF.ZONA_FAO AS ZONA_FAO, COALESCE(DEF.AREA_GSA, '') AS AREA_GSA FROM (  "
                             + " SELECT A.SN, A.NAME, SUM(A.TOTALE) AS TOT, SUM(A.TOTALENF) AS TOTNF, SUM(A.TOTALENQ) AS TOTNQ, SUM(A.TOTALENB) AS TOTNB, SUM(A.TOTALES6) AS TOTS6, SUM(A.TOTALES8) AS TOTS8, A.GE, A.ZONA_FAO AS ZONA_FAO, COALESCE(A.AREA_GSA, '') AS AREA_GSA  "
@@ -320,10 +320,10 @@ namespace elneTo.businessLayer
                                         "FROM " +
                                         "( " +
                                         "SELECT SN, WT,NF,NQ,NB,S6,S8, 'DEP' AS DENOM,GE,ZONA_FAO,AREA_GSA FROM MV2JDSPE WHERE (PROGR = " + progrDep + ") AND FLAG_SOTTOTAGLIA='1' " +
-                                        "UNION " +
+                                        "UNION ALL " +
                                         "SELECT SN, SUM(WT) AS WT,SUM(NF) AS NF,SUM(NQ) AS NQ,SUM(NB) AS NB,0 AS S6,0 AS S8, 'FAR2' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                                         "FROM MV2JFSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_FAR WHERE (DA_TI >= CONVERT(DATETIME, @dataDEP, 103)) )) AND FLAG_SOTTOTAGLIA='1'  GROUP BY SN, NF, NQ, NB,GE,ZONA_FAO,AREA_GSA " +
-                                        "UNION " +
+                                        "UNION ALL " +
                                         "SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM,GE,ZONA_FAO,AREA_GSA " +
                                         "FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE DA_TI >= CONVERT(DATETIME, @dataDEP, 103))) AND FLAG_SOTTOTAGLIA='1' GROUP BY SN, GE,ZONA_FAO,AREA_GSA" +
                                         ") AS TOT, MV2JSPEC " +
@@ -393,10 +393,10 @@ namespace elneTo.businessLayer
 
                         string sql = "SELECT SN, WT, NF, NQ, NB, S6, S8, 'DEP' AS DENOM, GE, ZONA_FAO, AREA_GSA " +
                                      "FROM MV2JDSPE WHERE (PROGR = " + progrDepPrecedente + ") AND FLAG_SOTTOTAGLIA='1' " +
-                                     "UNION " +
+                                     "UNION ALL " +
                                      "SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, 0 AS S6, 0 AS S8, 'FAR2' AS DENOM, GE, ZONA_FAO, AREA_GSA " +
                                      "FROM MV2JFSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_FAR WHERE (DA_TI >= @dataDEP) )) AND FLAG_SOTTOTAGLIA='1' GROUP BY SN, NF, NQ, NB, GE, ZONA_FAO, AREA_GSA " +
-                                     "UNION " +
+                                     "UNION ALL " +
                                      "SELECT SN, -SUM(WT) AS WT, -SUM(NF) AS NF, -SUM(NQ) AS NQ, -SUM(NB) AS NB, -SUM(S6) AS S6, -SUM(S8) AS S8, 'LAN' AS DENOM, GE, ZONA_FAO, AREA_GSA " +
                                      "FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE DA_TI >= @dataDEP )) AND FLAG_SOTTOTAGLIA='1' GROUP BY SN, GE, ZONA_FAO, AREA_GSA ";
 
@@ -406,7 +406,7 @@ namespace elneTo.businessLayer
                         // deposit exists.
                         if (!String.IsNullOrEmpty(progrDep))
                         {
-                            sql += "UNION SELECT SN, -WT AS WT, -NF AS NF, -NQ AS NQ, -NB AS NB, -S6 AS S6, -S8 AS S8, 'DEP' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JDSPE WHERE (PROGR = " + progrDep + ") AND FLAG_SOTTOTAGLIA='1' ";
+                            sql += "UNION ALL SELECT SN, -WT AS WT, -NF AS NF, -NQ AS NQ, -NB AS NB, -S6 AS S6, -S8 AS S8, 'DEP' AS DENOM, GE, ZONA_FAO, AREA_GSA FROM MV2JDSPE WHERE (PROGR = " + progrDep + ") AND FLAG_SOTTOTAGLIA='1' ";
                         }
                         string sql2 = "SELECT DEF.SN AS SN, DEF.NAME AS NAME , DEF.TOT AS TOTALE, DEF.TOTNF AS TOTALENF , DEF.TOTNQ AS TOTALENQ, DEF.TOTNB AS TOTALENB, DEF.TOTS6 AS TOTALES6, DEF.TOTS8 AS TOTALES8, DEF.GE AS GE, DEF.ZONA_FAO AS ZONA_FAO, COALESCE(DEF.AREA_GSA, '') AS AREA_GSA FROM (  "
                             + " SELECT A.SN, A.NAME, SUM(A.TOTALE) AS TOT, SUM(A.TOTALENF) AS TOTNF, SUM(A.TOTALENQ) AS TOTNQ, SUM(A.TOTALENB) AS TOTNB, SUM(A.TOTALES6) AS TOTS6, SUM(A.TOTALES8) AS TOTS8, A.GE, A.ZONA_FAO AS ZONA_FAO, COALESCE(A.AREA_GSA, '') AS AREA_GSA  "
