@@ -47,14 +47,14 @@ namespace elneTo.businessLayer
                     // total is above zero are kept, limited to BFT. Example: a departure of 100
                     // plus a transfer in of 20, less a landing of 50, gives 70.
                     SqlCeCommand QUERY = new SqlCeCommand("SELECT DEF.SN AS SN, DEF.NAME AS NAME , DEF.TOT  AS TOTALE, DEF.TOTNF AS TOTALENF , DEF.TOTNQ AS TOTALENQ, DEF.TOTNB AS TOTALENB, DEF.TOTS6 AS TOTALES6, DEF.TOTS8 AS TOTALES8 FROM ( SELECT A.SN, A.NAME, SUM(A.TOTALE) AS TOT, SUM(A.TOTALENF) AS TOTNF, SUM(A.TOTALENQ) AS TOTNQ, SUM(A.TOTALENB) AS TOTNB, SUM(A.TOTALES6) AS TOTS6, SUM(A.TOTALES8) AS TOTS8 FROM ( SELECT TOT.SN, SUM(TOT.WT ) as TOTALE, SUM(TOT.NF ) as TOTALENF, SUM(TOT.NQ ) as TOTALENQ, SUM(TOT.NB ) as TOTALENB, SUM(TOT.S6 ) as TOTALES6, SUM(TOT.S8 ) as TOTALES8, TOT.DENOM, MV2JSPEC.NAME FROM ( SELECT SN, WT,NF,NQ,NB,S6,S8, 'DEP' AS DENOM FROM MV2JDSPE WHERE (PROGR = @PROGR)" +
-                        "UNION SELECT SN, WT,NF,NQ,NB,S6,S8, 'FAR' AS DENOM FROM MV2JFJCI_SPE WHERE (PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND (CVT.IR_CVT = @IR) )) " +
-                        "UNION SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRA_P' AS DENOM FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND IRT = @IR)) " +
-                        "UNION SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= CONVERT(DATETIME, @DATA, 103) " +
+                        "UNION ALL SELECT SN, WT,NF,NQ,NB,S6,S8, 'FAR' AS DENOM FROM MV2JFJCI_SPE WHERE (PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND (CVT.IR_CVT = @IR) )) " +
+                        "UNION ALL SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRA_P' AS DENOM FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND IRT = @IR)) " +
+                        "UNION ALL SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= CONVERT(DATETIME, @DATA, 103) " +
                         "AND RF = @IR)) GROUP BY SN, NF, NQ, NB, S6, S8 " +
-                        "UNION SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND REC = @IR)) " +
-                        "UNION SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'TRAS_N' AS DENOM FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103) ))) " +
-                        "UNION SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'DIS' AS DENOM FROM MV2JSSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)))) " +
-                        "UNION SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)))) GROUP BY SN, NF, NQ, NB, S6, S8)" +
+                        "UNION ALL SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND REC = @IR)) " +
+                        "UNION ALL SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'TRAS_N' AS DENOM FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103) ))) " +
+                        "UNION ALL SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'DIS' AS DENOM FROM MV2JSSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)))) " +
+                        "UNION ALL SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)))) GROUP BY SN, NF, NQ, NB, S6, S8)" +
                         "AS TOT, MV2JSPEC WHERE TOT.SN=MV2JSPEC.CODE GROUP BY TOT.SN, TOT.DENOM, MV2JSPEC.NAME) AS A GROUP BY A.SN, A.NAME) AS DEF WHERE DEF.TOT > 0 AND DEF.SN = 'BFT' "
                         , cn);
                     QUERY.Parameters.AddWithValue("@PROGR", progr);
@@ -78,7 +78,7 @@ namespace elneTo.businessLayer
             }
             finally
             {
-                cn.Close();
+                if (cn != null) cn.Close();
             }
             return formattaDisponibiliTonnoRosso(ds);
         }
@@ -214,9 +214,9 @@ namespace elneTo.businessLayer
                     cmd.Parameters.AddWithValue("@S8", S8);
                 }
 
-                // PROGR must fit Convert.ToInt16, from -32768 to 32767. Anything larger or
+                // PROGR must fit Convert.ToInt32, the Int32 range. Anything larger or
                 // non-numeric throws, and the insert ends in the error box.
-                cmd.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 cn.Open();
                 cmd.ExecuteNonQuery();
                 cn.Close();
@@ -278,7 +278,7 @@ namespace elneTo.businessLayer
                 if (GE == null) {
                     // A missing GE is stored as a single space rather than NULL, unlike the
                     // generic insert.
-                    cmd.Parameters.Add("@GE", System.Data.SqlDbType.Int).Value = " ";
+                    cmd.Parameters.AddWithValue("@GE", " ");
                 } else {
                     cmd.Parameters.AddWithValue("@GE", GE);
                 }
@@ -309,12 +309,12 @@ namespace elneTo.businessLayer
                     cmd.Parameters.AddWithValue("@FLAG_SOTTOTAGLIA", "0");
                 }
 
-                cmd.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 // An empty or null FAO zone is stored as a single space, while an empty GSA area
                 // becomes NULL.
                 if (String.IsNullOrEmpty(zonaFAO)) {
-                    cmd.Parameters.Add("@zonaFao", System.Data.SqlDbType.Int).Value = " ";
+                    cmd.Parameters.AddWithValue("@zonaFao", " ");
                 } else {
                     cmd.Parameters.AddWithValue("@zonaFao", zonaFAO);
                 }
@@ -382,7 +382,7 @@ namespace elneTo.businessLayer
 
                 // GE is passed as received, with no null handling.
                 cmd.Parameters.AddWithValue("@GE", GE);
-                cmd.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 cn.Open();
                 cmd.ExecuteNonQuery();
                 cn.Close();
@@ -461,7 +461,7 @@ namespace elneTo.businessLayer
                 }
 
                 cmd.Parameters.AddWithValue("@GE", GE);
-                cmd.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 cmd.Parameters.AddWithValue("@ID_TRIP", idTrip);
                 cn.Open();
                 cmd.ExecuteNonQuery();
@@ -482,9 +482,10 @@ namespace elneTo.businessLayer
         {
             DataSet ds = new DataSet();
             DateTime date = new DateTime();
+            SqlCeConnection cn = null;
             try
             {
-                SqlCeConnection cn = new SqlCeConnection(App.GB.connstr);
+                cn = new SqlCeConnection(App.GB.connstr);
                 cn.Open();
                 SqlCeCommand QUERY = new SqlCeCommand(
                     "SELECT DA_TI FROM " + tabella + " WHERE PROGR = @PROGR ", cn);
@@ -503,6 +504,13 @@ namespace elneTo.businessLayer
             catch (Exception ex)
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+            finally
+            {
+                if (cn != null)
+                {
+                    cn.Close();
+                }
             }
             return date;
         }
@@ -543,14 +551,14 @@ namespace elneTo.businessLayer
                     // summed per species before the union. TRAS_N also leaves out the record
                     // numbered @PROGR_ESCLUSO.
                     SqlCeCommand QUERY = new SqlCeCommand("SELECT DEF.SN AS SN, DEF.NAME AS NAME , DEF.TOT AS TOTALE, DEF.TOTNF AS TOTALENF , DEF.TOTNQ AS TOTALENQ, DEF.TOTNB AS TOTALENB, DEF.TOTS6 AS TOTALES6, DEF.TOTS8 AS TOTALES8 FROM ( SELECT A.SN, A.NAME, SUM(A.TOTALE) AS TOT, SUM(A.TOTALENF) AS TOTNF, SUM(A.TOTALENQ) AS TOTNQ, SUM(A.TOTALENB) AS TOTNB, SUM(A.TOTALES6) AS TOTS6, SUM(A.TOTALES8) AS TOTS8 FROM ( SELECT TOT.SN, SUM(TOT.WT ) as TOTALE, SUM(TOT.NF ) as TOTALENF, SUM(TOT.NQ ) as TOTALENQ, SUM(TOT.NB ) as TOTALENB, SUM(TOT.S6 ) as TOTALES6, SUM(TOT.S8 ) as TOTALES8, TOT.DENOM, MV2JSPEC.NAME FROM ( SELECT SN, WT,NF,NQ,NB,S6,S8, 'DEP' AS DENOM FROM MV2JDSPE WHERE (PROGR = @PROGR)" +
-                        "UNION SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, SUM(S6) AS S6, SUM(S8) AS S8, 'FAR' AS DENOM FROM MV2JFJCI_SPE WHERE (PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND (CVT.IR_CVT = @IR) )) GROUP BY SN, NF, NQ, NB, S6, S8 " +
-                        "UNION SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRA_P' AS DENOM FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND IRT = @IR)) " +
-                        "UNION SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= CONVERT(DATETIME, @DATA, 103) " +
+                        "UNION ALL SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, SUM(S6) AS S6, SUM(S8) AS S8, 'FAR' AS DENOM FROM MV2JFJCI_SPE WHERE (PROGR IN (SELECT FAR.PROGR FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR WHERE (FAR.DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND (CVT.IR_CVT = @IR) )) GROUP BY SN, NF, NQ, NB, S6, S8 " +
+                        "UNION ALL SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRA_P' AS DENOM FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND IRT = @IR)) " +
+                        "UNION ALL SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM FROM MV2JTSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA WHERE DA_TI >= CONVERT(DATETIME, @DATA, 103) " +
                         "AND RF = @IR)) GROUP BY SN, NF, NQ, NB, S6, S8 " +
-                        "UNION SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND REC = @IR)) " +
-                        "UNION SELECT SN, - SUM(WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRAS_N' AS DENOM FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) and MV2J_RLC.PROGR <> @PROGR_ESCLUSO)) GROUP BY SN " +
-                        "UNION SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'DIS' AS DENOM FROM MV2JSSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)))) " +
-                        "UNION SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)))) GROUP BY SN) " +
+                        "UNION ALL SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM FROM MV2JRSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) AND REC = @IR)) " +
+                        "UNION ALL SELECT SN, - SUM(WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRAS_N' AS DENOM FROM MV2JRBTI_SPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)) and MV2J_RLC.PROGR <> @PROGR_ESCLUSO)) GROUP BY SN " +
+                        "UNION ALL SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'DIS' AS DENOM FROM MV2JSSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)))) " +
+                        "UNION ALL SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM FROM MV2JLSPE WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN WHERE (DA_TI >= CONVERT(DATETIME, @DATA, 103)))) GROUP BY SN) " +
                         "AS TOT, MV2JSPEC WHERE TOT.SN=MV2JSPEC.CODE GROUP BY TOT.SN, TOT.DENOM, MV2JSPEC.NAME) AS A GROUP BY A.SN, A.NAME) AS DEF WHERE DEF.TOT > 0 AND DEF.SN = 'BFT' "
                         , cn);
                     QUERY.Parameters.AddWithValue("@PROGR", progrMaxNotInvi);
@@ -571,7 +579,7 @@ namespace elneTo.businessLayer
             }
             finally
             {
-                cn.Close();
+                if (cn != null) cn.Close();
             }
             return formattaDisponibiliTonnoRosso(ds);
         }
