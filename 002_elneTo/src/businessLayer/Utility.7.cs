@@ -28,7 +28,8 @@ namespace elneTo.businessLayer
             int numeroTabelleConDichiarazioniDaInviare = 0;
             try
             {
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                {
                 esToss.Open();
 
                 // Each key of the dictionary is used directly as a table name in the SQL, so only
@@ -41,12 +42,15 @@ namespace elneTo.businessLayer
                     SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
                     myDataAdapter.SelectCommand = myCommand;
                     myDataAdapter.Fill(ds, "DICH");
+                    myDataAdapter.Dispose();
+                    myCommand.Dispose();
                     DataTable table = ds.Tables["DICH"];
                     if (table.Rows.Count != 0)
                     {
                         
                         numeroTabelleConDichiarazioniDaInviare++;
                     }
+                }
                 }
 
             }
@@ -69,7 +73,8 @@ namespace elneTo.businessLayer
             DataSet ds = new DataSet();
             try
             {
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                {
                 esToss.Open();
                 string sqlString = "SELECT IR_CVT FROM MV2JFCVT WHERE (IR_CVT = @IR ) AND PROGR = @PROGR";
 
@@ -81,6 +86,7 @@ namespace elneTo.businessLayer
                 myDataAdapter.Fill(ds, "CVT");
                 DataTable table = ds.Tables["CVT"];
                 if (table.Rows.Count != 0) return true;
+                }
             }
             catch (Exception ex)
             {
@@ -97,7 +103,8 @@ namespace elneTo.businessLayer
             DataSet ds = new DataSet();
             try
             {
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                {
                 esToss.Open();
                 string sqlString = "SELECT IR_CVO FROM MV2JFCVO WHERE (IR_CVO = @IR ) AND PROGR = @PROGR";
                 SqlCeCommand myCommand = new SqlCeCommand(sqlString, esToss);
@@ -108,6 +115,7 @@ namespace elneTo.businessLayer
                 myDataAdapter.Fill(ds, "CVO");
                 DataTable table = ds.Tables["CVO"];
                 if (table.Rows.Count != 0) return true;
+                }
             }
             catch (Exception ex)
             {
@@ -270,7 +278,8 @@ namespace elneTo.businessLayer
             DateTime maxDateTime=new DateTime();
             try
             {
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                {
                 esToss.Open();
                 string sqlString = "";
                 if (elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(flagTonnoRosso))
@@ -304,6 +313,7 @@ namespace elneTo.businessLayer
                         maxDateTime = (DateTime)table.Rows[0][0];
                     }
                 }
+                }
 
             }
             catch (Exception ex)
@@ -322,7 +332,8 @@ namespace elneTo.businessLayer
             int maxProgr = 0;
             try
             {
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                {
                 esToss.Open();
                 string sqlString = "";
                 if (elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(flagTonnoRosso) )
@@ -356,6 +367,7 @@ namespace elneTo.businessLayer
                     }
                 }
                 return maxProgr;
+                }
             }
             catch (Exception ex)
             {
@@ -374,7 +386,8 @@ namespace elneTo.businessLayer
             int maxProgr = 0;
             try
             {
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                {
                 esToss.Open();
                 SqlCeCommand myCommand;
                 if (viaggoInCorso =="") {
@@ -399,6 +412,7 @@ namespace elneTo.businessLayer
                     }
                 }
                 return maxProgr;
+                }
             }
             catch (Exception ex)
             {
@@ -627,7 +641,8 @@ namespace elneTo.businessLayer
         public static DataSet listaDichiarazioneDaInviare()
         {
             DataSet ds = new DataSet();
-            SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+            using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+            {
             esToss.Open();
             foreach (System.Collections.DictionaryEntry de in App.GB.tabelleDichiarazioni)
             {
@@ -642,6 +657,7 @@ namespace elneTo.businessLayer
                 myDataAdapter.SelectCommand = myCommand;
                 myDataAdapter.Fill(dsTemp, "DICH");
                 if (dsTemp.Tables[0].Rows.Count != 0) ds.Merge(dsTemp);
+            }
             }
 
             return ds;
