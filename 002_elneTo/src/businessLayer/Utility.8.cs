@@ -88,6 +88,7 @@ namespace elneTo.businessLayer
                 da.Fill(ds, "NUMSPECIE");
                 if (ds.Tables.Count != 0 && ds.Tables[0].Rows.Count != 0)
                 {
+                    conn.Close();
                     // An empty NF is reported as "0", and so is the case where no row matches.
                     return (ds.Tables[0].Rows[0]["NF"].ToString().Equals("")) ? "0" : ds.Tables[0].Rows[0]["NF"].ToString();
                 }
@@ -212,13 +213,13 @@ namespace elneTo.businessLayer
                         string Name = dr["NAME"].ToString();
                         String WT_PRO = ConverteDaObjectToStringaDecimal(dr["WT_PRO"].ToString());
 
-                        int diff = 0;
+                        decimal diff = 0;
                         int qta = new DL_MV2J_ETI().selectQTAEtichettato(dr["PROGR_SN"].ToString());
 
                         // When flagLista is "0", the label shows the weight still to be labelled.
                         // Any other value replaces WT_PRO with the quantity already labelled.
                         if (flagLista.Equals("0"))
-                            diff = Convert.ToInt32(WT_PRO) - qta;
+                            diff = ConverteToDecimal(WT_PRO) - qta;
                         else
                             WT_PRO = qta.ToString();
 
@@ -233,8 +234,8 @@ namespace elneTo.businessLayer
                             // all of it. For example, WT_PRO 50 with qta 20 gives " 30 di 50 kg ".
                             // With nothing labelled (diff 50) or everything labelled (diff 0), the
                             // plain " kg: 50" form is used.
-                            if (flagLista.Equals("0") && diff > 0 && diff < Convert.ToInt32(WT_PRO))
-                                composizioneRiga += " " + diff.ToString() + " di " + WT_PRO + " kg ";
+                            if (flagLista.Equals("0") && diff > 0 && diff < ConverteToDecimal(WT_PRO))
+                                composizioneRiga += " " + ConverteToDecimal(diff) + " di " + WT_PRO + " kg ";
                             else
                                 composizioneRiga += " kg: " + WT_PRO;
                         }
@@ -248,7 +249,7 @@ namespace elneTo.businessLayer
                             // In the "0" mode, a row is listed only when it has a weight and that
                             // weight is not yet fully labelled. In the other mode every row is
                             // listed.
-                            if (!WT_PRO.Equals("") && !WT_PRO.Equals("0") && Convert.ToInt32(WT_PRO) != qta)
+                            if (!WT_PRO.Equals("") && !WT_PRO.Equals("0") && ConverteToDecimal(WT_PRO) != qta)
                             {
                                 dt.Rows.Add(
                                     dr["NAME"].ToString(),
@@ -339,7 +340,7 @@ namespace elneTo.businessLayer
                     string FLAG_SOTTOTAGLIA = (dr["FLAG_SOTTOTAGLIA"].Equals("1")) ? "(BMS - Sottotaglia)" : "(LSC - Taglia legale)";
                     string NF = getNumSpecie(dr["PROGR_SN"].ToString(), Enumeratori.Tabelle.MV2JLSPE);
 
-                    int diff = 0;
+                    decimal diff = 0;
                     int diffEsemplari = 0;
                     int qta = new DL_MV2J_ETI().selectQTAEtichettato(dr["PROGR_SN"].ToString());
 
@@ -351,7 +352,7 @@ namespace elneTo.businessLayer
   
                     // diff is the weight not yet labelled, and diffEsemplari is the number of
                     // specimens not yet labelled. For example, WT_PRO 40 and qta 15 give diff 25.
-                    diff = Convert.ToInt32(WT_PRO) - qta;
+                    diff = ConverteToDecimal(WT_PRO) - qta;
                     diffEsemplari = Convert.ToInt32(NF) - qtaEsemplari;
                     composizioneRiga = Name + " - ";
 
@@ -359,15 +360,15 @@ namespace elneTo.businessLayer
                     // is added only inside that branch, and only when the specimens are also
                     // partly labelled. For example, NF 10 with 4 labelled gives " e 6 di 10
                     // esemplari ".
-                    if (diff > 0 && diff < Convert.ToInt32(WT_PRO))
+                    if (diff > 0 && diff < ConverteToDecimal(WT_PRO))
                     {
-                        composizioneRiga += " " + diff.ToString() + " di " + WT_PRO + " kg " ;
+                        composizioneRiga += " " + ConverteToDecimal(diff) + " di " + WT_PRO + " kg " ;
 
                         if (diffEsemplari > 0 && diffEsemplari < Convert.ToInt32(NF))
                             composizioneRiga += " e " + diffEsemplari.ToString() + " di " + NF + " esemplari ";
                     }
                     else
-                        composizioneRiga += " " + diff.ToString() + " kg " ;
+                        composizioneRiga += " " + ConverteToDecimal(diff) + " kg " ;
 
                     composizioneRiga += " " + FLAG_SOTTOTAGLIA + " ";
 
@@ -375,7 +376,7 @@ namespace elneTo.businessLayer
 
                     // A row is offered for labelling only if it has a non-zero weight, is not
                     // fully labelled and has a FAO code.
-                    if (!WT_PRO.Equals("") && !WT_PRO.Equals("0") && Convert.ToInt32(WT_PRO) != qta &&
+                    if (!WT_PRO.Equals("") && !WT_PRO.Equals("0") && ConverteToDecimal(WT_PRO) != qta &&
                         dr["CODICE_FAO"].ToString() != null && !dr["CODICE_FAO"].ToString().Equals(""))
                     {
                         dt.Rows.Add(
