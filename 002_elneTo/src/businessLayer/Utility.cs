@@ -336,36 +336,36 @@ namespace elneTo.businessLayer
                                              "FROM ( SELECT SN, WT, 'DEP' AS DENOM,GE" +
                                              "     FROM MV2JDSPE " +
                                              "     WHERE (PROGR = " + maxProgr + ") " +
-                                             "     UNION SELECT SN, SUM(WT) AS WT, 'FAR' AS DENOM,GE" +
+                                             "     UNION ALL SELECT SN, SUM(WT) AS WT, 'FAR' AS DENOM,GE" +
                                              "           FROM MV2JFSPE" +
                                              "           WHERE (PROGR IN (SELECT PROGR " +
                                              "                           FROM MV2J_FAR" +
                                              "                           WHERE (DA_TI >= CONVERT(DATETIME, @data1" +
                                              ", 103)) )) " +
                                              "           GROUP BY SN,GE    " +
-                                             "     UNION SELECT SN, WT, 'TRA_P' AS DENOM,GE" +
+                                             "     UNION ALL SELECT SN, WT, 'TRA_P' AS DENOM,GE" +
                                              "           FROM MV2JTSPE " +
                                              "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA " +
                                              "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1" +
                                              ", 103)) AND IRT = @ir)) " +
-                                             "     UNION SELECT SN, - SUM(WT) AS WT, 'TRA_N' AS DENOM,GE" +
+                                             "     UNION ALL SELECT SN, - SUM(WT) AS WT, 'TRA_N' AS DENOM,GE" +
                                              "           FROM MV2JTSPE" +
                                              "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA" +
                                              "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)) AND (RF = @ir))) " +
                                              "           GROUP BY SN,GE" +
-                                             "     UNION SELECT SN, WT, 'TRAS_P' AS DENOM,GE" +
+                                             "     UNION ALL SELECT SN, WT, 'TRAS_P' AS DENOM,GE" +
                                              "           FROM MV2JRSPE" +
                                              "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC" +
                                              "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)) AND REC = @ir)) " +
-                                             "     UNION SELECT SN, - WT AS WT, 'TRAS_N' AS DENOM,GE" +
+                                             "     UNION ALL SELECT SN, - WT AS WT, 'TRAS_N' AS DENOM,GE" +
                                              "           FROM MV2JRSPE" +
                                              "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC" +
                                              "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)) AND (DON = @ir))) " +
-                                             "     UNION SELECT SN, - WT AS WT, 'DIS' AS DENOM,GE" +
+                                             "     UNION ALL SELECT SN, - WT AS WT, 'DIS' AS DENOM,GE" +
                                              "           FROM MV2JSSPE " +
                                              "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS" +
                                              "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)))) " +
-                                             "UNION SELECT SN, - SUM(WT) AS WT, 'LAN' AS DENOM ,GE" +
+                                             "UNION ALL SELECT SN, - SUM(WT) AS WT, 'LAN' AS DENOM ,GE" +
                                              "           FROM MV2JLSPE" +
                                              "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN" +
                                              "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1" +
@@ -397,7 +397,7 @@ namespace elneTo.businessLayer
         }
       finally
         {
-          cn.Close();
+          if (cn != null) cn.Close();
         }
 
       return ds;
@@ -442,36 +442,36 @@ namespace elneTo.businessLayer
                                            "FROM ( SELECT SN, WT, 'DEP' AS DENOM,GE,FLAG_SOTTOTAGLIA " +
                                            "     FROM MV2JDSPE " +
                                            "     WHERE (PROGR = " + maxProgr + ") " +
-                                           "     UNION SELECT SN, SUM(WT) AS WT, 'FAR' AS DENOM,GE, FLAG_SOTTOTAGLIA" +
+                                           "     UNION ALL SELECT SN, SUM(WT) AS WT, 'FAR' AS DENOM,GE, FLAG_SOTTOTAGLIA" +
                                            "           FROM MV2JFSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR " +
                                            "                           FROM MV2J_FAR" +
                                            "                           WHERE (DA_TI >= CONVERT(DATETIME, @data1" +
                                            ", 103)) )) " +
                                            "           GROUP BY SN,GE, FLAG_SOTTOTAGLIA    " +
-                                           "     UNION SELECT SN, WT, 'TRA_P' AS DENOM ,GE,0 AS FLAG_SOTTOTAGLIA" +
+                                           "     UNION ALL SELECT SN, WT, 'TRA_P' AS DENOM ,GE,0 AS FLAG_SOTTOTAGLIA" +
                                            "           FROM MV2JTSPE " +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA " +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1" +
                                            ", 103)) AND IRT = @ir)) " +
-                                           "     UNION SELECT SN, - SUM(WT) AS WT, 'TRA_N' AS DENOM ,GE, 0 AS FLAG_SOTTOTAGLIA" +
+                                           "     UNION ALL SELECT SN, - SUM(WT) AS WT, 'TRA_N' AS DENOM ,GE, 0 AS FLAG_SOTTOTAGLIA" +
                                            "           FROM MV2JTSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA" +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)) AND (RF = @ir))) " +
                                            "           GROUP BY SN,GE" +
-                                           "     UNION SELECT SN, WT, 'TRAS_P' AS DENOM,GE, 0 AS FLAG_SOTTOTAGLIA" +
+                                           "     UNION ALL SELECT SN, WT, 'TRAS_P' AS DENOM,GE, 0 AS FLAG_SOTTOTAGLIA" +
                                            "           FROM MV2JRSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC" +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)) AND REC = @ir)) " +
-                                           "     UNION SELECT SN, - WT AS WT, 'TRAS_N' AS DENOM,GE, 0 AS FLAG_SOTTOTAGLIA" +
+                                           "     UNION ALL SELECT SN, - WT AS WT, 'TRAS_N' AS DENOM,GE, 0 AS FLAG_SOTTOTAGLIA" +
                                            "           FROM MV2JRSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC" +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)) AND (DON = @ir))) " +
-                                           "     UNION SELECT SN, - WT AS WT, 'DIS' AS DENOM,GE, 0 AS FLAG_SOTTOTAGLIA" +
+                                           "     UNION ALL SELECT SN, - WT AS WT, 'DIS' AS DENOM,GE, 0 AS FLAG_SOTTOTAGLIA" +
                                            "           FROM MV2JSSPE " +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS" +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1, 103)))) " +
-                                           "UNION SELECT SN, - SUM(WT) AS WT, 'LAN' AS DENOM ,GE, FLAG_SOTTOTAGLIA" +
+                                           "UNION ALL SELECT SN, - SUM(WT) AS WT, 'LAN' AS DENOM ,GE, FLAG_SOTTOTAGLIA" +
                                            "           FROM MV2JLSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN" +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1" +
@@ -498,7 +498,7 @@ namespace elneTo.businessLayer
       }
       finally
       {
-        cn.Close();
+        if (cn != null) cn.Close();
       }
 
       return ds;
@@ -543,40 +543,40 @@ namespace elneTo.businessLayer
                                            "FROM ( SELECT SN, WT, 'DEP' AS DENOM " +
                                            "     FROM MV2JDSPE " +
                                            "     WHERE (PROGR = " + maxProgr + ") " +
-                                           "     UNION SELECT SN, SUM(WT) AS WT, 'FAR' AS DENOM " +
+                                           "     UNION ALL SELECT SN, SUM(WT) AS WT, 'FAR' AS DENOM " +
                                            "           FROM MV2JFSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR " +
                                            "                           FROM MV2J_FAR" +
                                            "                           WHERE ((DA_TI >= CONVERT(DATETIME, @data1" +
                                            ", 103)) AND (DA_TI <= CONVERT(DATETIME, @data2, 103)) ))) " +
                                            "           GROUP BY SN    " +
-                                           "     UNION SELECT SN, WT, 'TRA_P' AS DENOM " +
+                                           "     UNION ALL SELECT SN, WT, 'TRA_P' AS DENOM " +
                                            "           FROM MV2JTSPE " +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA " +
                                            "                            WHERE ((DA_TI >= CONVERT(DATETIME, @data1" +
                                            ", 103)) AND (DA_TI <= CONVERT(DATETIME, @data2, 103)) AND IRT = @ir))) " +
-                                           "     UNION SELECT SN, - SUM(WT) AS WT, 'TRA_N' AS DENOM " +
+                                           "     UNION ALL SELECT SN, - SUM(WT) AS WT, 'TRA_N' AS DENOM " +
                                            "           FROM MV2JTSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA" +
                                            "                            WHERE ((DA_TI >= CONVERT(DATETIME, @data1" +
                                            ", 103)) AND (DA_TI <= CONVERT(DATETIME, @data2, 103)) AND (RF = @ir)))) " +
                                            "           GROUP BY SN" +
-                                           "     UNION SELECT SN, WT, 'TRAS_P' AS DENOM" +
+                                           "     UNION ALL SELECT SN, WT, 'TRAS_P' AS DENOM" +
                                            "           FROM MV2JRSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC" +
                                            "                            WHERE ((DA_TI >= CONVERT(DATETIME, @data1" +
                                            ", 103)) AND (DA_TI <= CONVERT(DATETIME, @data2, 103)) AND REC = @ir))) " +
-                                           "     UNION SELECT SN, - WT AS WT, 'TRAS_N' AS DENOM" +
+                                           "     UNION ALL SELECT SN, - WT AS WT, 'TRAS_N' AS DENOM" +
                                            "           FROM MV2JRSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC" +
                                            "                            WHERE ((DA_TI >= CONVERT(DATETIME, @data1" +
                                            ", 103)) AND (DA_TI <= CONVERT(DATETIME, @data2, 103)) AND (DON = @ir)))) " +
-                                           "     UNION SELECT SN, - WT AS WT, 'DIS' AS DENOM" +
+                                           "     UNION ALL SELECT SN, - WT AS WT, 'DIS' AS DENOM" +
                                            "           FROM MV2JSSPE " +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS" +
                                            "                            WHERE ((DA_TI >= CONVERT(DATETIME, @data1" +
                                            ", 103)) AND (DA_TI <= CONVERT(DATETIME, @data2, 103))))) " +
-                                           "UNION SELECT SN, - SUM(WT) AS WT, 'LAN' AS DENOM" +
+                                           "UNION ALL SELECT SN, - SUM(WT) AS WT, 'LAN' AS DENOM" +
                                            "           FROM MV2JLSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN" +
                                            "                            WHERE ((DA_TI >= CONVERT(DATETIME, @data1" +
@@ -605,7 +605,7 @@ namespace elneTo.businessLayer
         MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
       }
       finally {
-        cn.Close();
+        if (cn != null) cn.Close();
       }
 
       return ds;
@@ -655,35 +655,35 @@ namespace elneTo.businessLayer
                                            "( SELECT SN, WT,NF,NQ,NB,S6,S8, 'DEP' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
                                            "     FROM MV2JDSPE " +
                                            "     WHERE (PROGR = " + maxProgr + ") " +
-                                           "     UNION SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, SUM(S6) AS S6, SUM(S8) AS S8, 'FAR' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
+                                           "     UNION ALL SELECT SN, SUM(WT) AS WT, SUM(NF) AS NF, SUM(NQ) AS NQ, SUM(NB) AS NB, SUM(S6) AS S6, SUM(S8) AS S8, 'FAR' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
                                            "           FROM MV2JFJCI_SPE" +
                                            "           WHERE (PROGR IN (SELECT FAR.PROGR " +
                                            "                           FROM MV2J_FAR AS FAR INNER JOIN MV2JFCVT AS CVT ON FAR.PROGR = CVT.PROGR" +
                                            "                           WHERE (FAR.DA_TI >= CONVERT(DATETIME, @data1Max, 103)) AND (CVT.IR_CVT = @ir) )) " +
                                            "           GROUP BY SN, NF, NQ, NB, S6, S8,GE,ZONA_FAO,AREA_GSA    " +
-                                           "     UNION SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRA_P' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
+                                           "     UNION ALL SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRA_P' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
                                            "           FROM MV2JTSPE " +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA " +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1Max, 103)) AND IRT = @ir)) " +
-                                           "     UNION SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
+                                           "     UNION ALL SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRA_N' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
                                            "           FROM MV2JTSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_TRA" +
                                            "                            WHERE DA_TI >= CONVERT(DATETIME, @data1Max, 103) AND RF = @ir)) " +
                                            "           GROUP BY SN, NF, NQ, NB, S6, S8,GE,ZONA_FAO,AREA_GSA" +
-                                           "     UNION SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
+                                           "     UNION ALL SELECT SN, WT,NF,NQ,NB,S6,S8, 'TRAS_P' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
                                            "           FROM MV2JRSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC" +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1Max, 103)) AND REC = @ir)) " +
-                                           "     UNION SELECT SN, - SUM(WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRAS_N' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
+                                           "     UNION ALL SELECT SN, - SUM(WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'TRAS_N' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
                                            "           FROM MV2JRBTI_SPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_RLC" +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1Max, 103)))) " +
                                            "           GROUP BY SN,GE,ZONA_FAO,AREA_GSA " +
-                                           "     UNION SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'DIS' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
+                                           "     UNION ALL SELECT SN, - WT AS WT,-NF AS NF,-NQ AS NQ,-NB AS NB,-S6 AS S6,-S8 AS S8, 'DIS' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
                                            "           FROM MV2JSSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_DIS" +
                                            "                            WHERE (DA_TI >= CONVERT(DATETIME, @data1Max, 103)))) " +
-                                           "UNION SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
+                                           "UNION ALL SELECT SN, - SUM( WT) AS WT,-SUM(NF) AS NF,-SUM(NQ) AS NQ,-SUM(NB) AS NB,-SUM(S6) AS S6,-SUM(S8) AS S8, 'LAN' AS DENOM,GE,ZONA_FAO,AREA_GSA" +
                                            "           FROM MV2JLSPE" +
                                            "           WHERE (PROGR IN (SELECT PROGR FROM MV2J_LAN" +
                                            "                            WHERE DA_TI >= CONVERT(DATETIME, @data1Max, 103))) " +
@@ -709,7 +709,7 @@ namespace elneTo.businessLayer
         MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
       }
       finally {
-        cn.Close();
+        if (cn != null) cn.Close();
       }
 
       return formattaDisponibiliTonnoRosso(ds);
