@@ -36,6 +36,8 @@ namespace elneTo.components
         {
             App.GB.BackViewState = App.GB.ViewState;
             InitializeComponent();
+            cbListaNave.SelectionChanged += cbListaNave_SelectionChanged;
+            cbListaAzienda.SelectionChanged += cbListaAzienda_SelectionChanged;
 
             var pag = (elneTo.Views.MainView)App.GB.pagina;
             pag.AssegnaControllo().NewMessage += new Action<string>(MessageHandler);
@@ -417,9 +419,15 @@ namespace elneTo.components
         }
 
         /// <summary>
-        /// Fields update only when the dropdown closes, not on every selection change; a choice
-        /// made with the keyboard and the dropdown closed leaves them stale.
+        /// Fields update when the dropdown closes and also on every selection change, so a choice
+        /// made with the keyboard and the dropdown closed updates them too.
         /// </summary>
+        private void cbListaNave_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // deferred so the list text reflects the new selection
+            Dispatcher.BeginInvoke(new Action(RicaricaNave));
+        }
+
         private void cbListaNave_DropDownClosed(object sender, EventArgs e)
         {
             // the combobox dropdown list is closed
@@ -430,6 +438,12 @@ namespace elneTo.components
         {
             // the combobox dropdown list is closed
             RicaricaAzienda();
+        }
+
+        private void cbListaAzienda_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // deferred so the list text reflects the new selection
+            Dispatcher.BeginInvoke(new Action(RicaricaAzienda));
         }
     }
 }
