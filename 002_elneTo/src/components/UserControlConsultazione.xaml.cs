@@ -110,7 +110,7 @@ namespace elneTo.components
             {
                 var cons = new DL_CONSULTAZIONE();
                 var ds = cons.selectListaDich((datePicker1.SelectedDate.Value).ToString("dd/MM/yyyy", new CultureInfo("it-IT")),
-                    (datePicker2.SelectedDate.Value).AddDays(1).ToShortDateString());
+                    (datePicker2.SelectedDate.Value).AddDays(1).ToString("dd/MM/yyyy", new CultureInfo("it-IT")));
                 if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                     MessageBoxEx.Show("Non è presente nessuna dichiarazione per il periodo selezionato.", "Consultazione", MessageBoxButton.OK, MessageBoxImage.Asterisk, TextAlignment.Center, "", "", "");
                 else
@@ -126,7 +126,7 @@ namespace elneTo.components
                     {
                         alertBorder.Visibility = Visibility.Visible;
                         UtilityPdf pdf = new UtilityPdf(App.GB.ir, App.GB.cf, (datePicker1.SelectedDate.Value).ToString("dd/MM/yyyy", new CultureInfo("it-IT")),
-                            (datePicker2.SelectedDate.Value).AddDays(1).ToShortDateString());
+                            (datePicker2.SelectedDate.Value).AddDays(1).ToString("dd/MM/yyyy", new CultureInfo("it-IT")));
                         comunePdf = pdf.generatePdf();
 
                         // The alert is visible only for the length of the synchronous generatePdf
