@@ -267,6 +267,7 @@ namespace elneTo.components
             // opened.
             if (!App.GB.internetDisponibile)
             {
+                aggiornamentoGrafica(mode.stop, "");
                 btnPartenza.IsEnabled = true;
                 return;
             }
@@ -786,6 +787,10 @@ namespace elneTo.components
                                 else if (!App.GB.pregressoViaggioAbilitato && !App.GB.pregressoArrivaDa)
                                 {
                                     current = false;
+                                }
+                                else
+                                {
+                                    btnTrasbordo.Tag = "Impossibile compilare la 'Dichiarazione di Trasbordo' per questo viaggio.";
                                 }
                             }
                         }
