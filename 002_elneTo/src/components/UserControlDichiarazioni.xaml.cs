@@ -625,7 +625,7 @@ namespace elneTo.components
                     else
                         current = true;
                 }
-                if (current)
+                if (current && App.GB.gpsON)
                 {
                     btnOperazionidipesca.Tag = null;
                     btnOperazionidipesca.Opacity = 1;
@@ -663,7 +663,7 @@ namespace elneTo.components
                     btnNotificaprevrientro.Tag = "Impossibile compilare la 'Dichiarazione di Notifica Preventiva di Rientro' se non si è inserita prima una Partenza.";
                 }
 
-                if (current)
+                if (current && App.GB.gpsON)
                 {
                     btnNotificaprevrientro.Tag = null;
                     btnNotificaprevrientro.Opacity = 1;
@@ -711,7 +711,7 @@ namespace elneTo.components
                         btnRientro.Tag = "Impossibile compilare una nuova 'Dichiarazione di Rientro' per questo viaggio, in quanto è già stata inviata";
                 }
 
-                if (current)
+                if (current && App.GB.gpsON)
                 {
                     btnRientro.Tag = null;
                     btnRientro.Opacity = 1;
@@ -750,7 +750,7 @@ namespace elneTo.components
                     else
                         btnSbarco.Tag = "Impossibile compilare la 'Dichiarazione di Sbarco' se non si è inserita prima una Partenza.";
                 }
-                if (current)
+                if (current && App.GB.gpsON)
                 {
                     btnSbarco.Tag = null;
                     btnSbarco.Opacity = 1;
@@ -812,7 +812,7 @@ namespace elneTo.components
                     btnTrasbordo.Tag = "Impossibile compilare una 'Dichiarazione di Trasbordo' se non si è inserita prima una partenza.";
                 }
 
-                if (current)
+                if (current && App.GB.gpsON)
                 {
                     btnTrasbordo.Tag = null;
                     btnTrasbordo.Opacity = 1;
@@ -837,7 +837,7 @@ namespace elneTo.components
                     btnRigettoMare.Tag = "Impossibile compilare la 'Dichiarazione di Rigetto in Mare' se non si è inserita prima una Partenza.";
                 }
 
-                if (current)
+                if (current && App.GB.gpsON)
                 {
                     btnRigettoMare.Tag = null;
                     btnRigettoMare.Opacity = 1;
@@ -875,7 +875,7 @@ namespace elneTo.components
                     btnPerditaattrezzi.Tag = "Impossibile compilare la 'Dichiarazione di Perdita degli Attrezzi' se non si è inserita prima una Partenza.";
                 }
 
-                if (current)
+                if (current && App.GB.gpsON)
                 {
                     btnPerditaattrezzi.Tag = null;
                     btnPerditaattrezzi.Opacity = 1;
@@ -909,7 +909,7 @@ namespace elneTo.components
                     }
                 }
 
-                if (current)
+                if (current && App.GB.gpsON)
                 {
                     btnPosizione.Tag = null;
                     btnPosizione.Opacity = 1;

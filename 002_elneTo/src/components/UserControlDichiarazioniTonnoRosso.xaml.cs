@@ -316,6 +316,7 @@ namespace elneTo.components
 
             catch (Exception exp)
             {
+                aggiornamentoGrafica(mode.stop, "");
                 MessageBoxEx.Show("Errore nei Controlli formali di partenza, err:" + exp.Message,
                     "Controlli formali di partenza", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
             }
@@ -664,7 +665,7 @@ namespace elneTo.components
             }
 
 
-            if (_enable)
+            if (_enable && App.GB.gpsON)
             {
                 btnPosizione.Tag = null;
                 btnPosizione.Opacity = 1; //Acccendo posizione di dodici
@@ -744,7 +745,7 @@ namespace elneTo.components
             }
 
 
-            if (_enable)
+            if (_enable && App.GB.gpsON)
             {
                 btnTrasferimento.Tag = null;
                 btnTrasferimento.Opacity = 1;
@@ -791,7 +792,7 @@ namespace elneTo.components
             }
 
 
-            if (_enable)
+            if (_enable && App.GB.gpsON)
             {
                 btnNotificaprevrientro.Tag = null;
                 btnNotificaprevrientro.Opacity = 1;
@@ -850,7 +851,7 @@ namespace elneTo.components
                     btnRientro.Tag = "Impossibile compilare una nuova 'Dichiarazione di Rientro' per questo viaggio, in quanto è già stata inviata";
             }
 
-            if (_enable)
+            if (_enable && App.GB.gpsON)
             {
                 btnRientro.Tag = null;
                 btnRientro.Opacity = 1;
@@ -901,7 +902,7 @@ namespace elneTo.components
             }
 
 
-            if (_enable)
+            if (_enable && App.GB.gpsON)
             {
                 btnSbarco.Tag = null;
                 btnSbarco.Opacity = 1;
@@ -950,6 +951,10 @@ namespace elneTo.components
                             {
                                 _enable = false;
                             }
+                            else
+                            {
+                                btnTrasbordo.Tag = "La 'Dichiarazione di Trasbordo' è compilabile solo dalle dichiarazioni pregresse.";
+                            }
                         }                        
                     }
                     else
@@ -971,7 +976,7 @@ namespace elneTo.components
             }
 
 
-            if (_enable)
+            if (_enable && App.GB.gpsON)
             {
                 btnTrasbordo.Tag = null;
                 btnTrasbordo.Opacity = 1;
@@ -1016,7 +1021,7 @@ namespace elneTo.components
             }
 
 
-            if (_enable)
+            if (_enable && App.GB.gpsON)
             {
                 btnPerditaAttrezzi.Tag = null;
                 btnPerditaAttrezzi.Opacity = 1;
