@@ -82,10 +82,10 @@ namespace elneTo.components
                     // the FormatException message below.
                     double qtaModificata = double.Parse(qta.Text, new CultureInfo("it-IT"));
                     double qtaContModificata = double.Parse(qtaCont.Text, new CultureInfo("it-IT"));
-                    // Convert.ToInt32 rounds to the nearest integer, with ties going to even.
+                    // Math.Floor keeps only whole containers.
                     // Example: 100/30 = 3.33 gives 3 labels; 100/40 = 2.5 gives 2; 100/60 = 1.67
-                    // gives 2.
-                    int rapp = Convert.ToInt32(qtaModificata / qtaContModificata);
+                    // gives 1.
+                    int rapp = Convert.ToInt32(Math.Floor(qtaModificata / qtaContModificata));
                     // The weight is labels × capacity. Example: 3 × 30 = 90 kg, leaving 10 kg.
                     int peso = rapp * Convert.ToInt32(qtaCont.Text);
                     // The remainder is taken from wtEtichettabile, not from the value typed in
