@@ -89,6 +89,7 @@ namespace elneTo.components
                 catch (Exception ex)
                 {
                     MessageBoxEx.Show("Errore durante l'inserimento del recupero. Impossibile proseguire. Err: " + ex.Message, "Informazioni recupero", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
+                    return;
                 }
 
                 // The next screen depends on whether the catch has an object recorded for it.
