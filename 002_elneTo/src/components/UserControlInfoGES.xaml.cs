@@ -102,10 +102,10 @@ namespace elneTo.components
                 catch (Exception ex)
                 {
                     MessageBoxEx.Show("Errore durante l'inserimento della calata. Impossibile proseguire.\n\nErr.:" + ex.ToString(), "Informazioni calata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
+                    return;
                 }
 
-                // Navigation back to the catch list happens even if the insert threw, after the
-                // error box is shown.
+                // Navigates back to the catch list once the insert has succeeded.
                 ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.LISTAPESCATEGESGER, "GDB", "vs=", App.GB.pagina);
             }
         }

@@ -102,9 +102,10 @@ namespace elneTo.components
                     dlMv2JfgeaGesObj.insert(App.GB.ir, App.GB.progressivoPescata, dateTimePescata, latitudineGES, longitudineGES, flag);
                 } catch (Exception ex) {
                     MessageBoxEx.Show("Errore durante l'inserimento della calata. Impossibile proseguire.\n\nErr.:"+ex.ToString(),"Informazioni calata",MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
+                    return;
                 }
-                // Navigates back to the catch list even if the insert threw, once the error has
-                // been shown.
+                // Navigates back to the catch list once the insert has
+                // succeeded.
                 core.ViewState.getInstance().getViewState_STATIC(path.LISTAPESCATEGESGERTONNOROSSO, "GDB", "vs=", App.GB.pagina);
             }
         }
