@@ -56,7 +56,7 @@ namespace elneTo.components
         }
 
         /// <summary>
-        /// The insert error is only shown; navigation back to the catch list still happens.
+        /// The insert error is shown and the user stays on the screen.
         /// </summary>
         private void Conferma()
         {
@@ -72,6 +72,7 @@ namespace elneTo.components
                 catch (Exception ex)
                 {
                     MessageBoxEx.Show("Errore durante l'inserimento delle informazioni per la rete da imbrocco. Impossibile proseguire.\n\nErr.:"+ex.ToString(),"Informazioni reti da imbrocco",MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
+                    return;
                 }
                 // Returns to the bluefin-tuna list only when tonnoRosso is "1"; any other value
                 // goes to the general list.

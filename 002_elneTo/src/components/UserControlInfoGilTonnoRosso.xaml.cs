@@ -67,9 +67,10 @@ namespace elneTo.components
                 }
                 catch (Exception ex)
                 {
-                    // If the insert fails, this only shows the message. The navigation below still
-                    // runs, so the user leaves the screen either way.
+                    // If the insert fails, this shows the message. The navigation below is then
+                    // skipped, so the user stays on the screen.
                     MessageBoxEx.Show("Errore durante l'inserimento delle informazioni per la rete da imbrocco. Impossibile proseguire.\n\nErr.:" + ex.ToString(), "Informazioni reti da imbrocco", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
+                    return;
                 }
                 elneTo.core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.LISTAPESCATEGESGERTONNOROSSO, "GDB", "vs=", App.GB.pagina);
             }
