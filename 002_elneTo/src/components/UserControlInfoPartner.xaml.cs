@@ -81,11 +81,11 @@ namespace elneTo.components
         /// </summary>
         private void Conferma()
         {
-            // SelectedItem is read before validation, so with no flag chosen data is null and
-            // data["SIGLA"] throws before validaCampi can show its message.
+            // SelectedItem is read before validation; with no flag chosen data is null and
+            // validaCampi shows its message.
             DataRowView data = (DataRowView)FS_partner.SelectedItem;
 
-            string Pavese = data["SIGLA"].ToString();
+            string Pavese = data != null ? data["SIGLA"].ToString() : "";
             string numeroUE = IR_partner.Text;
             string idPescata = App.GB.progressivoPescata;
             // Full name is stored as surname followed by name, e.g. "ROSSI MARIO"; the two parts
