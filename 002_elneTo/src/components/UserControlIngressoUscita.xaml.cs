@@ -191,14 +191,14 @@ namespace elneTo.components
 
         private bool InserisciInOut()
         {
-            // With GPS off nothing is saved, yet true is still returned, so Conferma leaves the
-            // page as if the save had worked.
+            // With GPS off nothing is saved and false is returned, so Conferma stays on the
+            // page.
             if (App.GB.gpsON)
             {
                 string codesov, nome_sov;
                 // Date and time are joined in the it-IT "dd/MM/yyyy HH:mm" form. The same form is
                 // parsed back below, so the two must stay in step.
-                string datetimeAttuale = datePickerAttuale.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraAttuale.Text + ":" + txtMinutiAttuale.Text;
+                string datetimeAttuale = datePickerAttuale.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraAttuale.Text.PadLeft(2, '0') + ":" + txtMinutiAttuale.Text.PadLeft(2, '0');
                 string datetimePrevista = "";
                 DateTime? da_prevDT = null;
 
@@ -209,7 +209,7 @@ namespace elneTo.components
 
                 if (opNotifica.IsChecked == true)
                 {
-                    datetimePrevista = datePickerPrevista.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraPrevista.Text + ":" + txtMinutiPrevista.Text;
+                    datetimePrevista = datePickerPrevista.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraPrevista.Text.PadLeft(2, '0') + ":" + txtMinutiPrevista.Text.PadLeft(2, '0');
                     TipoEvento = "NOTIFICA ENTRATA";
                     // Fields are joined with no separators. The width depends on the digits typed,
                     // since the input boxes do not pad with zeros.
@@ -283,6 +283,11 @@ namespace elneTo.components
                     Mouse.OverrideCursor = Cursors.Arrow;
                 }
             }
+            else
+            {
+                MessageBoxEx.Show("GPS non attivo: impossibile salvare la dichiarazione.", "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return false;
+            }
             return true;
         }
 
@@ -320,7 +325,7 @@ namespace elneTo.components
         {
             try
             {
-                string datetimeDichiarazione = datePickerEdit.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraEdit.Text + ":" + txtMinutiEdit.Text;
+                string datetimeDichiarazione = datePickerEdit.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraEdit.Text.PadLeft(2, '0') + ":" + txtMinutiEdit.Text.PadLeft(2, '0');
 
                 DateTime nuovaDataDichiarazione = DateTime.ParseExact(datetimeDichiarazione, "dd/MM/yyyy HH:mm", new System.Globalization.CultureInfo("it-IT"));
 
@@ -328,7 +333,7 @@ namespace elneTo.components
 
                 if (datePickerPrevEdit.SelectedDate != null)
                 {
-                    string datetimeObjParsed = datePickerPrevEdit.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraPrevEdit.Text + ":" + txtMinutiPrevEdit.Text;
+                    string datetimeObjParsed = datePickerPrevEdit.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraPrevEdit.Text.PadLeft(2, '0') + ":" + txtMinutiPrevEdit.Text.PadLeft(2, '0');
                     datetimePrevista = DateTime.ParseExact(datetimeObjParsed, "dd/MM/yyyy HH:mm", new System.Globalization.CultureInfo("it-IT"));
                 }
 
@@ -468,13 +473,13 @@ namespace elneTo.components
             da_tiDB = App.GB.gpsLocalTime;
 
             ((MainView)App.GB.pagina).cmdContinua.IsEnabled = false;
-            if (string.IsNullOrEmpty(txtOraAttuale.Text) ||
+            if (datePickerAttuale.SelectedDate == null ||
+                string.IsNullOrEmpty(txtOraAttuale.Text) ||
                 string.IsNullOrEmpty(txtMinutiAttuale.Text))
             {
                 return false;
             }
-            string datetimeAttuale = datePickerAttuale.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraAttuale.Text + ":" + txtMinutiAttuale.Text;
-            DateTime dtAttuale = DateTime.ParseExact(datetimeAttuale, "dd/MM/yyyy HH:mm", new System.Globalization.CultureInfo("it-IT"));
+            string datetimeAttuale = datePickerAttuale.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraAttuale.Text.PadLeft(2, '0') + ":" + txtMinutiAttuale.Text.PadLeft(2, '0');
 
             string controlloDataOra = Utility_di_validazione.checkCorrettezzaDataOra(datetimeAttuale, txtOraAttuale.Text + ":" + txtMinutiAttuale.Text);
             if (!Utility_di_validazione.isEmpty(controlloDataOra))
@@ -482,6 +487,7 @@ namespace elneTo.components
                 if (!silentMode) MessageBoxEx.Show(controlloDataOra, "Verifica dati inseriti", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;
             }
+            DateTime dtAttuale = DateTime.ParseExact(datetimeAttuale, "dd/MM/yyyy HH:mm", new System.Globalization.CultureInfo("it-IT"));
 
             string id_viaggio = elneTo.businessLayer.Utility.getIdTrip();
             // Consideriamo valida una data precedente o uguale a quella di partenza
@@ -493,13 +499,14 @@ namespace elneTo.components
 
             if (opNotifica.IsChecked == true)
             {
-                if (string.IsNullOrEmpty(txtOraPrevista.Text) ||
+                if (datePickerPrevista.SelectedDate == null ||
+                    string.IsNullOrEmpty(txtOraPrevista.Text) ||
                     string.IsNullOrEmpty(txtMinutiPrevista.Text))
                 {
                     return false;
                 }
                 // CONTROLLO TIMESTAMP PREVISTO
-                string datetimePrevista = datePickerPrevista.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraPrevista.Text + ":" + txtMinutiPrevista.Text;
+                string datetimePrevista = datePickerPrevista.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraPrevista.Text.PadLeft(2, '0') + ":" + txtMinutiPrevista.Text.PadLeft(2, '0');
 
                 if (elneTo.businessLayer.Utility.isDataMinore("", datetimePrevista, App.GB.tabellaPartenza, id_viaggio))
                 {
@@ -586,8 +593,7 @@ namespace elneTo.components
             }
             else
             {
-                string datetimeEdit = datePickerEdit.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraEdit.Text + ":" + txtMinutiEdit.Text;
-                var dtEdit = DateTime.ParseExact(datetimeEdit, "dd/MM/yyyy HH:mm", new System.Globalization.CultureInfo("it-IT"));
+                string datetimeEdit = datePickerEdit.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraEdit.Text.PadLeft(2, '0') + ":" + txtMinutiEdit.Text.PadLeft(2, '0');
                 string controlloDataOra = Utility_di_validazione.checkCorrettezzaDataOra(datetimeEdit, txtOraEdit.Text + ":" + txtMinutiEdit.Text);
                 string id_viaggio;
                 string datetimePrevista;
@@ -598,6 +604,7 @@ namespace elneTo.components
                 }
                 else
                 {
+                    var dtEdit = DateTime.ParseExact(datetimeEdit, "dd/MM/yyyy HH:mm", new System.Globalization.CultureInfo("it-IT"));
                     id_viaggio = elneTo.businessLayer.Utility.getIdTrip();
                     if (elneTo.businessLayer.Utility.isDataMinore("", datetimeEdit, App.GB.tabellaPartenza, id_viaggio))
                     {
@@ -614,7 +621,7 @@ namespace elneTo.components
                             return false;
                         }
                         // CONTROLLO TIMESTAMP PREVISTO EDIT
-                        datetimePrevista = datePickerPrevEdit.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraPrevEdit.Text + ":" + txtMinutiPrevEdit.Text;
+                        datetimePrevista = datePickerPrevEdit.SelectedDate.Value.ToString("dd/MM/yyyy", new System.Globalization.CultureInfo("it-IT")) + " " + txtOraPrevEdit.Text.PadLeft(2, '0') + ":" + txtMinutiPrevEdit.Text.PadLeft(2, '0');
                         if (elneTo.businessLayer.Utility.isDataMinore("", datetimePrevista, App.GB.tabellaPartenza, id_viaggio))
                         {
                             MessageBoxEx.Show("Inserire una DATA e ORA prevista successiva alla Partenza già compilata: " + elneTo.businessLayer.Utility.selectDataMax("", App.GB.tabellaPartenza, id_viaggio).ToString(), "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1000,6 +1007,9 @@ namespace elneTo.components
 
                 // 5. CARICAMENTO COORDINATE (LOGICA ENTRATA vs USCITA/NOTIFICA)
                 tipoEventoEdit = (string)row["evento"];
+                tbGradiLatEdit.Text = tbMinutiLatEdit.Text = tbSecondiLatEdit.Text = "";
+                tbGradiLongEdit.Text = tbMinutiLongEdit.Text = tbSecondiLongEdit.Text = "";
+                cbLatEdit.SelectedIndex = cbLongEdit.SelectedIndex = -1;
 
                 if (tipoEventoEdit != "NOTIFICA ENTRATA")
                 {
