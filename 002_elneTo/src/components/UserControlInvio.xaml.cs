@@ -21,6 +21,7 @@ namespace elneTo.components
         /// </summary>
         DL_FLUSSI_OUT flussi = new DL_FLUSSI_OUT();
         elneTo.businessLayer.Api update = new elneTo.businessLayer.Api();
+        private bool invioEseguito = false;
 
 
         public UserControlInvio()
@@ -197,9 +198,10 @@ namespace elneTo.components
                             App.GB.partenzaInDeroga = false;
                         }
 
-                        // Invio catches and reports its own errors, so the notification flags
-                        // below are updated even when queuing failed.
+                        // Invio catches and reports its own errors; the notification flags
+                        // below are updated only when queuing succeeded.
                         Invio();
+                        if (!invioEseguito) return;
 
                         var pno = new DL_MV2J_PNO();
                         pno.updateFlagInvioNotifica();
@@ -228,6 +230,7 @@ namespace elneTo.components
         private void Invio()
         {
             string id_invio = "";
+            invioEseguito = false;
             SqlCeConnection conn = new SqlCeConnection(App.GB.connstrFlussi);
             conn.Open();
             SqlCeTransaction trans = null;
@@ -261,6 +264,7 @@ namespace elneTo.components
                 // Called after commit, so the message is already stored even if assigning the code
                 // fails.
                 flussi.aggiornaCodInvio(id_invio);
+                invioEseguito = true;
             }
             catch (Exception ex)
             {
