@@ -261,16 +261,15 @@ namespace elneTo.components
                 }
                 flussi.inserisciMessaggio(id_invio, xmlMessaggio, trans, conn);
                 trans.Commit(CommitMode.Immediate);
-                // Called after commit, so the message is already stored even if assigning the code
-                // fails.
+                trans = null;
+                // Called after commit; if assigning the code fails, the catch deletes the stored
+                // message.
                 flussi.aggiornaCodInvio(id_invio);
                 invioEseguito = true;
             }
             catch (Exception ex)
             {
-                // trans is still null if BeginTransaction threw, and this rollback would then
-                // throw from the catch block.
-                trans.Rollback();
+                if (trans != null) trans.Rollback();
                 flussi.deleteByIdInvio(id_invio);
 
                 MessageBoxEx.Show("Errore nella procedura di invio del messaggio, riprovare più tardi. Errore: " + ex.Message, "Invio", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");

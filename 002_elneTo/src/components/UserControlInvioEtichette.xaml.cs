@@ -87,12 +87,13 @@ namespace elneTo.components
                 string messaggio = elneTo.businessLayer.Flussi.CreaXmlMessaggioEtichetta(idInvio);
                 flussi.inserisciMessaggio(idInvio, messaggio, tran, cnFlussi);
                 tran.Commit(System.Data.SqlServerCe.CommitMode.Immediate);
+                tran = null;
                 // Runs after commit, so labels are marked sent only once the message is stored.
                 flussi.aggiornaFlagInvioEtichette(idInvio);
             }
             catch (Exception ex)
             {
-                tran.Rollback();
+                if (tran != null) tran.Rollback();
                 // Removes any header row with this id. idInvio stays empty if the failure happened
                 // before insert returned.
                 flussi.deleteByIdInvio(idInvio);
