@@ -57,11 +57,22 @@ namespace elneTo.components
         }
 
         /// <summary>
-        /// Routes only on the bluefin tuna flag. The transferred list is not checked here.
+        /// Requires at least one transferred species. In correction mode returns to operations,
+        /// otherwise routes on the bluefin tuna flag.
         /// </summary>
         private void Conferma()
         {
-                if (App.GB.tonnoRosso.Equals("1"))
+                if (!listaSpecieTrasferita.HasItems)
+                {
+                    MessageBoxEx.Show("E' necessario trasferire almeno una specie.",
+                        "Dichiarazione di Trasferimento",
+                        MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, System.Windows.TextAlignment.Center, "", "", "");
+                }
+                else if (App.GB.correzione)
+                {
+                    ViewState.getInstance().getViewState_STATIC(path.OPERAZIONI, "GDB", "vs=", App.GB.pagina);
+                }
+                else if (App.GB.tonnoRosso.Equals("1"))
                 {
                     ViewState.getInstance().getViewState_STATIC(path.DICHIARAZIONITONNOROSSO, "GDB", "vs=", App.GB.pagina);
                 }
