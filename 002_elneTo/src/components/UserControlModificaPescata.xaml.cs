@@ -157,14 +157,13 @@ namespace elneTo.components
                                 MessageBoxEx.Show("Attenzione: il campo Numero Operazioni può avere al massimo quattro cifre.", "Verifica dati di Pescata");
                                 result = false;
                             }
-                            if (!Utility_di_validazione.ValoreInteroPositivo(numOperazioni.Text))
+                            else if (!Utility_di_validazione.ValoreInteroPositivo(numOperazioni.Text))
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Numero Operazioni deve essere un numero intero positivo.", "Verifica dati di Pescata");
                                 result = false;
                             }
-                            // This is reached even when ValoreInteroPositivo has just failed.
-                            // int.Parse then throws on text that is not a valid Int32.
-                            if (int.Parse(numOperazioni.Text) < 1)
+                            // This is reached only when the length and integer checks above passed.
+                            else if (int.Parse(numOperazioni.Text) < 1)
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Numero Operazioni deve essere maggiore di 0.", "Verifica dati di Pescata");
                                 result = false;
@@ -181,9 +180,9 @@ namespace elneTo.components
                 {
                     if (!Utility_di_validazione.isEmpty(numOperazioni.Text))
                     {
-                        // With an optional field, only the lower bound is checked. The text holds
-                        // only digits, so int.Parse gets 0-9999.
-                        if (int.Parse(numOperazioni.Text) < 1)
+                        // With an optional field, the text must be a positive integer of at most
+                        // four digits, so int.Parse gets 0-9999.
+                        if (!Utility_di_validazione.LunghezzaTestoMax(numOperazioni.Text, 4) || !Utility_di_validazione.ValoreInteroPositivo(numOperazioni.Text) || int.Parse(numOperazioni.Text) < 1)
                         {
                             MessageBoxEx.Show("Attenzione: il campo Numero Operazioni deve essere maggiore di 0.", "Verifica dati di Pescata");
                             result = false;
@@ -206,12 +205,12 @@ namespace elneTo.components
                                 MessageBoxEx.Show("Attenzione: il campo Tempo Pesca può avere al massimo quattro cifre.", "Verifica dati di Pescata");
                                 result = false;
                             }
-                            if (!Utility_di_validazione.ValoreInteroPositivo(durata.Text))
+                            else if (!Utility_di_validazione.ValoreInteroPositivo(durata.Text))
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Tempo Pesca deve essere un numero intero positivo.", "Verifica dati di Pescata");
                                 result = false;
                             }
-                            if (int.Parse(durata.Text) < 1)
+                            else if (int.Parse(durata.Text) < 1)
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Tempo Pesca deve essere maggiore di 0.", "Verifica dati di Pescata");
                                 result = false;
@@ -231,7 +230,7 @@ namespace elneTo.components
                 {
                     if (!Utility_di_validazione.isEmpty(durata.Text))
                     {
-                        if (int.Parse(durata.Text) < 1)
+                        if (!Utility_di_validazione.LunghezzaTestoMax(durata.Text, 4) || !Utility_di_validazione.ValoreInteroPositivo(durata.Text) || int.Parse(durata.Text) < 1)
                         {
                             MessageBoxEx.Show("Attenzione: il campo Tempo Pesca deve essere maggiore di 0.", "Verifica dati di Pescata");
                             result = false;

@@ -184,14 +184,14 @@ namespace elneTo.components
                                 MessageBoxEx.Show("Attenzione: il campo numero operazioni può avere al massimo quattro cifre. ", "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
                                 controllo = false;
                             }
-                            if (!Utility_di_validazione.ValoreInteroPositivo(this.numOperazioni.Text))
+                            else if (!Utility_di_validazione.ValoreInteroPositivo(this.numOperazioni.Text))
                             {
                                 MessageBoxEx.Show("Attenzione: il campo numero operazioni deve essere un numero intero positivo. ", "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
                                 controllo = false;
                             }
 
                             //Check del valore NumeroOperazioni
-                            if (int.Parse(numOperazioni.Text) < 1)
+                            else if (int.Parse(numOperazioni.Text) < 1)
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Numero Operazioni deve essere maggiore di 0.",
                                     "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
@@ -212,7 +212,7 @@ namespace elneTo.components
                     if (!Utility_di_validazione.isEmpty(this.numOperazioni.Text))
                     {
                         //Check del valore NumeroOperazioni
-                        if (int.Parse(numOperazioni.Text) < 1)
+                        if (!Utility_di_validazione.LunghezzaTestoMax(numOperazioni.Text, 4) || !Utility_di_validazione.ValoreInteroPositivo(numOperazioni.Text) || int.Parse(numOperazioni.Text) < 1)
                         {
                             MessageBoxEx.Show("Attenzione: il campo Numero Operazioni deve essere maggiore di 0.",
                                 "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
@@ -237,7 +237,7 @@ namespace elneTo.components
                                 MessageBoxEx.Show("Attenzione: il campo Tempo pesca può avere al massimo quattro cifre. ", "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
                                 controllo = false;
                             }
-                            if (!Utility_di_validazione.ValoreInteroPositivo(this.durata.Text))
+                            else if (!Utility_di_validazione.ValoreInteroPositivo(this.durata.Text))
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Tempo pesca deve essere un numero intero positivo. ", "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
                                 controllo = false;
@@ -245,7 +245,7 @@ namespace elneTo.components
 
 
                             //Check del valore Durata
-                            if (int.Parse(durata.Text) < 1)
+                            else if (int.Parse(durata.Text) < 1)
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Tempo pesca deve essere maggiore di 0.",
                                     "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
@@ -265,7 +265,7 @@ namespace elneTo.components
                     if (!Utility_di_validazione.isEmpty(this.durata.Text))
                     {
                         //Check del valore Durata
-                        if (int.Parse(durata.Text) < 1)
+                        if (!Utility_di_validazione.LunghezzaTestoMax(durata.Text, 4) || !Utility_di_validazione.ValoreInteroPositivo(durata.Text) || int.Parse(durata.Text) < 1)
                         {
                             MessageBoxEx.Show("Attenzione: il campo Tempo Pesca deve essere maggiore di 0.",
                                 "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center, "", "", "");
