@@ -284,7 +284,8 @@ namespace elneTo.components
                 {
                     result = pno.insert(App.GB.ir, datetimeSbarco, App.GB.codicePorto, datetimeRientro, cbMotivoScalo.SelectedValue.ToString(), "NULL", App.GB.cf, App.GB.tonnoRosso, datetimeBordata, data_sez);
                     App.GB.codiceNotificaPreventiva = result.ToString();
-                    pspe.insert(App.GB.codiceNotificaPreventiva, App.GB.ir, App.GB.tonnoRosso);
+                    if (result != 0)
+                        pspe.insert(App.GB.codiceNotificaPreventiva, App.GB.ir, App.GB.tonnoRosso);
                 }
                 else
                 {
