@@ -144,6 +144,7 @@ namespace elneTo.components
             {
                 //Mi riporta nella pagina OPERAZIONI
                 core.ViewState.getInstance().getViewState_STATIC(path.OPERAZIONI, "GDB", "vs=", App.GB.pagina);
+                return;
             }
             else
             {
