@@ -247,12 +247,12 @@ namespace elneTo.components
                                     MessageBoxEx.Show("Attenzione: il campo Numero Operazioni può avere al massimo quattro cifre.", "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                                     result = false;
                                 }
-                                if (!Utility_di_validazione.ValoreInteroPositivo(numOperazioni.Text))
+                                else if (!Utility_di_validazione.ValoreInteroPositivo(numOperazioni.Text))
                                 {
                                     MessageBoxEx.Show("Attenzione: il campo Numero Operazioni deve essere un numero intero positivo.", "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                                     result = false;
                                 }
-                                if (int.Parse(numOperazioni.Text) < 1)
+                                else if (int.Parse(numOperazioni.Text) < 1)
                                 {
                                     MessageBoxEx.Show("Attenzione: il campo Numero Operazioni deve essere maggiore di 0.", "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                                     result = false;
@@ -269,7 +269,8 @@ namespace elneTo.components
                     {
                         if (!Utility_di_validazione.isEmpty(numOperazioni.Text))
                         {
-                            if (int.Parse(numOperazioni.Text) < 1)
+                            int numOp;
+                            if (!int.TryParse(numOperazioni.Text, out numOp) || numOp < 1)
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Numero Operazioni deve essere maggiore di 0.", "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                                 result = false;
@@ -293,12 +294,12 @@ namespace elneTo.components
                                     MessageBoxEx.Show("Attenzione: il campo Tempo Pesca può avere al massimo quattro cifre.", "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                                     result = false;
                                 }
-                                if (!Utility_di_validazione.ValoreInteroPositivo(durata.Text))
+                                else if (!Utility_di_validazione.ValoreInteroPositivo(durata.Text))
                                 {
                                     MessageBoxEx.Show("Attenzione: il campo Tempo Pesca deve essere un numero intero positivo.", "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                                     result = false;
                                 }
-                                if (int.Parse(durata.Text) < 1)
+                                else if (int.Parse(durata.Text) < 1)
                                 {
                                     MessageBoxEx.Show("Attenzione: il campo Tempo Pesca deve essere maggiore di 0.", "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                                     result = false;
@@ -318,7 +319,8 @@ namespace elneTo.components
                     {
                         if (!Utility_di_validazione.isEmpty(durata.Text))
                         {
-                            if (int.Parse(durata.Text) < 1)
+                            int dur;
+                            if (!int.TryParse(durata.Text, out dur) || dur < 1)
                             {
                                 MessageBoxEx.Show("Attenzione: il campo Tempo Pesca deve essere maggiore di 0.", "Verifica dati di Pescata", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                                 result = false;

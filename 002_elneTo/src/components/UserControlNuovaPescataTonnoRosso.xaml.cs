@@ -350,7 +350,7 @@ else
                                         result = false;
                                     }
 
-                                    if (!Utility_di_validazione.ValoreInteroPositivo(numOperazioni.Text))
+                                    else if (!Utility_di_validazione.ValoreInteroPositivo(numOperazioni.Text))
                                     {
                                         MessageBoxEx.Show(
                                             "Attenzione: il campo numero operazioni deve essere un numero intero positivo. ",
@@ -359,10 +359,8 @@ else
                                         result = false;
                                     }
 
-                                    // Parsing after the numeric check can still fail on text
-                                    // outside the int range; the input handler lets only digits
-                                    // through, and MaxLength limits them to 4.
-                                    if (int.Parse(numOperazioni.Text) < 1)
+                                    // Reached only when the length and integer checks above passed.
+                                    else if (int.Parse(numOperazioni.Text) < 1)
                                     {
                                         MessageBoxEx.Show(
                                             "Attenzione: il campo Numero Operazioni deve essere maggiore di 0.",
@@ -384,10 +382,10 @@ else
                         {
                             if (!Utility_di_validazione.isEmpty(numOperazioni.Text))
                             {
-                                // Optional fields are only checked when filled; digit-only input
-                                // means int.Parse gets digits, e.g. "0000" parses to 0 and is
-                                // rejected.
-                                if (int.Parse(numOperazioni.Text) < 1)
+                                // Optional fields are only checked when filled; text that is not a
+                                // whole number, or is below 1 such as "0000", is rejected.
+                                int numOp;
+                                if (!int.TryParse(numOperazioni.Text, out numOp) || numOp < 1)
                                 {
                                     MessageBoxEx.Show(
                                         "Attenzione: il campo Numero Operazioni deve essere maggiore di 0.",
@@ -421,7 +419,7 @@ else
                                         result = false;
                                     }
 
-                                    if (!Utility_di_validazione.ValoreInteroPositivo(durata.Text))
+                                    else if (!Utility_di_validazione.ValoreInteroPositivo(durata.Text))
                                     {
                                         MessageBoxEx.Show(
                                             "Attenzione: il campo Tempo pesca deve essere un numero intero positivo. ",
@@ -430,7 +428,7 @@ else
                                         result = false;
                                     }
 
-                                    if (int.Parse(durata.Text) < 1)
+                                    else if (int.Parse(durata.Text) < 1)
                                     {
                                         MessageBoxEx.Show(
                                             "Attenzione: il campo Tempo pesca deve essere maggiore di 0.",
@@ -456,7 +454,8 @@ else
                         {
                             if (!Utility_di_validazione.isEmpty(durata.Text))
                             {
-                                if (int.Parse(durata.Text) < 1)
+                                int dur;
+                                if (!int.TryParse(durata.Text, out dur) || dur < 1)
                                 {
                                     MessageBoxEx.Show(
                                         "Attenzione: il campo Tempo Pesca deve essere maggiore di 0.",
