@@ -246,7 +246,7 @@ else
             Boolean result = true;
             DataRowView data = (DataRowView)cbListaAttrezzi.SelectedItem;
             // Modifiche fuso orario
-            String datetimeValue = dataPescata.SelectedDate.Value.ToString("dd/MM/yyyy",
+            String datetimeValue = dataPescata.SelectedDate.GetValueOrDefault().ToString("dd/MM/yyyy",
                                                                            System.Globalization.CultureInfo
                                                                                  .CreateSpecificCulture("it-IT")) + " " +
                                    tbOra.Text
