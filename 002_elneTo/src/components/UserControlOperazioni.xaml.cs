@@ -136,8 +136,12 @@ namespace elneTo.components
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
             // Start from "everything blocked" for the trip, labelling and correction buttons. Each
-            // branch below then only unblocks. A button that no branch reaches keeps the Tag set
-            // on an earlier tick, or none on the first tick, at opacity 0.3.
+            // branch below then only unblocks. A trip button that no branch reaches keeps the
+            // generic Tag set here, at opacity 0.3.
+            btnCompilo.Tag = "Funzione non disponibile.";
+            btnCompilo_pregresso.Tag = "Funzione non disponibile.";
+            btnCompilo_tonno.Tag = "Funzione non disponibile.";
+            btnCompilo_tonno_pregresso.Tag = "Funzione non disponibile.";
             btnCorrezioni.Opacity = 0.3;
             btnCompilo.Opacity = 0.3;
             btnCompilo_pregresso.Opacity = 0.3;
