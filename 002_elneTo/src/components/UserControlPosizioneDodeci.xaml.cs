@@ -155,11 +155,22 @@ namespace elneTo.components
                 // Built in Italian format, e.g. 07/03/2024 with 9 and 05 gives "07/03/2024 9:05",
                 // then parsed with the same culture.
                 string da_ti = dataPescata.SelectedDate.Value.ToString("dd/MM/yyyy", new CultureInfo("it-IT")) + " " + tbOra.Text + ":" + tbMinuti.Text;            
-                DateTime daTi = Convert.ToDateTime(da_ti, new CultureInfo("it-IT"));
-                DataSet dsDgea = new DL_MV2JDGEA().selectAttrezzi(Utility.maxProgr(App.GB.tonnoRosso, App.GB.tabellaPartenza, "" ).ToString());
-                // Takes the gear of the first row for the latest departure; an empty result throws
-                // here.
-                string GE = dsDgea.Tables[0].Rows[0]["PROGR_GEA"].ToString();
+                DateTime daTi;
+                string GE;
+                try
+                {
+                    daTi = Convert.ToDateTime(da_ti, new CultureInfo("it-IT"));
+                    DataSet dsDgea = new DL_MV2JDGEA().selectAttrezzi(Utility.maxProgr(App.GB.tonnoRosso, App.GB.tabellaPartenza, "" ).ToString());
+                    // Takes the gear of the first row for the latest departure; an empty result is
+                    // reported as a failed insert.
+                    GE = dsDgea.Tables[0].Rows[0]["PROGR_GEA"].ToString();
+                }
+                catch (Exception)
+                {
+                    Mouse.OverrideCursor = Cursors.Arrow;
+                    MessageBoxEx.Show("Inserimento della 'Posizione in mare' fallita!", "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
+                    return;
+                }
 
                 // FAO, GSA and GFCM areas are all computed from the same joined coordinate
                 // strings.
