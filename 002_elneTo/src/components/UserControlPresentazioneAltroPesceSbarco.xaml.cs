@@ -889,10 +889,13 @@ namespace elneTo.components
                 }
                 else
                 {
-                    areaGSA.Visibility = Visibility.Visible;
+                    areaGSA.Visibility = fa.Equals("37") ? Visibility.Visible : Visibility.Hidden;
+                    if (!fa.Equals("37"))
+                        cbZonaGSA.SelectedIndex = -1;
                     areaSovranita.Visibility = Visibility.Hidden;
                     cbSovranita.SelectedIndex = -1;
                 }
+                AbilitaConferma();
             }
             catch (Exception ex)
             {
@@ -965,6 +968,7 @@ namespace elneTo.components
         private void qta_TextChanged(object sender, TextChangedEventArgs e)
         {
             calcolaFattoreDiConversione(recuperaCodice(cbPresentazione), recuperaCodice(cbConservazione));
+            CalcolaPesoConfezione();
             AbilitaConferma();
         }
 

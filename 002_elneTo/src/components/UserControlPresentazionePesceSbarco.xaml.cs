@@ -937,8 +937,7 @@ namespace elneTo.components
         /// <summary>
         /// j indexes zonaFAOAreaGSASbarcoTrasbordo. This relies on the combo order matching that
         /// list, which holds when both were built from the same entries in Loaded. Zone 37 loads
-        /// its GSA areas, pair zones load sovereignty, and any other zone shows GSA with no
-        /// sovereignty.
+        /// its GSA areas, pair zones load sovereignty, and any other zone shows neither.
         /// </summary>
         private void cbZonaFAO_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -972,7 +971,9 @@ namespace elneTo.components
             }
             else
             {
-                areaGSA.Visibility = Visibility.Visible;
+                areaGSA.Visibility = codZonaFAO.Equals("37") ? Visibility.Visible : Visibility.Hidden;
+                if (!codZonaFAO.Equals("37"))
+                    cbZonaGSA.SelectedIndex = -1;
                 areaSovranita.Visibility = Visibility.Hidden;
                 cbSovranita.SelectedIndex = -1;
             }

@@ -522,9 +522,7 @@ namespace elneTo.components {
                     areaSovranita.Visibility = Visibility.Hidden;
                     cbSovranita.SelectedIndex = -1;
                 }
-                // This check runs after the 37 branch and its else also shows the GSA area. A zone
-                // that is neither 37 nor a sovereignty zone therefore shows a GSA area whose combo
-                // was not reloaded.
+                // This check runs after the 37 branch; its else shows the GSA area only for 37.
                 if (isZonaFAOConSovranita(zona)) {
                     DL_MV2J_PAES sovDao = new DL_MV2J_PAES();
                     DataSet ds = sovDao.selectSovranita(zona.getCodice());
@@ -533,7 +531,9 @@ namespace elneTo.components {
                     popolaComboBox(cbSovranita, ds);
                 }
                 else {
-                    areaGSA.Visibility = Visibility.Visible;
+                    areaGSA.Visibility = fao.Equals("37") ? Visibility.Visible : Visibility.Hidden;
+                    if (!fao.Equals("37"))
+                        cbZonaGSA.SelectedIndex = -1;
                     areaSovranita.Visibility = Visibility.Hidden;
                     cbSovranita.SelectedIndex = -1;
                 }
