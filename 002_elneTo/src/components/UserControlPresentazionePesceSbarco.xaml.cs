@@ -947,7 +947,7 @@ namespace elneTo.components
             if (zona.getFa().Equals("37"))
             {
                 DL_MV2J_GSA dl = new DL_MV2J_GSA();
-                if (!App.GB.faoGsaLibere)
+                if (!App.GB.faoGsaLibere && j >= 0 && j < App.GB.zonaFAOAreaGSASbarcoTrasbordo.Count)
                 {
                     DataSet ds = dl.selectGsaFao(zona.getCodice(), App.GB.zonaFAOAreaGSASbarcoTrasbordo[j][1]);
                     popolaComboBoxGSA(cbZonaGSA, ds);
