@@ -213,7 +213,7 @@ namespace elneTo.components {
 
         private void Conferma() {
             try {
-                if (controlloDatiOk()) {
+                if (controlloDatiOk() && checkCorretezzaDisponibilita()) {
                     int nProgr = Convert.ToInt32(App.GB.progressivoTrasbordo);
                     string codFresch = recuperaCodice(cbFreschezza);
                     string codPres = recuperaCodice(cbPresentazione);
@@ -697,9 +697,9 @@ namespace elneTo.components {
             bool esito = true;
 
             //per il tonno rosso verifico la disponibilità negli appositi campi
-            if (App.GB.tonnoRosso.Equals("1")) {
+            if (App.GB.tonnoRosso.Equals("1") && App.GB.codiceSpecieTrasbordo.Equals("BFT")) {
 
-                // In tuna mode every entered quantity is compared with what is available. Integer
+                // For bluefin in tuna mode every entered quantity is compared with what is available. Integer
                 // fields with decimals make Convert.ToInt32 throw.
                 if (Utility.ConverteToDecimal(wtTbDisp.Content) < Utility.ConverteToDecimal(wtTb.Text) ||
                 Convert.ToInt32(nfTbDisp.Content) < Convert.ToInt32(nfTb.Text) ||
@@ -714,9 +714,8 @@ namespace elneTo.components {
                 }
 
             }else {
-                // For ordinary catch the entered kilograms may not exceed the quantity on board;
-                // both must be integer text.
-                if(Convert.ToInt32(qta.Text) > Convert.ToInt32(App.GB.quantitaTrasbordo)) {
+                // For ordinary catch the entered kilograms may not exceed the quantity on board.
+                if(Utility.ConverteToDecimal(qta.Text) > Utility.ConverteToDecimal(App.GB.quantitaTrasbordo)) {
                     MessageBoxEx.Show("Le quantità inserite per il trasbordo superano la quantità totale a bordo.", "Trasbordo", MessageBoxButton.OK, MessageBoxImage.Warning);
                     esito = false;
 
