@@ -94,17 +94,17 @@ namespace elneTo.components
 
         }
         /// <summary>
-        /// Hides the "available" header and the bluefin input boxes other than weight; their
-        /// "available" labels stay visible.
+        /// Hides the "available" header and the "available" labels of the bluefin fields other
+        /// than weight; the input boxes stay visible.
         /// </summary>
         private void disponibile()
         {
             disp.Visibility = Visibility.Collapsed;
-            nfTb.Visibility = Visibility.Collapsed;
-            nqTb.Visibility = Visibility.Collapsed;
-            nbTb.Visibility = Visibility.Collapsed;
-            sizS6Tb.Visibility = Visibility.Collapsed;
-            sizS8Tb.Visibility = Visibility.Collapsed;
+            nfTbDisp.Visibility = Visibility.Collapsed;
+            nqTbDisp.Visibility = Visibility.Collapsed;
+            nbTbDisp.Visibility = Visibility.Collapsed;
+            sizS6TbDisp.Visibility = Visibility.Collapsed;
+            sizS8TbDisp.Visibility = Visibility.Collapsed;
         }
      
      
@@ -153,8 +153,8 @@ namespace elneTo.components
                 }
                 else
                 {
-                    // Any other species in bluefin mode collapses the bluefin block, but
-                    // controlloDatiOk still checks those hidden boxes while the flag is "1".
+                    // Any other species in bluefin mode collapses the bluefin block, and
+                    // controlloDatiOk then checks the quantity instead of those hidden boxes.
                     stackTonnoRosso.Visibility = Visibility.Collapsed;
                 }
 
@@ -658,7 +658,7 @@ namespace elneTo.components
 
 
             //Se la zona corrisponde ad un FAO 37 (mediterraneo) e devo recuperare la GSA
-            if (faoEsteso.getFa().Equals("37"))
+            if ("37".Equals(faoEsteso.getFa()))
             {
                 //Recupero le possibili GSA per la zona selezionata
                 DL_MV2J_GSA dlgsa = new DL_MV2J_GSA();
@@ -696,12 +696,11 @@ namespace elneTo.components
         {
             // Only these FA codes require a sovereignty choice; validaCampi enforces the same
             // list.
-            return (zona.getFa().Equals("27") || zona.getFa().Equals("57") || zona.getFa().Equals("51") || zona.getFa().Equals("34") || zona.getFa().Equals("47"));
+            return ("27".Equals(zona.getFa()) || "57".Equals(zona.getFa()) || "51".Equals(zona.getFa()) || "34".Equals(zona.getFa()) || "47".Equals(zona.getFa()));
         }
 
         /// <summary>
-        /// With no selection every field is null, so callers that call getFa().Equals throw
-        /// NullReferenceException.
+        /// With no selection every field is null; callers compare with "37".Equals(getFa()).
         /// </summary>
         private ZonaFAO recuperaZona(System.Windows.Controls.ComboBox cb)
         {
@@ -726,7 +725,7 @@ namespace elneTo.components
 
 
         /// <summary>
-        /// Bluefin checks apply whenever the flag is "1", whatever the species. Values are parsed
+        /// Bluefin checks apply when the flag is "1" and the species is BFT. Values are parsed
         /// with Convert.ToInt32, so a number that passes ValoreNumerico but is not an integer
         /// throws here.
         /// </summary>
@@ -734,7 +733,7 @@ namespace elneTo.components
         {
             bool ok = true;
 
-            if (App.GB.tonnoRosso.Equals("1"))
+            if (App.GB.tonnoRosso.Equals("1") && App.GB.codiceSpecieTrasbordo.Equals("BFT"))
             {
                 if (Utility_di_validazione.isEmpty(wtTb.Text)
                     || Utility_di_validazione.isEmpty(nfTb.Text)
@@ -830,11 +829,7 @@ namespace elneTo.components
             items.Insert(0, elem3);
 
             //Inserisco di nuovo gli elementi
-            cb.ItemsSource = null;
-            foreach (Object i in items)
-            {
-                cb.Items.Add(i);
-            }
+            cb.ItemsSource = items;
 
 
 
@@ -965,10 +960,9 @@ namespace elneTo.components
             {
                 ptotK = wtTb.Text;
             }
-            // Skip saves a placeholder with empty codes, factor "0" and a null zone;
-            // inserisciPresentazione calls methods on fao, so this path throws
-            // NullReferenceException, and the handler has no try/catch.
-            inserisciPresentazione(true, true, App.GB.codiceSpecieTrasbordo, "", "", "", "", 0, 0, "0", ptotK, App.GB.codiceAttrezzo, "", null, "");
+            // Skip saves a placeholder with empty codes, factor "0" and an empty zone whose
+            // fields are all null; the handler has no try/catch.
+            inserisciPresentazione(true, true, App.GB.codiceSpecieTrasbordo, "", "", "", "", 0, 0, "0", ptotK, App.GB.codiceAttrezzo, "", new ZonaFAO(), "");
 
             if (App.GB.tonnoRosso.Equals("1"))
             {
