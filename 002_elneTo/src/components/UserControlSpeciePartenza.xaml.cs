@@ -728,7 +728,10 @@ namespace elneTo.components
                 this.areaGSA.Visibility = Visibility.Visible;
             }
             else
+            {
                 this.areaGSA.Visibility = Visibility.Hidden;
+                this.cbZonaGSA.SelectedIndex = -1;
+            }
             this.controlloDatiOk(false);
         }
 
