@@ -217,12 +217,14 @@ namespace elneTo.components
             //controllo di numSpe  
             if (stackPanelNumSpe.Visibility == Visibility.Visible)
             {
-                // Empty count fields fail without a message, even when noMute is true.
-                if (numSpe.Text.Length == 0) return false;
+                // Empty or non-numeric count fields fail without a message, even when noMute is true.
+                int numSpeInt;
+                if (!Int32.TryParse(numSpe.Text, out numSpeInt)) return false;
 
                 if (numSpeDiCui.Visibility == Visibility.Visible)
                 {
-                    if (numSpeDiCui.Text.Length == 0)
+                    int numSpeDiCuiInt;
+                    if (!Int32.TryParse(numSpeDiCui.Text, out numSpeDiCuiInt))
                     {
                         return false;
                     }
@@ -230,7 +232,7 @@ namespace elneTo.components
                     {
                         // The specimen counts reuse the weight message text. Example: 3 specimens
                         // with 5 on trap line is rejected.
-                        if (Int32.Parse(numSpeDiCui.Text) > Int32.Parse(numSpe.Text))
+                        if (numSpeDiCuiInt > numSpeInt)
                         {
                             if (noMute)
                                 MessageBoxEx.Show("Il valore del peso catturato con Trap Line non può essere superiore al peso totale.", "Inserimento Specie",
