@@ -71,17 +71,6 @@ namespace elneTo.components
                     MessageBoxEx.Show("Attenzione non è possibile sbarcare una quantità di pesce superiore a quella pescata.", "Errore",
                                  MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
 
-                // This check runs after the update branch has already cleared codiceSpecie, and it
-                // also runs when the quantity was rejected.
-                if (lspe.speciePresente(App.GB.codiceSpecie, App.GB.codiceSbarco))
-                    MessageBoxEx.Show("Attenzione specie già presente", "Errore",
-                                 MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
-                else
-                {
-                    App.GB.codiceSpecie = "";
-                    elneTo.core.ViewState.getInstance().getViewState_STATIC(elneTo.Resources.path.LISTASPECIESBARCO, "GDB", "vs=", App.GB.pagina);
-                }
-
             }
         }
 
