@@ -332,12 +332,12 @@ namespace elneTo.components
                     trap_line = "S";
 
 
-                // In update mode the species code comes from App.GB.codiceSpecie, not from the
-                // combo. The flag is then cleared so the next opening of the screen starts a new
+                // In update mode the species code comes from the combo, as in insert mode. The
+                // flag is then cleared so the next opening of the screen starts a new
                 // insert.
                 if (App.GB.aggiornaSpecie)
                 {
-                    fspe.updateSensibile(App.GB.idSpecieSensibile, App.GB.progressivoPescata, App.GB.codiceSpecie, tbPeso.Text, num_esemplari, lunghezza, stato, standBy, codiceTarghetta, App.GB.zonaFAOSpeciePescata, App.GB.areaGSASpeciePescata, trap_line, azione);
+                    fspe.updateSensibile(App.GB.idSpecieSensibile, App.GB.progressivoPescata, specie, tbPeso.Text, num_esemplari, lunghezza, stato, standBy, codiceTarghetta, App.GB.zonaFAOSpeciePescata, App.GB.areaGSASpeciePescata, trap_line, azione);
                     App.GB.aggiornaSpecie = false;
                 }
                 else

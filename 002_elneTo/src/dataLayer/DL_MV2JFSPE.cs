@@ -633,7 +633,7 @@ namespace elneTo.dataLayer
                 {
                     string sqlUpdate = @"
                 UPDATE [MV2JFSPESENS] 
-                SET [PESO] = @PESO,
+                SET [SN] = @SN, [PESO] = @PESO,
                     [NUMERO] = @NUMERO,
                     [LUNGHEZZA] = @LUNGHEZZA,
                     [STATO] = @STATO,
