@@ -275,12 +275,17 @@ namespace elneTo.components
 
                     if (numSpeDiCui.Visibility == Visibility.Visible)
                     {
-                        // An empty trap-line count also fails without a warning.
+                        // An empty or non-numeric trap-line count also fails without a warning.
+                        int numDiCui, numTot;
                         if(numSpeDiCui.Text.Length == 0)
                         {
                             return false;
                         }
-                        else if(int.Parse(numSpeDiCui.Text) > int.Parse(tbNSpe.Text))
+                        else if(!int.TryParse(numSpeDiCui.Text, out numDiCui) || !int.TryParse(tbNSpe.Text, out numTot))
+                        {
+                            return false;
+                        }
+                        else if(numDiCui > numTot)
                         {
                             if (noMute)
                                 MessageBoxEx.Show("Il valore del peso catturato con Trap Line non può essere superiore al peso totale.",
