@@ -117,9 +117,9 @@ namespace elneTo.components
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show(ex.Message);
                 }
 
                 
