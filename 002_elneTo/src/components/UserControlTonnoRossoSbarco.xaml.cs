@@ -122,8 +122,13 @@ namespace elneTo.components
                 }
                 catch (Exception ex)
                 {
+                    userControlSpecieTonnoRosso.Visibility = Visibility.Visible;
                     MessageBoxEx.Show("Errore nel Tonno Rosso in sbarco \n" + ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
                 }
+            }
+            else
+            {
+                userControlSpecieTonnoRosso.Visibility = Visibility.Visible;
             }
         }
 
