@@ -346,7 +346,7 @@ namespace elneTo.components
             {
                 try
                 {
-                    SHShowManageLibraryUI(IntPtr.Zero, null, null, 0);
+                    Process.Start("control", "/name Microsoft.DevicesAndPrinters");
                 }
                 catch (Exception ex)
                 {
