@@ -98,6 +98,7 @@ namespace elneTo.components
                 catch (Exception ex)
                 {
                     MessageBoxEx.Show("Errore durante l'inserimento del recupero. Impossibile proseguire.\n\nErr.:" + ex.ToString(), "Informazioni recupero", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
+                    return;
                 }
 
                 // The next page depends on the catch. A catch with a GIL object goes to the GIL
