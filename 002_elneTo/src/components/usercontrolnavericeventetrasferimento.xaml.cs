@@ -184,9 +184,8 @@ namespace elneTo.components
 
         private Boolean controlloDatiOk()
         {
-            // A species that was typed in but never selected can still pass this check with a
-            // non-empty Text.
-            if ("".Equals(cbSpecie.Text) || "".Equals(qta.Text))
+            // A species that was typed in but never selected is treated as a missing value.
+            if ("".Equals(cbSpecie.Text) || cbSpecie.SelectedValue == null || "".Equals(qta.Text))
             {
                 MessageBoxEx.Show("Inserire i valori mancanti.", "Dichiarazione di Trasferimento", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
                 return false;
