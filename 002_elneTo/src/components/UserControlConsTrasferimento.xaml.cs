@@ -113,10 +113,10 @@ namespace elneTo.components
                         else
                             IDRadio.Visibility = Visibility.Collapsed;
                         lbUE.Content = dsRiceventenLC.Tables[0].Rows[0]["IRP"].ToString();
-                        // The captain's full name is split on single spaces: the first word is
-                        // shown as the first name and the second as the surname. A one-word name
+                        // The captain's full name is split at the first space: the first word is
+                        // shown as the first name and the rest as the surname. A one-word name
                         // leaves the surname empty.
-                        string[] nomecognome = dsRiceventenLC.Tables[0].Rows[0]["MA"].ToString().Split(' ');
+                        string[] nomecognome = dsRiceventenLC.Tables[0].Rows[0]["MA"].ToString().Split(new[] { ' ' }, 2);
                         lbNomeComandante.Content = nomecognome[0].ToString();
                         lbCognomeCom.Content = nomecognome.Length > 1 ? nomecognome[1].ToString() : "";
                     }

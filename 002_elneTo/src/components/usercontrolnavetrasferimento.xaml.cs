@@ -187,11 +187,11 @@ namespace elneTo.components
                     tbUE.Text = ds.Tables[0].Rows[0]["IRP"].ToString();
                     tbNumeroMatricola.Text = ds.Tables[0].Rows[0]["XR"].ToString();
 
-                    // The master is stored as "name surname". Only the first two words are used,
-                    // and a value with no space throws on name[1].
-                    var name = ds.Tables[0].Rows[0]["MA"].ToString().Split(' ');
+                    // The master is stored as "name surname". The first word is the name and the
+                    // rest is the surname, which is empty when there is no space.
+                    var name = ds.Tables[0].Rows[0]["MA"].ToString().Split(new[] { ' ' }, 2);
                     tbNomeComandante.Text = name[0].ToString();
-                    tbCognomeComandante.Text = name[1].ToString();
+                    tbCognomeComandante.Text = name.Length > 1 ? name[1].ToString() : "";
                     statoBandiera = ds.Tables[0].Rows[0]["FS"].ToString();
                 }
             }
@@ -238,8 +238,7 @@ namespace elneTo.components
         }
 
         /// <summary>
-        /// Only colours the border here; Continua is not updated, so a change to the radio ID alone
-        /// does not refresh it.
+        /// Colours the border and, like the other fields, refreshes Continua.
         /// </summary>
         private void tbIdentificativoRadio_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -247,6 +246,8 @@ namespace elneTo.components
             var s = tbi.Text;
             if (s.Length < 4) tbi.BorderBrush = Brushes.Red;
             else tbi.BorderBrush = Brushes.Navy;
+            if (controlloDatiOk(true) == "") ((MainView)App.GB.pagina).cmdContinua.IsEnabled = true;
+            else ((MainView)App.GB.pagina).cmdContinua.IsEnabled = false;
         }
 
         private void tbUE_TextChanged(object sender, TextChangedEventArgs e)
