@@ -94,9 +94,10 @@ namespace elneTo.components
                 catch (Exception ex)
                 {
                     MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center, "", "", "");
+                    return;
                 }
-                // Builds the PDF from whatever dsStampa holds. If a load above failed, this can
-                // include rows from a previous click.
+                // Builds the PDF from whatever dsStampa holds. It is reached only when every
+                // load above succeeded.
                 UtilityPdf ut = new UtilityPdf(dsStampa);
                 string result = ut.creaEtichetta();
                 if (result.Equals("Pdf generato correttamente"))

@@ -90,10 +90,10 @@ namespace elneTo.components
                 }
                 catch (Exception ex)
                 {
-                    // On a lookup error the message is shown but PDF creation still runs with
-                    // whatever rows were merged.
+                    // On a lookup error the message is shown and no PDF is created.
                     MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation,
                      TextAlignment.Center, "", "", "");
+                    return;
                 }
 
                 //Pdf
