@@ -244,7 +244,7 @@ namespace elneTo.core
                 // The shift must come after the zone conversion, because secondDiff is relative to
                 // the offset just stored in GMT_SEC_WIN.
                 LocalDateTime = ConvertToDepartureGMT(LocalDateTime);
-                String LocalDateString = LocalDateTime.ToString("dd/MM/yyyy HH:mm:ss");
+                String LocalDateString = LocalDateTime.ToString("dd/MM/yyyy HH:mm:ss", new System.Globalization.CultureInfo("it-IT"));
                 // Formatting and parsing back drops everything below whole seconds, so
                 // gpsLocalTime holds a value without milliseconds.
                 App.GB.gpsLocalTime = DateTime.ParseExact(LocalDateString, "dd/MM/yyyy HH:mm:ss", new System.Globalization.CultureInfo("it-IT")); //Orario locale in orario partenza viaggio
@@ -507,7 +507,7 @@ namespace elneTo.core
 
 
             
-                String LocalDateString = LocalDateTime.ToString("dd/MM/yyyy HH:mm:ss");
+                String LocalDateString = LocalDateTime.ToString("dd/MM/yyyy HH:mm:ss", new System.Globalization.CultureInfo("it-IT"));
                 App.GB.gpsLocalTime = DateTime.ParseExact(LocalDateString, "dd/MM/yyyy HH:mm:ss", new System.Globalization.CultureInfo("it-IT")); //Orario locale in orario partenza viaggio
                 App.GB.gpsLocalTimeCompleta = LocalDateTime.ToString("dd/MM/yyyy HH:mm:ss", new System.Globalization.CultureInfo("it-IT")); //Orario locale in orario partenza viaggio
                 App.GB.gpsLocalTimeOra = LocalDateTime.Hour.ToString();
