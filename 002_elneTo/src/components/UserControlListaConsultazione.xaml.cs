@@ -178,6 +178,7 @@ namespace elneTo.components
         private void listBox1_Loaded(object sender, RoutedEventArgs e)
         {
             System.Data.DataSet ds1 = consultazione.selectListaDich(App.GB.dataConsultazione);
+            if (ds1.Tables.Count == 0) return;
             System.Data.DataSet attrNew = caricaAttrezziPerduti(ds1);
             if (attrNew.Tables.Count != 0)
                 listBox1.DataContext = attrNew;

@@ -166,8 +166,8 @@ namespace elneTo.dataLayer
             DataSet ds = new DataSet();
             listaCodInvio = selectListaCodInvio(data1, data2);
             // Tables[0] exists only if the query succeeded; after a failed query listaCodInvio has
-            // no tables and this line throws outside any try.
-            if (listaCodInvio.Tables[0].Rows.Count != 0)
+            // no tables and an empty DataSet is returned.
+            if (listaCodInvio.Tables.Count != 0 && listaCodInvio.Tables[0].Rows.Count != 0)
             {
                 for (int i = 0; i < listaCodInvio.Tables[0].Rows.Count; i++)
                 {
@@ -334,7 +334,7 @@ namespace elneTo.dataLayer
             // The send codes are taken over the given range; an empty data2 means every send from
             // data without an upper bound.
             listaCodInvio = selectListaCodInvio(data, data2);
-            if (listaCodInvio.Tables[0].Rows.Count != 0)
+            if (listaCodInvio.Tables.Count != 0 && listaCodInvio.Tables[0].Rows.Count != 0)
             {
                 for (int i = 0; i < listaCodInvio.Tables[0].Rows.Count; i++)
                 {
