@@ -126,9 +126,10 @@ namespace elneTo.dataLayer
         public DataSet selectCodiInvi(string dataInvio)
         {
             DataSet dsCodiInvi = new DataSet();
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstrFlussi);
+                conn = new SqlCeConnection(App.GB.connstrFlussi);
                 sqlString sqlS = new sqlString();
                 string strSql = sqlS.getSqlString(T_FLUSSI_OUT.SELECTCODINVI);
                 SqlCeCommand cmd = new SqlCeCommand(strSql, conn);
@@ -143,12 +144,16 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter daMisSel = new SqlCeDataAdapter();
                 conn.Open();
                 daMisSel.SelectCommand = cmd;
-                // The connection is never closed here, and any failure, including a bad date, is
-                // swallowed and yields an empty DataSet.
+                // Any failure, including a bad date, is logged and yields an empty DataSet.
                 daMisSel.Fill(dsCodiInvi, "MV2JCODINVI");
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                Log.LogWrite(err.Message, Log.logType.error);
+            }
+            finally
+            {
+                if (conn != null) conn.Close();
             }
             return dsCodiInvi;
         }
@@ -160,9 +165,10 @@ namespace elneTo.dataLayer
         public DataSet infoInvio(string codInvio)
         {
             DataSet ds = new DataSet();
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstrFlussi);
+                conn = new SqlCeConnection(App.GB.connstrFlussi);
                 sqlString sqlS = new sqlString();
                 string strSql = sqlS.getSqlString(T_FLUSSI_OUT.SELECTINFOINVIO);
                 SqlCeCommand cmd = new SqlCeCommand(strSql, conn);
@@ -176,6 +182,10 @@ namespace elneTo.dataLayer
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                if (conn != null) conn.Close();
             }
             return ds;
         }
