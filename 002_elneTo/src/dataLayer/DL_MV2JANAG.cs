@@ -509,7 +509,8 @@ namespace elneTo.dataLayer
             String idAssociazione = "";
             try
             {
-                SqlCeConnection connessione = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection connessione = new SqlCeConnection(App.GB.connstr))
+                {
                 connessione.Open();
                 SqlCeCommand comando = new SqlCeCommand("SELECT ID_ASSOCIAZIONE FROM MV2JANAG WHERE IR = @IR", connessione);
                 comando.Parameters.AddWithValue("@IR", ir);
@@ -526,6 +527,7 @@ namespace elneTo.dataLayer
                     // Only the first matching row is read; a DBNull value becomes an empty string
                     // through ToString.
                     idAssociazione = myDataTable.Rows[0][0].ToString();
+                }
                 }
  
 
