@@ -391,7 +391,8 @@ namespace elneTo.dataLayer
             Log.LogWrite(String.Format("Inserisco in tabella attrezzi: {0}", attrezzo), Log.logType.debug);
             try
             {
-                SqlCeConnection cn = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection cn = new SqlCeConnection(App.GB.connstr))
+                {
                 sqlString ss = new sqlString();
                 String cmdstr = ss.getSqlString(Resources.T_MV2JATT2.INSERT);
                 SqlCeCommand command = new SqlCeCommand(cmdstr, cn);
@@ -421,17 +422,18 @@ namespace elneTo.dataLayer
                 cn.Open();
                 command.ExecuteNonQuery();
                 cn.Close();
+                }
             }catch(Exception e) {
                 // The exact type is compared, so a subclass of SqlCeException would not match and
                 // would go to the message box branch.
                 if (e.GetType() == typeof(System.Data.SqlServerCe.SqlCeException))
                 {
                     SqlCeException e1 = (System.Data.SqlServerCe.SqlCeException)e;
-                    // An SqlCeException with this ErrorCode is treated as a duplicate key in a
+                    // An SqlCeException with this NativeError is treated as a duplicate key in a
                     // unique index: it is only logged, with no message box, so reloading rows that
                     // already exist does not interrupt the user. Any other error code still shows
                     // a message box.
-                    if (e1.ErrorCode == -2147467259)
+                    if (e1.NativeError == 25016)
                     {
                         Log.LogWrite("Impossibile inserire un valore duplicato in un indice univoco.", Log.logType.error);
                     }
