@@ -706,7 +706,7 @@ namespace elneTo.dataLayer
                 // the parameter to infer.
                 if (ME.Equals("")) comando.Parameters.Add("@ME", SqlDbType.Float).Value = DBNull.Value; else comando.Parameters.AddWithValue("@ME", Convert.ToDouble(ME));
                 if (QG.Equals("")) comando.Parameters.Add("@QG", SqlDbType.Int).Value = DBNull.Value; else comando.Parameters.AddWithValue("@QG", QG);
-                if (TL == null) comando.Parameters.Add("@TL", SqlDbType.Float).Value = DBNull.Value; else comando.Parameters.AddWithValue("@TL", Convert.ToDouble(TL));
+                if (string.IsNullOrEmpty(TL)) comando.Parameters.Add("@TL", SqlDbType.Float).Value = DBNull.Value; else comando.Parameters.AddWithValue("@TL", Convert.ToDouble(TL));
                 if (FO == null) comando.Parameters.Add("@FO", SqlDbType.Int).Value = DBNull.Value; else comando.Parameters.AddWithValue("@FO", FO);
                 if (DU == null) comando.Parameters.Add("@DU", SqlDbType.Int).Value = DBNull.Value; else comando.Parameters.AddWithValue("@DU", DU);
                 if (elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(flagPerdita)) comando.Parameters.Add("@FLAG_PERDITA", SqlDbType.Int).Value = DBNull.Value; else comando.Parameters.AddWithValue("@FLAG_PERDITA", flagPerdita);
@@ -783,9 +783,8 @@ namespace elneTo.dataLayer
                 if (larghAmi == null) comando.Parameters.Add("@LARGH_AMI", SqlDbType.Int).Value = DBNull.Value; else comando.Parameters.AddWithValue("@LARGH_AMI", larghAmi);
                 if (lunghAmi == null) comando.Parameters.Add("@LUNGH_AMI", SqlDbType.Int).Value = DBNull.Value; else comando.Parameters.AddWithValue("@LUNGH_AMI", lunghAmi);
                 if (tipoMaglia == null) comando.Parameters.Add("@TIPO_MAGLIA", SqlDbType.Int).Value = DBNull.Value; else comando.Parameters.AddWithValue("@TIPO_MAGLIA", tipoMaglia);
-                // As in insert, the value set here replaces the SqlDbType placeholder; PROGR_GEA
-                // above 32767 overflows Convert.ToInt16.
-                comando.Parameters.AddWithValue("@PROGR_GEA", SqlDbType.Int).Value = Convert.ToInt16(PROGR_GEA);
+                // As in insert, the value set here replaces the SqlDbType placeholder.
+                comando.Parameters.AddWithValue("@PROGR_GEA", SqlDbType.Int).Value = Convert.ToInt32(PROGR_GEA);
 
                 comando.ExecuteNonQuery();
 
@@ -901,10 +900,10 @@ namespace elneTo.dataLayer
                                 String tl = ds.Tables["MV2JDGEA"].Rows[i]["TL"].ToString();
                                 String denom = ds.Tables["MV2JDGEA"].Rows[i]["DENOM"].ToString();
                                 // Every column is read as a string via ToString, so NULL database
-                                // values arrive at insert as "" rather than null. For TL,
+                                // values arrive at insert as "" rather than null. For
                                 // trap-line, tipoMaglia and the others, insert only maps null to
-                                // NULL, so "" is passed on as a value; ME, QG and the hook sizes
-                                // do treat "" as NULL there.
+                                // NULL, so "" is passed on as a value; ME, QG, TL and the hook
+                                // sizes do treat "" as NULL there.
                                 String flagp = ds.Tables["MV2JDGEA"].Rows[i]["FLAG_PERDITA"].ToString();
 
                                 string trap_line = ds.Tables["MV2JDGEA"].Rows[i]["trap_line"].ToString();
@@ -1274,9 +1273,9 @@ namespace elneTo.dataLayer
 
                 if (dsCodiceAttrezzo.Tables.Count != 0)
                 {
-                    if (dsCodiceAttrezzo.Tables[0].Rows.Count != 0)
+                    for (int i = 0; i < dsCodiceAttrezzo.Tables[0].Rows.Count; i++)
                     {
-                        return dsCodiceAttrezzo.Tables[0].Rows[0]["CODEATT"].ToString().Equals("55");
+                        if (dsCodiceAttrezzo.Tables[0].Rows[i]["CODEATT"].ToString().Equals("55")) return true;
                     }
                 }
                 else
