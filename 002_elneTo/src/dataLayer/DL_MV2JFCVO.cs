@@ -152,6 +152,11 @@ namespace elneTo.dataLayer
                 // handle it.
                 throw ex;
             }
+            finally
+            {
+                if (cn != null)
+                    cn.Close();
+            }
             return ret;
         }
 
