@@ -369,6 +369,13 @@ namespace elneTo.dataLayer
             {
                 MessageBoxEx.Show("Errore nella funzione (restituisceMessaggio select)\n" + ex.Message.ToString(), "Comandante", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand, System.Windows.TextAlignment.Center, "", "", "");
             }
+            finally
+            {
+                if (con != null)
+                {
+                    con.Close();
+                }
+            }
 
             return msg;
         }
