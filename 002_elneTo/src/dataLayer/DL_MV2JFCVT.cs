@@ -247,6 +247,13 @@ namespace elneTo.dataLayer
                 Log.LogWrite(ex.Message, Log.logType.error);
                 throw ex;
             }
+            finally
+            {
+                if (sqlCeConnection != null)
+                {
+                    sqlCeConnection.Close();
+                }
+            }
             return mess;
 
         }
@@ -291,6 +298,13 @@ namespace elneTo.dataLayer
             {
                 Log.LogWrite(ex.Message, Log.logType.error);
                 throw ex;
+            }
+            finally
+            {
+                if (sqlCeConnection != null)
+                {
+                    sqlCeConnection.Close();
+                }
             }
             return mess;
 

@@ -65,6 +65,13 @@ namespace elneTo.dataLayer
                 elneTo.core.Log.LogWrite(ex.Message, elneTo.core.Log.logType.error);
                 throw ex;
             }
+            finally
+            {
+                if (conn != null)
+                {
+                    conn.Close();
+                }
+            }
             return dati;
         }
 
@@ -116,6 +123,13 @@ namespace elneTo.dataLayer
             {
                 elneTo.core.Log.LogWrite(ex.Message, elneTo.core.Log.logType.error);
                 throw ex;
+            }
+            finally
+            {
+                if (conn != null)
+                {
+                    conn.Close();
+                }
             }
             return dati;
         }
