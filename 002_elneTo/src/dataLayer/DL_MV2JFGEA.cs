@@ -392,7 +392,7 @@ namespace elneTo.dataLayer
 
             if (dsInfoAttrezzoPescata.Tables[0] != null)
                 {
-                if (dsInfoAttrezzoPescata.Tables[0].Rows[0] != null)
+                if (dsInfoAttrezzoPescata.Tables[0].Rows.Count != 0)
                     {
                     denominazione = dsInfoAttrezzoPescata.Tables[0].Rows[0]["DENOM"].ToString();
                     }
@@ -411,7 +411,7 @@ namespace elneTo.dataLayer
 
             if (dsInfoAttrezzoPescata.Tables[0] != null)
                 {
-                if (dsInfoAttrezzoPescata.Tables[0].Rows[0] != null)
+                if (dsInfoAttrezzoPescata.Tables[0].Rows.Count != 0)
                     {
                     codice = dsInfoAttrezzoPescata.Tables[0].Rows[0]["GE"].ToString();
                     }
@@ -732,6 +732,11 @@ namespace elneTo.dataLayer
                 // The error is logged and rethrown. The caller never receives a partly built
                 // message.
                 throw e;
+                }
+            finally
+                {
+                if (conn != null)
+                    conn.Close();
                 }
             return messaggio;
             }
