@@ -42,7 +42,7 @@ namespace elneTo.dataLayer
                         cmd.Parameters.AddWithValue("@IR", IR);
                         // PROGR is converted to int here but sent as a string in select and
                         // delete; a non-numeric PROGR throws a FormatException, which is caught
-                        // and shown below.
+                        // and rethrown below.
                         cmd.Parameters.AddWithValue("@PROGR", Convert.ToInt32(PROGR));
                         cmd.Parameters.AddWithValue("@GE", GE);
                         cmd.Parameters.AddWithValue("@PD_PT", PD_PT);
@@ -56,7 +56,7 @@ namespace elneTo.dataLayer
             }
             catch (Exception ex)
             {
-                MessageBoxEx.Show(ex.Message, "Errore", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                throw new Exception(ex.Message);
             }
             finally
             {
@@ -133,7 +133,8 @@ namespace elneTo.dataLayer
             }
             finally
             {
-                conn.Close();
+                if (conn != null)
+                    conn.Close();
             }
             return flag;
         }
@@ -168,7 +169,8 @@ namespace elneTo.dataLayer
             }
             finally
             {
-                conn.Close();
+                if (conn != null)
+                    conn.Close();
             }
         }
         /// <summary>

@@ -49,7 +49,7 @@ namespace elneTo.dataLayer
             }
             catch (Exception ex)
             {
-                // Unlike the GER insert, errors here propagate to the caller, wrapped so that only
+                // Errors here propagate to the caller, wrapped so that only
                 // the message is kept.
                 throw new Exception(ex.Message);
             }
