@@ -394,7 +394,7 @@ namespace elneTo.dataLayer
                 string sel = "SELECT GEA.PROGR, GEA.GE, GEA.ME, GEA.QG, GEA.TL, ATT.DENOM + ' - ' + GEA.GE AS DENOM"
                     + ", GLS.PROGR_GEA, GLS.FLAG_ATTREZZOPARZ FROM MV2JFGEA AS GEA,MV2J_FAR AS FAR,MV2JATT2 AS ATT,MV2JFGLS AS GLS "
                     + " WHERE FAR.COD_INVIO IS NULL AND GEA.PROGR = FAR.PROGR AND GEA.IR = FAR.IR AND GEA.PROGR = GLS.PROGR"
-                    + " AND GEA.IR = GLS.IR AND ATT.CODE2=GEA.GE AND FAR.FLAG_TONNOROSSO=@TONNOROSSO ";
+                    + " AND GEA.IR = GLS.IR AND GEA.GE = GLS.GE AND ATT.CODE2=GEA.GE AND FAR.FLAG_TONNOROSSO=@TONNOROSSO ";
 
                 SqlCeCommand cmd = new SqlCeCommand(sel, sqlCeConnection);
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
@@ -418,9 +418,7 @@ namespace elneTo.dataLayer
 
         /// <summary>
         /// Reads one lost-gear record by PROGR_GEA for editing. The LEFT JOIN keeps the row even
-        /// when the gear code has no description; NOME is then null. The inner join on MV2JFGEA
-        /// matches on PROGR only, so a catch with several MV2JFGEA rows returns the record repeated
-        /// once per row.
+        /// when the gear code has no description; NOME is then null.
         /// </summary>
         public DataSet selectByProgrGea(string progr_gea)
         {
@@ -433,7 +431,7 @@ namespace elneTo.dataLayer
                               + "MV2JATT2.DENOM AS NOME,MV2JFGLS.DA_TI,MV2JFGLS.FLAG_POSIZIONE "
                               + ",MV2JFGLS.NN,MV2JFGLS.MG,MV2JFGLS.LT,MV2JFGLS.LG "
                               + "FROM MV2JFGLS LEFT OUTER JOIN MV2JATT2 ON MV2JFGLS.GE = MV2JATT2.CODE2 "
-                              + "INNER JOIN MV2JFGEA ON MV2JFGEA.PROGR = MV2JFGLS.PROGR WHERE (MV2JFGLS.PROGR_GEA = @PROGR_GEA)";
+                              + "INNER JOIN MV2JFGEA ON MV2JFGEA.PROGR = MV2JFGLS.PROGR AND MV2JFGEA.GE = MV2JFGLS.GE WHERE (MV2JFGLS.PROGR_GEA = @PROGR_GEA)";
 
                 SqlCeCommand cmd = new SqlCeCommand(sel, sqlCeConnection);
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
