@@ -159,6 +159,13 @@ namespace elneTo.dataLayer
                 // handling in insert.
                 throw ex;
             }
+            finally
+            {
+                if (conn != null)
+                {
+                    conn.Close();
+                }
+            }
             return dati;
         }
 
