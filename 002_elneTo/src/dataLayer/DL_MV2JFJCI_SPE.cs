@@ -120,6 +120,11 @@ namespace elneTo.dataLayer
                 // Logged and rethrown, so the message build is aborted by the caller.
                 throw ex;
             }
+            finally
+            {
+                if (cn != null)
+                    cn.Close();
+            }
 
             return ret;
         }
