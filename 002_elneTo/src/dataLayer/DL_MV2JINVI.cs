@@ -12,15 +12,15 @@ namespace elneTo.dataLayer
     class DL_MV2JINVI { 
         
         /// <summary>
-        /// On error it returns an empty DataSet and shows no message. The connection is left open.
+        /// On error it returns an empty DataSet and shows no message. The connection is closed afterwards.
         /// </summary>
         public DataSet select()
         {
             DataSet ds = new DataSet();
             try
             {
-                SqlCeConnection _connection = new SqlCeConnection(App.GB.connstr);
-
+                using (SqlCeConnection _connection = new SqlCeConnection(App.GB.connstr))
+                {
                 core.sqlString s = new core.sqlString();
 
                 String sql = s.getSqlString(Resources.T_MV2JINVI.SELECT);
@@ -30,6 +30,7 @@ namespace elneTo.dataLayer
                 _connection.Open();
                 da.SelectCommand = cmd;
                 da.Fill(ds, "MV2JINVI");
+                }
             }
             catch (Exception e)
             {
@@ -50,8 +51,8 @@ namespace elneTo.dataLayer
             try
             {
                 SqlCeConnection _connection = new SqlCeConnection();
-                _connection = new SqlCeConnection(App.GB.connstr);
-
+                using (_connection = new SqlCeConnection(App.GB.connstr))
+                {
                 core.sqlString s = new core.sqlString();
 
                 String sql = s.getSqlString(Resources.T_MV2JINVI.INSERT);
@@ -65,6 +66,7 @@ namespace elneTo.dataLayer
                 codice = (int)cmd.ExecuteScalar();
 
                 return codice;
+                }
             }
             catch (Exception e)
             {
@@ -83,8 +85,8 @@ namespace elneTo.dataLayer
             try
             {
                 SqlCeConnection _connection = new SqlCeConnection();
-                _connection = new SqlCeConnection(App.GB.connstr);
-
+                using (_connection = new SqlCeConnection(App.GB.connstr))
+                {
                 core.sqlString s = new core.sqlString();
 
                 String sql = s.getSqlString(Resources.T_MV2JINVI.UPDATE);
@@ -97,7 +99,7 @@ namespace elneTo.dataLayer
 
                 _connection.Open();
                 codice = (int)cmd.ExecuteScalar();
-
+                }
             }
             catch (Exception e)
             {
