@@ -743,14 +743,17 @@ namespace elneTo.dataLayer
 
                 // Apriamo la connessione al database.
                 SqlCeConnection connection = new SqlCeConnection(App.GB.connstr);
-                string strSql = "UPDATE [MV2JLSPE] SET     WT =@WTSPE, NF =@NF, NQ =@NQ, NB =@NB, MM=@MM, S6 =@S6, S8 =@S8  WHERE (PROGR=@PROGR) AND (SN = @SN)";
+                string strSql = "UPDATE [MV2JLSPE] SET     WT =COALESCE(@WTSPE, WT), NF =@NF, NQ =@NQ, NB =@NB, MM=@MM, S6 =@S6, S8 =@S8  WHERE (PROGR=@PROGR) AND (SN = @SN)";
                 SqlCeCommand cmd = new SqlCeCommand(strSql, connection);
                 cmd.Parameters.AddWithValue("PROGR", progr);
                 cmd.Parameters.AddWithValue("@SN", SN);
                 cmd.Parameters.AddWithValue("@MM", MM);
-                // @WTSPE is added only for "SBARCO". The other parameters are always set.
+                // @WTSPE carries the weight only for "SBARCO"; otherwise it is NULL and WT keeps
+                // its stored value. The other parameters are always set.
                 if (tipoModifica.Equals("SBARCO"))
                     cmd.Parameters.AddWithValue("@WTSPE", WTSPE);
+                else
+                    cmd.Parameters.Add("@WTSPE", SqlDbType.Int).Value = DBNull.Value;
                 cmd.Parameters.AddWithValue("@NF", NF);
                 cmd.Parameters.AddWithValue("@NQ", NQ);
                 cmd.Parameters.AddWithValue("@NB", NB);
@@ -859,15 +862,15 @@ namespace elneTo.dataLayer
                 {
                     WT1 = Utility.ConverteToDecimal(ds1.Tables[0].Rows[0]["WT"]);
                     SommaWT = WT1;
-                    NF1 = Convert.ToInt32(ds1.Tables[0].Rows[0]["NF"]);
+                    NF1 = Convert.IsDBNull(ds1.Tables[0].Rows[0]["NF"]) ? 0 : Convert.ToInt32(ds1.Tables[0].Rows[0]["NF"]);
                     SommaNF = NF1;
                     NQ1 = Utility.ConverteToDecimal(ds1.Tables[0].Rows[0]["NQ"]);
                     SommaNQ = NQ1;
-                    NB1 = Convert.ToInt32(ds1.Tables[0].Rows[0]["NB"]);
+                    NB1 = Convert.IsDBNull(ds1.Tables[0].Rows[0]["NB"]) ? 0 : Convert.ToInt32(ds1.Tables[0].Rows[0]["NB"]);
                     SommaNB = NB1;
-                    S61 = Convert.ToInt32(ds1.Tables[0].Rows[0]["S6"]);
+                    S61 = Convert.IsDBNull(ds1.Tables[0].Rows[0]["S6"]) ? 0 : Convert.ToInt32(ds1.Tables[0].Rows[0]["S6"]);
                     SommaS6 = S61;
-                    S81 = Convert.ToInt32(ds1.Tables[0].Rows[0]["S8"]);
+                    S81 = Convert.IsDBNull(ds1.Tables[0].Rows[0]["S8"]) ? 0 : Convert.ToInt32(ds1.Tables[0].Rows[0]["S8"]);
                     SommaS8 = S81;
                 }
 
