@@ -423,13 +423,14 @@ namespace elneTo.dataLayer
             }
             catch (SqlCeException ex)
             {
-                // ErrorCode holds the HRESULT of the failure; only this one value is treated as an
-                // already existing presentation.
-                int HR = ex.ErrorCode;
-                if (HR == -2147467259)
+                // NativeError 25016 (a duplicate value in a unique index) is the only value treated
+                // as an already existing presentation.
+                int HR = ex.NativeError;
+                if (HR == 25016)
                 {
                     throw new Exception("Presentazione già esistente per la specie richiesta, impossibile proseguire.");
                 }
+                MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             catch (Exception ex)
             {
@@ -714,11 +715,12 @@ namespace elneTo.dataLayer
             }
             catch (SqlCeException ex)
             {
-                int HR = ex.ErrorCode;
-                if (HR == -2147467259)
+                int HR = ex.NativeError;
+                if (HR == 25016)
                 {
                     throw new Exception("Presentazione già esistente per la specie richiesta, impossibile proseguire.");
                 }
+                MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             catch (Exception ex)
             {
@@ -755,11 +757,12 @@ namespace elneTo.dataLayer
             }
             catch (SqlCeException ex)
             {
-                int HR = ex.ErrorCode;
-                if (HR == -2147467259)
+                int HR = ex.NativeError;
+                if (HR == 25016)
                 {
                     throw new Exception("Presentazione già esistente per la specie richiesta, impossibile proseguire.");
                 }
+                MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             catch (Exception ex)
             {
@@ -864,9 +867,10 @@ namespace elneTo.dataLayer
         {
             DataSet dataset = new DataSet();
             string npesca = "";
+            SqlCeConnection connection = null;
             try
             {
-                SqlCeConnection connection = new SqlCeConnection(App.GB.connstr);
+                connection = new SqlCeConnection(App.GB.connstr);
                 connection.Open();
                 string query = "select partita from mv2jlspe_pro WHERE progr_sn=@progr_sn";
                 SqlCeCommand command = new SqlCeCommand(query, connection);
@@ -884,6 +888,10 @@ namespace elneTo.dataLayer
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
+            finally
+            {
+                if (connection != null) connection.Close();
+            }
             return npesca;
         }
 
@@ -895,9 +903,10 @@ namespace elneTo.dataLayer
         {
             DataSet dataset = new DataSet();
             string npesca = "";
+            SqlCeConnection connection = null;
             try
             {
-                SqlCeConnection connection = new SqlCeConnection(App.GB.connstr);
+                connection = new SqlCeConnection(App.GB.connstr);
                 connection.Open();
                 SqlCeCommand command = new SqlCeCommand("SELECT PARTITA FROM mv2jlspe_pro WHERE PROGR_SN = @CODE2", connection);
                 command.Parameters.AddWithValue("@CODE2", progr);
@@ -914,6 +923,10 @@ namespace elneTo.dataLayer
             catch (Exception ex)
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+            finally
+            {
+                if (connection != null) connection.Close();
             }
             return npesca;
         }
