@@ -80,9 +80,8 @@ namespace elneTo.dataLayer
                 myCommand.Parameters.AddWithValue("@LT",lt);
                 myCommand.Parameters.AddWithValue("@LG",lg);
                 // This overload reads SqlDbType.Int as the value, but the Value assignment
-                // replaces it with PROGR converted to Int16, so PROGR above 32767 throws an
-                // OverflowException before anything is written.
-                myCommand.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // replaces it with PROGR converted to Int32.
+                myCommand.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 myCommand.Parameters.AddWithValue("@GE", GE);
                 myCommand.Parameters.AddWithValue("@AREA_GSA",areagsa);
                 myCommand.Parameters.AddWithValue("@ZONA_FAO",zonafao);
@@ -227,6 +226,11 @@ namespace elneTo.dataLayer
                 // any database error. throw er resets the stack trace.
                 Log.LogWrite(er.Message, Log.logType.error);
                 throw er;
+            }
+            finally
+            {
+                if (connection != null)
+                    connection.Dispose();
             }
 
             return result;
