@@ -146,9 +146,9 @@ namespace elneTo.dataLayer
                 SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 elneTo.core.sqlString sq = new elneTo.core.sqlString();
                 string sqlString;
-                // Only null selects INSERTNODATA; an empty string still uses INSERT and passes ""
-                // as the date, which differs from aggiornaStr.
-                if (porto.DataFineValidita != null)
+                // Both null and empty select INSERTNODATA, so no date is passed, as in
+                // aggiornaStr.
+                if (!string.IsNullOrEmpty(porto.DataFineValidita))
                     sqlString = sq.getSqlString(Resources.T_MV2JPTUT.INSERT);
                 else
                     sqlString = sq.getSqlString(Resources.T_MV2JPTUT.INSERTNODATA);
@@ -157,7 +157,7 @@ namespace elneTo.dataLayer
                 cmd.Parameters.AddWithValue("@CODE", porto.CodicePaese);
                 cmd.Parameters.AddWithValue("@CODE2", porto.Codice);
                 cmd.Parameters.AddWithValue("@NOME", porto.Nome);
-                if (porto.DataFineValidita != null)
+                if (!string.IsNullOrEmpty(porto.DataFineValidita))
                     cmd.Parameters.AddWithValue("@DATAFINEVALIDITA", porto.DataFineValidita);
 
                 conn.Open();
