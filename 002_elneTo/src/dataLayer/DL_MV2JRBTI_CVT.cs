@@ -26,10 +26,11 @@ namespace elneTo.dataLayer
                 cmd.Parameters.AddWithValue("@RC", RC);
                 cmd.Parameters.AddWithValue("@NA", NA);
                 cmd.Parameters.AddWithValue("@IN", IN);
-                // @IM is added only when IM is null, sending DBNull; a non-null IM adds no @IM
-                // parameter, so the INSERT text loaded from resources gets no value for it.
+                // A null IM is sent to @IM as DBNull; a non-null IM is bound with its value.
                 if (IM == null)
                     cmd.Parameters.Add("@IM", SqlDbType.NVarChar).Value = DBNull.Value;
+                else
+                    cmd.Parameters.AddWithValue("@IM", IM);
                 cmd.Parameters.AddWithValue("@IR_CVT", IR_CVT);
                 conn.Open();
                 cmd.ExecuteNonQuery();
