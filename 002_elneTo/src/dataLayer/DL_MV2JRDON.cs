@@ -193,6 +193,11 @@ namespace elneTo.dataLayer
                 // resets the stack trace.
                 throw er;
             }
+            finally
+            {
+                if (connection != null)
+                    connection.Close();
+            }
 
             return result;
         }
