@@ -193,6 +193,11 @@ namespace elneTo.dataLayer
                 Log.LogWrite(er.Message, Log.logType.error);
                 throw er;
             }
+            finally
+            {
+                if (connection != null)
+                    connection.Close();
+            }
 
             return result;
         }
