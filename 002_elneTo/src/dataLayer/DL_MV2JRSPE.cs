@@ -297,6 +297,11 @@ namespace elneTo.dataLayer
                 Log.LogWrite(ex.Message, Log.logType.error, "", "");
                 throw ex;
             }
+            finally
+            {
+                if (sqlceconnection != null)
+                    sqlceconnection.Dispose();
+            }
             return elencoMsg;
         }
         
