@@ -99,6 +99,11 @@ namespace System.Data.SqlServerCe
             return Execute(CommandBehavior.Default);
         }
 
+        public new SqlCeDataReader ExecuteReader(CommandBehavior behavior)
+        {
+            return Execute(behavior);
+        }
+
         private SqlCeDataReader Execute(CommandBehavior behavior)
         {
             SqliteCommand command = BuildCommand();

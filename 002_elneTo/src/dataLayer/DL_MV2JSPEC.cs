@@ -309,7 +309,7 @@ namespace elneTo.dataLayer
 
         /// <summary>
         /// Returns an open reader over the name query. The connection stays open so the caller can
-        /// read, and closing the reader does not close it. The result is null if opening or
+        /// read, and closing the reader closes it too. The result is null if opening or
         /// executing failed.
         /// </summary>
         public SqlCeDataReader restituisci_nome()
@@ -333,7 +333,7 @@ namespace elneTo.dataLayer
 
                 SqlCeCommand cmd = new SqlCeCommand(sql, _connection);
 
-                reader = cmd.ExecuteReader();
+                reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception e)
             {
@@ -367,7 +367,7 @@ namespace elneTo.dataLayer
 
                 SqlCeCommand cmd = new SqlCeCommand(sql, _connection);
 
-                reader = cmd.ExecuteReader();
+                reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception e)
             {
@@ -414,12 +414,17 @@ namespace elneTo.dataLayer
             {
 
             }
+            finally
+            {
+                if (reader != null) reader.Close();
+                _connection.Close();
+            }
             return s;
         }
 
         /// <summary>
         /// Deletes the rows with the given code. Any failure is ignored and the caller is not told;
-        /// the connection is never closed.
+        /// the connection is closed when it ends.
         /// </summary>
         public void elimina_via_codice(String codice)
         {       
@@ -446,6 +451,10 @@ namespace elneTo.dataLayer
             }
             catch (Exception e)
             {
+            }
+            finally
+            {
+                _connection.Close();
             }
 
         }
