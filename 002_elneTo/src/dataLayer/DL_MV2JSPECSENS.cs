@@ -284,7 +284,7 @@ namespace elneTo.dataLayer
                 // imposto la stringa di selezione
                 string strSS = "SELECT NAME  FROM [MV2JSPECSENS] WHERE FINE_VALIDITA is null";
                 SqlCeCommand selQry = new SqlCeCommand(strSS, SQLConn);
-                ret = selQry.ExecuteReader();
+                ret = selQry.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (System.Exception ex)
             {
@@ -312,7 +312,7 @@ namespace elneTo.dataLayer
                 // imposto la stringa di selezione
                 string strSS = "SELECT DISTINCT SN FROM [MV2JFSPE]";
                 SqlCeCommand selQry = new SqlCeCommand(strSS, SQLConn);
-                ret = selQry.ExecuteReader();
+                ret = selQry.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (System.Exception ex)
             {
@@ -351,6 +351,12 @@ namespace elneTo.dataLayer
             catch (System.Exception ex)
             {
             }
+            finally
+            {
+                if (dt != null)
+                    dt.Close();
+                SQLConn.Close();
+            }
             return (ret);
         }
 
@@ -378,6 +384,10 @@ namespace elneTo.dataLayer
             }
             catch (System.Exception ex)
             {
+            }
+            finally
+            {
+                SQLConn.Close();
             }
         }
 
