@@ -128,7 +128,7 @@ namespace elneTo.dataLayer
             // A species is matched on code, undersized flag and GE together. The same species can
             // therefore hold one undersized row and one legal-size row under one progressive.
             DataSet ds = cercaSpecieRigetto(codiceSpecie, flag_sottotaglia, ge);
-            if (ds.Tables[0] != null)
+            if (ds.Tables.Count > 0 && ds.Tables[0] != null)
             {
                 if (ds.Tables[0].Rows.Count == 0)
                 {
