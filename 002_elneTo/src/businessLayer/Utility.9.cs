@@ -333,11 +333,11 @@ namespace elneTo.businessLayer {
                 // dichiarazioniNonInviate checks pick it up again.
                 cmd.Parameters.Add("@COD_INVIO", SqlDbType.Int).Value = DBNull.Value;
                 // AddWithValue is passed SqlDbType.Int as its value, but .Value is overwritten
-                // straight away, so the parameter ends up holding the Int16. Convert.ToInt16
-                // throws for PROGR above 32767 or for non-numeric text, and the catch turns that
-                // into a message box.
-                cmd.Parameters.AddWithValue("@PROGR_COR", SqlDbType.Int).Value = System.Convert.ToInt16(PROGR);
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = System.Convert.ToInt16(PROGR);
+                // straight away, so the parameter ends up holding the Int32. Convert.ToInt32
+                // throws for non-numeric text or values outside the Int32 range, and the catch
+                // turns that into a message box.
+                cmd.Parameters.AddWithValue("@PROGR_COR", SqlDbType.Int).Value = System.Convert.ToInt32(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = System.Convert.ToInt32(PROGR);
                 cn.Open();
                 cmd.ExecuteNonQuery();
                 cn.Close();

@@ -719,9 +719,9 @@ namespace elneTo.dataLayer
                 if (tipoMaglia == null) comando.Parameters.Add("@TIPO_MAGLIA", SqlDbType.Int).Value = DBNull.Value; else comando.Parameters.AddWithValue("@TIPO_MAGLIA", tipoMaglia);
 
                 // This AddWithValue stores the enum SqlDbType.Int as the initial value, which is
-                // immediately replaced by the Int16 conversion. PROGR must fit in Int16 (at most
-                // 32767) or Convert.ToInt16 throws OverflowException.
-                comando.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // immediately replaced by the Int32 conversion. PROGR must fit in Int32
+                // or Convert.ToInt32 throws OverflowException.
+                comando.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 con.Open();
 

@@ -181,9 +181,9 @@ namespace elneTo.dataLayer
                 myCommand.Parameters.AddWithValue("@SN", SN);
                 // WT arrives as text and is converted to decimal before binding.
                 myCommand.Parameters.AddWithValue("@WT", Utility.ConverteToDecimal(WT));
-                // PROGR is converted with Convert.ToInt16. Text that is not a number, or is
-                // outside -32768..32767, throws, and the catch below reports it.
-                myCommand.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // PROGR is converted with Convert.ToInt32. Text that is not a number, or is
+                // outside the Int32 range, throws, and the catch below reports it.
+                myCommand.Parameters.AddWithValue("@PROGR", System.Data.SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 conn.Open();
                 myCommand.ExecuteNonQuery();
                 conn.Close();

@@ -130,10 +130,10 @@ namespace elneTo.dataLayer
                     cmd.Parameters.Add("@DU", SqlDbType.Int).Value = DBNull.Value;
 
                 // This AddWithValue first stores the enum as the value, and then .Value replaces
-                // it with a short. PROGR must parse within the Int16 range -32768..32767. A value
-                // such as "40000" throws OverflowException, which ends up in the message box, so
+                // it with an int. PROGR must parse within the Int32 range. A value outside it
+                // throws OverflowException, which ends up in the message box, so
                 // no row is updated.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 conn.Open();
                 cmd.ExecuteNonQuery();
@@ -220,9 +220,9 @@ namespace elneTo.dataLayer
                 else
                     cmd.Parameters.AddWithValue("@TL", TL);
 
-                // Same Int16 rule as in update. A PROGR outside -32768..32767 or not numeric
+                // Same Int32 rule as in update. A PROGR outside the Int32 range or not numeric
                 // aborts the insert before the connection opens.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 // TRAP_LINE and TIPO_MAGLIA are passed as given, without the empty-to-NULL
                 // conversion.
@@ -447,8 +447,7 @@ namespace elneTo.dataLayer
                         String LUNGH_AMI = ds.Tables[0].Rows[0]["LUNGH_AMI"].ToString();
                         String TIPO_MAGLIA = ds.Tables[0].Rows[0]["TIPO_MAGLIA"].ToString();
 
-                        // insert expects PROGR as text and converts it back to Int16, so PROGR
-                        // must lie within -32768..32767.
+                        // insert expects PROGR as text and converts it back to Int32.
                         String PROGR_temp = Convert.ToString(PROGR);
 
                         this.insert(IR, PROGR_temp, GE, ME, FO, DU, QG, TL,
@@ -490,9 +489,9 @@ namespace elneTo.dataLayer
                 else
                     cmd.Parameters.Add("@DU", SqlDbType.Int).Value = DBNull.Value;
 
-                // PROGR must fit in Int16 here as well. Otherwise the update is not executed and
+                // PROGR must fit in Int32 here as well. Otherwise the update is not executed and
                 // only a warning is shown.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 conn.Open();
                 cmd.ExecuteNonQuery();

@@ -466,9 +466,9 @@ namespace elneTo.dataLayer
                 // The size flag is stored as the text "1" or "0". speciePresente, delete and the
                 // message builders compare or write it in that form.
                 sqlcmd.Parameters.AddWithValue("@FLAG_SOTTOTAGLIA", flagSottotaglia ? "1" : "0");
-                // Same 16-bit limit on PROGR as in the other write methods. A larger or
+                // Same 32-bit limit on PROGR as in the other write methods. A larger or
                 // non-numeric value is reported and nothing is inserted.
-                sqlcmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                sqlcmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 if (string.IsNullOrEmpty(ZONA_FAO))
                     sqlcmd.Parameters.Add("@ZONA_FAO", SqlDbType.Int).Value = System.DBNull.Value;
                 else
@@ -563,9 +563,9 @@ namespace elneTo.dataLayer
 
                 sqlcmd.Parameters.AddWithValue("@IR", IR);
                 sqlcmd.Parameters.AddWithValue("@SN", SN);
-                // PROGR must parse as a 16-bit integer (-32768 to 32767). Anything else throws,
+                // PROGR must parse as a 32-bit integer. Anything else throws,
                 // and the error is shown in a message box, so no row is written.
-                sqlcmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                sqlcmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 if (PESO == null || PESO.Equals(""))
                     sqlcmd.Parameters.Add("@PESO", SqlDbType.Int).Value = System.DBNull.Value;
@@ -651,7 +651,7 @@ namespace elneTo.dataLayer
                         // Impostare sempre un valore per ID, SN, PROGR, STATO, TARGHETTA, TARGHETTA_CODE
                         sqlcmd.Parameters.Add("@ID", SqlDbType.NVarChar).Value = ID;
                         sqlcmd.Parameters.Add("@SN", SqlDbType.NVarChar).Value = SN;
-                        // Here PROGR is parsed as a 32-bit integer, a wider range than on insert.
+                        // Here PROGR is parsed as a 32-bit integer, as on insert.
                         sqlcmd.Parameters.Add("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                         sqlcmd.Parameters.Add("@STATO", SqlDbType.NVarChar).Value = STATO;
                         sqlcmd.Parameters.Add("@TARGHETTA", SqlDbType.NVarChar).Value = TARGHETTA;
@@ -728,8 +728,8 @@ namespace elneTo.dataLayer
                 sqlcmd.Parameters.AddWithValue("@SN", SN);
                 sqlcmd.Parameters.AddWithValue("@WT", Utility.ConverteToDecimal(WT));
                 sqlcmd.Parameters.AddWithValue("@FLAG_SOTTOTAGLIA", flagSottotaglia ? "1" : "0");
-                // Same 16-bit limit on PROGR as on insert.
-                sqlcmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // Same 32-bit limit on PROGR as on insert.
+                sqlcmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 if (string.IsNullOrEmpty(ZONA_FAO))
                     sqlcmd.Parameters.Add("@ZONA_FAO", SqlDbType.Int).Value = System.DBNull.Value;
                 else

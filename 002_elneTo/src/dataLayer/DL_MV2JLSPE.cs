@@ -1088,9 +1088,9 @@ namespace elneTo.dataLayer
                 // ZONA_FAO is not entered directly. It is built from fa, sa and id.
                 cmd.Parameters.AddWithValue("@ZONA_FAO", Utility.BuildZonaFao(fa,sa,id));
 
-                // PROGR is converted to Int16, so text that is not a number or lies outside
-                // -32768..32767 throws and is reported in the message box.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // PROGR is converted to Int32, so text that is not a number or lies outside
+                // the Int32 range throws and is reported in the message box.
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 connection.Open();
                 cmd.ExecuteNonQuery();
@@ -1239,8 +1239,8 @@ namespace elneTo.dataLayer
                 else
                     cmd.Parameters.AddWithValue("@ID", ID);
 
-                // PROGR must fit in Int16, the same as in the insert.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // PROGR must fit in Int32, the same as in the insert.
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 connection.Open();
                 cmd.ExecuteNonQuery();

@@ -103,10 +103,10 @@ namespace elneTo.dataLayer
                 cmd.Parameters.AddWithValue("@IR", IR);
                 cmd.Parameters.AddWithValue("@SN", SN);
                 cmd.Parameters.AddWithValue("@WT", Utility.ConverteToDecimal(WT));
-                // PROGR goes through Convert.ToInt16, so it must be a number from -32768 to 32767.
+                // PROGR goes through Convert.ToInt32, so it must be a number in the Int32 range.
                 // A value outside that range, or text that is not a number, throws. The catch
                 // below turns that into a message box and no row is written.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 cmd.Parameters.AddWithValue("@FLAG_SOTTOTAGLIA", FLAG_SOTTOTAGLIA);
                 sqlConnection.Open();
                 cmd.ExecuteNonQuery();
@@ -368,8 +368,8 @@ namespace elneTo.dataLayer
                 if (S8 == null) { sqlCommand.Parameters.Add("@S8", SqlDbType.Int).Value = DBNull.Value; } else sqlCommand.Parameters.AddWithValue("@S8", S8);
                 sqlCommand.Parameters.AddWithValue("@FLAG_SOTTOTAGLIA", FLAG_SOTTOTAGLIA);
                 // AddWithValue creates the parameter and the assignment then replaces its value
-                // with the Int16 conversion. The same range rule as in insertSpecie applies.
-                sqlCommand.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // with the Int32 conversion. The same range rule as in insertSpecie applies.
+                sqlCommand.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
 
                 sqlConnection.Open();
@@ -401,7 +401,7 @@ namespace elneTo.dataLayer
 
             var sqlCommand = new SqlCeCommand(stringheSql, sqlConnection);
             sqlCommand.Parameters.AddWithValue("@IR", IR);
-            sqlCommand.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+            sqlCommand.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
             sqlCommand.Parameters.AddWithValue("@SN", SN);
             sqlCommand.Parameters.AddWithValue("@WT", Utility.ConverteToDecimal(WT));
             if (GE == null) { sqlCommand.Parameters.Add("@GE", SqlDbType.Int).Value = DBNull.Value; } else sqlCommand.Parameters.AddWithValue("@GE", GE);

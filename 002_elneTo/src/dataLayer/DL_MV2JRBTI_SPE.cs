@@ -82,9 +82,8 @@ namespace elneTo.dataLayer
                 // as the eleventh field of each FG block.
                 cmd.Parameters.AddWithValue("@MM", "EST");
                 // AddWithValue takes SqlDbType.Int as the value here, and the following .Value
-                // assignment replaces it. The key is parsed with Convert.ToInt16, so a PROGR above
-                // 32767 throws an overflow.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // assignment replaces it. The key is parsed with Convert.ToInt32.
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 cmd.Parameters.AddWithValue("@GE", ge);
                 cmd.Parameters.AddWithValue("@ZONA_FAO", zonafao);
                 cmd.Parameters.AddWithValue("@AREA_GSA", areagsa);

@@ -179,10 +179,10 @@ namespace elneTo.dataLayer
                 else cmd.Parameters.AddWithValue("@S8", S8);
                 cmd.Parameters.AddWithValue("@LT", LT);
                 cmd.Parameters.AddWithValue("@LG", LG);
-                // The parameter ends up holding the Int16 from the assignment. PROGR must be
-                // numeric and fit in Int16 (up to 32767), or the conversion throws and the insert
+                // The parameter ends up holding the Int32 from the assignment. PROGR must be
+                // numeric and fit in Int32, or the conversion throws and the insert
                 // is skipped with a message.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 // The connection is opened only after every parameter is built, so a conversion
                 // error never leaves it open.
@@ -215,8 +215,8 @@ namespace elneTo.dataLayer
 
                 cmd.Parameters.AddWithValue("@SN", sn);
                 cmd.Parameters.AddWithValue("@WT", wt);
-                // The same Int16 rule as in insert applies to progr here.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(progr);
+                // The same Int32 rule as in insert applies to progr here.
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(progr);
 
                 sqlceconnection.Open();
 

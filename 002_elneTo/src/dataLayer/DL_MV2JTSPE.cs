@@ -474,11 +474,10 @@ namespace elneTo.dataLayer
                     cmd.Parameters.Add("@AREA_GSA", SqlDbType.NVarChar).Value = DBNull.Value;
                 }
 
-                // The value passed to AddWithValue is replaced at once by the Int16 from PROGR.
-                // Convert.ToInt16 throws for text that is not a number and for values outside
-                // -32768..32767. For example, "40000" fails, and the insert is then skipped and
-                // "0" is returned.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                // The value passed to AddWithValue is replaced at once by the Int32 from PROGR.
+                // Convert.ToInt32 throws for text that is not a number and for values outside
+                // the Int32 range, and the insert is then skipped and "0" is returned.
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 cn.Open();
                 cmd.ExecuteNonQuery();
@@ -576,9 +575,9 @@ namespace elneTo.dataLayer
                     cmd.Parameters.Add("@AREA_GSA", SqlDbType.NVarChar).Value = DBNull.Value;
                 }
 
-                // As in the insert, PROGR must fit in an Int16, or the update is not run and only
+                // As in the insert, PROGR must fit in an Int32, or the update is not run and only
                 // a message is shown.
-                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                cmd.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
 
                 cn.Open();
                 cmd.ExecuteNonQuery();

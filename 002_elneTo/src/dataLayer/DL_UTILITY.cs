@@ -290,9 +290,9 @@ namespace elneTo.dataLayer
                 myCommand.Parameters.AddWithValue("@S8", Convert.ToInt32(S8));
                 myCommand.Parameters.AddWithValue("@LT", lt);
                 myCommand.Parameters.AddWithValue("@LG", lg);
-                // PROGR is converted to Int16, so values outside -32768 to 32767 throw
+                // PROGR is converted to Int32, so values outside the Int32 range throw
                 // OverflowException and the row is not inserted.
-                myCommand.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt16(PROGR);
+                myCommand.Parameters.AddWithValue("@PROGR", SqlDbType.Int).Value = Convert.ToInt32(PROGR);
                 myCommand.ExecuteNonQuery();
                 // The commit comes only after the insert succeeds. The rollback in the catch block
                 // relies on the transaction not being committed yet.
