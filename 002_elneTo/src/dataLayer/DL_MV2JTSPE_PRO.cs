@@ -219,9 +219,9 @@ namespace elneTo.dataLayer {
                 SqlCeCommand cmd = new SqlCeCommand(selectSQL, conn);
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 cmd.Parameters.AddWithValue("@SN", sn);
-                // @FA is always added, even when the FA filter was left out of the query text
+                // @FA is added only when the FA filter is part of the query text
                 // above. pr and ge are never tested, so they always take part in the match.
-                cmd.Parameters.AddWithValue("@FA", fa);
+                if (fa != null && !fa.Equals("")) cmd.Parameters.AddWithValue("@FA", fa);
                 cmd.Parameters.AddWithValue("@PR", pr);
                 cmd.Parameters.AddWithValue("@PROGR", progr);
                 cmd.Parameters.AddWithValue("@GE", ge);
@@ -352,13 +352,15 @@ namespace elneTo.dataLayer {
                 cmd.ExecuteNonQuery();
                 conn.Close();
             } catch (SqlCeException err) {
-                int code = err.ErrorCode;
-                // Only this error code escapes as an exception. Any other failure that is not an
+                int code = err.NativeError;
+                // This error code escapes as a descriptive exception, and any other SqlCeException
+                // is thrown back as it is. Any other failure that is not an
                 // SqlCeException appears only as a message box, so the caller carries on as if the
                 // insert had worked.
-                if (code == -2147467259) {
+                if (code == 25016) {
                     throw new Exception("Presentazione già esistente per la specie richiesta, impossibile proseguire.");
                 }
+                throw;
             }catch (Exception err) {
                 MessageBoxEx.Show(err.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
             }           
@@ -514,10 +516,11 @@ namespace elneTo.dataLayer {
                 cmd.ExecuteNonQuery();
                 conn.Close();
             } catch (SqlCeException err) {
-                int code = err.ErrorCode;
-                if (code == -2147467259) {
+                int code = err.NativeError;
+                if (code == 25016) {
                     throw new Exception("Presentazione già esistente per la specie richiesta, impossibile proseguire.");
                 }
+                throw;
             } catch(Exception err) {
                 MessageBoxEx.Show(err.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
