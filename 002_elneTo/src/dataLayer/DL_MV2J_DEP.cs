@@ -178,6 +178,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "MAX");
+                connection.Close();
                 DataTable dt = ds.Tables["MAX"];
 
                 // An aggregate MAX always yields one row, even on an empty match. The value is
@@ -207,6 +208,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "MAX");
+                connection.Close();
                 DataTable dt = ds.Tables["MAX"];
 
                 if (dt.Rows.Count != 0)
@@ -245,6 +247,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "MAX");
+                connection.Close();
                 DataTable dt = ds.Tables["MAX"];
 
                 if (dt.Rows.Count != 0)
@@ -282,6 +285,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "PROGR");
+                connection.Close();
 
                 DataTable dt = ds.Tables["PROGR"];
                 if(dt.Rows.Count > 0 && dt.Rows[0]["PROGR"] != DBNull.Value)
@@ -325,6 +329,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "MAX");
+                connection.Close();
                 DataTable dt = ds.Tables["MAX"];
 
                 if (dt.Rows.Count != 0)
@@ -508,6 +513,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter dataAdapter = new SqlCeDataAdapter();
                 dataAdapter.SelectCommand = command;
                 dataAdapter.Fill(ds, "DEP");
+                connection.Close();
                 if (ds.Tables.Count != 0)
                 {
                     if (ds.Tables[0].Rows.Count != 0)
@@ -662,6 +668,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "ID_TRIP");
+                connection.Close();
                 DataTable dt = ds.Tables["ID_TRIP"];
 
                 if (dt.Rows.Count != 0)
@@ -720,6 +727,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "PREGRESSO_ENABLE");
+                connection.Close();
                 DataTable dt = ds.Tables["PREGRESSO_ENABLE"];
 
                 if (dt.Rows.Count != 0)
@@ -752,6 +760,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "DA_TI");
+                connection.Close();
                 DataTable dt = ds.Tables["DA_TI"];
 
                 if (dt.Rows.Count != 0)
