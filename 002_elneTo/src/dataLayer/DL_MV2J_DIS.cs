@@ -464,6 +464,7 @@ namespace elneTo.dataLayer
             catch (Exception err)
             {
                 MessageBoxEx.Show(err.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning);
+                ok = false;
             }
             finally
             {
