@@ -386,9 +386,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds = new DataSet();
             int progrAnnuale = 0;
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 conn.Open();
                 // The year comes from GETDATE() on the database clock, so numbering restarts at 1
                 // with the first landing date in a new year.
@@ -429,6 +430,11 @@ namespace elneTo.dataLayer
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
 
             }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
+            }
             return progrAnnuale.ToString();
 
         }
@@ -442,9 +448,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds = new DataSet();
             string progrAnnuale = "";
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 conn.Open();
 
                 String strSql = "SELECT PROGR_ANNUALE FROM MV2J_PARTITA WHERE (PARTITA = @PARTITA)";
@@ -474,6 +481,11 @@ namespace elneTo.dataLayer
 
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
 
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
             }
             return progrAnnuale;
 
@@ -574,14 +586,14 @@ namespace elneTo.dataLayer
             }
             catch (SqlCeException ex)
             {
-                int num = ex.ErrorCode;
-                // -2147467259 is the generic error code SqlCeException reports for many failures,
-                // so this check does not single out a duplicate key; any failure carrying this
-                // code is rethrown as the "label already exists" message.
-                if (num == -2147467259)
+                int num = ex.NativeError;
+                // 25016 is the native error of a duplicate value in a unique index, so only a
+                // duplicate key is rethrown as the "label already exists" message.
+                if (num == 25016)
                 {
                     throw new Exception("Etichetta già esistente per la specie richiesta.");
                 }
+                throw;
             }
             catch (Exception ex)
             {
@@ -641,9 +653,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds = new DataSet();
             string qtaEtichettato = "";
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 conn.Open();
 
                 SqlCeCommand cmd = new SqlCeCommand("SELECT SUM(QTA) AS Expr1 FROM MV2J_ETI WHERE (PROGR_SN = @PROGR_SN) AND (FLAG_CANCELLATA IS NULL)", conn);
@@ -668,6 +681,11 @@ namespace elneTo.dataLayer
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
 
             }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
+            }
             // Convert.ToInt32 parses the text form of the SUM. A value with decimals would throw
             // here, outside the try block.
             return Convert.ToInt32((qtaEtichettato.Equals("")) ? "0" : qtaEtichettato);
@@ -682,9 +700,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds = new DataSet();
             string qtaEtichettato = "";
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 conn.Open();
 
                 SqlCeCommand cmd = new SqlCeCommand("SELECT SUM(NUM_ESEMPLARI) AS Expr1 FROM MV2J_ETI WHERE (PROGR_SN = @PROGR_SN) AND (FLAG_CANCELLATA IS NULL)", conn);
@@ -708,6 +727,11 @@ namespace elneTo.dataLayer
 
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
 
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
             }
             return Convert.ToInt32((qtaEtichettato.Equals("")) ? "0" : qtaEtichettato);
 
@@ -798,9 +822,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds = new DataSet();
             int numeroStampe = 0;
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 conn.Open();
 
                 SqlCeCommand cmd = new SqlCeCommand("SELECT N_STAMPE FROM MV2J_ETI WHERE (ID = @ID) AND (FLAG_CANCELLATA IS NULL)", conn);
@@ -823,6 +848,11 @@ namespace elneTo.dataLayer
 
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
 
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
             }
             return numeroStampe;
         }
@@ -981,9 +1011,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds = new DataSet();
             int min_id = 0;
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 conn.Open();
 
                 String strSql = "SELECT MIN(ID) FROM MV2J_ETI WHERE (PROGR = @PROGR) AND (FLAG_CANCELLATA IS NULL) AND (PROGR_SN = @PROGR_SN) AND QTA=@QTA ";
@@ -1029,6 +1060,11 @@ namespace elneTo.dataLayer
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
 
             }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
+            }
             return min_id;
 
         }
@@ -1042,9 +1078,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds = new DataSet();
             int progrAnnuale = 1;
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 conn.Open();
 
                 // The +1 is done in SQL, so a NULL MAX stays NULL and is handled by the default of
@@ -1077,6 +1114,11 @@ namespace elneTo.dataLayer
 
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
 
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
             }
             return progrAnnuale;
 
@@ -1162,9 +1204,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds = new DataSet();
 
+            SqlCeConnection conn = null;
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 conn.Open();
 
                 SqlCeCommand cmd = new SqlCeCommand("SELECT count(partita) FROM MV2J_PARTITA", conn);
@@ -1189,6 +1232,11 @@ namespace elneTo.dataLayer
 
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
 
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Close();
             }
             return false;
 
