@@ -342,7 +342,8 @@ namespace elneTo.dataLayer
             String descr = "";
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
+                {
                 conn.Open();
                 String sql = "SELECT DESCRIZIONE FROM MV2J_FAO WHERE (CODICE = @CODICE) ";
                 SqlCeCommand comm = new SqlCeCommand(sql, conn);
@@ -360,6 +361,7 @@ namespace elneTo.dataLayer
                     {
                         descr = (String)codTab.Rows[0][0];
                     }
+                }
                 }
             }
 
