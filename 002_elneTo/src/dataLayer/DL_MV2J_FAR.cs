@@ -282,11 +282,11 @@ namespace elneTo.dataLayer
 
                 connect.Open();
 
-                SqlCeCommand comando = new SqlCeCommand("SELECT MV2JFGEA.GE, MV2JFSPE.SN FROM MV2JFGEA INNER JOIN MV2JFSPE ON MV2JFGEA.IR = MV2JFSPE.IR WHERE (MV2JFGEA.PROGR = @PROGRFGEA) OR (MV2JFSPE.PROGR = @PROGRFSPE)", connect);
+                SqlCeCommand comando = new SqlCeCommand("SELECT MV2JFGEA.GE FROM MV2JFGEA WHERE (MV2JFGEA.PROGR = @PROGRFGEA) UNION ALL SELECT MV2JFSPE.SN FROM MV2JFSPE WHERE (MV2JFSPE.PROGR = @PROGRFSPE)", connect);
                 SqlCeDataAdapter adp = new SqlCeDataAdapter();
 
                 // Both parameters carry the same PROGR. One filters the gear side and the other
-                // the species side of the OR.
+                // the species side of the UNION.
                 comando.Parameters.AddWithValue("@PROGRFSPE", progr);
                 comando.Parameters.AddWithValue("@PROGRFGEA", progr);
                 adp.SelectCommand = comando;
