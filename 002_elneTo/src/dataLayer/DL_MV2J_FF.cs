@@ -38,7 +38,8 @@ namespace elneTo.dataLayer {
 
                 string selectSQL = @"SELECT CODE, DENOM 
                             FROM MV2J_FF_ 
-                            WHERE CODE = @codice";
+                            ";
+                if(!string.IsNullOrEmpty(codiceFiltro)) selectSQL += " WHERE CODE = @codice";
                 selectSQL += " ORDER BY DENOM";
                 SqlCeCommand cmd = new SqlCeCommand(selectSQL, conn);
                 cmd.Parameters.AddWithValue("@dataRif", App.GB.gpsLocalTime);
