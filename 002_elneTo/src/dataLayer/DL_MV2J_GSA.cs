@@ -221,11 +221,11 @@ namespace elneTo.dataLayer
             var connection = new SqlCeConnection(App.GB.connstr);
             try
             {
-                // This matches only rows whose cod_invio is the empty string. Rows inserted with
-                // NULL, as inserisciZonaDiSforzo does when passed null, are not touched.
+                // This matches only rows whose cod_invio is NULL, as inserisciZonaDiSforzo stores
+                // them when passed null, the same rows the outgoing-message query selects.
                 string sqlUpdate = "UPDATE MV2J_ZONE_DI_SFORZO_TRACCIATURA " +
                     " SET [cod_invio] = @cod_invio" +
-                    " WHERE [cod_invio] = ''" +
+                    " WHERE [cod_invio] IS NULL" +
                     ";";
 
                 SqlCeCommand cmd = new SqlCeCommand(sqlUpdate, connection);
@@ -773,9 +773,8 @@ namespace elneTo.dataLayer
                 if (!isInTonnoRosso)
                 {
                     Log.LogWrite("Il Peschereccio non è in zona di sforzo.", Log.logType.info);
-                    // id is set to -1 before the exit insert, so the USCITA row stores -1 as
-                    // id_zona_sforzo and not the zone just left.
-                    App.GB.zonaDiSforzo.id = "-1";
+                    // id keeps the held zone until after the exit insert, so the USCITA row
+                    // stores the zone just left as id_zona_sforzo.
 
                     // An exit is written only when a zone was held before, shown by a non-empty
                     // description. Otherwise leaving an unknown zone would log a spurious USCITA.
