@@ -133,7 +133,7 @@ namespace elneTo.dataLayer
             {
                 cn = new System.Data.SqlServerCe.SqlCeConnection(App.GB.connstr);
                 elneTo.core.sqlString sql = new elneTo.core.sqlString();
-                string selectCommand = @"SELECT nome FROM MV2J_JFO_TONNO_ROSSO WHERE iccat=@iccat and anno=@anno and nome=@nome";
+                string selectCommand = @"SELECT nome FROM MV2J_JFO_TONNO_ROSSO WHERE iccat=@iccat and anno=@anno and (id_radio=@id_radio or numero_JFO=@numero_JFO)";
 
                 SqlCeCommand comm = new SqlCeCommand(selectCommand, cn);
                 comm.Parameters.AddWithValue("@iccat", iccat);
@@ -150,7 +150,7 @@ namespace elneTo.dataLayer
                 {
                     if (ds.Tables[0].Rows.Count != 0)
                     {
-                        nome = ds.Tables[0].Rows[0]["stato"].ToString();
+                        nome = ds.Tables[0].Rows[0]["nome"].ToString();
                     }
                 }
             }
