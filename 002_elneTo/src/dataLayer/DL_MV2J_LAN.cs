@@ -57,7 +57,8 @@ namespace elneTo.dataLayer
 
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
+                {
                 // The maximum is taken over every row of the table, regardless of fiscal code or
                 // send code.
                 string cmdString = "SELECT MAX(PROGR) FROM MV2J_LAN";
@@ -72,6 +73,7 @@ namespace elneTo.dataLayer
                 if (dt.Rows.Count != 0)
                 {
                     MaxProgr = dt.Rows[0][0].ToString();
+                }
                 }
 
             }
@@ -91,9 +93,9 @@ namespace elneTo.dataLayer
 
             try
             {
-                // The connection is never closed on any path in this method. It is only released
-                // when it is garbage-collected.
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                // The connection is released when the using block ends.
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
+                {
                 sqlString sqlsQuery = new sqlString();
                 SqlCeCommand cmd = new SqlCeCommand("SELECT PROGR, DA_TI, PO, ID_TRIP, MV2JPITA.NOME, FLAG_TONNOROSSO " +
 		   "FROM MV2J_LAN, MV2JPITA "+
@@ -103,6 +105,7 @@ namespace elneTo.dataLayer
                 cmd.Parameters.AddWithValue("@PROGR", progr);
                 da.SelectCommand = cmd;
                 da.Fill(ds, App.GB.tabellaSbarco);
+                }
             }
             catch (Exception e)
             {
@@ -118,7 +121,8 @@ namespace elneTo.dataLayer
 
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
+                {
                 sqlString sqlsQuery = new sqlString();
                 SqlCeCommand cmd = new SqlCeCommand("SELECT PROGR, DA_TI, MV2JPTUT.NOME, FLAG_TONNOROSSO " +
                     "FROM MV2J_LAN, MV2JPTUT " +
@@ -129,6 +133,7 @@ namespace elneTo.dataLayer
 
                 da.SelectCommand = cmd;
                 da.Fill(ds, App.GB.tabellaSbarco);
+                }
             }
             catch (Exception e)
             {
