@@ -197,8 +197,8 @@ namespace elneTo.dataLayer
         }
 
         /// <summary>
-        /// Stamps events with the given cod_invio, selecting only rows whose cod_invio equals the
-        /// empty string.
+        /// Stamps events with the given cod_invio, selecting only rows whose cod_invio is
+        /// null.
         /// </summary>
         public void UpdateLog(string cod_invio)
         {
@@ -212,7 +212,7 @@ namespace elneTo.dataLayer
                 #region SQL Detail
                 // creiamo la stringa di update
                 string strCOMM = "UPDATE MV2J_LOG_ACCENSIONI " +
-                    " SET [cod_invio] = @cod_invio WHERE [cod_invio] = '';";
+                    " SET [cod_invio] = @cod_invio WHERE [cod_invio] is null;";
 
                 SqlCeCommand updQry = new SqlCeCommand(strCOMM, SQLConn);
                 // The SqlDbType argument is taken as the parameter's initial value and then
