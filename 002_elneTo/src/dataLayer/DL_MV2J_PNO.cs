@@ -285,11 +285,11 @@ namespace elneTo.dataLayer
                 // ID_TRIP is always taken from App.GB.codiceUnivocoPartenza and never from a
                 // parameter, so the row belongs to the trip currently loaded.
                 cmd.Parameters.AddWithValue("@ID_TRIP", App.GB.codiceUnivocoPartenza);
-                // @COD_INVIO is added only when the caller passes the literal string "NULL", and
-                // then as an explicit Int DBNull. For any other value the parameter is not added
-                // at all, so the INSERT text must still run without it.
+                // @COD_INVIO is added as an explicit Int DBNull when the caller passes the literal
+                // string "NULL". Any other value is passed through as given.
                 if (cod_invio == "NULL")
                     cmd.Parameters.Add("@COD_INVIO", SqlDbType.Int).Value = DBNull.Value;
+                else cmd.Parameters.AddWithValue("@COD_INVIO", cod_invio);
                 cmd.Parameters.AddWithValue("@CF", cf);
                 cmd.Parameters.AddWithValue("@DATA_SEZ", Convert.ToDateTime(data_sez));
                 cmd.ExecuteNonQuery();
@@ -305,11 +305,18 @@ namespace elneTo.dataLayer
             }
             catch (SqlCeException ex)
             {
-                // Only this specific SqlCe error code is reported, and it is reported as an
-                // invalid date. Any other SqlCeException ends the method without a message, and
-                // the method returns 0.
+                // This specific SqlCe error code is reported as an invalid date. Any other
+                // SqlCeException shows its own message, and the method returns 0.
                 if (ex.ErrorCode == -2147467259)
                     MessageBoxEx.Show("La data inserita non è valida.", "Errore",
+                                MessageBoxButton.OK,
+                                MessageBoxImage.Exclamation,
+                                TextAlignment.Center,
+                        "",
+                        "",
+                        "");
+                else
+                    MessageBoxEx.Show(ex.Message, "Errore",
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Exclamation,
                                 TextAlignment.Center,
