@@ -47,9 +47,11 @@ namespace elneTo.dataLayer
 
                 // @COD_INVIO is added only when cod_invio is null, so the row starts out as not
                 // yet sent (COD_INVIO IS NULL is what selectNotificheNonInviate and
-                // updateFlagInvioNotifica test). A non-null cod_invio adds no parameter at all.
+                // updateFlagInvioNotifica test). A non-null cod_invio is passed as its integer value.
                 if (cod_invio == null)
                     Cmd.Parameters.Add("@COD_INVIO", System.Data.SqlDbType.Int).Value = DBNull.Value;
+                else
+                    Cmd.Parameters.Add("@COD_INVIO", System.Data.SqlDbType.Int).Value = Convert.ToInt32(cod_invio);
 
                 Cmd.Parameters.AddWithValue("@CF", cf);
                 Cmd.Parameters.AddWithValue("@FLAG_NOTIFICA",flagNotifica);
@@ -76,10 +78,14 @@ namespace elneTo.dataLayer
             catch (SqlCeException ex)
             {
                 // 0x80004005 is treated here as an invalid date; any other SqlCeException code is
-                // swallowed with no message and the method returns 0.
+                // shown with its message and the method returns 0.
                 if (ex.ErrorCode == unchecked((int)0x80004005))
                 {
                     MessageBoxEx.Show("La data inserita non è valida.", "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
+                }
+                else
+                {
+                    MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
                 }
             }
             catch (Exception e)
@@ -516,7 +522,7 @@ namespace elneTo.dataLayer
 
         /// <summary>
         /// Counts all rows in the table with no trip filter. If Fill failed, the DataSet has no
-        /// tables and the return line throws IndexOutOfRangeException outside the try.
+        /// tables and 0 is returned.
         /// </summary>
         public int selectCount()
         {
@@ -539,7 +545,7 @@ namespace elneTo.dataLayer
             }
 
             //ritorno il numero di righe agganciate al viaggio
-            return result.Tables[0].Rows.Count;
+            return result.Tables.Count != 0 ? result.Tables[0].Rows.Count : 0;
         }
 
         public bool ultimaNotificaCompilataInviata()
