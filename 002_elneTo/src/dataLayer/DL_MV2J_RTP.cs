@@ -53,9 +53,10 @@ namespace elneTo.dataLayer
         public System.Data.DataSet selectConditionProgr(string progr)
         {
             DataSet ds = new DataSet();
+            SqlCeConnection con = null;
             try
             {
-                SqlCeConnection con = new SqlCeConnection(App.GB.connstr);
+                con = new SqlCeConnection(App.GB.connstr);
                 sqlString sqlString = new sqlString();
                 string sql = sqlString.getSqlString(T_MV2J_RTP.SELECTCONDITIONPROGR);
                 SqlCeCommand comando = new SqlCeCommand(sql, con);
@@ -72,6 +73,11 @@ namespace elneTo.dataLayer
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, System.Windows.TextAlignment.Center, "", "", "");
             }
+            finally
+            {
+                if (con != null)
+                    con.Close();
+            }
             return ds;
         }
 
@@ -84,9 +90,10 @@ namespace elneTo.dataLayer
             DataSet ds = new DataSet();
             DataSet ds1 = new DataSet();
             string progr = "";
+            SqlCeConnection con = null;
             try
             {
-                SqlCeConnection con = new SqlCeConnection(App.GB.connstr);
+                con = new SqlCeConnection(App.GB.connstr);
                 con.Open();
                 string sql1 = "SELECT MAX(PROGR) FROM MV2J_RTP";
                 SqlCeCommand comando1 = new SqlCeCommand(sql1, con);
@@ -118,6 +125,11 @@ namespace elneTo.dataLayer
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, System.Windows.TextAlignment.Center, "", "", "");
             }
+            finally
+            {
+                if (con != null)
+                    con.Close();
+            }
             return ds;
         }
 
@@ -129,9 +141,10 @@ namespace elneTo.dataLayer
         {
             DataSet ds1 = new DataSet();
             string progr = "";
+            SqlCeConnection con = null;
             try
             {
-                SqlCeConnection con = new SqlCeConnection(App.GB.connstr);
+                con = new SqlCeConnection(App.GB.connstr);
                 con.Open();
                 string sql1 = "SELECT MAX(PROGR) FROM MV2J_RTP";
                 SqlCeCommand comando1 = new SqlCeCommand(sql1, con);
@@ -149,6 +162,11 @@ namespace elneTo.dataLayer
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, System.Windows.TextAlignment.Center, "", "", "");
             }
+            finally
+            {
+                if (con != null)
+                    con.Close();
+            }
             return progr;
         }
 
@@ -163,10 +181,11 @@ namespace elneTo.dataLayer
             DataSet ds = new DataSet();
             string codice = "";
             string desc = "";
+            SqlCeConnection con = null;
             try
             {
                 string maxProgr = selectProgrMaxSbarco();
-                SqlCeConnection con = new SqlCeConnection(App.GB.connstr);
+                con = new SqlCeConnection(App.GB.connstr);
                 con.Open();
                 SqlCeCommand comando = new SqlCeCommand(sql, con);
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
@@ -182,6 +201,11 @@ namespace elneTo.dataLayer
             catch (Exception ex)
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, System.Windows.TextAlignment.Center, "", "", "");
+            }
+            finally
+            {
+                if (con != null)
+                    con.Close();
             }
             return desc;
         }
@@ -232,9 +256,10 @@ namespace elneTo.dataLayer
             int rowsAdded = 0;
             elneTo.core.sqlString sqlString = new elneTo.core.sqlString();
             string sql = sqlString.getSqlString(T_MV2J_RTP.INSERT);
+            SqlCeConnection con = null;
             try
             {
-                SqlCeConnection con = new SqlCeConnection(App.GB.connstr);
+                con = new SqlCeConnection(App.GB.connstr);
                 con.Open();
                 SqlCeCommand comando = new SqlCeCommand(sql, con);
                 comando.Parameters.AddWithValue("@IR", ir);
@@ -244,9 +269,13 @@ namespace elneTo.dataLayer
                 comando.Parameters.AddWithValue("@PO", po);
                 if (da_ti_fine == "NULL")
                     comando.Parameters.Add("@DA_TI_FINE", System.Data.SqlDbType.DateTime).Value = DBNull.Value;
+                else
+                    comando.Parameters.AddWithValue("@DA_TI_FINE", Convert.ToDateTime(da_ti_fine));
 
                 if (cod_invio == "NULL")
                     comando.Parameters.Add("@COD_INVIO", System.Data.SqlDbType.Int).Value = DBNull.Value;
+                else
+                    comando.Parameters.AddWithValue("@COD_INVIO", Convert.ToInt32(cod_invio));
 
                 comando.Parameters.AddWithValue("@CF", cf);
 
@@ -262,15 +291,21 @@ namespace elneTo.dataLayer
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, System.Windows.TextAlignment.Center, "", "", "");
             }
+            finally
+            {
+                if (con != null)
+                    con.Close();
+            }
             return rowsAdded;
         }
 
         public int update(string da_ti, string po, string re, string cf)
         {
             int rowsAdded = 0;
+            SqlCeConnection con = null;
             try
             {
-                SqlCeConnection con = new SqlCeConnection(App.GB.connstr);
+                con = new SqlCeConnection(App.GB.connstr);
                 con.Open();
                 elneTo.core.sqlString sqlString = new elneTo.core.sqlString();
                 string sql = sqlString.getSqlString(T_MV2J_RTP.UPDATERIENTRO);
@@ -285,6 +320,11 @@ namespace elneTo.dataLayer
             catch (Exception ex)
             {
                 MessageBoxEx.Show(ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, System.Windows.TextAlignment.Center, "", "", "");
+            }
+            finally
+            {
+                if (con != null)
+                    con.Close();
             }
             return rowsAdded;
         }
