@@ -12,8 +12,8 @@ namespace elneTo.dataLayer
     internal class DL_MV2J_TY
     {
         /// <summary>
-        /// Fills a table named MV2JTY with the query for T_MV2J_TY.SELECT. If Fill throws, Close is
-        /// skipped.
+        /// Fills a table named MV2JTY with the query for T_MV2J_TY.SELECT. The connection is closed
+        /// even if Fill throws.
         /// </summary>
         public DataSet select()
         {
@@ -32,9 +32,14 @@ namespace elneTo.dataLayer
                 myConnection.Open();
 
                 adap.SelectCommand = myCommand;
-                adap.Fill(result, "MV2JTY");
-
-                myConnection.Close();
+                try
+                {
+                    adap.Fill(result, "MV2JTY");
+                }
+                finally
+                {
+                    myConnection.Close();
+                }
 
             }
             catch (Exception ex)
@@ -60,8 +65,9 @@ namespace elneTo.dataLayer
                 elneTo.core.sqlString sString = new core.sqlString();
 
                 String SQLstring = @"SELECT CODE, DENOM 
-                            FROM MV2J_TY_ 
-                            WHERE CODE = @codice";
+                            FROM MV2J_TY_ ";
+                if (!string.IsNullOrEmpty(codiceFiltro))
+                    SQLstring += " WHERE CODE = @codice";
 
                 //add order by clausole _____________________________________________
                 SQLstring += " ORDER BY DENOM";
@@ -83,9 +89,14 @@ namespace elneTo.dataLayer
                 myConnection.Open();
 
                 adap.SelectCommand = myCommand;
-                adap.Fill(result, "MV2JTY");
-
-                myConnection.Close();
+                try
+                {
+                    adap.Fill(result, "MV2JTY");
+                }
+                finally
+                {
+                    myConnection.Close();
+                }
 
             }
             catch (Exception ex)
