@@ -206,7 +206,8 @@ namespace elneTo.dataLayer
 
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
+                {
                 sqlString query = new sqlString();
                 SqlCeCommand command = new SqlCeCommand("SELECT DISTINCT AG_AREA FROM MV2J_GSA_CORD order by AG_AREA", conn);
 
@@ -218,6 +219,7 @@ namespace elneTo.dataLayer
                 {
                     Poligono f = new Poligono(getPoligonoGSA(ds.Tables[0].Rows[i]["AG_AREA"].ToString(), conn));
                     arrayList.Add(f);
+                }
                 }
             }
 
@@ -241,7 +243,8 @@ namespace elneTo.dataLayer
                 DataSet ds = new DataSet();
                 latG = Math.Floor((latG + latP / 60) * 2) / 2;
                 longG = Math.Floor((longG + longP / 60) * 2) / 2;
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
+                {
                 sqlString query = new sqlString();
                 // Bounds are half-open, south and west inclusive, north and east exclusive, so a
                 // point on a shared edge matches only one cell.
@@ -258,6 +261,7 @@ namespace elneTo.dataLayer
                 // If no cell matches, Rows[0] throws and the catch returns null; every failure
                 // here yields null without a message.
                 return ds.Tables[0].Rows[0]["CELLCODE"].ToString();
+                }
             }
             catch (Exception)
             {
@@ -276,7 +280,8 @@ namespace elneTo.dataLayer
 
             try
             {
-                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
+                {
                 sqlString query = new sqlString();
                 SqlCeCommand command = new SqlCeCommand("SELECT DISTINCT CODICE_FAO FROM MV2JPUNTI_FAO order by CODICE_FAO", conn);
 
@@ -288,6 +293,7 @@ namespace elneTo.dataLayer
                 {
                     Poligono f = new Poligono(getPoligono(ds.Tables[0].Rows[i]["CODICE_FAO"].ToString(), conn));
                     arrayList.Add(f);
+                }
                 }
             }
 
