@@ -157,7 +157,7 @@ namespace elneTo.dataLayer
             DL_MV2J_FAR mv2jFar = new DL_MV2J_FAR();
 
             // If the query failed, the DataSet has no table, so nothing is purged.
-            if (invii.Tables.Count != 0 && invii.Tables[0].Rows.Count != 0)
+            if (dichiarazioni.Tables.Count != 0 && invii.Tables.Count != 0 && invii.Tables[0].Rows.Count != 0)
             {
                 for (int i = 0; i < invii.Tables[0].Rows.Count; i++)
                 {
@@ -166,8 +166,8 @@ namespace elneTo.dataLayer
                     // runs on its own connection. If a later delete fails, the send is already
                     // gone and no rollback spans the steps.
                     flussiOut.deleteByIdInvio(idInvio);
-                    // This needs the declaration list to have loaded. With no table in the
-                    // DataSet, Tables[0] throws here.
+                    // This needs the declaration list to have loaded, which the check above
+                    // ensures before any send is deleted.
                     for (int j = 0; j < dichiarazioni.Tables[0].Rows.Count; j++)
                     {
 
