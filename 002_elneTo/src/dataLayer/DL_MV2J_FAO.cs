@@ -31,6 +31,7 @@ namespace elneTo.dataLayer
         // consente l'inserimento dei record contenuti nella lista 'listaInsert' sul DB locale sulla tabella MV2J_FAO
         public void inserisciFao(List<ListaFao> listaInsert)
         {
+            SqlCeTransaction tran = null;
             try{
                 SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 sqlString s = new sqlString();
@@ -59,11 +60,12 @@ namespace elneTo.dataLayer
 		                    ,@DESCRIZIONE
                             ,@FLAG_SOVRANITA);";
 
+                tran = conn.BeginTransaction();
                 // Inserimento di tutte le righe contenute nell'array "listaInsert" sul database locale sulla tabella MV2J_FAO
                 for (int i = 0; i < listaInsert.Count; i++)
                 {
                     // A fresh command per row keeps the eight parameters unique to each insert.
-                    comm = new SqlCeCommand(qry, conn);
+                    comm = new SqlCeCommand(qry, conn, tran);
                     comm.Parameters.AddWithValue("@CODICE", listaInsert[i].codice);
                     comm.Parameters.AddWithValue("@FA", listaInsert[i].fa);
                     comm.Parameters.AddWithValue("@SA", listaInsert[i].sa);
@@ -76,9 +78,12 @@ namespace elneTo.dataLayer
                     comm.ExecuteNonQuery();
                 }
 
+                tran.Commit();
                 conn.Close();
             }catch(Exception e){
+                if (tran != null) tran.Rollback();
                 MessageBoxEx.Show(e.Message, "Errore", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                throw;
             }
         }
 
@@ -178,6 +183,7 @@ namespace elneTo.dataLayer
         // consente l'inserimento dei record contenuti nella lista 'listaInsert' sul DB locale sulla tabella MV2JFAO_PAES
         public void inserisciFaoPaes(List<ListaFaoPaes> listaInsert)
         {
+            SqlCeTransaction tran = null;
             try{
                 SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 sqlString s = new sqlString();
@@ -195,19 +201,23 @@ namespace elneTo.dataLayer
 		                    ,@CODE_PAES
                             );";
 
+                tran = conn.BeginTransaction();
                 // Inserimento di tutte le righe contenute nell'array "listaInsert" sul database locale sulla tabella MV2JFAO_PAES
                 for (int i = 0; i < listaInsert.Count; i++)
                 {
-                    comm = new SqlCeCommand(qry, conn);
+                    comm = new SqlCeCommand(qry, conn, tran);
                     comm.Parameters.AddWithValue("@CODE_FAO", listaInsert[i].code_fao);
                     comm.Parameters.AddWithValue("@CODE_PAES", listaInsert[i].code_paes);
 
                     comm.ExecuteNonQuery();
                 }
 
+                tran.Commit();
                 conn.Close();
             }catch(Exception e){
+                if (tran != null) tran.Rollback();
                 MessageBoxEx.Show(e.Message, "Errore", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                throw;
             }
         }
 
@@ -217,11 +227,12 @@ namespace elneTo.dataLayer
             public string code_fao { get; set; }
         }
         /// <summary>
-        /// Same per-row, no-transaction pattern as the other inserts. A failure is shown in a
-        /// message box and ends the loop.
+        /// Same per-row pattern as the other inserts, in one transaction. A failure rolls back the
+        /// rows, is shown in a message box and is rethrown.
         /// </summary>
         public void inserisciFaoGsa(List<ListaFaoGsa> listaInsert)
         {
+            SqlCeTransaction tran = null;
             try{
                 SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 sqlString s = new sqlString();
@@ -239,18 +250,22 @@ namespace elneTo.dataLayer
 		                    ,@CODICE_FAO
                             );";
 
+                tran = conn.BeginTransaction();
                 // Inserimento delle righe contenute nell'array "listaInsert" sul database locale sulla tabella MV2J_FAO_GSA
                 for (int i = 0; i < listaInsert.Count; i++)
                 {
-                    comm = new SqlCeCommand(qry, conn);
+                    comm = new SqlCeCommand(qry, conn, tran);
                     comm.Parameters.AddWithValue("@CODICE_GSA", listaInsert[i].code_gsa);
                     comm.Parameters.AddWithValue("@CODICE_FAO", listaInsert[i].code_fao);
                     comm.ExecuteNonQuery();
                 }
 
+                tran.Commit();
                 conn.Close();
             }catch(Exception e){
+                if (tran != null) tran.Rollback();
                 MessageBoxEx.Show(e.Message, "Errore", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                throw;
             }
         }
 

@@ -940,11 +940,12 @@ namespace elneTo.dataLayer
         }
 
         /// <summary>
-        /// The whole table is wiped and then refilled row by row with no transaction. A failure
-        /// partway through leaves it partly filled.
+        /// The whole table is wiped and then refilled row by row in one transaction. A failure
+        /// partway through rolls it all back, so the old rows stay, and is rethrown.
         /// </summary>
         public void inserisciGsa(List<ListaGsa> listaInsert)
         {
+            SqlCeTransaction tran = null;
             sqlString sql = new sqlString();
             try
             {
@@ -954,7 +955,8 @@ namespace elneTo.dataLayer
 
                 string strSQL = "DELETE FROM [MV2J_GSA]";
 
-                SqlCeCommand cmd = new SqlCeCommand(strSQL, con);
+                tran = con.BeginTransaction();
+                SqlCeCommand cmd = new SqlCeCommand(strSQL, con, tran);
 
                 cmd.ExecuteNonQuery();
 
@@ -968,19 +970,22 @@ namespace elneTo.dataLayer
 
                 for (int i = 0; i < listaInsert.Count; i++)
                 {
-                    cmd = new SqlCeCommand(strSQL, con);
+                    cmd = new SqlCeCommand(strSQL, con, tran);
 
                     cmd.Parameters.AddWithValue("@CODICE", listaInsert[i].CODICE);
                     cmd.Parameters.AddWithValue("@DESCRIZIONE", listaInsert[i].DESCRIZIONE);
 
                     cmd.ExecuteNonQuery();
                 }
+                tran.Commit();
                 con.Close();
             }
             catch (Exception ex)
             {
+                if (tran != null) tran.Rollback();
                 Log.LogWrite("Errore inserisciGsa: " + ex.Message, Log.logType.error);
                 MessageBoxEx.Show(ex.Message, "Errore");
+                throw;
             }
         }
 

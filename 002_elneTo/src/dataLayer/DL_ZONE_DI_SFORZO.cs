@@ -24,9 +24,10 @@ namespace elneTo.dataLayer
         // consente l'inserimento dei record contenuti nella lista 'listaInsert' sul DB locale sulla tabella MV2J_ZONE_DI_SFORZO
         public void inserisciZone(List<ListaZone> listaInsert)
         {
-            // Each row is inserted with its own command and no transaction. If one row fails, the
-            // rows before it stay in the table, the rest are skipped, and the caller only sees a
-            // message box because nothing is rethrown.
+            // Each row is inserted with its own command inside one transaction. If one row fails,
+            // the rows before it are rolled back, the rest are skipped, a message box is shown and
+            // the error is rethrown to the caller.
+            SqlCeTransaction tran = null;
             try{
                 SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 sqlString s = new sqlString();
@@ -45,22 +46,26 @@ namespace elneTo.dataLayer
 		                    ,@codice
 		                    ,@descrizione);";
 
+                tran = conn.BeginTransaction();
                 // Inserimento di tutte le righe contenute nell'array "listaInsert" sul database locale sulla tabella MV2J_ZONE_DI_SFORZO
                 for (int i = 0; i < listaInsert.Count; i++)
                 {
                     // A fresh command per row keeps the parameter collection to exactly the three
                     // names in the query. Reusing one command with AddWithValue would keep adding
                     // duplicate names.
-                    comm = new SqlCeCommand(qry, conn);
+                    comm = new SqlCeCommand(qry, conn, tran);
                     comm.Parameters.AddWithValue("@id", listaInsert[i].id_effort_zone);
                     comm.Parameters.AddWithValue("@codice", listaInsert[i].code_effort_zone);
                     comm.Parameters.AddWithValue("@descrizione", listaInsert[i].descr_effort_zone);
                     comm.ExecuteNonQuery();
                 }
 
+                tran.Commit();
                 conn.Close();
             }catch(Exception e){
+                if (tran != null) tran.Rollback();
                 MessageBoxEx.Show(e.Message, "Errore", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                throw;
             }
         }
 
@@ -137,11 +142,12 @@ namespace elneTo.dataLayer
             public string id_effort_zone { get; set; }
         }
         /// <summary>
-        /// Follows the same per-row pattern as inserisciZone. There is no transaction, a failure
-        /// stops the remaining rows and is only reported through a message box.
+        /// Follows the same per-row pattern as inserisciZone. All rows share one transaction; a
+        /// failure rolls back the rows, is reported through a message box and is rethrown.
         /// </summary>
         public void inserisciZoneGsa(List<ListaZoneGsa> listaInsert)
         {
+            SqlCeTransaction tran = null;
             try{
                 SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 sqlString s = new sqlString();
@@ -159,19 +165,23 @@ namespace elneTo.dataLayer
 		                    ,@id_zona_sforzo
                             );";
 
+                tran = conn.BeginTransaction();
                 // Inserimento delle righe contenute nell'array "listaInsert" sul database locale sulla tabella MV2J_ZONE_DI_SFORZO_GSA
                 for (int i = 0; i < listaInsert.Count; i++)
                 {
                     // A new command per row so each insert carries exactly its two parameters.
-                    comm = new SqlCeCommand(qry, conn);
+                    comm = new SqlCeCommand(qry, conn, tran);
                     comm.Parameters.AddWithValue("@codice_gsa", listaInsert[i].code_gsa);
                     comm.Parameters.AddWithValue("@id_zona_sforzo", listaInsert[i].id_effort_zone);
                     comm.ExecuteNonQuery();
                 }
 
+                tran.Commit();
                 conn.Close();
             }catch(Exception e){
+                if (tran != null) tran.Rollback();
                 MessageBoxEx.Show(e.Message, "Errore", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                throw;
             }
         }
 
