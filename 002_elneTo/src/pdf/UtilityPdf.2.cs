@@ -110,9 +110,10 @@ namespace elneTo.pdf
 
                         aggiungiNuovoLottoInvio(ref pdf, cod_invio, progr, tabella, isNuovoLotto, dataRich, ora, dataInvio);
 
-                        // This runs for every row, including rows that continue the same
-                        // submission, so the effort-zone declaration is added once per row.
-                        aggiungiDichiarazioneZonaDiSforzo(ref pdf,cod_invio);
+                        // This runs only on the last row of a submission, so the effort-zone
+                        // declaration is added once per submission.
+                        if (i == ds.Tables[0].Rows.Count - 1 || !cod_invio.Equals(ds.Tables[0].Rows[i + 1]["COD_INVIO"].ToString()))
+                            aggiungiDichiarazioneZonaDiSforzo(ref pdf,cod_invio);
 
                     }
 
