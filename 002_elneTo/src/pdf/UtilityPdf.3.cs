@@ -143,12 +143,14 @@ namespace elneTo.pdf
                         // Sets the shared usaTrapLine field that later section writers read, so it
                         // must be assigned before aggiungiAttrezzoPescata and the species lists
                         // below.
-                        if (attrezzoPescata.Tables[0].Rows[i]["GE"].Equals("LLD") && App.GB.abilitazioneTrapLine =="S")
+                        usaTrapLine = false;
+                        foreach (DataRow rigaAttrezzo in attrezzoPescata.Tables[0].Rows)
                         {
-                            usaTrapLine = true;
+                            if (rigaAttrezzo["GE"].Equals("LLD") && App.GB.abilitazioneTrapLine =="S")
+                            {
+                                usaTrapLine = true;
+                            }
                         }
-                        else
-                            usaTrapLine = false;
 
                         // Bluefin blocks print in a fixed order: catching vessels (CVT), then
                         // participating vessels (CVO), then the JCI summary, all before the gear
