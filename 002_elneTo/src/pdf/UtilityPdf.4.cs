@@ -534,7 +534,7 @@ namespace elneTo.pdf
                         else
                         {
                             string descrizionePeschereccio = dichiarazioneTrasferimenti.Tables[0].Rows[i]["RT"].ToString();
-                            aggiungiIntestazioneDichiarazioneCoordinate(ref pdf, "trasferimento Tonno Rosso", dataSbarco, lat, lon);
+                            aggiungiIntestazioneDichiarazioneCoordinate(ref pdf, "trasferimento Tonno Rosso", dataSbarco, lonGMS, latGMS);
                             aggiungiRigaBianca10(ref pdf);
 
                             aggiungiSpecieTrasferimentoTR(ref pdf, progr);

@@ -166,8 +166,10 @@ namespace elneTo.pdf
                     {
                         lat = ds.Tables[0].Rows[i]["LT"].ToString();
                         lon = ds.Tables[0].Rows[i]["LG"].ToString();
+                        string latGMS, lonGMS;
+                        GPS.ConvertiCoordinate(lon, lat, out latGMS, out lonGMS);
                         aggiungiIntestazioneDichiarazioneCoordinate(ref pdf,
-                                                    "trasbordo", da_ti, lat, lon);
+                                                    "trasbordo", da_ti, lonGMS, latGMS);
                         aggiungiRigaBianca10(ref pdf);
                     }
 
@@ -314,8 +316,10 @@ namespace elneTo.pdf
                     string da_ti = ds.Tables[0].Rows[i]["DA_TI"].ToString();
                     string lat = ds.Tables[0].Rows[i]["LT"].ToString();
                     string lon = ds.Tables[0].Rows[i]["LG"].ToString();
+                    string latGMS, lonGMS;
+                    GPS.ConvertiCoordinate(lon, lat, out latGMS, out lonGMS);
 
-                    aggiungiIntestazioneDichiarazioneCoordinate(ref pdf, "rigetto", da_ti, lat, lon);
+                    aggiungiIntestazioneDichiarazioneCoordinate(ref pdf, "rigetto", da_ti, lonGMS, latGMS);
                     aggiungiRigaBianca10(ref pdf);
                     // As with transshipments, the discarded species depend only on progr, so they
                     // are repeated for each row of the declaration.
