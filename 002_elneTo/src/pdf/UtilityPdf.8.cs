@@ -107,6 +107,8 @@ namespace elneTo.pdf
 
             tableSensibile.AddCell(cell47);
             tableSensibile.AddCell(cell48);
+            if (usaTrapLine == true)
+                tableSensibile.CompleteRow();
 
             pdf.Add(tableSensibile);
 
