@@ -411,8 +411,8 @@ namespace elneTo.pdf
 
         /// <summary>
         /// Builds a single "Attrezzo:" row whose value is one text line, assembled from whichever
-        /// gear fields are filled in. String.Equals is called on denom, ge and me, so a null value
-        /// in any of these throws NullReferenceException. The optional parameters default to "",
+        /// gear fields are filled in. String.Equals is called on denom and ge, so a null value
+        /// in either of these throws NullReferenceException. The optional parameters default to "",
         /// which leaves their parts out.
         /// </summary>
         private void aggiungiSezioneAttrezzo(ref Document pdf, string denom, string me, string qg, string tl, string ge, string tlf, string tlb, string tln, string larghAmi = "",string lunghAmi = "",string tipoMaglia ="")
@@ -430,11 +430,9 @@ namespace elneTo.pdf
             PdfPCell denGeCell = new PdfPCell();
             string testo = "";
             nCol = nCol + nCol;
-            // The name appears alone only when denom is set and both ge and me are empty. When ge
-            // is set too, the next line replaces this with "denom- ge". When ge is empty but me is
-            // set, neither line applies, so testo starts empty and the text begins with the mesh
-            // size.
-            if (!(denom.Equals("")) && ((ge.Equals("")) && (me.Equals("")))) testo = denom;
+            // The name appears alone when denom is set and ge is empty. When ge is set too, the
+            // next line replaces this with "denom- ge".
+            if (!(denom.Equals("")) && (ge.Equals(""))) testo = denom;
             if (!(denom.Equals("")) && !(ge.Equals(""))) testo = denom + "- " + ge;
             denGeCell.HorizontalAlignment = Element.ALIGN_LEFT;
             nCol = nCol + nCol;
