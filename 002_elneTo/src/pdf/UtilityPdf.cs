@@ -278,7 +278,7 @@ namespace elneTo.pdf
                     if (tra > 0)
                     {
                         int excl = partita.IndexOf(me);
-                        var result2 = partita.Substring(tra + 1, excl - 1);
+                        var result2 = partita.Substring(tra + 1);
                         var split = result2.Split('/');
 
                         calcPesId = split[0];
