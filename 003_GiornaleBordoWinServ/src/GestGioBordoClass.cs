@@ -43,8 +43,15 @@ namespace GiornaleBordoWinServ
             }
             catch (Exception lEx)
             {
-                EventLog _evLog = new EventLog();
-                _evLog.WriteEntry("Impossibile creare l'origine GiornaleDiBordo" + lEx.Message);
+                try
+                {
+                    EventLog _evLog = new EventLog();
+                    _evLog.WriteEntry("Impossibile creare l'origine GiornaleDiBordo" + lEx.Message);
+                }
+                catch
+                {
+                    Log.LogWrite("Impossibile creare l'origine GiornaleDiBordo" + lEx.Message, Log.logType.info);
+                }
 
             }
 
