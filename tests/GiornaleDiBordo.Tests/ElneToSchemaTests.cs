@@ -16,7 +16,8 @@ namespace GiornaleDiBordo.Tests
     /// <summary>
     /// Column types and queries of elneTo's data layer on the databases built from the schema
     /// scripts: the landing's live weight, the vertex order of an area, the declaration tables
-    /// of the logbook PDF, the gear on board for the loss screen, the columns the message builders
+    /// of the logbook PDF, the gear on board and the lost gear, the species on board, the catch
+    /// exported by position, the edit of a sensitive species, the columns the message builders
     /// and the PDF's catch list read, the archives' update flags, the country rows' column order,
     /// and the fixed lists the screens offer. The DL methods read App.GB, so their SQL (resources,
     /// or the literal compiled in the method) is run here with their parameters.
@@ -147,6 +148,51 @@ namespace GiornaleDiBordo.Tests
             DataRow attrezzo = lista.Tables[0].Rows.Cast<DataRow>().Single();
             Assert.Equal("Palangari fissi - LLS", attrezzo["DENOM"]);
             Assert.Equal(" Num. ami/Nasse/Aste: 200 Trap Line : SI Lungh braccio (mt): 10 Numero : 2 Largh ami (mm): 3 Lungh ami (mm): 5", attrezzo["VALORI"]);
+
+            // A second gear on the same catch, and the longline declared lost (DL_MV2JFGLS.insert): the
+            // lists of lost gear and the loss being edited show the lost gear alone, with its own mesh.
+            Esegui(Sql("T_MV2JFGEA_INSERT.sql"), ("@IR", IR), ("@PROGR", progr), ("@GE", "GNS"), ("@ME", "40"));
+            int perso = Esegui(Sql("T_MV2JFGLS_INSERT.sql"), ("@IR", IR), ("@PROGR", progr), ("@GE", "LLS"), ("@DA_TI", new DateTime(2030, 3, 12, 11, 0, 0)));
+            Assert.Equal("LLS", Leggi(Letterale("DL_MV2JFGLS", "selectAttrezziPerduti", 0, "SELECT"), ("@TONNOROSSO", "0")).Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["PROGR"]) == progr)["GE"]);
+            Assert.Equal(DBNull.Value, Leggi(Letterale("DL_MV2JFGLS", "selectByProgrGea", 1, "SELECT"), ("@PROGR_GEA", perso)).Rows.Cast<DataRow>().Single()["ME"]);
+        }
+
+        [Fact]
+        public void SpecieABordo_MovimentiUgualiContanoTutti()
+        {
+            // Two departure rows and two discards of the same species and weight, summed by
+            // Utility.specieDisponibiliAltreSpecieNoTonnoRosso for the prior notice's species on board.
+            Esegui("INSERT INTO MV2JSPEC (CODE, NAME) VALUES ('SBR', 'Pagello')");
+            foreach (string ge in new[] { "OTB", "GNS" })
+                Esegui("INSERT INTO MV2JDSPE (IR, PROGR, SN, WT, GE, FLAG_SOTTOTAGLIA) VALUES (@IR, 901, 'SBR', 50, @GE, '0')", ("@IR", IR), ("@GE", ge));
+            foreach (int giorno in new[] { 2, 3 })
+            {
+                int rigetto = Esegui(Sql("T_MV2J_DIS_INSERT.sql"), ("@IR", IR), ("@DA_TI", new DateTime(2031, 1, giorno)), ("@FLAG_TONNOROSSO", "0"));
+                Esegui(Sql("T_MV2SSPE_INSERT.sql"), ("@IR", IR), ("@PROGR", rigetto), ("@SN", "SBR"), ("@WT", 10m), ("@GE", "OTB"), ("@FLAG_SOTTOTAGLIA", "0"));
+            }
+            DataRow r = Leggi(Letterale("businessLayer.Utility", "specieDisponibiliAltreSpecieNoTonnoRosso", 0, "SELECT"), ("@progr", "901"), ("@dataProgr", "01/01/2031"), ("@ir", IR))
+                .Rows.Cast<DataRow>().Single(x => x["SN"].Equals("SBR"));
+            Assert.Equal(80m, Convert.ToDecimal(r["TOTALE"]));
+        }
+
+        [Fact]
+        public void EsportaSpeciePosizione_PescatoDelPeriodo()
+        {
+            // A catch in May 2032, exported by species and position (Utility.speciePescateGeoLocalizzate).
+            Esegui("INSERT INTO MV2JSPEC (CODE, NAME) VALUES ('MUT', 'Triglia di fango')");
+            int progr = Esegui(Sql("T_MV2J_FAR_NEW_INSERT.sql"), ("@IR", IR), ("@DA_TI", new DateTime(2032, 5, 3, 10, 0, 0)), ("@LT", "4330000N"), ("@LG", "0140600E"), ("@FLAG_TONNOROSSO", "0"));
+            Esegui(Sql("T_MV2JFSPE_INSERT.sql"), ("@IR", IR), ("@PROGR", progr), ("@SN", "MUT"), ("@WT", 7.5m), ("@NF", 0), ("@GE", "OTB"), ("@FLAG_SOTTOTAGLIA", "0"));
+            DataRow r = Leggi(Letterale("businessLayer.Utility", "speciePescateGeoLocalizzate", 4, "SELECT"), ("@data1", "01/05/2032"), ("@data2", "31/05/2032"), ("@ir", IR)).Rows.Cast<DataRow>().Single();
+            Assert.Equal("MUT;4330000N", r["CODICESPECIE"] + ";" + r["LATITUDINE"]);
+        }
+
+        [Fact]
+        public void SpecieSensibili_ModificaCambiaLaSpecie()
+        {
+            // A sensitive-species record edited with another species (DL_MV2JFSPE.updateSensibile).
+            int id = Esegui("INSERT INTO MV2JFSPESENS (IR, PROGR, SN, STATO) VALUES (@IR, 12, 'DPS', 'V')", ("@IR", IR));
+            Esegui(Letterale("DL_MV2JFSPE", "updateSensibile", 13, "\n                UPDATE"), ("@ID", id), ("@PROGR", 12), ("@SN", "ARA"), ("@STATO", "V"));
+            Assert.Equal("ARA", Leggi("SELECT SN FROM MV2JFSPESENS WHERE ID = @ID", ("@ID", id)).Rows[0]["SN"]);
         }
 
         [Fact]
