@@ -269,7 +269,6 @@ namespace elneTo.pdf
 
                     // iBasPesId
                     string ma = "-";
-                    string me = "/";
                     string calcPesId = "";
                     // The partner id is taken from the lot code: the text after the first '-', up
                     // to the first '/'. It is computed only when a '-' appears past the first
@@ -277,7 +276,6 @@ namespace elneTo.pdf
                     int tra = partita.IndexOf(ma);
                     if (tra > 0)
                     {
-                        int excl = partita.IndexOf(me);
                         var result2 = partita.Substring(tra + 1);
                         var split = result2.Split('/');
 
