@@ -135,7 +135,7 @@ namespace GiornaleBordoWinServ
 
             //leggo le impostazioni facoltative del file di configurazione della dll
             //numero massimo tentativi
-            appSetting = appConfig.AppSettings.Settings["NumeroMassimoTentativi"].Value;
+            appSetting = GetAppSetting(appConfig, "NumeroMassimoTentativi");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -148,7 +148,7 @@ namespace GiornaleBordoWinServ
                 }
             }
             //intervallo di polling
-            appSetting = appConfig.AppSettings.Settings["IntervalloPolling"].Value;
+            appSetting = GetAppSetting(appConfig, "IntervalloPolling");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -170,7 +170,7 @@ namespace GiornaleBordoWinServ
                 }
             }
             //nome file del database SQLCE
-            appSetting = appConfig.AppSettings.Settings["DatabaseName"].Value;
+            appSetting = GetAppSetting(appConfig, "DatabaseName");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -185,7 +185,7 @@ namespace GiornaleBordoWinServ
                 }
             }
             //WsUser
-            appSetting = appConfig.AppSettings.Settings["WsUser"].Value;
+            appSetting = GetAppSetting(appConfig, "WsUser");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -198,7 +198,7 @@ namespace GiornaleBordoWinServ
                 }
             }
             //WsPassword
-            appSetting = appConfig.AppSettings.Settings["WsPassword"].Value;
+            appSetting = GetAppSetting(appConfig, "WsPassword");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -215,7 +215,7 @@ namespace GiornaleBordoWinServ
             //connection string
             ConnectionString = @"Data Source=" + DbName + ";Persist Security Info=True;";
 
-            appSetting = appConfig.AppSettings.Settings["DatabaseAppoggio"].Value;
+            appSetting = GetAppSetting(appConfig, "DatabaseAppoggio");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -232,7 +232,7 @@ namespace GiornaleBordoWinServ
 
             //NomeCom porta COM
              SuperNetCOMName = "";
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMName"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMName");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -246,7 +246,7 @@ namespace GiornaleBordoWinServ
             }
             // Same reset as SuperNetCOMName, for the second modem.
             ThraneCOMName = "";
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMName"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMName");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -260,7 +260,7 @@ namespace GiornaleBordoWinServ
             }
             
             //SuperNetCOMStopBits
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMStopBits"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMStopBits");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -280,7 +280,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneCOMStopBits
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMStopBits"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMStopBits");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -298,7 +298,7 @@ namespace GiornaleBordoWinServ
                 }
             }
             //SuperNetCOMBaudRate
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMBaudRate"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMBaudRate");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -313,7 +313,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneCOMBaudRate
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMBaudRate"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMBaudRate");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -326,7 +326,7 @@ namespace GiornaleBordoWinServ
                 }
             }
             //SuperNetCOMByteSize
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMByteSize"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMByteSize");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -345,7 +345,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneCOMByteSize
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMByteSize"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMByteSize");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -363,7 +363,7 @@ namespace GiornaleBordoWinServ
             }
 
             //SuperNetCOMHandshake
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMHandshake"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMHandshake");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -382,7 +382,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneCOMHandshake
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMHandshake"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMHandshake");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -400,7 +400,7 @@ namespace GiornaleBordoWinServ
             }
 
             //SuperNetCOMParity
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMParity"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMParity");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -416,7 +416,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneCOMParity
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMParity"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMParity");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -430,7 +430,7 @@ namespace GiornaleBordoWinServ
             }
 
             //SuperNetCOMReadTimeout in millisecondi
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMReadTimeout"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMReadTimeout");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -446,7 +446,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneCOMReadTimeout in millisecondi
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMReadTimeout"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMReadTimeout");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -459,7 +459,7 @@ namespace GiornaleBordoWinServ
                 }
             }
             //SuperNetCOMWriteTimeout in millisecondi
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMWriteTimeout"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMWriteTimeout");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -473,7 +473,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneCOMWriteTimeout in millisecondi
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMWriteTimeout"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMWriteTimeout");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -488,7 +488,7 @@ namespace GiornaleBordoWinServ
 
             //aggiunto il 19/12/2016
             //SuperNetCOMDelay
-            appSetting = appConfig.AppSettings.Settings["SuperNetCOMDelay"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetCOMDelay");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -504,7 +504,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneCOMDelay
-            appSetting = appConfig.AppSettings.Settings["ThraneCOMDelay"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneCOMDelay");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -518,7 +518,7 @@ namespace GiornaleBordoWinServ
             }
 
             //SuperNetRemoteAcknowledgeTimeout
-            appSetting = appConfig.AppSettings.Settings["RemoteAcknowledgeTimeout"].Value;
+            appSetting = GetAppSetting(appConfig, "RemoteAcknowledgeTimeout");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -533,7 +533,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneRemoteAcknowledgeTimeout
-            appSetting = appConfig.AppSettings.Settings["ThraneRemoteAcknowledgeTimeout"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneRemoteAcknowledgeTimeout");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -547,7 +547,7 @@ namespace GiornaleBordoWinServ
             }
 
             //InfraCentaur e InfraThrane
-            appSetting = appConfig.AppSettings.Settings["InfraCommandWaitTime"].Value;
+            appSetting = GetAppSetting(appConfig, "InfraCommandWaitTime");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -563,7 +563,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneInfraCommandWaitTime
-            appSetting = appConfig.AppSettings.Settings["ThraneInfraCommandWaitTime"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneInfraCommandWaitTime");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -578,7 +578,7 @@ namespace GiornaleBordoWinServ
             }
 
             //LocalAckWaitTime
-            appSetting = appConfig.AppSettings.Settings["LocalAckWaitTime"].Value;
+            appSetting = GetAppSetting(appConfig, "LocalAckWaitTime");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -592,7 +592,7 @@ namespace GiornaleBordoWinServ
             }
 
             //SuperNetTimeWait
-            appSetting = appConfig.AppSettings.Settings["SuperNetTimeWait"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetTimeWait");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -606,7 +606,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneTimeWait
-            appSetting = appConfig.AppSettings.Settings["ThraneTimeWait"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneTimeWait");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -620,7 +620,7 @@ namespace GiornaleBordoWinServ
             }
 
             //SuperNetSyncTimeout
-            appSetting = appConfig.AppSettings.Settings["SuperNetSyncTimeout"].Value;
+            appSetting = GetAppSetting(appConfig, "SuperNetSyncTimeout");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -634,7 +634,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneConfirmRequest
-            appSetting = appConfig.AppSettings.Settings["ThraneConfirmRequest"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneConfirmRequest");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -651,7 +651,7 @@ namespace GiornaleBordoWinServ
 
 
             //ThraneMaxTentativiEsecuzioneFase          
-            appSetting = appConfig.AppSettings.Settings["ThraneMaxTentativiEsecuzioneFase"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneMaxTentativiEsecuzioneFase");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -669,7 +669,7 @@ namespace GiornaleBordoWinServ
             }
 
             //MAILS
-            appSetting = appConfig.AppSettings.Settings["ThraneMails"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneMails");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -684,7 +684,7 @@ namespace GiornaleBordoWinServ
             }
 
             //ThraneMinimumSignalStrength
-            appSetting = appConfig.AppSettings.Settings["ThraneMinimumSignalStrength"].Value;
+            appSetting = GetAppSetting(appConfig, "ThraneMinimumSignalStrength");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -698,7 +698,7 @@ namespace GiornaleBordoWinServ
             }
 
             //StatusReportDataFormat
-            appSetting = appConfig.AppSettings.Settings["StatusReportDataFormat"].Value;
+            appSetting = GetAppSetting(appConfig, "StatusReportDataFormat");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -712,7 +712,7 @@ namespace GiornaleBordoWinServ
             }
 
             //RitardoAvvio applicazione
-            appSetting = appConfig.AppSettings.Settings["RitardoAvvio"].Value;
+            appSetting = GetAppSetting(appConfig, "RitardoAvvio");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -727,7 +727,7 @@ namespace GiornaleBordoWinServ
             }
             
             //milli - Intervallo generazione ER sx
-            appSetting = appConfig.AppSettings.Settings["ERinterval"].Value;
+            appSetting = GetAppSetting(appConfig, "ERinterval");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -742,7 +742,7 @@ namespace GiornaleBordoWinServ
             }
 
             //Database Rotta
-            appSetting = appConfig.AppSettings.Settings["DBGiornaleDiBordo"].Value;
+            appSetting = GetAppSetting(appConfig, "DBGiornaleDiBordo");
             if (!string.IsNullOrEmpty(appSetting))
             {
                 try
@@ -754,6 +754,12 @@ namespace GiornaleBordoWinServ
                     GlobalRoutines.WriteEventErrorMessage("AppSettings: DBGiornaleDiBordo valore errato [" + appSetting + "] " + ex.Message);
                 }
             }
+        }
+
+        private static string GetAppSetting(System.Configuration.Configuration appConfig, string key)
+        {
+            KeyValueConfigurationElement element = appConfig.AppSettings.Settings[key];
+            return element == null ? null : element.Value;
         }
     }
 }
