@@ -154,9 +154,8 @@ namespace GiornaleBordoWinServ
             set
             {
                 m_idTablet = value;
-                // The cache id is updated with the new value, so the cached sync request is not
-                // rebuilt for an id equal to the new one.
-                cacheId = m_idTablet;
+                // The cached sync request is dropped, so it is rebuilt with the new value.
+                mSinCRequest = null;
             }
         }
 
