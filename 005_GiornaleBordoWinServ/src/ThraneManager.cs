@@ -124,7 +124,7 @@ namespace GiornaleBordoWinServ
                 GlobalRoutines.WriteEventErrorMessage("Antenna Thrane:Errore in GetStatus " + lastException.Message);
                 return false;
             }
-            return true;
+            return false;
         }
         
         /// <summary>
@@ -313,6 +313,7 @@ namespace GiornaleBordoWinServ
                             msgStat = ServiceTrasmissionStatus.notransmission;
                             return;
                         }
+                        TentativiEsecuzioneFase++;
                         SendEnter_command_and_clear_buffer();
                         Thread.Sleep(DllSettings.ThraneInfraCommandWaitTime);
                         return;
@@ -395,6 +396,10 @@ namespace GiornaleBordoWinServ
                                 catch (Exception ex)
                                 {
                                     GlobalRoutines.WriteEventErrorMessage("Errore in aggiornamento flusso:" + Tdata.flussiOut.ID_INVIO.ToString() + " messaggio:" + ex.Message);
+                                }
+                                finally
+                                {
+                                    gestoreMessaggi.CloseConnection();
                                 }
                                 TentativiEsecuzioneFase = 0;
                                 msgStat = ServiceTrasmissionStatus.notransmission;
@@ -495,10 +500,8 @@ namespace GiornaleBordoWinServ
                      }
                      Logger.Log("SendST_C_command dopo");
                      if (GlobalVariables.MustStop) return;
-                     if (ReadRoWsToLowerAndCompacted(ref vs) >= 0)
-                     {
-                         BuildSt_C_Response(vs);
-                     }
+                     if (ReadRoWsToLowerAndCompacted(ref vs) < 0) return;
+                     BuildSt_C_Response(vs);
                      // Without a login, ST -S is not sent and IsAvailable stays false.
                      if (!Tdata.LoggedIn) return;
                      Logger.Log("SendST_S_command prima");
@@ -510,10 +513,8 @@ namespace GiornaleBordoWinServ
                      Logger.Log("SendST_S_command dopo");
                      if (GlobalVariables.MustStop) return;
                      Thread.Sleep(DllSettings.ThraneInfraCommandWaitTime); 
-                     if (ReadRoWsToLowerAndCompacted(ref vs) >= 0)
-                     {
-                         BuildSt_S_Response(vs);
-                     }
+                     if (ReadRoWsToLowerAndCompacted(ref vs) < 0) return;
+                     BuildSt_S_Response(vs);
                      if (Tdata.SignalStrength < DllSettings.ThraneMinimumSignalStrength) return;
                     
                      Logger.Log("ThraneAvailable");
