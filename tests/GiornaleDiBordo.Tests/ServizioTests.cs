@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using GiornaleBordoWinServ;
 using Xunit;
 
@@ -51,6 +53,14 @@ namespace GiornaleDiBordo.Tests
                 Assert.Equal(200, DllSettings.MaxTentativi);
                 Assert.Equal(4800, DllSettings.SuperNetCOMBaudRate);
                 Assert.Contains("IntervalloPolling valore errato [dieci]", GlobalVariables.InfoMessage);
+
+                // A key left out of the file is skipped, and the keys after it are still read.
+                XDocument doc = XDocument.Load(config);
+                doc.Descendants("add").Single(e => (string)e.Attribute("key") == "NumeroMassimoTentativi").Remove();
+                doc.Save(config);
+                AmbienteServizio.ScriviImpostazioni(config, new Dictionary<string, string> { { "ThraneCOMBaudRate", "2400" } });
+                DllSettings.LoadDllSettings();
+                Assert.Equal(2400, DllSettings.ThraneCOMBaudRate);
             }
             finally
             {
