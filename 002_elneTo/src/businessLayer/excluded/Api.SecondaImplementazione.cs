@@ -28,11 +28,13 @@ namespace elneTo.businessLayer
         //      without calling the server and read classes no part holds (DL_MV2J_AUTENTICAZIONE,
         //      DL_MV2J_VALIDAZIONE, DL_MV2J_PARAMETRI_AUTENTICATORE, DL_MV2JVMOA, DL_MV2JMAR, RECORD_PESCA,
         //      MV2JDGEA_REQUEST, App.ManagerApi, App.GB.Testmode, ...). Working methods: CheckBK,
-        //      SendClos (Api.14), getListaWhiteList (Api.16), ListaImbarcazioniArmatoreDinamico,
-        //      VerificaPresenzaInWhiteListDinamico (Api.11), associaArmatore (Api.10),
-        //      MV_API_AGGIORNA_INT_CAMP_SFORZO (Api.3), cerca_data_ora_corsa, verificaAggiornamenti
-        //      (Api.15), aggiornaDBporti (Api.5), updateAttrezzi (api.2), the enablement checks of
-        //      Api.12 and Api.13.
+        //      SendClos (Api.CheckBKSendClos), getListaWhiteList (Api.ListaWhiteList),
+        //      ListaImbarcazioniArmatoreDinamico, VerificaPresenzaInWhiteListDinamico
+        //      (Api.ImbarcazioniArmatoreWhiteList), associaArmatore (Api.ZoneFaoPaesiAssociaArmatore),
+        //      MV_API_AGGIORNA_INT_CAMP_SFORZO (Api.AggiornaGsaCampagneSforzo), cerca_data_ora_corsa,
+        //      verificaAggiornamenti (Api.DataOraCorsaVerificaAggiornamenti), aggiornaDBporti
+        //      (Api.AggiornaPortiFattorePesoVivo), updateAttrezzi (Api.AggiornaAttrezziAziendeTonnoRosso),
+        //      the enablement checks of Api.AbilitazioneEntrataUscitaPregresso and Api.AbilitazioneToRoTrapLine.
         /// <summary>
         /// GET Autenticazione Armatore
         /// </summary>
@@ -463,8 +465,8 @@ namespace elneTo.businessLayer
             }
         }
 
-        // ---- from Api.3.cs: MV_API_AGGIORNA_JFO_TONNO_ROSSO (DL_Dati, Calcola, DialogBox, LogDB,
-        //      App.GB.API_AGGIORNA_JFO_TONNO_ROSSO). JFO list: DownloadUpdateJfoTonnoRosso (Api.4).
+        // ---- from Api.AggiornaGsaCampagneSforzo.cs: MV_API_AGGIORNA_JFO_TONNO_ROSSO (DL_Dati, Calcola, DialogBox, LogDB,
+        //      App.GB.API_AGGIORNA_JFO_TONNO_ROSSO). JFO list: DownloadUpdateJfoTonnoRosso (Api.DownloadJfoTonnoRossoPaesi).
         /// <summary>
         /// Fetches bluefin tuna authorisations, sending the locally stored version. Each element is
         /// written as soon as it is read, then the stored effort-zone snapshots are rechecked.
@@ -632,9 +634,9 @@ namespace elneTo.businessLayer
             return result;
         }
 
-        // ---- from Api.4.cs: DownloadUpdateCFGlobale (App.GB.API_AGGIORNA_CF,
+        // ---- from Api.DownloadJfoTonnoRossoPaesi.cs: DownloadUpdateCFGlobale (App.GB.API_AGGIORNA_CF,
         //      App.GB.versioneGLOBALE_CARICAMENTI_FAO, Fattore.FA_*, an 8-argument DL_MV2J_CF.insert).
-        //      Conversion factors: aggiornaDBfattorePesoVivo (Api.5).
+        //      Conversion factors: aggiornaDBfattorePesoVivo (Api.AggiornaPortiFattorePesoVivo).
         public async Task<elneTo.core.Request.RequestResult> DownloadUpdateCFGlobale(BackgroundWorker bgw)
         {            
             var r = new core.Request.RequestResult();
@@ -784,8 +786,8 @@ namespace elneTo.businessLayer
             
         }
 
-        // ---- from Api.5.cs: aggiornaDBrimorchiatori (DL_MV2J_RIMORCHIATORI.deleteRimorchiatori /
-        //      insertRimorchiatori, App.GB.aggiornaDBrimorchiatori). Tugs: WebinfoRimorchiatori (Api.6).
+        // ---- from Api.AggiornaPortiFattorePesoVivo.cs: aggiornaDBrimorchiatori (DL_MV2J_RIMORCHIATORI.deleteRimorchiatori /
+        //      insertRimorchiatori, App.GB.aggiornaDBrimorchiatori). Tugs: WebinfoRimorchiatori (Api.WebinfoRimorchiatoriSpecie).
         #region Aggiorna Dati DB Rimorchiatori
         /// <summary>
         /// Replaces the whole tugboat table with the server list once the outcome is "ok". Unlike
@@ -913,9 +915,9 @@ namespace elneTo.businessLayer
         }
        #endregion
 
-        // ---- from Api.6.cs: WebinfoSpecieScienza (App.GB.API_AGGIORNA_SENSITIVITY, MatrixClient,
+        // ---- from Api.WebinfoRimorchiatoriSpecie.cs: WebinfoSpecieScienza (App.GB.API_AGGIORNA_SENSITIVITY, MatrixClient,
         //      SpecieScienza, DL_MV2JSPECSENS.deleteSpecieScienza / inserisciCodiceSpecSens).
-        //      Sensitive species: aggiornaDBspecieSensibili (Api.7).
+        //      Sensitive species: aggiornaDBspecieSensibili (Api.AggiornaSpecieSensibiliZoneDiSforzo).
         /// <summary>
         /// Funzione che recupera le specie scienza
         /// </summary>
@@ -1039,8 +1041,8 @@ namespace elneTo.businessLayer
             return returnVal;
         }
 
-        // ---- from Api.8.cs: aggiornaFao (App.GB.API_AGGIORNA_CODICI_FAO, DL_MV2J_FAO.ListaFao fields
-        //      the class does not have). FAO zones: AggiornaFAO (Api.9).
+        // ---- from Api.AggiornaZone.cs: aggiornaFao (App.GB.API_AGGIORNA_CODICI_FAO, DL_MV2J_FAO.ListaFao fields
+        //      the class does not have). FAO zones: AggiornaFAO (Api.AggiornaFaoGsa).
         /// <summary>
         /// Permette di aggiornare le infornazioni degli FAO dal server leggendole nell'xml ricevuto e salvandolo nella tabella LISTA_MV2J_FAO
         /// </summary>
