@@ -41,7 +41,7 @@ namespace GiornaleBordoWinServ
                 // are captured rather than LogWrite's own.
                 StackFrame frame = new StackTrace().GetFrame(1);
                 var currentMethod = frame.GetMethod();
-                _cls = currentMethod.ReflectedType.Name.ToString();
+                _cls = currentMethod.ReflectedType.Name;
                 _mth = currentMethod.ToString();
             }
 

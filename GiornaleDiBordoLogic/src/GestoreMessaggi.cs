@@ -136,11 +136,11 @@ namespace GiornaleBordoWinServ
                 // Only IR is a parameter; the id and date go into the text as formatted values.
                 // Arguments 9 and 10 (TIPO_TRASPORTO) have no placeholder, so the transport type
                 // does not filter the update.
-                SqlCeCommand insertCommand = new SqlCeCommand(String.Format("UPDATE FLUSSI_OUT SET {0}=1, {3}=CONVERT (datetime,'{4}',120),{7}='{8}' WHERE {1}={2} AND {5}={6} ", CONFERMA_INVIO, ID_INVIO, id_invio, DATA_INVIO, ConvertTo120(DataInvio), IR, "@ir", MSG_CONFERMA_INVIO, "Trasmissione effettuata.", TIPO_TRASPORTO, tipoTrasporto), sqlCeConnection);
+                SqlCeCommand updateCommand = new SqlCeCommand(String.Format("UPDATE FLUSSI_OUT SET {0}=1, {3}=CONVERT (datetime,'{4}',120),{7}='{8}' WHERE {1}={2} AND {5}={6} ", CONFERMA_INVIO, ID_INVIO, id_invio, DATA_INVIO, ConvertTo120(DataInvio), IR, "@ir", MSG_CONFERMA_INVIO, "Trasmissione effettuata.", TIPO_TRASPORTO, tipoTrasporto), sqlCeConnection);
                 // A null ir becomes an empty string, so it matches only rows whose IR is empty,
                 // never rows whose IR is NULL.
-                insertCommand.Parameters.AddWithValue("@ir", ir ?? String.Empty);
-                impactedRow = insertCommand.ExecuteNonQuery();
+                updateCommand.Parameters.AddWithValue("@ir", ir ?? String.Empty);
+                impactedRow = updateCommand.ExecuteNonQuery();
 
             }
             catch (Exception exc)
@@ -336,9 +336,9 @@ namespace GiornaleBordoWinServ
             int impactedRow = 0;
             try
             {
-                SqlCeCommand insertCommand = new SqlCeCommand(String.Format("UPDATE FLUSSI_OUT SET {0}=0, {3}=CONVERT (datetime,'{4}',120),{7}='{8}' WHERE {1}={2} AND {5}={6} ", CONFERMA_INVIO, ID_INVIO, id_invio, DATA_INVIO, ConvertTo120(DataInvio), IR, "@ir", MSG_CONFERMA_INVIO, "Trasmissione effettuata.", TIPO_TRASPORTO, tipoTrasporto), sqlCeConnection);
-                insertCommand.Parameters.AddWithValue("@ir", ir ?? String.Empty);
-                impactedRow = insertCommand.ExecuteNonQuery();
+                SqlCeCommand updateCommand = new SqlCeCommand(String.Format("UPDATE FLUSSI_OUT SET {0}=0, {3}=CONVERT (datetime,'{4}',120),{7}='{8}' WHERE {1}={2} AND {5}={6} ", CONFERMA_INVIO, ID_INVIO, id_invio, DATA_INVIO, ConvertTo120(DataInvio), IR, "@ir", MSG_CONFERMA_INVIO, "Trasmissione effettuata.", TIPO_TRASPORTO, tipoTrasporto), sqlCeConnection);
+                updateCommand.Parameters.AddWithValue("@ir", ir ?? String.Empty);
+                impactedRow = updateCommand.ExecuteNonQuery();
 
             }
             catch (Exception exc)
@@ -358,9 +358,9 @@ namespace GiornaleBordoWinServ
             int impactedRow = 0;
             try
             {
-                SqlCeCommand insertCommand = new SqlCeCommand(String.Format("UPDATE FLUSSI_OUT SET {0}=-1, {3}=CONVERT (datetime,'{4}',120),{7}='{8}' WHERE {1}={2} AND {5}={6} ", CONFERMA_INVIO, ID_INVIO, id_invio, DATA_INVIO, ConvertTo120(DataInvio), IR, "@ir", MSG_CONFERMA_INVIO, "Trasmissione effettuata.", TIPO_TRASPORTO, tipoTrasporto), sqlCeConnection);
-                insertCommand.Parameters.AddWithValue("@ir", ir ?? String.Empty);
-                impactedRow = insertCommand.ExecuteNonQuery();
+                SqlCeCommand updateCommand = new SqlCeCommand(String.Format("UPDATE FLUSSI_OUT SET {0}=-1, {3}=CONVERT (datetime,'{4}',120),{7}='{8}' WHERE {1}={2} AND {5}={6} ", CONFERMA_INVIO, ID_INVIO, id_invio, DATA_INVIO, ConvertTo120(DataInvio), IR, "@ir", MSG_CONFERMA_INVIO, "Trasmissione effettuata.", TIPO_TRASPORTO, tipoTrasporto), sqlCeConnection);
+                updateCommand.Parameters.AddWithValue("@ir", ir ?? String.Empty);
+                impactedRow = updateCommand.ExecuteNonQuery();
 
             }
             catch (Exception exc)

@@ -43,7 +43,7 @@ namespace GiornaleBordoWinServ
             catch (Exception e)
             {
                 
-                GlobalRoutines.WriteEventInfoMessage(e.Message.ToString());
+                GlobalRoutines.WriteEventInfoMessage(e.Message);
             }
 
             return false;

@@ -320,9 +320,7 @@ namespace GiornaleBordoWinServ
         /// </summary>
         public byte[] MessageToBase(string numRif, string message)
         {
-            string txtMessage = "ET" + numRif + "/" + message;
-
-            return composeMessage(txtMessage);
+            return composeMessage("ET" + numRif + "/" + message);
         }
 
         public byte[] SendER()
@@ -346,8 +344,7 @@ namespace GiornaleBordoWinServ
         
         public byte[] ElogBookAck(string numRif)
         {
-            string text = "EA" + numRif;
-            return composeMessage(text);
+            return composeMessage("EA" + numRif);
         }
 
         //composeMessage aggiunge terminatori e caratteri di controllo

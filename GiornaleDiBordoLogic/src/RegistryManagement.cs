@@ -69,7 +69,7 @@ namespace GiornaleBordoWinServ
             catch (Exception e)
             {
                 
-                GlobalRoutines.WriteEventInfoMessage(e.Message.ToString());
+                GlobalRoutines.WriteEventInfoMessage(e.Message);
             }
             return false;
         }
@@ -158,7 +158,7 @@ namespace GiornaleBordoWinServ
             }
             catch (Exception e)
             {
-                GlobalRoutines.WriteEventInfoMessage(e.Message.ToString());
+                GlobalRoutines.WriteEventInfoMessage(e.Message);
             }
             return false;
         }

@@ -483,7 +483,7 @@ namespace GiornaleBordoWinServ
             stm.mTimer.Enabled = false;
             //la porzione di programma che segue utilizza i metodi di invio messaggi 
             //one-shot, pertanto ogni invio è gestito come se il tablet fosse sempre in idle
-            int stagione = 0;
+            int fase = 0;
             byte[] readBuffer = null;
             GenericMessage gm = null;
             // A pending MessageToSend runs the whole exchange in one tick: sync, send, LA, then
@@ -496,7 +496,7 @@ namespace GiornaleBordoWinServ
                 try
                 {
                     
-                    stagione = 1;
+                    fase = 1;
                     int ris = SendSyncRequest(this.midTablet);
                     Thread.Sleep(DllSettings.InfraCommandWaitTime);
                     if (ris != 0)
@@ -505,7 +505,7 @@ namespace GiornaleBordoWinServ
                     }
 
                     
-                    stagione = 2;
+                    fase = 2;
                     readBuffer = null;
                     ris = ReadMessage(ref readBuffer);
                     if (ris == 0)
@@ -549,7 +549,7 @@ namespace GiornaleBordoWinServ
                         throw new Exception("Nessuna risposta alla sincronizzazione");
                     }
 
-                    stagione = 3;
+                    fase = 3;
                     // If MessageToSend is not valid Base64, this throws before anything is sent.
                     // The report is then marked as not transmitted.
                     byte[] b64Test = Convert.FromBase64String(MessageToSend);
@@ -560,7 +560,7 @@ namespace GiornaleBordoWinServ
                     {
                         throw new Exception(this.lastException.Message + " " + this.lastException.StackTrace);
                     }
-                    stagione = 4;
+                    fase = 4;
                     //infra
                     Thread.Sleep(DllSettings.LocalAckWaitTime);
                     //adesso dovrebbe esserci già il LocalAcknowledge di LES
@@ -614,8 +614,8 @@ namespace GiornaleBordoWinServ
                     //aspetta per un tempo determinato il remote acknowledge
                     //in questo intervallo di tempo spedisci continuamente un Sync request. Quando ricevi il remote
                     //manda un A_CK, altrimenti ogni minuto o giù di lì rimanda un altro ER
-                    stagione = 5;
-                    stagione = 6;
+                    fase = 5;
+                    fase = 6;
                     long Attesa = 0;
                     // Attesa only grows when no frame was read or when the sync reply is S01.
                     // Frames of other types, such as a BT, do not use up the RA timeout budget.
@@ -719,9 +719,9 @@ namespace GiornaleBordoWinServ
                 }
                 catch (Exception ex)
                 {
-                    // Failures before the RA wait, stage 6, mark the report as not transmitted.
+                    // Failures before the RA wait, phase 6, mark the report as not transmitted.
                     // Failures while waiting for the RA leave its status unchanged.
-                    if (stagione < 6)
+                    if (fase < 6)
                     {
                         try
                         {
@@ -887,7 +887,7 @@ namespace GiornaleBordoWinServ
             // on the port. The finally block at the end switches it back on on every path,
             // including the early returns.
             stm.mTimer.Enabled = false;
-            string rotator = "0";
+            string fase = "0";
             int ret;
             GenericMessage gm = null;
             byte[] readBuffer = null;
@@ -897,14 +897,14 @@ namespace GiornaleBordoWinServ
             {
 
                 ret = this.ReadMessage(ref readBuffer);
-                rotator = "1";
+                fase = "1";
                 // A restart is attempted if the read failed, or if there is no port object, or if
                 // the port is not open. A healthy read that returned no bytes does not trigger
                 // one.
                 if ((ret < 0) || (cm == null) || (cm._serialPort == null) || ((cm._serialPort != null) && (!cm._serialPort.IsOpen) ))
                 {
 
-                    rotator = "2";
+                    fase = "2";
                     // PreviousError limits logging to the first failure of an error run. While the
                     // link stays down, each tick retries ReStartDialog without writing to the log
                     // again.
@@ -929,7 +929,7 @@ namespace GiornaleBordoWinServ
                     PreviousError = false;
 
 
-                    rotator = "3";
+                    fase = "3";
                     gm = null;
                     if( msgMan.parseMessage(readBuffer, ref gm) != 0)
                     {
@@ -949,10 +949,10 @@ namespace GiornaleBordoWinServ
                         return;
                     }
 
-                    rotator = "4";
+                    fase = "4";
                    if (gm.msgType == messageType.BSrispostaAllaRichiestaDiSincronizzazione)
                     {
-                        rotator = "5";
+                        fase = "5";
                         if (this.msgStat == messageStatus.inviato)
                         {
                             // The LA timeout runs from the moment the message was sent. It is only
@@ -986,7 +986,7 @@ namespace GiornaleBordoWinServ
 
                         if (this.msgStat == messageStatus.ricevutoLA)
                         {
-                            rotator = "6";
+                            fase = "6";
                             // The RA timeout also runs from the send time, not from when the LA
                             // arrived. RemoteAcknowledgeTimeout therefore covers the whole round
                             // trip.
@@ -1024,9 +1024,9 @@ namespace GiornaleBordoWinServ
                                 DateTimeMessaggioInviato = DateTime.MinValue;
                             }
                         }
-                        rotator = "7";
+                        fase = "7";
                         LastES.FromResponse(msgMan.GetBodyBytesFromMessage(readBuffer));
-                        rotator = "8";
+                        fase = "8";
                         // Only an S00 reply counts as a successful sync. LastSyncTime drives the
                         // sync request branch further down, which fires once SuperNetSyncTimeout
                         // has passed.
@@ -1036,14 +1036,14 @@ namespace GiornaleBordoWinServ
                     }
                     else if (gm.msgType == messageType.BPdatiDiPosizione) 
                     {
-                        rotator = "9";
+                        fase = "9";
                         lastBP = new ResponseToPosDataMessage();
                         lastBP.FromResponse(msgMan.GetBodyBytesFromMessage(readBuffer));
                         GlobalRoutines.WriteEventInfoMessage("Ricevuti dati di posizione: long" + lastBP.longitudine + " lat" + lastBP.latitudine);
                     }
                     else if (gm.msgType == messageType.LAlocalAcknowledge)
                     {
-                        rotator = "10";
+                        fase = "10";
                         lastLA = new LocalAcknowledge();
                         lastLA.FromResponse(msgMan.GetBodyBytesFromMessage(readBuffer));
                         GlobalRoutines.WriteEventInfoMessage("Ricevuto LA, num rif:" + lastLA.NumRif);
@@ -1058,7 +1058,7 @@ namespace GiornaleBordoWinServ
                     }
                     else if (gm.msgType == messageType.RAremoteAcknowledge)
                     {
-                        rotator = "11";
+                        fase = "11";
                         lastRA = new RemoteAcknowledge();
                         lastRA.FromResponse(msgMan.GetBodyBytesFromMessage(readBuffer));
                         GlobalRoutines.WriteEventInfoMessage("Ricevuto RA, num rif:" + lastRA.NumRif);
@@ -1067,7 +1067,7 @@ namespace GiornaleBordoWinServ
                         msgStat = messageStatus.ricevutoRA;
                         if (flussiOut != null && flussiOut.ID_INVIO.ToString().PadLeft(6, '0') == lastRA.NumRif)
                         {
-                            rotator = "12";
+                            fase = "12";
                             try
                             {
                                 gestoreMessaggi.OpenConnection();
@@ -1094,7 +1094,7 @@ namespace GiornaleBordoWinServ
 
                     else if (gm.msgType == messageType.BTmessaggioDalCentroPesca)
                     {
-                        rotator = "13";
+                        fase = "13";
                         lastBT = new MessageFromCenter();
                         lastBT.FromResponse(msgMan.GetBodyBytesFromMessage(readBuffer));
                         GlobalRoutines.WriteEventInfoMessage("Ricevuto BT, num rif:" + lastBT.NumRifLes);
@@ -1118,7 +1118,7 @@ namespace GiornaleBordoWinServ
                     this.cicliEC++;
                     if( this.ricevutoBT ) //priorità
                     {
-                        rotator = "14";
+                        fase = "14";
                         this.ricevutoBT = false;
                         if (SendEA(lastBT.NumRifLes) != 0)
                         {
@@ -1127,7 +1127,7 @@ namespace GiornaleBordoWinServ
                     }
                     else if(this.msgStat == messageStatus.noMessage && this.cicliEC > 10)
                     {
-                        rotator = "15";
+                        fase = "15";
                         this.cicliEC=0;
                         if (SendEC() != 0)
                         {
@@ -1136,7 +1136,7 @@ namespace GiornaleBordoWinServ
                     }
                     else if (msgStat == messageStatus.ricevutoLA && cicliER > 1)
                     {
-                        rotator = "16";
+                        fase = "16";
                         cicliER=0;
 
                         if (SendER() != 0)
@@ -1146,7 +1146,7 @@ namespace GiornaleBordoWinServ
                     }
                     else if (this.msgStat == messageStatus.ricevutoRA)
                     {
-                        rotator = "17";
+                        fase = "17";
                         // The EA for an RA carries NumImmarsat, not NumRif.
                         if (SendEA(lastRA.NumImmarsat ) != 0)
                         {
@@ -1154,7 +1154,7 @@ namespace GiornaleBordoWinServ
                         }
                         else
                         {
-                            rotator = "18";
+                            fase = "18";
                             // If the RA matched the current report, or no report is in flight,
                             // tracking ends. If not, the state goes back to ricevutoLA so the tick
                             // keeps waiting for this report's own RA.
@@ -1174,7 +1174,7 @@ namespace GiornaleBordoWinServ
                     }
                     else if (DateTime.Now.Subtract(this.LastSyncTime).TotalMilliseconds > DllSettings.SuperNetSyncTimeout)
                     {
-                        rotator = "19";
+                        fase = "19";
                         if (SendSyncRequest(midTablet) != 0)
                         {
                             GlobalRoutines.WriteEventErrorMessage("Problemi nell'invio del comando di sincronizzazione al supernet (ES): " + lastException.Message + " " + lastException.StackTrace);
@@ -1183,7 +1183,7 @@ namespace GiornaleBordoWinServ
                     
                     else if (this.positionRequested && this.msgStat == messageStatus.noMessage)
                     {
-                        rotator = "20";
+                        fase = "20";
                         // The request is consumed even if sending fails, and lastBP is cleared so
                         // that a fresh position can be told apart from an old one.
                         this.positionRequested = false;
@@ -1198,7 +1198,7 @@ namespace GiornaleBordoWinServ
                     }
                     else if (this.msgStat == messageStatus.prontoPerInvio)
                     {
-                        rotator = "21";
+                        fase = "21";
                         int ret2 = this.MessageToBase(flussiOut.ID_INVIO.ToString().PadLeft(6, '0'), MessageToSend);
                         // The send time and the inviato state are set even when the write failed.
                         // In that case the LA timeout at the next sync reply clears the tracking.
@@ -1216,8 +1216,8 @@ namespace GiornaleBordoWinServ
     }
             catch (Exception ex)
             {
-                // rotator records the last phase reached, so the log shows where the tick failed.
-                GlobalRoutines.WriteEventErrorMessage("Errore in timer routine supernet, fase: " + rotator + 
+                // fase records the last phase reached, so the log shows where the tick failed.
+                GlobalRoutines.WriteEventErrorMessage("Errore in timer routine supernet, fase: " + fase + 
                                                        " errore:" + ex.Message +
                                                        " stacktrace:" + ex.StackTrace);
             }

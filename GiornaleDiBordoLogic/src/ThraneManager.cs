@@ -837,7 +837,7 @@ namespace GiornaleBordoWinServ
         /// </summary>
         public bool BuildSt_T_Response(string[] vs)
         {
-            List<LogRow> ololr = Tdata.LogRows; // salvo comunque i dati precedenti
+            List<LogRow> logRowsPrecedenti = Tdata.LogRows; // salvo comunque i dati precedenti
             try
             {
                 Tdata.LogRows = new List<LogRow>();
@@ -904,7 +904,7 @@ namespace GiornaleBordoWinServ
             }
             catch (Exception ex)
             {
-            Tdata.LogRows=ololr;
+            Tdata.LogRows=logRowsPrecedenti;
             lastException = ex;
             GlobalRoutines.WriteEventErrorMessage("Antenna Thrane:Errore in parse della risposta al comando ST -T " + lastException.Message);
             return false;
@@ -1088,14 +1088,14 @@ namespace GiornaleBordoWinServ
             public System.Timers.Timer mTimer;
             public bool InElab;
 
-            public void Start(ThraneManager snm)
+            public void Start(ThraneManager thraneManager)
             {
                 try
                 {
                     mTimer = new System.Timers.Timer();
                     mTimer.AutoReset = true;
-                    mTimer.Elapsed += new ElapsedEventHandler(snm.TransmitMessage);
-                    mTimer.Interval = snm.TimerIntervall;
+                    mTimer.Elapsed += new ElapsedEventHandler(thraneManager.TransmitMessage);
+                    mTimer.Interval = thraneManager.TimerIntervall;
                     mTimer.Enabled = true;
                 }
                 catch (Exception)
