@@ -390,8 +390,8 @@ namespace elneTo.components
 
         private void cbListaNave_Loaded(object sender, RoutedEventArgs e)
         {
-            elneTo.dataLayer.DL_MV2J_JFO_TONNO_ROSSO copertoe0DAL = new elneTo.dataLayer.DL_MV2J_JFO_TONNO_ROSSO();
-            DataSet dss = copertoe0DAL.selectRimorchiatori();
+            elneTo.dataLayer.DL_MV2J_JFO_TONNO_ROSSO jfo = new elneTo.dataLayer.DL_MV2J_JFO_TONNO_ROSSO();
+            DataSet dss = jfo.selectRimorchiatori();
 
             if (dss.Tables.Count != 0)
             {
@@ -406,8 +406,8 @@ namespace elneTo.components
 
         private void cbListaAzienda_Loaded(object sender, RoutedEventArgs e)
         {
-            elneTo.dataLayer.DL_MV2J_JFO_TONNO_ROSSO copertoe0DAL = new elneTo.dataLayer.DL_MV2J_JFO_TONNO_ROSSO();
-            DataSet dss = copertoe0DAL.selectAziende();
+            elneTo.dataLayer.DL_MV2J_JFO_TONNO_ROSSO jfo = new elneTo.dataLayer.DL_MV2J_JFO_TONNO_ROSSO();
+            DataSet dss = jfo.selectAziende();
 
             if (dss.Tables.Count != 0)
             {

@@ -91,7 +91,7 @@ namespace elneTo.components
                     // The remainder is taken from wtEtichettabile, not from the value typed in
                     // qta.
                     decimal pesoRimanente = wtEtichettabile - peso;
-                    string etichette = (Convert.ToInt32(rapp) > 1 ? "etichette" : "etichetta");
+                    string etichette = (rapp > 1 ? "etichette" : "etichetta");
                     // esemplare is always empty here, so the else branch below is the one that
                     // runs.
                     string esemplare = "";

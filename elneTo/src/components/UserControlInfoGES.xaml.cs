@@ -279,14 +279,13 @@ namespace elneTo.components
 	
         private void tbOra_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool isValidInput = false;
+            bool isNotNumeric = false;
 
             Regex reg_expression_instance = new Regex(@"[^0-9]+");
-            // IsMatch is true when the typed text contains any non-digit, so "isValidInput" here
-            // means the input is rejected.
-            isValidInput = reg_expression_instance.IsMatch(e.Text);
+            // IsMatch is true when the typed text contains any non-digit; the input is then rejected.
+            isNotNumeric = reg_expression_instance.IsMatch(e.Text);
 
-            if (!isValidInput)
+            if (!isNotNumeric)
             {
                 // Guarded by the regex check above, so the concatenation is all digits; with
                 // MaxLength 2 the value is at most two digits, and only 0-23 is let through. A
@@ -302,12 +301,12 @@ namespace elneTo.components
 
         private void tbMinuti_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool isValidInput = false;
+            bool isNotNumeric = false;
 
             Regex reg_expression_instance = new Regex(@"[^0-9]+");
-            isValidInput = reg_expression_instance.IsMatch(e.Text);
+            isNotNumeric = reg_expression_instance.IsMatch(e.Text);
 
-            if (!isValidInput)
+            if (!isNotNumeric)
             {
                 // Same rule for minutes: the text plus the new character must stay within 0-59,
                 // otherwise the keystroke is dropped.

@@ -291,13 +291,12 @@ namespace elneTo.components
 
         private void tbOra_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool approvedDecimalInput = false;
-            // The regex matches any non-digit, so approvedDecimalInput is true for rejected input
-            // despite its name.
+            bool isNotNumeric = false;
+            // The regex matches any non-digit, so isNotNumeric is true for rejected input.
             Regex regexObj = new Regex("[^0-9]+");
-            approvedDecimalInput = regexObj.IsMatch(e.Text);
+            isNotNumeric = regexObj.IsMatch(e.Text);
 
-            if (!approvedDecimalInput)
+            if (!isNotNumeric)
                 if (Convert.ToInt32(this.tbOra.Text + e.Text) > -1 && Convert.ToInt32(this.tbOra.Text + e.Text) < 24)
                 {
                     e.Handled = false;
@@ -308,11 +307,11 @@ namespace elneTo.components
 
         private void tbMinuti_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool approvedDecimalInput = false;
+            bool isNotNumeric = false;
             Regex regexObj = new Regex("[^0-9]+");
-            approvedDecimalInput = regexObj.IsMatch(e.Text);
+            isNotNumeric = regexObj.IsMatch(e.Text);
 
-            if (!approvedDecimalInput)
+            if (!isNotNumeric)
                 if (Convert.ToInt32(this.tbMinuti.Text + e.Text) > -1 && Convert.ToInt32(this.tbMinuti.Text + e.Text) < 60)
                 {
                     e.Handled = false;

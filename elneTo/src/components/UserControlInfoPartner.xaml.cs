@@ -85,7 +85,7 @@ namespace elneTo.components
             // validaCampi shows its message.
             DataRowView data = (DataRowView)FS_partner.SelectedItem;
 
-            string Pavese = data != null ? data["SIGLA"].ToString() : "";
+            string sigla = data != null ? data["SIGLA"].ToString() : "";
             string numeroUE = IR_partner.Text;
             string idPescata = App.GB.progressivoPescata;
             // Full name is stored as surname followed by name, e.g. "ROSSI MARIO"; the two parts
@@ -105,7 +105,7 @@ namespace elneTo.components
                         // exception text instead of a field message.
                         string num = cbStato.SelectedValue.ToString();
 
-                        dlFP.insertNavePartner(App.GB.ir, IR_partner.Text, App.GB.progressivoPescata, RC_partner.Text, XR_partner.Text, Pavese, NA_partner.Text, nomecomandante, textBox1.Text, textBox2.Text,
+                        dlFP.insertNavePartner(App.GB.ir, IR_partner.Text, App.GB.progressivoPescata, RC_partner.Text, XR_partner.Text, sigla, NA_partner.Text, nomecomandante, textBox1.Text, textBox2.Text,
                                                                    textBox3.Text, textBox5.Text, textBox4.Text, num, txtNumero.Text);
 
                         // Navigation happens only after a successful insert; on failure the user

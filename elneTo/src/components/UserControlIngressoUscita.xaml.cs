@@ -203,7 +203,7 @@ namespace elneTo.components
                 DateTime? da_prevDT = null;
 
                 codesov = cbSovranita.SelectedValue?.ToString();
-                nome_sov = cbSovranita.Text.ToString();
+                nome_sov = cbSovranita.Text;
                 string latitudine = "";
                 string longitudine = "";
 

@@ -219,7 +219,7 @@ namespace elneTo.components
         /// </summary>
         private DataSet listaSpecie(DataSet ds)
         {
-            DataSet Specialized = new DataSet();
+            DataSet ritorno = new DataSet();
             DataTable dataTable = new DataTable();
             dataTable.Columns.Add("SN");
             dataTable.Columns.Add("WT");
@@ -272,9 +272,9 @@ namespace elneTo.components
                     etichetta = "";
                     count++;
                 }
-                Specialized.Tables.Add(dataTable);
+                ritorno.Tables.Add(dataTable);
             }
-            return Specialized;
+            return ritorno;
         }
 
         private void listaSpecieSbarco_GotFocus(object sender, RoutedEventArgs e)

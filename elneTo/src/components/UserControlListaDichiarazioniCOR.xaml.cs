@@ -274,9 +274,9 @@ namespace elneTo.components
                         // returns no rows, this line throws.
                         string ge = att.Tables[0].Rows[0]["GE"].ToString();
 
-                        DL_MV2JFGLS attrezzosi = new DL_MV2JFGLS();
+                        DL_MV2JFGLS fgls = new DL_MV2JFGLS();
 
-                        DataSet attrezzoPerduto = attrezzosi.selectAttrezzoPerduto(progr, ge);
+                        DataSet attrezzoPerduto = fgls.selectAttrezzoPerduto(progr, ge);
 
                         if (attrezzoPerduto.Tables.Count != 0)
                         {

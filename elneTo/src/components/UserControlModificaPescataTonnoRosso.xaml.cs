@@ -775,10 +775,10 @@ namespace elneTo.components
         {
             ResetCampi();
 
-            bool Approved = false;
+            bool isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            Approved = regex.IsMatch(e.Text);
-            if (!Approved)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // The new digit is checked by adding it to the end of the current text. This
                 // assumes typing at the end; a digit inserted in the middle is judged on the wrong
@@ -796,10 +796,10 @@ namespace elneTo.components
         {
             ResetCampi();
 
-            bool Approved = false;
+            bool isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            Approved = regex.IsMatch(e.Text);
-            if (!Approved)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbMinuti.Text + e.Text) > -1 && Convert.ToInt32(tbMinuti.Text + e.Text) < 60)
                 {
@@ -814,10 +814,10 @@ namespace elneTo.components
         {
             ResetCampi();
 
-            bool Approved = false;
+            bool isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            Approved = regex.IsMatch(e.Text);
-            if (!Approved)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // Degrees of latitude may be 0 to 90.
                 if (Convert.ToInt32(tbGradiLat.Text + e.Text) > -1 && Convert.ToInt32(tbGradiLat.Text + e.Text) < 91)
@@ -833,10 +833,10 @@ namespace elneTo.components
         {
             ResetCampi();
 
-            bool Approved = false;
+            bool isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            Approved = regex.IsMatch(e.Text);
-            if (!Approved)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbMinutiLat.Text + e.Text) > -1 && Convert.ToInt32(tbMinutiLat.Text + e.Text) < 60)
                 {
@@ -851,10 +851,10 @@ namespace elneTo.components
         {
             ResetCampi();
 
-            bool Approved = false;
+            bool isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            Approved = regex.IsMatch(e.Text);
-            if (!Approved)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // Seconds are allowed from 0 to 60, one more than the minutes allow.
                 if (Convert.ToInt32(tbSecondiLat.Text + e.Text) > -1 && Convert.ToInt32(tbSecondiLat.Text + e.Text) < 61)
@@ -870,10 +870,10 @@ namespace elneTo.components
         {
             ResetCampi();
 
-            bool Approved = false;
+            bool isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            Approved = regex.IsMatch(e.Text);
-            if (!Approved)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // Degrees of longitude may be 0 to 180, with up to three digits by MaxLength.
                 if (Convert.ToInt32(tbGradiLong.Text + e.Text) > -1 && Convert.ToInt32(tbGradiLong.Text + e.Text) < 181)
@@ -889,10 +889,10 @@ namespace elneTo.components
         {
             ResetCampi();
 
-            bool Approved = false;
+            bool isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            Approved = regex.IsMatch(e.Text);
-            if (!Approved)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbMinutiLong.Text + e.Text) > -1 && Convert.ToInt32(tbMinutiLong.Text + e.Text) < 60)
                 {
@@ -907,10 +907,10 @@ namespace elneTo.components
         {
             ResetCampi();
 
-            bool Approved = false;
+            bool isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            Approved = regex.IsMatch(e.Text);
-            if (!Approved)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbSecondiLong.Text + e.Text) > -1 && Convert.ToInt32(tbSecondiLong.Text + e.Text) < 61)
                 {

@@ -46,8 +46,8 @@ namespace elneTo.components
             Webpart.SetupPagina(Indietro: true, Armatore: false, Info: false, Continua: true, Aux: false, GPS: true, Bottom: "", Titolo: "Dichiarazione di Operazione di Pesca", TestoContinua: "", TestoAux: "");
 
             far = new DL_MV2J_FAR();
-            DL_MV2J_DEP tipica = new DL_MV2J_DEP();
-            tipica.isPartito(App.GB.tonnoRosso);
+            DL_MV2J_DEP dep = new DL_MV2J_DEP();
+            dep.isPartito(App.GB.tonnoRosso);
         }
 
         /// <summary>
@@ -700,10 +700,10 @@ namespace elneTo.components
             // candidate value is the current text with the new character appended, which assumes
             // the caret is at the end. For example, "2" followed by "3" gives 23 and is accepted,
             // while "2" followed by "4" gives 24 and is rejected, so hours stay within 0–23.
-            Boolean isTextAllowed = false;
+            Boolean isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            isTextAllowed = regex.IsMatch(e.Text);
-            if (!isTextAllowed)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbOra.Text + e.Text) > -1 && Convert.ToInt32(tbOra.Text + e.Text) < 24)
                 {
@@ -717,10 +717,10 @@ namespace elneTo.components
         private void tbMinuti_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             ResetCampi();
-            Boolean isTextAllowed = false;
+            Boolean isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            isTextAllowed = regex.IsMatch(e.Text);
-            if (!isTextAllowed)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbMinuti.Text + e.Text) > -1 && Convert.ToInt32(tbMinuti.Text + e.Text) < 60)
                 {
@@ -734,10 +734,10 @@ namespace elneTo.components
         private void tbGradiLat_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             ResetCampi();
-            Boolean isTextAllowed = false;
+            Boolean isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            isTextAllowed = regex.IsMatch(e.Text);
-            if (!isTextAllowed)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // Latitude degrees are capped at 90: "9" followed by "1" gives 91 and is refused.
                 if (Convert.ToInt32(tbGradiLat.Text + e.Text) > -1 && Convert.ToInt32(tbGradiLat.Text + e.Text) < 91)
@@ -752,10 +752,10 @@ namespace elneTo.components
         private void tbMinutiLat_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             ResetCampi();
-            Boolean isTextAllowed = false;
+            Boolean isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            isTextAllowed = regex.IsMatch(e.Text);
-            if (!isTextAllowed)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbMinutiLat.Text + e.Text) > -1 && Convert.ToInt32(tbMinutiLat.Text + e.Text) < 60)
                 {
@@ -769,10 +769,10 @@ namespace elneTo.components
         private void tbSecondiLat_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             ResetCampi();
-            Boolean isTextAllowed = false;
+            Boolean isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            isTextAllowed = regex.IsMatch(e.Text);
-            if (!isTextAllowed)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // The bound is below 61, so 60 is accepted as a seconds value. The longitude
                 // seconds field uses the same bound.
@@ -788,10 +788,10 @@ namespace elneTo.components
         private void tbGradiLong_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             ResetCampi();
-            Boolean isTextAllowed = false;
+            Boolean isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            isTextAllowed = regex.IsMatch(e.Text);
-            if (!isTextAllowed)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // Longitude degrees are capped at 180. The box allows three characters, so "18"
                 // followed by "1" gives 181 and is refused.
@@ -807,10 +807,10 @@ namespace elneTo.components
         private void tbMinutiLong_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             ResetCampi();
-            Boolean isTextAllowed = false;
+            Boolean isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            isTextAllowed = regex.IsMatch(e.Text);
-            if (!isTextAllowed)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbMinutiLong.Text + e.Text) > -1 && Convert.ToInt32(tbMinutiLong.Text + e.Text) < 60)
                 {
@@ -824,10 +824,10 @@ namespace elneTo.components
         private void tbSecondiLong_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             ResetCampi();
-            Boolean isTextAllowed = false;
+            Boolean isNotNumeric = false;
             Regex regex = new Regex("[^0-9]+");
-            isTextAllowed = regex.IsMatch(e.Text);
-            if (!isTextAllowed)
+            isNotNumeric = regex.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 if (Convert.ToInt32(tbSecondiLong.Text + e.Text) > -1 && Convert.ToInt32(tbSecondiLong.Text + e.Text) < 61)
                 {

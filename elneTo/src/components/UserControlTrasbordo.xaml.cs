@@ -650,13 +650,13 @@ namespace elneTo.components
 
         private void tbOra_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool isValid = false;
-            // A match means the typed text holds at least one non-digit. So isValid true leads to
+            bool isNotNumeric = false;
+            // A match means the typed text holds at least one non-digit. So isNotNumeric true leads to
             // rejection, and only all-digit input reaches the range check.
             Regex vNumere = new Regex("[^0-9]+");
-            isValid = vNumere.IsMatch(e.Text);
+            isNotNumeric = vNumere.IsMatch(e.Text);
 
-            if (!isValid)
+            if (!isNotNumeric)
             {
                 // The candidate value is the current text with the typed characters appended. For
                 // example, "2" followed by "3" gives 23 and is accepted, while "2" followed by "4"
@@ -674,11 +674,11 @@ namespace elneTo.components
 
         private void tbMinuti_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool isValid = false;
+            bool isNotNumeric = false;
             Regex vNumere = new Regex("[^0-9]+");
-            isValid = vNumere.IsMatch(e.Text);
+            isNotNumeric = vNumere.IsMatch(e.Text);
 
-            if (!isValid)
+            if (!isNotNumeric)
             {
                 // This uses the same rule as the hour field with an upper bound of 59. For
                 // example, "5" followed by "9" gives 59 and is accepted, while "6" followed by "0"

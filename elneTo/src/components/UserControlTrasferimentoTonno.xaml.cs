@@ -423,13 +423,13 @@ namespace elneTo.components
 
         private void tbOra_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool isRegexOk = false;
+            bool isNotNumeric = false;
             System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex("[^0-9]+");
             // The pattern matches any non-digit, so a keystroke is considered only when every
             // character in it is a digit; anything else falls through to Handled = true and is
             // dropped.
-            isRegexOk = rgx.IsMatch(e.Text);
-            if (!isRegexOk)
+            isNotNumeric = rgx.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // The candidate value is the text already typed plus the new keystroke, so "2"
                 // followed by "5" is tested as 25 and rejected, while "2" then "3" passes as 23.
@@ -445,10 +445,10 @@ namespace elneTo.components
 
         private void tbMinuti_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool isRegexOk = false;
+            bool isNotNumeric = false;
             System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex("[^0-9]+");
-            isRegexOk = rgx.IsMatch(e.Text);
-            if (!isRegexOk)
+            isNotNumeric = rgx.IsMatch(e.Text);
+            if (!isNotNumeric)
             {
                 // Same rule as the hour field, with the range 0 to 59: "5" then "9" gives 59 and
                 // is accepted, "6" then "0" gives 60 and is refused.

@@ -69,8 +69,8 @@ namespace elneTo.components
         /// <summary>
         /// Diagnostica informazioni di sistema e configurazioni locali
         /// </summary>
-        /// <param name="someParameter"></param>
-        public UserViewDiagnostica(tabDiagnostica someParameter)
+        /// <param name="tab"></param>
+        public UserViewDiagnostica(tabDiagnostica tab)
         {
             InitializeComponent();
             Owner = Application.Current.MainWindow;
@@ -84,15 +84,15 @@ namespace elneTo.components
             if (GB.gnssSource == gnssTypeSource.GNSSConnector)
             {
                 radGnss.IsChecked = true;
-                // The out parameter replaces someParameter, so the tab picked below can become the
+                // The out parameter replaces tab, so the tab picked below can become the
                 // GNSS tab when the source cannot be used. The incoming value is passed back
                 // through unchanged when the check passes.
-                EnableGNSSConnector(out someParameter, someParameter);
+                EnableGNSSConnector(out tab, tab);
             }
             else
             {
                 radWindowsLocation.IsChecked = true;
-                EnableWindowsLocation(out someParameter, someParameter);
+                EnableWindowsLocation(out tab, tab);
             }
 
             if (GB.mapSource == mapTypeSource.OpenStreetMap)
@@ -113,7 +113,7 @@ namespace elneTo.components
 
             // This runs after the GNSS or Windows Location check, so a failed check overrides the
             // caller's chosen tab. Any value not listed leaves the TabControl on its default tab.
-            switch (someParameter)
+            switch (tab)
             {
                 case tabDiagnostica.generale:
                     tabControl.SelectedItem = tabGenerale;
@@ -523,34 +523,34 @@ namespace elneTo.components
 
         private void radGnss_Click(object sender, RoutedEventArgs e)
         {
-            tabDiagnostica someParameter;
-            EnableGNSSConnector(out someParameter);
+            tabDiagnostica tab;
+            EnableGNSSConnector(out tab);
             lblGPS.FontFamily = new System.Windows.Media.FontFamily("Courier New");
         }
 
         private void radWindowsLocation_Click(object sender, RoutedEventArgs e)
         {
-            tabDiagnostica someParameter;
-            EnableWindowsLocation(out someParameter);
+            tabDiagnostica tab;
+            EnableWindowsLocation(out tab);
             lblGPS.FontFamily = new System.Windows.Media.FontFamily("Courier New");
         }
 
         /// <summary>
         /// Sets the GNSS Connector as the global position source and refreshes the autostart
-        /// setting. The tab to show is someParameterIn, or the GNSS tab when the connector check
+        /// setting. The tab to show is tabRichiesto, or the GNSS tab when the connector check
         /// fails. The click handler throws the redirected tab away because the window is already
         /// open.
         /// </summary>
-        private void EnableGNSSConnector(out tabDiagnostica someparameterOut, tabDiagnostica someParameterIn = tabDiagnostica.generale)
+        private void EnableGNSSConnector(out tabDiagnostica tabDaMostrare, tabDiagnostica tabRichiesto = tabDiagnostica.generale)
         {
-            someparameterOut = someParameterIn;
+            tabDaMostrare = tabRichiesto;
             GB.gnssSource = gnssTypeSource.GNSSConnector;
             // Called after the source is set, so the autostart setting is refreshed with the new
             // source.
             LocalData.SetAutoStart();
             if (!start.VerificaGNSS())
             {
-                someparameterOut = tabDiagnostica.gnss;
+                tabDaMostrare = tabDiagnostica.gnss;
             }
             lblGPS.Content = GB.gpsRaw;
         }
@@ -560,15 +560,15 @@ namespace elneTo.components
         /// GB.windowsLocationDeny is set, it warns the user and points them to the GNSS tab. It
         /// never changes lblGPS, because the one-second timer keeps that label current.
         /// </summary>
-        private void EnableWindowsLocation(out tabDiagnostica someparameterOut, tabDiagnostica someParameterIn = tabDiagnostica.generale)
+        private void EnableWindowsLocation(out tabDiagnostica tabDaMostrare, tabDiagnostica tabRichiesto = tabDiagnostica.generale)
         {
-            someparameterOut = someParameterIn;
+            tabDaMostrare = tabRichiesto;
             GB.gnssSource = gnssTypeSource.WindowsLocation;
             LocalData.SetAutoStart();
             if (GB.windowsLocationDeny)
             {
                 MessageBoxEx.Show("'Windows Location' non abilitata.\nSelezionare [Impostazioni Localizzazione] per verificare la configurazione di Windows.", "Windows Location", MessageBoxButton.OK, MessageBoxImage.Warning);
-                someparameterOut = tabDiagnostica.gnss;
+                tabDaMostrare = tabDiagnostica.gnss;
             }
 
         }

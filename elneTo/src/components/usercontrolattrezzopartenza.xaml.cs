@@ -309,11 +309,11 @@ namespace elneTo.components
 
             // GetTipoMaglie returns category codes for this gear. Only the required category
             // forces a mesh shape to be chosen; an optional one adds no check.
-            bool objectiveCategory = categories.Contains(dgea.categoriaObbligatorio);
+            bool mandatoryCategory = categories.Contains(dgea.categoriaObbligatorio);
             bool optionalCategory = categories.Contains(dgea.categoriaFacoltativo);
 
 
-            if (objectiveCategory == true )
+            if (mandatoryCategory == true )
             {
                 // recuperaCodice returns an empty string when no item is selected, so an empty
                 // code means no shape was picked.
@@ -328,10 +328,10 @@ namespace elneTo.components
             //lunghezzaAmi
             categories = dgea.GetDimensioneAmi(App.GB.codiceAttrezzo);
 
-            objectiveCategory = categories.Contains(dgea.categoriaObbligatorio);
+            mandatoryCategory = categories.Contains(dgea.categoriaObbligatorio);
             optionalCategory = categories.Contains(dgea.categoriaFacoltativo);
             txtLunghAmi.BorderBrush = Brushes.Navy;
-            if (objectiveCategory == true )
+            if (mandatoryCategory == true )
             {
                 // A checked Trap Line relaxes only the above-zero test. A blank hook length still
                 // fails because of the final empty-text test.
@@ -343,7 +343,7 @@ namespace elneTo.components
                     return false;
                 }
             }
-            else if(optionalCategory == true && objectiveCategory == false)
+            else if(optionalCategory == true && mandatoryCategory == false)
             {
                 if (!txtLunghAmi.Text.Trim().Equals(""))
                 {
@@ -363,7 +363,7 @@ namespace elneTo.components
             txtLarghAmi.BorderBrush = Brushes.Navy;
             // Hook width shares its required/optional status with hook length, because both come
             // from GetDimensioneAmi.
-            if (objectiveCategory == true)
+            if (mandatoryCategory == true)
             {
                 if ((businessLayer.Utility_di_validazione.ValoreInteroPositivoMaggioreDiZero(txtLarghAmi.Text) == false && TrapLine.IsChecked == false) || businessLayer.Utility_di_validazione.LunghezzaTestoMax(txtLarghAmi.Text, 12) == false
                     || txtLarghAmi.Text.Trim().Equals(""))
@@ -374,7 +374,7 @@ namespace elneTo.components
                     return false;
                 }
             }
-            else if (optionalCategory == true && objectiveCategory == false)
+            else if (optionalCategory == true && mandatoryCategory == false)
             {
                 if (!txtLarghAmi.Text.Trim().Equals(""))
                 {
@@ -580,7 +580,7 @@ namespace elneTo.components
             // The shape row is shown when any of the gear's categories is a known mesh category.
             // The required category then decides whether it is mandatory.
             bool categoryFound = categories.Any(c => dgea.arrayCategorieMaglie.Contains(c));
-            bool objectiveCategory = categories.Contains(dgea.categoriaObbligatorio);
+            bool mandatoryCategory = categories.Contains(dgea.categoriaObbligatorio);
             bool optionalCategory = categories.Contains(dgea.categoriaFacoltativo);
 
             if (!categoryFound)
@@ -589,7 +589,7 @@ namespace elneTo.components
             }
             else
             {
-                if (objectiveCategory)
+                if (mandatoryCategory)
                 {
                     cbTipoMaglia.Tag = "O";
                     lblTipoMaglia.Content += " *";
@@ -603,7 +603,7 @@ namespace elneTo.components
             categories = dgea.GetDimensioneAmi(App.GB.codiceAttrezzo);
 
             categoryFound = categories.Any(c => dgea.arrayCategorieMaglie.Contains(c));
-            objectiveCategory = categories.Contains(dgea.categoriaObbligatorio);
+            mandatoryCategory = categories.Contains(dgea.categoriaObbligatorio);
             optionalCategory = categories.Contains(dgea.categoriaFacoltativo);
 
             // Hook length and width are always shown or hidden together.
@@ -614,7 +614,7 @@ namespace elneTo.components
             }
             else
             {
-                if (objectiveCategory)
+                if (mandatoryCategory)
                 {
                     txtLunghAmi.Tag = "O";
                     lblLunghezzaAmi.Content += " *";

@@ -158,8 +158,7 @@ namespace elneTo.components
       try
       {
         SettaLetto(id);
-        string corpo = listaMsg[int.Parse(id)].corpo;    
-        return corpo;
+        return listaMsg[int.Parse(id)].corpo;
       }
       catch (Exception ex)
       {
