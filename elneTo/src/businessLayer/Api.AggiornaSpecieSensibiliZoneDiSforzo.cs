@@ -173,9 +173,9 @@ namespace elneTo.businessLayer
 				//----------------------------------------
 				//Chiamata a Web per aggiornamento tracciatura Zone Di Sforzo
 				//----------------------------------------
-				dynamic objUpdateZonesForZot = new { };
-				Request reqViginesimoPassato = new Request();
-				postRT = await reqViginesimoPassato.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_ZONESFORZOTR, objUpdateZonesForZot, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
+				dynamic parametri = new { };
+				Request request = new Request();
+				postRT = await request.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_ZONESFORZOTR, parametri, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
 				if (postRT.Error)
 				{
 					Mouse.OverrideCursor = Cursors.Arrow;
@@ -186,8 +186,8 @@ namespace elneTo.businessLayer
 				}
 				//----------------------------------------
 
-				XmlDocument xmlCountery = new XmlDocument();
-				xmlCountery.LoadXml(postRT.ResultString);
+				XmlDocument xmlDoc = new XmlDocument();
+				xmlDoc.LoadXml(postRT.ResultString);
 
 				//Inizializzo l'errore, se viene restitutito questo errore allora Errore dal server ma non ritorna nulla
 				response.Error = true;
@@ -196,7 +196,7 @@ namespace elneTo.businessLayer
 				// As with the species update, "esito" must read "ok" for the result to count; a
 				// "tracciatura_abilitata" node is applied to App.GB wherever it appears, even when
 				// the outcome is an error.
-				foreach (XmlNode xnode in xmlCountery.DocumentElement.ChildNodes)
+				foreach (XmlNode xnode in xmlDoc.DocumentElement.ChildNodes)
 				{
 					if (xnode.Name.Equals("esito"))
 					{

@@ -38,9 +38,7 @@ namespace elneTo.businessLayer
 
                 elneTo.core.Request Req = new elneTo.core.Request();
 
-                // The timeout is read in milliseconds. App.GB.requestTimeout is cast to int first,
-                // so values above int.MaxValue cannot be used.
-                r1 = await Req.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_JFO, req, TimeSpan.FromMilliseconds((int)App.GB.requestTimeout));
+                r1 = await Req.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_JFO, req, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
 
                 if (r1.Error)
                 {
@@ -213,7 +211,7 @@ namespace elneTo.businessLayer
 
                 elneTo.core.Request Req = new elneTo.core.Request();
 
-                r1 = await Req.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_PAESI, req, TimeSpan.FromMilliseconds((int)App.GB.requestTimeout));
+                r1 = await Req.SoapRequest(App.GB.url, App.GB.API_AGGIORNA_PAESI, req, TimeSpan.FromMilliseconds(App.GB.requestTimeout));
 
                 if (r1.Error)
                 {

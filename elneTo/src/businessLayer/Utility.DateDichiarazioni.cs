@@ -28,16 +28,16 @@ namespace elneTo.businessLayer
             int numeroTabelleConDichiarazioniDaInviare = 0;
             try
             {
-                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
                 {
-                esToss.Open();
+                conn.Open();
 
                 // Each key of the dictionary is used directly as a table name in the SQL, so only
                 // the keys are read here and the values are ignored.
                 foreach (System.Collections.DictionaryEntry de in App.GB.tabelleDichiarazioni)
                 {
                     string sqlString = "SELECT COD_INVIO FROM " + de.Key.ToString() + " WHERE (FLAG_TONNOROSSO = @FLAG_TONNOROSSO ) AND COD_INVIO IS NULL";
-                    SqlCeCommand myCommand = new SqlCeCommand(sqlString, esToss);
+                    SqlCeCommand myCommand = new SqlCeCommand(sqlString, conn);
                     myCommand.Parameters.AddWithValue("@FLAG_TONNOROSSO", flagTonnoRosso);
                     SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
                     myDataAdapter.SelectCommand = myCommand;
@@ -73,12 +73,12 @@ namespace elneTo.businessLayer
             DataSet ds = new DataSet();
             try
             {
-                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
                 {
-                esToss.Open();
+                conn.Open();
                 string sqlString = "SELECT IR_CVT FROM MV2JFCVT WHERE (IR_CVT = @IR ) AND PROGR = @PROGR";
 
-                SqlCeCommand myCommand = new SqlCeCommand(sqlString, esToss);
+                SqlCeCommand myCommand = new SqlCeCommand(sqlString, conn);
                 myCommand.Parameters.AddWithValue("@IR", ir);
                 myCommand.Parameters.AddWithValue("@PROGR", progr);
                 SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
@@ -103,11 +103,11 @@ namespace elneTo.businessLayer
             DataSet ds = new DataSet();
             try
             {
-                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
                 {
-                esToss.Open();
+                conn.Open();
                 string sqlString = "SELECT IR_CVO FROM MV2JFCVO WHERE (IR_CVO = @IR ) AND PROGR = @PROGR";
-                SqlCeCommand myCommand = new SqlCeCommand(sqlString, esToss);
+                SqlCeCommand myCommand = new SqlCeCommand(sqlString, conn);
                 myCommand.Parameters.AddWithValue("@IR", ir);
                 myCommand.Parameters.AddWithValue("@PROGR", progr);
                 SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
@@ -278,9 +278,9 @@ namespace elneTo.businessLayer
             DateTime maxDateTime=new DateTime();
             try
             {
-                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
                 {
-                esToss.Open();
+                conn.Open();
                 string sqlString = "";
                 if (elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(flagTonnoRosso))
                 {
@@ -297,7 +297,7 @@ namespace elneTo.businessLayer
                     else // dichirazioni ultimo viaggio avviato
                         sqlString = "SELECT MAX(DA_TI) AS DATA FROM " + tabella + " WHERE (FLAG_TONNOROSSO = @FLAG_TONNOROSSO) AND ID_TRIP = @ID_TRIP";
                 }
-                SqlCeCommand myCommand = new SqlCeCommand(sqlString, esToss);
+                SqlCeCommand myCommand = new SqlCeCommand(sqlString, conn);
                 // Parameters are added only for the filters that were written into the SQL, so the
                 // same two conditions that chose the SQL must be used here.
                 if (!elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(flagTonnoRosso)) myCommand.Parameters.AddWithValue("@FLAG_TONNOROSSO", flagTonnoRosso);
@@ -332,9 +332,9 @@ namespace elneTo.businessLayer
             int maxProgr = 0;
             try
             {
-                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
                 {
-                esToss.Open();
+                conn.Open();
                 string sqlString = "";
                 if (elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(flagTonnoRosso) )
                 {
@@ -350,7 +350,7 @@ namespace elneTo.businessLayer
                     else // dichirazioni ultimo viaggio avviato
                         sqlString = "SELECT MAX(PROGR) AS PROGR FROM " + tabella + " WHERE (FLAG_TONNOROSSO = @FLAG_TONNOROSSO AND ID_TRIP = @ID_TRIP)";
                 }
-                SqlCeCommand myCommand = new SqlCeCommand(sqlString, esToss);
+                SqlCeCommand myCommand = new SqlCeCommand(sqlString, conn);
                 if (!elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(flagTonnoRosso)) myCommand.Parameters.AddWithValue("@FLAG_TONNOROSSO", flagTonnoRosso);
                 if (viaggioInCorso != "") myCommand.Parameters.AddWithValue("@ID_TRIP", viaggioInCorso);
                 SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
@@ -386,16 +386,16 @@ namespace elneTo.businessLayer
             int maxProgr = 0;
             try
             {
-                using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+                using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
                 {
-                esToss.Open();
+                conn.Open();
                 SqlCeCommand myCommand;
                 if (viaggoInCorso =="") {
-                    myCommand = new SqlCeCommand("SELECT MAX(PROGR) AS PROGR FROM " + tabella + " WHERE (FLAG_TONNOROSSO = @FLAG_TONNOROSSO )  AND COD_INVIO IS NOT NULL", esToss);
+                    myCommand = new SqlCeCommand("SELECT MAX(PROGR) AS PROGR FROM " + tabella + " WHERE (FLAG_TONNOROSSO = @FLAG_TONNOROSSO )  AND COD_INVIO IS NOT NULL", conn);
                 }
                 else
                 {
-                    myCommand = new SqlCeCommand("SELECT MAX(PROGR) AS PROGR FROM " + tabella + " WHERE (FLAG_TONNOROSSO = @FLAG_TONNOROSSO )  AND COD_INVIO IS NOT NULL AND ID_TRIP = @ID_TRIP", esToss);
+                    myCommand = new SqlCeCommand("SELECT MAX(PROGR) AS PROGR FROM " + tabella + " WHERE (FLAG_TONNOROSSO = @FLAG_TONNOROSSO )  AND COD_INVIO IS NOT NULL AND ID_TRIP = @ID_TRIP", conn);
                     myCommand.Parameters.AddWithValue("@ID_TRIP", viaggoInCorso);
                 }
                 myCommand.Parameters.AddWithValue("@FLAG_TONNOROSSO", flagTonnoRosso);
@@ -503,18 +503,18 @@ namespace elneTo.businessLayer
         {
             DataSet ds = new DataSet();
 
-            SqlCeConnection esToss = null;
+            SqlCeConnection conn = null;
             try
             {
-                esToss = new SqlCeConnection(App.GB.connstr);
+                conn = new SqlCeConnection(App.GB.connstr);
                 string strsql = "SELECT * FROM " + tabella + " WHERE (PROGR=@PROGR)";
-                SqlCeCommand esTossCmd = new SqlCeCommand(strsql, esToss);
+                SqlCeCommand cmd = new SqlCeCommand(strsql, conn);
 
-                esTossCmd.Parameters.AddWithValue("@PROGR", progr);
+                cmd.Parameters.AddWithValue("@PROGR", progr);
 
                 SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
-                esToss.Open();
-                myDataAdapter.SelectCommand = esTossCmd;
+                conn.Open();
+                myDataAdapter.SelectCommand = cmd;
                 myDataAdapter.Fill(ds, App.GB.tabellaPartenza);
             }
             catch (Exception ex)
@@ -525,7 +525,7 @@ namespace elneTo.businessLayer
             {
                 // Runs even when Open or Fill failed, and returns the DataSet as it stands,
                 // possibly empty.
-                esToss.Close();
+                conn.Close();
             }
             return ds;
         }
@@ -641,9 +641,9 @@ namespace elneTo.businessLayer
         public static DataSet listaDichiarazioneDaInviare()
         {
             DataSet ds = new DataSet();
-            using (SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr))
+            using (SqlCeConnection conn = new SqlCeConnection(App.GB.connstr))
             {
-            esToss.Open();
+            conn.Open();
             foreach (System.Collections.DictionaryEntry de in App.GB.tabelleDichiarazioni)
             {
                 DataSet dsTemp = new DataSet();
@@ -652,7 +652,7 @@ namespace elneTo.businessLayer
                " FROM " + de.Key.ToString() +
                 " WHERE (COD_INVIO IS NULL)";
 
-                SqlCeCommand myCommand = new SqlCeCommand(sqlString, esToss);
+                SqlCeCommand myCommand = new SqlCeCommand(sqlString, conn);
                 SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
                 myDataAdapter.SelectCommand = myCommand;
                 myDataAdapter.Fill(dsTemp, "DICH");
@@ -672,7 +672,7 @@ namespace elneTo.businessLayer
             using (DataSet ds = new DataSet())
            {
                 int dbVersion = 0;
-                SqlCeConnection esToss = null;
+                SqlCeConnection conn = null;
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 DataTable table = null;
                
@@ -680,11 +680,11 @@ namespace elneTo.businessLayer
                try
                 {
 
-                    esToss = new SqlCeConnection(App.GB.connstr);
-                    esToss.Open();
+                    conn = new SqlCeConnection(App.GB.connstr);
+                    conn.Open();
                     string strsql = "SELECT VERSIONE FROM MV2J_VERSIONE";
-                    SqlCeCommand esTossCmd = new SqlCeCommand(strsql, esToss);
-                    da.SelectCommand = esTossCmd;
+                    SqlCeCommand cmd = new SqlCeCommand(strsql, conn);
+                    da.SelectCommand = cmd;
                     da.Fill(ds, "VERSIONE");
                     table = ds.Tables[0];
                     if (table.Rows.Count != 0)
@@ -709,7 +709,7 @@ namespace elneTo.businessLayer
                 }
                 finally
                 {
-                    if (esToss != null) esToss.Close();
+                    if (conn != null) conn.Close();
                     if (ds != null) ds.Dispose();
                     da.Dispose();
                     if (table != null) table.Dispose();
@@ -730,18 +730,18 @@ namespace elneTo.businessLayer
             DataSet ds = new DataSet();
             try
             {
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 SqlCeCommand myCommand = new SqlCeCommand("SELECT SN, WT as WT_PRO, NF, WL, FL, NQ, NB, GE, MM, MV2JSPEC.NAME, PROGR" +
                     "  FROM " + tabella + " LEFT OUTER JOIN "+
                     " MV2JSPEC ON " + tabella + ".SN = MV2JSPEC.CODE"+
                     "  WHERE (PROGR = @PROGR)"
-                    , esToss);
+                    , conn);
                 SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
-                esToss.Open();
+                conn.Open();
                 myCommand.Parameters.AddWithValue("@PROGR", progr);
                 myDataAdapter.SelectCommand = myCommand;
                 myDataAdapter.Fill(ds, "SPE");
-                esToss.Close();
+                conn.Close();
             }
             catch (Exception ex)
             {
@@ -764,14 +764,14 @@ namespace elneTo.businessLayer
                 {
                     myCommand = myCommand + " AND SN <>'BFT' ";
                 }
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
-                SqlCeCommand cmd = new SqlCeCommand(myCommand , esToss);
+                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
+                SqlCeCommand cmd = new SqlCeCommand(myCommand , conn);
                 SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
-                esToss.Open();
+                conn.Open();
                 cmd.Parameters.AddWithValue("@PROGR", progr);
                 myDataAdapter.SelectCommand = cmd;
                 myDataAdapter.Fill(ds, "SPE");
-                esToss.Close();
+                conn.Close();
             }
             catch (Exception ex)
             {
@@ -792,7 +792,7 @@ namespace elneTo.businessLayer
             DataSet ds = new DataSet();
             try
             {
-                SqlCeConnection esToss = new SqlCeConnection(App.GB.connstr);
+                SqlCeConnection conn = new SqlCeConnection(App.GB.connstr);
                 sqlString sqls = new sqlString();
                 String strSql = "SELECT ID, PROGR, SN,  PESO,  NUMERO,  LUNGHEZZA,  STATO,  MV2JSPECSENS_STAT.NAME AS STATO_DESC,  TARGHETTA,  TARGHETTA_CODE, MV2JSPECSENS.NAME AS NAME, ZONA_FAO, AREA_GSA,TRAPLINE" +
                                 "  FROM " +
@@ -800,13 +800,13 @@ namespace elneTo.businessLayer
                                 " LEFT OUTER JOIN MV2JSPECSENS ON MV2JFSPESENS.SN = MV2JSPECSENS.CODE LEFT OUTER JOIN MV2JSPECSENS_STAT ON MV2JFSPESENS.STATO = MV2JSPECSENS_STAT.CODE " +
                                 " WHERE " +
                                 " (PROGR = @PROGR)";
-                SqlCeCommand myCommand = new SqlCeCommand(strSql, esToss);
+                SqlCeCommand myCommand = new SqlCeCommand(strSql, conn);
                 SqlCeDataAdapter myDataAdapter = new SqlCeDataAdapter();
-                esToss.Open();
+                conn.Open();
                 myCommand.Parameters.AddWithValue("@PROGR", progr);
                 myDataAdapter.SelectCommand = myCommand;
                 myDataAdapter.Fill(ds, "MV2JFSPESENS");
-                esToss.Close();
+                conn.Close();
             }
             catch (Exception ex)
             {

@@ -568,7 +568,7 @@ namespace elneTo.businessLayer
             SqlCeConnection conn = null;
             // The result starts as the species name. Each non-zero, non-empty field adds its own
             // phrase. With no matching row, only the name is returned.
-            String employee = nomeSpecie;
+            String descrizioneEtichetta = nomeSpecie;
             try
             {
                 conn = new SqlCeConnection(App.GB.connstr);
@@ -580,13 +580,13 @@ namespace elneTo.businessLayer
                 da.Fill(ds, "NUMSPECIE");
                 if (ds.Tables.Count != 0 && ds.Tables[0].Rows.Count != 0)
                 {
-                    if (!ds.Tables[0].Rows[0]["NF"].ToString().Equals("") && !ds.Tables[0].Rows[0]["NF"].ToString().Equals("0")) employee += " Numero di esemplari: " + ds.Tables[0].Rows[0]["NF"].ToString();
-                    if (!ds.Tables[0].Rows[0]["WT"].ToString().Equals("") && !ds.Tables[0].Rows[0]["WT"].ToString().Equals("0")) employee += " kg: " + ds.Tables[0].Rows[0]["WT"].ToString();
+                    if (!ds.Tables[0].Rows[0]["NF"].ToString().Equals("") && !ds.Tables[0].Rows[0]["NF"].ToString().Equals("0")) descrizioneEtichetta += " Numero di esemplari: " + ds.Tables[0].Rows[0]["NF"].ToString();
+                    if (!ds.Tables[0].Rows[0]["WT"].ToString().Equals("") && !ds.Tables[0].Rows[0]["WT"].ToString().Equals("0")) descrizioneEtichetta += " kg: " + ds.Tables[0].Rows[0]["WT"].ToString();
 
-                    if (!ds.Tables[0].Rows[0]["NQ"].ToString().Equals("") && !ds.Tables[0].Rows[0]["NQ"].ToString().Equals("0")) employee += " Nelle reti (kg): " +  ds.Tables[0].Rows[0]["NQ"].ToString();
-                    if (!ds.Tables[0].Rows[0]["NB"].ToString().Equals("") && !ds.Tables[0].Rows[0]["NB"].ToString().Equals("0")) employee += " Nelle reti: " +  ds.Tables[0].Rows[0]["NB"].ToString();
-                    if (!ds.Tables[0].Rows[0]["S6"].ToString().Equals("") && !ds.Tables[0].Rows[0]["S6"].ToString().Equals("0")) employee += " Con peso 6.4-8 kg e lunghezza 70-75 cm: " +  ds.Tables[0].Rows[0]["S6"].ToString();
-                    if (!ds.Tables[0].Rows[0]["S8"].ToString().Equals("") && !ds.Tables[0].Rows[0]["S8"].ToString().Equals("0")) employee += " Con peso 8-30 kg e lunghezza 75-115 cm: " +  ds.Tables[0].Rows[0]["S8"].ToString();
+                    if (!ds.Tables[0].Rows[0]["NQ"].ToString().Equals("") && !ds.Tables[0].Rows[0]["NQ"].ToString().Equals("0")) descrizioneEtichetta += " Nelle reti (kg): " +  ds.Tables[0].Rows[0]["NQ"].ToString();
+                    if (!ds.Tables[0].Rows[0]["NB"].ToString().Equals("") && !ds.Tables[0].Rows[0]["NB"].ToString().Equals("0")) descrizioneEtichetta += " Nelle reti: " +  ds.Tables[0].Rows[0]["NB"].ToString();
+                    if (!ds.Tables[0].Rows[0]["S6"].ToString().Equals("") && !ds.Tables[0].Rows[0]["S6"].ToString().Equals("0")) descrizioneEtichetta += " Con peso 6.4-8 kg e lunghezza 70-75 cm: " +  ds.Tables[0].Rows[0]["S6"].ToString();
+                    if (!ds.Tables[0].Rows[0]["S8"].ToString().Equals("") && !ds.Tables[0].Rows[0]["S8"].ToString().Equals("0")) descrizioneEtichetta += " Con peso 8-30 kg e lunghezza 75-115 cm: " +  ds.Tables[0].Rows[0]["S8"].ToString();
 
 
                 }
@@ -596,7 +596,7 @@ namespace elneTo.businessLayer
             {
                 MessageBoxEx.Show("Errore nel recupero getNumSpecie: " + ex.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Exclamation, TextAlignment.Center);
             }
-            return employee;
+            return descrizioneEtichetta;
         }
 
         public static void VerificaDecimaliVirgola( object sender )

@@ -17,7 +17,7 @@ namespace elneTo.businessLayer
         /// </summary>
         public static DataSet speciePescateGeoLocalizzate(string data1, string data2, string tonnoRosso, string codSpecie)
         {
-            DataSet companydataset = new DataSet();
+            DataSet dsSpecie = new DataSet();
             string progr = "";
 
             SqlCeConnection ceConnection = null;
@@ -77,7 +77,7 @@ namespace elneTo.businessLayer
 
                     ceConnection.Open();
                     objAdapter.SelectCommand = objCmdSelect;
-                    objAdapter.Fill(companydataset, "SPECIEPESCATEGEOLOCALIZZATE");
+                    objAdapter.Fill(dsSpecie, "SPECIEPESCATEGEOLOCALIZZATE");
 
                 }
 
@@ -95,11 +95,11 @@ namespace elneTo.businessLayer
             }
             // After an error has been shown, the DataSet is returned empty, or filled as far as it
             // got, and callers are not told about the failure.
-            return companydataset;
+            return dsSpecie;
         }
         public static DataSet specieDisponibiliAltreSpecieNoTonnoRosso()
         {
-            DataSet companydataset = new DataSet();
+            DataSet dsSpecie = new DataSet();
             string progr = "";
             string dataProgr = "";
             SqlCeConnection ceConnection = null;
@@ -171,7 +171,7 @@ namespace elneTo.businessLayer
 
                     ceConnection.Open();
                     objAdapter.SelectCommand = objCmdSelect;
-                    objAdapter.Fill(companydataset, "SPECIEDISPONIBILI");
+                    objAdapter.Fill(dsSpecie, "SPECIEDISPONIBILI");
 
 
 
@@ -187,11 +187,11 @@ namespace elneTo.businessLayer
             {
                 if (ceConnection != null) ceConnection.Close();
             }
-            return companydataset;
+            return dsSpecie;
         }
         public static DataSet specieDisponibiliTutte(string data, string flagTonnorosso)
         {
-            DataSet companydataset = new DataSet();
+            DataSet dsSpecie = new DataSet();
             string progr = "";
             string dataProgr = "";
             SqlCeConnection ceConnection = null;
@@ -279,7 +279,7 @@ namespace elneTo.businessLayer
 
                     ceConnection.Open();
                     objAdapter.SelectCommand = objCmdSelect;
-                    objAdapter.Fill(companydataset, "SPECIEDISPONIBILI");
+                    objAdapter.Fill(dsSpecie, "SPECIEDISPONIBILI");
 
 
 
@@ -295,7 +295,7 @@ namespace elneTo.businessLayer
             {
                 if (ceConnection != null) ceConnection.Close();
             }
-            return companydataset;
+            return dsSpecie;
         }
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace elneTo.businessLayer
 
         public static DataSet faoGsaDisponibiliTutte(string data, string flagTonnorosso, string specie)
         {
-            DataSet companydataset = new DataSet();
+            DataSet dsSpecie = new DataSet();
             string progr = "";
             string dataProgr = "";
             SqlCeConnection ceConnection = null;
@@ -414,7 +414,7 @@ namespace elneTo.businessLayer
 
                     ceConnection.Open();
                     objAdapter.SelectCommand = objCmdSelect;
-                    objAdapter.Fill(companydataset, "SPECIEDISPONIBILI");
+                    objAdapter.Fill(dsSpecie, "SPECIEDISPONIBILI");
 
                 }
 
@@ -432,7 +432,7 @@ namespace elneTo.businessLayer
             {
                 if (ceConnection != null) ceConnection.Close();
             }
-            return companydataset;
+            return dsSpecie;
         }
 
         private static void addParameter(SqlCeCommand command, string name, object value)

@@ -566,8 +566,7 @@ namespace elneTo.core
         {
             error = false;
             offset = 0;
-            var localTime = GetLocalTime(latitude, longitude, utcDateTime, out offset);
-            return localTime;
+            return GetLocalTime(latitude, longitude, utcDateTime, out offset);
         }
         /// <summary>
         /// Returns Italian time from UTC time

@@ -11,12 +11,11 @@ namespace elneTo.core;
 /// </summary>
 public class sqlString
 {
-    public string bgdKB_SelectState(string param1)
+    public string getSqlStringFromPackResource(string param1)
     {
         Stream stream = Application.GetResourceStream(new Uri("gdb;component/sql/sqlString.sql", UriKind.RelativeOrAbsolute)).Stream;
         TextReader tr = new StreamReader(stream);
-        string tmp = tr.ReadToEnd();
-        return tmp;
+        return tr.ReadToEnd();
     }
 
     public string getSqlStringFromFile(string param1)

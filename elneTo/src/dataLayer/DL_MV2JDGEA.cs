@@ -244,7 +244,7 @@ namespace elneTo.dataLayer
                     {
                         while (dsTipoMaglia.Read())
                         {
-                            listaTipoMaglia.Add((string)dsTipoMaglia["TIPO_MAGLIE"].ToString());
+                            listaTipoMaglia.Add(dsTipoMaglia["TIPO_MAGLIE"].ToString());
 
                         }
                     }
@@ -280,7 +280,7 @@ namespace elneTo.dataLayer
                     {
                         while (dsTipoMaglia.Read())
                         {
-                            listaTipoMaglia.Add((string)dsTipoMaglia["DIM_AMI"].ToString());
+                            listaTipoMaglia.Add(dsTipoMaglia["DIM_AMI"].ToString());
 
                         }
                     }
@@ -943,9 +943,9 @@ namespace elneTo.dataLayer
             SqlCeConnection con = null;
             try
             {
-                DL_MV2J_DEP dataLayerInizioOperazionePescaVendita = new DL_MV2J_DEP();
+                DL_MV2J_DEP dep = new DL_MV2J_DEP();
 
-                string progr = dataLayerInizioOperazionePescaVendita.selectProgrMax();
+                string progr = dep.selectProgrMax();
                 if (elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(progr) == false)
                 {
                     con = new SqlCeConnection(App.GB.connstr);
@@ -987,9 +987,9 @@ namespace elneTo.dataLayer
             SqlCeConnection con = null;
             try
             {
-                DL_MV2J_DEP dataLayerInizioOperazionePescaVendita = new DL_MV2J_DEP();
+                DL_MV2J_DEP dep = new DL_MV2J_DEP();
 
-                string progr = dataLayerInizioOperazionePescaVendita.selectProgrMax();
+                string progr = dep.selectProgrMax();
                 if (elneTo.dataLayer.businessLayer.Utility_di_validazione.isEmpty(progr) == false)
                 {
                     con = new SqlCeConnection(App.GB.connstr);
@@ -1114,24 +1114,24 @@ namespace elneTo.dataLayer
                 con = new SqlCeConnection(App.GB.connstr);
 
                 con.Open();
-                String strNoMELine = "";
+                String filtriAggiuntivi = "";
                 // Each appended fragment is reused verbatim in the subquery below, so the outer
                 // row and the row chosen by MAX must satisfy identical conditions; adding a filter
                 // in one place only would let MAX pick a row the outer WHERE then rejects,
                 // updating nothing.
-                if (me.Equals("") == false) strNoMELine = strNoMELine + " AND ME= @ME";
-                if (tl.Equals("") == false) strNoMELine = strNoMELine + " AND TL= @TL";
-                if (qg.Equals("") == false) strNoMELine = strNoMELine + " AND QG= @QG";
-                if (flag == null) strNoMELine = strNoMELine + " AND FLAG_PERDITA= 1";
+                if (me.Equals("") == false) filtriAggiuntivi = filtriAggiuntivi + " AND ME= @ME";
+                if (tl.Equals("") == false) filtriAggiuntivi = filtriAggiuntivi + " AND TL= @TL";
+                if (qg.Equals("") == false) filtriAggiuntivi = filtriAggiuntivi + " AND QG= @QG";
+                if (flag == null) filtriAggiuntivi = filtriAggiuntivi + " AND FLAG_PERDITA= 1";
 
                 string strSql =  "UPDATE MV2JDGEA SET FLAG_PERDITA=@FLAG_PERDITA WHERE GE=@GE ";
 
-                strSql = strSql + strNoMELine;
+                strSql = strSql + filtriAggiuntivi;
                 // PROGR_GEA is taken as increasing with insertion order here, so MAX selects the
                 // most recently inserted matching gear row across all departures, not just the
                 // current one.
                 strSql = strSql + " AND MV2JDGEA.PROGR_GEA IN (SELECT MAX (PROGR_GEA) FROM MV2JDGEA WHERE GE=@GE ";
-                strSql = strSql + strNoMELine + ") ";
+                strSql = strSql + filtriAggiuntivi + ") ";
 
 
                 SqlCeCommand comando = new SqlCeCommand(strSql, con);

@@ -24,7 +24,7 @@ namespace elneTo.dataLayer
             try
             {
                 // The connection is never closed if an exception is thrown before the Close call.
-                SqlCeConnection cn = (SqlCeConnection)new SqlCeConnection(App.GB.connstr);
+                SqlCeConnection cn = new SqlCeConnection(App.GB.connstr);
                 cn.Open();
 
                 sqlString queries = new sqlString();
@@ -76,7 +76,7 @@ namespace elneTo.dataLayer
             int ret = 0;
             try
             {
-                SqlCeConnection cn = (SqlCeConnection)new SqlCeConnection(App.GB.connstr);
+                SqlCeConnection cn = new SqlCeConnection(App.GB.connstr);
                 cn.Open();
 
                 sqlString queries = new sqlString();

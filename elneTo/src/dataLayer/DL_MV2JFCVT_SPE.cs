@@ -154,7 +154,7 @@ namespace elneTo.dataLayer
             SqlCeConnection conn = null;
             SqlCeTransaction tr = null;
 
-            DL_MV2JFJCI_SPE business = new DL_MV2JFJCI_SPE();
+            DL_MV2JFJCI_SPE jciSpe = new DL_MV2JFJCI_SPE();
             DL_MV2JFGEA objDL = new DL_MV2JFGEA();
 
             try
@@ -191,7 +191,7 @@ namespace elneTo.dataLayer
                 cmd.ExecuteNonQuery();
 
                 //Aggiunta dell'inserimento delle quantità sul padre
-                business.aggiungiQuantita(progressivoPescata, WT, NF, NQ, NB, S6, S8, WT_TL, NF_TL);
+                jciSpe.aggiungiQuantita(progressivoPescata, WT, NF, NQ, NB, S6, S8, WT_TL, NF_TL);
 
                 //Chiudo la transazione solo se qui tutto è andato bene
                 tr.Commit();
@@ -233,7 +233,7 @@ namespace elneTo.dataLayer
             SqlCeConnection conn = null;
             SqlCeTransaction tr = null;
 
-            DL_MV2JFJCI_SPE business = new DL_MV2JFJCI_SPE();
+            DL_MV2JFJCI_SPE jciSpe = new DL_MV2JFJCI_SPE();
 
             try
             {
@@ -263,7 +263,7 @@ namespace elneTo.dataLayer
                 cmd.ExecuteNonQuery();
 
                 //Aggiunta dell'inserimento delle quantità sul padre
-                business.aggiungiQuantita(progressivoPescata, WT, NF, NQ, NB, S6, S8, WT_TL, NF_TL);
+                jciSpe.aggiungiQuantita(progressivoPescata, WT, NF, NQ, NB, S6, S8, WT_TL, NF_TL);
 
                 tr.Commit();
             }

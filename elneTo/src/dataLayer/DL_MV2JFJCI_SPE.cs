@@ -311,7 +311,7 @@ namespace elneTo.dataLayer
             try
             {
                 // The connection is never closed if the query throws before the Close call.
-                SqlCeConnection cn = (SqlCeConnection)new SqlCeConnection(App.GB.connstr);
+                SqlCeConnection cn = new SqlCeConnection(App.GB.connstr);
 
                 sqlString queries = new sqlString();
                 string selectSQL = queries.getSqlString(Resources.T_MV2JFJCI_SPE.SELECT);

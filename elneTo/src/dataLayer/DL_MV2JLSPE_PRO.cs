@@ -878,10 +878,10 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(dataset, "lspepro");
-                DataTable Impaco = dataset.Tables["lspepro"];
-                if (Impaco.Rows.Count != 0 && Impaco.Rows[0][0] != DBNull.Value)
+                DataTable tabella = dataset.Tables["lspepro"];
+                if (tabella.Rows.Count != 0 && tabella.Rows[0][0] != DBNull.Value)
                 {
-                    npesca = Impaco.Rows[0][0].ToString();
+                    npesca = tabella.Rows[0][0].ToString();
                 }
             }
             catch (Exception ex)
@@ -914,10 +914,10 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(dataset, "PROGR");
-                DataTable Impaco = dataset.Tables["PROGR"];
-                if(Impaco.Rows.Count!=0)
+                DataTable tabella = dataset.Tables["PROGR"];
+                if(tabella.Rows.Count!=0)
                 {
-                    npesca = Impaco.Rows[0][0].ToString();
+                    npesca = tabella.Rows[0][0].ToString();
                 }
             }
             catch (Exception ex)

@@ -271,12 +271,12 @@ namespace elneTo.dataLayer
             try
             {
 
-                var datasetspeciefatturei = selectSpecieNotifica(progr);
-                if (datasetspeciefatturei.Tables.Count != 0)
+                var dsSpecieNotifica = selectSpecieNotifica(progr);
+                if (dsSpecieNotifica.Tables.Count != 0)
                 {
-                    if (datasetspeciefatturei.Tables[0].Rows.Count != 0)
+                    if (dsSpecieNotifica.Tables[0].Rows.Count != 0)
                     {
-                        for (int i = 0; i < datasetspeciefatturei.Tables[0].Rows.Count; i++)
+                        for (int i = 0; i < dsSpecieNotifica.Tables[0].Rows.Count; i++)
                         {
                             // Each block has 18 semicolons: 11 fields, then six empty fields, then
                             // the undersize flag with its own trailing ';'. The field order is
@@ -287,24 +287,24 @@ namespace elneTo.dataLayer
                             Messaggiototale = Messaggiototale + "<CB>";
                             // Each value is escaped for XML together with its separator, because
                             // the whole string is later embedded in an XML message.
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["SN"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["SN"].ToString() + ";");
                             // WT and NQ are formatted through ConverteDaObjectToStringaDecimal;
                             // the other fields use plain ToString. Keep these two in step with how
                             // they are converted on insert.
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(Utility.ConverteDaObjectToStringaDecimal(datasetspeciefatturei.Tables[0].Rows[i]["WT"]) + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["NF"].ToString() + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["WL"].ToString() + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["FL"].ToString() + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(Utility.ConverteDaObjectToStringaDecimal(datasetspeciefatturei.Tables[0].Rows[i]["NQ"]) + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["NB"].ToString() + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["S6"].ToString() + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["S8"].ToString() + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["GE"].ToString() + ";");
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["MM"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(Utility.ConverteDaObjectToStringaDecimal(dsSpecieNotifica.Tables[0].Rows[i]["WT"]) + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["NF"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["WL"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["FL"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(Utility.ConverteDaObjectToStringaDecimal(dsSpecieNotifica.Tables[0].Rows[i]["NQ"]) + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["NB"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["S6"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["S8"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["GE"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["MM"].ToString() + ";");
                             // Six empty positions that keep the undersize flag in its expected
                             // column.
                             Messaggiototale = Messaggiototale + ";;;;;;";
-                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(datasetspeciefatturei.Tables[0].Rows[i]["FLAG_SOTTOTAGLIA"].ToString() + ";");
+                            Messaggiototale = Messaggiototale + businessLayer.Utility_di_validazione.SostituisciCaratteriNonPermessiXml(dsSpecieNotifica.Tables[0].Rows[i]["FLAG_SOTTOTAGLIA"].ToString() + ";");
 
                             Messaggiototale = Messaggiototale + "</CB>";
 

@@ -23,7 +23,7 @@ namespace elneTo.dataLayer
 
             try
             {
-                DL_MV2J_DIS dalEpartecipantiDistinti = new DL_MV2J_DIS();
+                DL_MV2J_DIS dis = new DL_MV2J_DIS();
 
                 // The progressive is chosen the same way as in magageSpecieRigetto, so the lookup
                 // and the following insert or update refer to the same discard.
@@ -35,7 +35,7 @@ namespace elneTo.dataLayer
                 }
                 else
                 {
-                    numeProgr = dalEpartecipantiDistinti.selectProgrRigettoNonInviatoListaRigetti();
+                    numeProgr = dis.selectProgrRigettoNonInviatoListaRigetti();
                 }
 
 
@@ -111,7 +111,7 @@ namespace elneTo.dataLayer
         {
             bool esito = false;
             int numeProgr = -1;
-            DL_MV2J_DIS dalEpartecipantiDistinti = new DL_MV2J_DIS();
+            DL_MV2J_DIS dis = new DL_MV2J_DIS();
 
             // In update mode the progressive is taken from the one already loaded. Otherwise it is
             // the pending, unsent discard progressive, and it is stored globally so later calls in
@@ -122,7 +122,7 @@ namespace elneTo.dataLayer
             }
             else
             {
-                numeProgr = dalEpartecipantiDistinti.selectProgrRigettoNonInviatoListaRigetti();
+                numeProgr = dis.selectProgrRigettoNonInviatoListaRigetti();
                 App.GB.progressivoRigettoMultiplo = numeProgr.ToString();
             }
             // A species is matched on code, undersized flag and GE together. The same species can
@@ -248,11 +248,11 @@ namespace elneTo.dataLayer
         public DataSet getListaRigetti()
         {
             int numeProgr = -1;
-            DL_MV2J_DIS dalEpartecipantiDistinti = new DL_MV2J_DIS();
+            DL_MV2J_DIS dis = new DL_MV2J_DIS();
            
             // Always reads the pending, unsent discard. For the discard being edited, use
             // getListaRigettiAggiorna.
-            numeProgr = dalEpartecipantiDistinti.selectProgrRigettoNonInviatoListaRigetti();
+            numeProgr = dis.selectProgrRigettoNonInviatoListaRigetti();
             DataSet ds = new DataSet();
             SqlCeConnection conn = null;
 
@@ -287,7 +287,7 @@ namespace elneTo.dataLayer
         public DataSet getListaRigettiAggiorna()
         {
             int numeProgr = -1;
-            DL_MV2J_DIS dalEpartecipantiDistinti = new DL_MV2J_DIS();
+            DL_MV2J_DIS dis = new DL_MV2J_DIS();
 
             // This parse is outside the try block, so a missing or non-numeric stored progressive
             // throws to the caller instead of showing a message.

@@ -11,8 +11,7 @@ namespace elneTo.dataLayer
         /// </summary>
         public DataSet select()
         {
-            DataSet dsRet = new DataSet();
-            return dsRet;
+            return new DataSet();
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace elneTo.dataLayer
 
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 conn.Open();
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "MV2J_ETI");
                 conn.Close();
             }
@@ -114,7 +114,7 @@ namespace elneTo.dataLayer
 
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 conn.Open();
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "MV2J_ETI");
                 conn.Close();
             }
@@ -177,7 +177,7 @@ namespace elneTo.dataLayer
 
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 conn.Open();
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "MV2J_ETI");
                 conn.Close();
             }
@@ -230,7 +230,7 @@ namespace elneTo.dataLayer
 
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 conn.Open();
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "MV2J_ETI");
                 conn.Close();
             }
@@ -311,7 +311,7 @@ namespace elneTo.dataLayer
                 cmd.Parameters.AddWithValue("@PROGR_SN", progr_sn);
 
           
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "COUNT");
 
 
@@ -398,7 +398,7 @@ namespace elneTo.dataLayer
                 SqlCeCommand cmd = new SqlCeCommand(strSql, conn);
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "MAXANNUALE");
                 DataTable dt = ds.Tables["MAXANNUALE"];
 
@@ -460,7 +460,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 cmd.Parameters.AddWithValue("@PARTITA", partita);
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "MAXANNUALE");
                 DataTable dt = ds.Tables["MAXANNUALE"];
 
@@ -663,7 +663,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 cmd.Parameters.AddWithValue("@PROGR_SN", progr_sn);
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "QTAETICHETTATO");
                 DataTable dt = ds.Tables["QTAETICHETTATO"];
 
@@ -710,7 +710,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 cmd.Parameters.AddWithValue("@PROGR_SN", progr_sn);
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "NETICHETTATO");
                 DataTable dt = ds.Tables["NETICHETTATO"];
 
@@ -832,7 +832,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
                 cmd.Parameters.AddWithValue("@ID", id);
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "NUMEROSTAMPE");
                 DataTable dt = ds.Tables["NUMEROSTAMPE"];
 
@@ -879,7 +879,7 @@ namespace elneTo.dataLayer
                 SqlCeCommand cmd = new SqlCeCommand("SELECT * FROM  MV2J_ETI WHERE FLAG_INVIO IS NULL ", conn);
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "ETICHETTE");
 
                 if (ds.Tables.Count > 0)
@@ -974,7 +974,7 @@ namespace elneTo.dataLayer
                 SqlCeCommand cmd = new SqlCeCommand("SELECT * FROM  MV2J_ETI WHERE FLAG_INVIO IS NULL ", conn);
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "ETICHETTE");
 
                 if (ds.Tables.Count > 0)
@@ -1038,7 +1038,7 @@ namespace elneTo.dataLayer
 
 
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "MINID");
                 DataTable dt = ds.Tables["MINID"];
 
@@ -1093,7 +1093,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
 
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "MAXANNUALE");
                 DataTable dt = ds.Tables["MAXANNUALE"];
 
@@ -1213,7 +1213,7 @@ namespace elneTo.dataLayer
                 SqlCeCommand cmd = new SqlCeCommand("SELECT count(partita) FROM MV2J_PARTITA", conn);
                 SqlCeDataAdapter da = new SqlCeDataAdapter();
 
-                da.SelectCommand = (SqlCeCommand)cmd;
+                da.SelectCommand = cmd;
                 da.Fill(ds, "partita");
                 DataTable dt = ds.Tables["partita"];
 

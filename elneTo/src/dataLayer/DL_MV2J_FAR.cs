@@ -25,7 +25,7 @@ namespace elneTo.dataLayer
         /// </summary>
         public DataSet select(string progr)
         {
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 SqlCeConnection connect = new SqlCeConnection(App.GB.connstr);
@@ -36,7 +36,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adp = new SqlCeDataAdapter();
                 comando.Parameters.AddWithValue("@PROGR", progr);
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "FAR");
+                adp.Fill(ds, "FAR");
 
             }
             catch (Exception e)
@@ -45,7 +45,7 @@ namespace elneTo.dataLayer
                 MessageBoxEx.Show(e.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
             }
 
-            return QRWPF;
+            return ds;
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace elneTo.dataLayer
         /// </summary>
         public DataSet selectPescataNonInviata(string flag_tonnoRosso)
         {
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 SqlCeConnection connect = new SqlCeConnection(App.GB.connstr);
@@ -66,7 +66,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adp = new SqlCeDataAdapter();
                 connect.Open();
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "MV2JFAR");
+                adp.Fill(ds, "MV2JFAR");
                 connect.Close();
 
             }
@@ -75,7 +75,7 @@ namespace elneTo.dataLayer
 
                 MessageBoxEx.Show(e.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
             }
-            return QRWPF;
+            return ds;
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace elneTo.dataLayer
         /// <returns></returns>
         public DataSet selectPescateNonInviate(string cf)
         {
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 SqlCeConnection connect = new SqlCeConnection(App.GB.connstr);
@@ -97,7 +97,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adp = new SqlCeDataAdapter();
                 connect.Open();
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "MV2JFAR");
+                adp.Fill(ds, "MV2JFAR");
                 connect.Close();
 
             }
@@ -106,7 +106,7 @@ namespace elneTo.dataLayer
 
                 MessageBoxEx.Show(e.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
             }
-            return QRWPF;
+            return ds;
         }
 
         /// <summary>
@@ -119,12 +119,12 @@ namespace elneTo.dataLayer
          public DataSet selectPescataInviata(string flag_tonnoRosso, string id_trip, string data)
         {
             string progr = this.selectMaxProgr();
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             // selectMaxProgr gives "" when the table is empty, so there is nothing to filter and
             // an empty DataSet with no tables is returned.
             if (progr == "")
             {
-                return QRWPF;
+                return ds;
             }
 
             try
@@ -158,7 +158,7 @@ namespace elneTo.dataLayer
                 SqlCeDataAdapter adp = new SqlCeDataAdapter();
                 connect.Open();
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "MV2JFAR");
+                adp.Fill(ds, "MV2JFAR");
                 connect.Close();
 
             }
@@ -167,7 +167,7 @@ namespace elneTo.dataLayer
 
                 MessageBoxEx.Show(e.Message, "Errore", MessageBoxButton.OK, MessageBoxImage.Warning, TextAlignment.Center);
             }
-            return QRWPF;
+            return ds;
         }
 
 
@@ -178,7 +178,7 @@ namespace elneTo.dataLayer
         public string selectMaxProgr()
         {
 
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             string progr = "";
             try
             {
@@ -187,9 +187,9 @@ namespace elneTo.dataLayer
                 SqlCeCommand comando = new SqlCeCommand("SELECT MAX(PROGR) FROM MV2J_FAR", connect);
                 SqlCeDataAdapter adp = new SqlCeDataAdapter();
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "MAX");
+                adp.Fill(ds, "MAX");
 
-                DataTable dt = QRWPF.Tables["MAX"];
+                DataTable dt = ds.Tables["MAX"];
 
                 if (dt.Rows.Count != 0)
                 {
@@ -275,7 +275,7 @@ namespace elneTo.dataLayer
         /// <returns></returns>
         public bool attrezziOspeciePresenti(string progr)
         {
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 SqlCeConnection connect = new SqlCeConnection(App.GB.connstr);
@@ -290,9 +290,9 @@ namespace elneTo.dataLayer
                 comando.Parameters.AddWithValue("@PROGRFSPE", progr);
                 comando.Parameters.AddWithValue("@PROGRFGEA", progr);
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "CODICEPRESENTE");
+                adp.Fill(ds, "CODICEPRESENTE");
 
-                DataTable dt = QRWPF.Tables["CODICEPRESENTE"];
+                DataTable dt = ds.Tables["CODICEPRESENTE"];
 
                 connect.Close();
                 if (dt.Rows.Count != 0)
@@ -353,7 +353,7 @@ namespace elneTo.dataLayer
         {
             Boolean trovato = false;
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 connect = new SqlCeConnection(App.GB.connstr);
@@ -365,12 +365,12 @@ namespace elneTo.dataLayer
                 connect.Open();
 
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count != 0)
+                    if (ds.Tables[0].Rows.Count != 0)
                     {
-                        if (QRWPF.Tables[0].Rows[0]["EXIST"].ToString().Equals("1"))
+                        if (ds.Tables[0].Rows[0]["EXIST"].ToString().Equals("1"))
                             trovato = true;
                         else
                             trovato = false;
@@ -653,7 +653,7 @@ namespace elneTo.dataLayer
         {
             Boolean result = false;
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 connect = new SqlCeConnection(App.GB.connstr);
@@ -666,12 +666,12 @@ namespace elneTo.dataLayer
                 comando.Parameters.AddWithValue("@PROGR", progressivoPescata);
 
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count != 0)
+                    if (ds.Tables[0].Rows.Count != 0)
                     {
-                        if (QRWPF.Tables[0].Rows[0]["FLAG_PARTNER"].ToString().Equals("1"))
+                        if (ds.Tables[0].Rows[0]["FLAG_PARTNER"].ToString().Equals("1"))
                             result = true;
                         else
                             result = false;
@@ -699,7 +699,7 @@ namespace elneTo.dataLayer
         {
             Boolean result = false;
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 connect = new SqlCeConnection(App.GB.connstr);
@@ -712,12 +712,12 @@ namespace elneTo.dataLayer
                 comando.Parameters.AddWithValue("@PROGR", progressivoPescata);
 
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count != 0)
+                    if (ds.Tables[0].Rows.Count != 0)
                     {
-                        if (QRWPF.Tables[0].Rows[0]["GES_GER"].ToString().Equals("1"))
+                        if (ds.Tables[0].Rows[0]["GES_GER"].ToString().Equals("1"))
                             result = true;
                         else
                             result = false;
@@ -745,7 +745,7 @@ namespace elneTo.dataLayer
         {
             Boolean result = false;
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 connect = new SqlCeConnection(App.GB.connstr);
@@ -758,12 +758,12 @@ namespace elneTo.dataLayer
                 comando.Parameters.AddWithValue("@PROGR", progressivoPescata);
 
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count != 0)
+                    if (ds.Tables[0].Rows.Count != 0)
                     {
-                        if (QRWPF.Tables[0].Rows[0]["GIL"].ToString().Equals("1"))
+                        if (ds.Tables[0].Rows[0]["GIL"].ToString().Equals("1"))
                             result = true;
                         else
                             result = false;
@@ -792,7 +792,7 @@ namespace elneTo.dataLayer
         {
             Boolean result = false;
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 connect = new SqlCeConnection(App.GB.connstr);
@@ -805,10 +805,10 @@ namespace elneTo.dataLayer
                 comando.Parameters.AddWithValue("@PROGR", progressivoPescata);
 
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count > 0)
+                    if (ds.Tables[0].Rows.Count > 0)
                     {
                         result = true;
                     }
@@ -836,7 +836,7 @@ namespace elneTo.dataLayer
         {
             Boolean result = false;
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 connect = new SqlCeConnection(App.GB.connstr);
@@ -850,10 +850,10 @@ namespace elneTo.dataLayer
                 comando.Parameters.AddWithValue("@IR", App.GB.ir);
 
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count > 0)
+                    if (ds.Tables[0].Rows.Count > 0)
                     {
                         result = true;
                     }
@@ -871,10 +871,10 @@ namespace elneTo.dataLayer
                 adp1.SelectCommand = comando1;
                 // The second Fill goes into the same "EXIST" table, so Tables[0] holds rows from
                 // both queries. A GER hit alone is enough to keep the result true.
-                adp1.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp1.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count > 0)
+                    if (ds.Tables[0].Rows.Count > 0)
                     {
                         result = true;
                     }
@@ -1300,7 +1300,7 @@ string GE, string durata, string numeroOperazioni, Boolean flagGesGer, string lt
         {
             Boolean result = false;
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 connect = new SqlCeConnection(App.GB.connstr);
@@ -1313,12 +1313,12 @@ string GE, string durata, string numeroOperazioni, Boolean flagGesGer, string lt
                 comando.Parameters.AddWithValue("@PROGR", progressivoPescata);
 
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count != 0)
+                    if (ds.Tables[0].Rows.Count != 0)
                     {
-                        if (QRWPF.Tables[0].Rows[0]["CODE1"].ToString().Equals("55"))
+                        if (ds.Tables[0].Rows[0]["CODE1"].ToString().Equals("55"))
                             result = true;
                         else
                             result = false;
@@ -1346,7 +1346,7 @@ string GE, string durata, string numeroOperazioni, Boolean flagGesGer, string lt
         {
             string result = "";
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 connect = new SqlCeConnection(App.GB.connstr);
@@ -1359,12 +1359,12 @@ string GE, string durata, string numeroOperazioni, Boolean flagGesGer, string lt
                 comando.Parameters.AddWithValue("@PROGR", progressivoPescata);
 
                 adp.SelectCommand = comando;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count != 0)
+                    if (ds.Tables[0].Rows.Count != 0)
                     {
-                        result = QRWPF.Tables[0].Rows[0]["DENOM"].ToString();
+                        result = ds.Tables[0].Rows[0]["DENOM"].ToString();
                     }
 
                 }
@@ -1536,7 +1536,7 @@ string GE, string durata, string numeroOperazioni, Boolean flagGesGer, string lt
         {
             Boolean result = false;
             SqlCeConnection connect = null;
-            DataSet QRWPF = new DataSet();
+            DataSet ds = new DataSet();
             // Today's date at 12:00:00 is written as dd/MM/yyyy under it-IT so that it matches
             // CONVERT style 103, for example "05/03/2024 12:00:00". The count is over all trips,
             // not only the current one.
@@ -1550,14 +1550,14 @@ string GE, string durata, string numeroOperazioni, Boolean flagGesGer, string lt
                 connect.Open();
 
                 adp.SelectCommand = cmd;
-                adp.Fill(QRWPF, "EXIST");
-                if (QRWPF.Tables[0] != null)
+                adp.Fill(ds, "EXIST");
+                if (ds.Tables[0] != null)
                 {
-                    if (QRWPF.Tables[0].Rows.Count != 0)
+                    if (ds.Tables[0].Rows.Count != 0)
                     {
                         // COUNT always returns one row, so the result is true only when the count
                         // is not "0".
-                        if (!QRWPF.Tables[0].Rows[0]["PROGR"].ToString().Equals("0"))
+                        if (!ds.Tables[0].Rows[0]["PROGR"].ToString().Equals("0"))
                             result = true;
 
                     }

@@ -1194,7 +1194,7 @@ namespace elneTo.dataLayer
         public StatoSovranita GetInfoStatoSovranita(string sov_water)
         {
             string progr_viaggio = Utility.getUltimoProgrDep();
-            StatoSovranita risultato = new StatoSovranita { UltimoEvento = "NESSUNO", ProssimoStep = "NOTIFICA ENTRATA" };
+            StatoSovranita risultato = new StatoSovranita { UltimoEvento = inOutEvento.Nessuno, ProssimoStep = inOutEvento.Notifica };
 
             using (SqlCeConnection con = new SqlCeConnection(App.GB.connstr))
             {
@@ -1230,9 +1230,9 @@ namespace elneTo.dataLayer
             }
 
             // Definiamo l'evento che deve fare l'utente DOPO quello che è stato fatto
-            if (risultato.UltimoEvento == "NOTIFICA ENTRATA") risultato.ProssimoStep = "ENTRATA";
-            else if (risultato.UltimoEvento == "ENTRATA") risultato.ProssimoStep = "USCITA";
-            else risultato.ProssimoStep = "NOTIFICA ENTRATA";
+            if (risultato.UltimoEvento == inOutEvento.Notifica) risultato.ProssimoStep = inOutEvento.Entrata;
+            else if (risultato.UltimoEvento == inOutEvento.Entrata) risultato.ProssimoStep = inOutEvento.Uscita;
+            else risultato.ProssimoStep = inOutEvento.Notifica;
 
             return risultato;
         }

@@ -61,10 +61,10 @@ namespace elneTo.pdf
             // The six columns have weights 10:15:15:15:10:15, which sum to 80. The
             // registration-number label gets 15/80 of the table because its text is the longest
             // label in the row.
-            PdfPTable eUIeMISBANIFTableau = new PdfPTable(6);
-            var widtheUIeMISBANIFTableau = new float[] { 10f, 15f, 15f, 15f, 10f, 15f };
-            eUIeMISBANIFTableau.SetTotalWidth(widtheUIeMISBANIFTableau);
-            eUIeMISBANIFTableau.WidthPercentage = 85;
+            PdfPTable tableIdUeMiBandiera = new PdfPTable(6);
+            var widthsIdUeMiBandiera = new float[] { 10f, 15f, 15f, 15f, 10f, 15f };
+            tableIdUeMiBandiera.SetTotalWidth(widthsIdUeMiBandiera);
+            tableIdUeMiBandiera.WidthPercentage = 85;
 
             PdfPCell idUECell = new PdfPCell(new Phrase("ID UE: ", TIMES_ROMAN_BOLD));
             nomeCell.HorizontalAlignment = Element.ALIGN_LEFT;
@@ -81,13 +81,13 @@ namespace elneTo.pdf
             PdfPCell bandieraValore = new PdfPCell(new Phrase(statoBandiera, TIMES_ROMAN));
             bandieraValore.HorizontalAlignment = Element.ALIGN_LEFT;
 
-            eUIeMISBANIFTableau.AddCell(idUECell);
-            eUIeMISBANIFTableau.AddCell(idUEvalore);
-            eUIeMISBANIFTableau.AddCell(numeroMICell);
-            eUIeMISBANIFTableau.AddCell(numeroMIValore);
-            eUIeMISBANIFTableau.AddCell(bandieraCell);
-            eUIeMISBANIFTableau.AddCell(bandieraValore);
-            pdf.Add(eUIeMISBANIFTableau);
+            tableIdUeMiBandiera.AddCell(idUECell);
+            tableIdUeMiBandiera.AddCell(idUEvalore);
+            tableIdUeMiBandiera.AddCell(numeroMICell);
+            tableIdUeMiBandiera.AddCell(numeroMIValore);
+            tableIdUeMiBandiera.AddCell(bandieraCell);
+            tableIdUeMiBandiera.AddCell(bandieraValore);
+            pdf.Add(tableIdUeMiBandiera);
 
             // Border = 0 makes this single-cell table read as a subheading rather than a boxed
             // field, matching the title row at the top.
@@ -229,10 +229,10 @@ namespace elneTo.pdf
 
 
 
-            PdfPTable eUIeMISBANIFTableau = new PdfPTable(6);
-            var widtheUIeMISBANIFTableau = new float[] { 10f, 15f, 10f, 15f, 10f, 15f };
-            eUIeMISBANIFTableau.SetTotalWidth(widtheUIeMISBANIFTableau);
-            eUIeMISBANIFTableau.WidthPercentage = 85;
+            PdfPTable tableIdUeMiBandiera = new PdfPTable(6);
+            var widthsIdUeMiBandiera = new float[] { 10f, 15f, 10f, 15f, 10f, 15f };
+            tableIdUeMiBandiera.SetTotalWidth(widthsIdUeMiBandiera);
+            tableIdUeMiBandiera.WidthPercentage = 85;
 
             // Longitude comes before latitude in this row. The coordinate rows further down put
             // latitude first, so swapping arguments at a call site would not be visible from the
@@ -252,13 +252,13 @@ namespace elneTo.pdf
             PdfPCell bandieraValore = new PdfPCell(new Phrase(id_zona_sforzo, TIMES_ROMAN));
             bandieraValore.HorizontalAlignment = Element.ALIGN_LEFT;
 
-            eUIeMISBANIFTableau.AddCell(idUECell);
-            eUIeMISBANIFTableau.AddCell(idUEvalore);
-            eUIeMISBANIFTableau.AddCell(numeroMICell);
-            eUIeMISBANIFTableau.AddCell(numeroMIValore);
-            eUIeMISBANIFTableau.AddCell(bandieraCell);
-            eUIeMISBANIFTableau.AddCell(bandieraValore);
-            pdf.Add(eUIeMISBANIFTableau);
+            tableIdUeMiBandiera.AddCell(idUECell);
+            tableIdUeMiBandiera.AddCell(idUEvalore);
+            tableIdUeMiBandiera.AddCell(numeroMICell);
+            tableIdUeMiBandiera.AddCell(numeroMIValore);
+            tableIdUeMiBandiera.AddCell(bandieraCell);
+            tableIdUeMiBandiera.AddCell(bandieraValore);
+            pdf.Add(tableIdUeMiBandiera);
 
             aggiungiRigaBianca10(ref pdf);
 
@@ -306,10 +306,10 @@ namespace elneTo.pdf
 
 
 
-            PdfPTable eUIeMISBANIFTableau = new PdfPTable(6);
-            var widtheUIeMISBANIFTableau = new float[] { 10f, 15f, 10f, 15f, 10f, 15f };
-            eUIeMISBANIFTableau.SetTotalWidth(widtheUIeMISBANIFTableau);
-            eUIeMISBANIFTableau.WidthPercentage = 85;
+            PdfPTable tableIdUeMiBandiera = new PdfPTable(6);
+            var widthsIdUeMiBandiera = new float[] { 10f, 15f, 10f, 15f, 10f, 15f };
+            tableIdUeMiBandiera.SetTotalWidth(widthsIdUeMiBandiera);
+            tableIdUeMiBandiera.WidthPercentage = 85;
 
             PdfPCell idUECell = new PdfPCell(new Phrase("Longitudine: ", TIMES_ROMAN_BOLD));
             nomeCell.HorizontalAlignment = Element.ALIGN_LEFT;
@@ -326,13 +326,13 @@ namespace elneTo.pdf
             PdfPCell bandieraValore = new PdfPCell(new Phrase(id_zona_sforzo, TIMES_ROMAN));
             bandieraValore.HorizontalAlignment = Element.ALIGN_LEFT;
 
-            eUIeMISBANIFTableau.AddCell(idUECell);
-            eUIeMISBANIFTableau.AddCell(idUEvalore);
-            eUIeMISBANIFTableau.AddCell(numeroMICell);
-            eUIeMISBANIFTableau.AddCell(numeroMIValore);
-            eUIeMISBANIFTableau.AddCell(bandieraCell);
-            eUIeMISBANIFTableau.AddCell(bandieraValore);
-            pdf.Add(eUIeMISBANIFTableau);
+            tableIdUeMiBandiera.AddCell(idUECell);
+            tableIdUeMiBandiera.AddCell(idUEvalore);
+            tableIdUeMiBandiera.AddCell(numeroMICell);
+            tableIdUeMiBandiera.AddCell(numeroMIValore);
+            tableIdUeMiBandiera.AddCell(bandieraCell);
+            tableIdUeMiBandiera.AddCell(bandieraValore);
+            pdf.Add(tableIdUeMiBandiera);
 
             aggiungiRigaBianca10(ref pdf);
 
@@ -382,10 +382,10 @@ namespace elneTo.pdf
 
             // Weights 3:15:3:15 sum to 36, so each label column is 3/36, about 8% of the table.
             // Short labels such as "ID UE: " may wrap within that space.
-            PdfPTable eUIeMISBANIFTableau = new PdfPTable(4);
-            var widtheUIeMISBANIFTableau = new float[] { 3f, 15f, 3f, 15f};
-            eUIeMISBANIFTableau.SetTotalWidth(widtheUIeMISBANIFTableau);
-            eUIeMISBANIFTableau.WidthPercentage = 85;
+            PdfPTable tableIdUeMiBandiera = new PdfPTable(4);
+            var widthsIdUeMiBandiera = new float[] { 3f, 15f, 3f, 15f};
+            tableIdUeMiBandiera.SetTotalWidth(widthsIdUeMiBandiera);
+            tableIdUeMiBandiera.WidthPercentage = 85;
 
             PdfPCell idUECell = new PdfPCell(new Phrase("ID UE: ", TIMES_ROMAN_BOLD));
             nomeCell.HorizontalAlignment = Element.ALIGN_LEFT;
@@ -398,12 +398,12 @@ namespace elneTo.pdf
             numeroMIValore.HorizontalAlignment = Element.ALIGN_LEFT;
 
      
-            eUIeMISBANIFTableau.AddCell(idUECell);
-            eUIeMISBANIFTableau.AddCell(idUEvalore);
-            eUIeMISBANIFTableau.AddCell(numeroMICell);
-            eUIeMISBANIFTableau.AddCell(numeroMIValore);
+            tableIdUeMiBandiera.AddCell(idUECell);
+            tableIdUeMiBandiera.AddCell(idUEvalore);
+            tableIdUeMiBandiera.AddCell(numeroMICell);
+            tableIdUeMiBandiera.AddCell(numeroMIValore);
         
-            pdf.Add(eUIeMISBANIFTableau);
+            pdf.Add(tableIdUeMiBandiera);
 
             aggiungiRigaBianca10(ref pdf);
 

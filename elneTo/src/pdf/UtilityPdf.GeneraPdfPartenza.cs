@@ -251,20 +251,17 @@ namespace elneTo.pdf
                 string na = dsPeschereccio.Tables[0].Rows[0]["NA"].ToString();
                 string xr = dsPeschereccio.Tables[0].Rows[0]["XR"].ToString();
                 string rc = dsPeschereccio.Tables[0].Rows[0]["RC"].ToString();
-                string im = dsPeschereccio.Tables[0].Rows[0]["IN"].ToString();
-                // Here the local "ir" holds the IM column and "im" holds the IN column. The
-                // "Codice Iccat" value comes from IN and the "Numero Imo" value from IM, matching
-                // the labels below.
-                string ir = dsPeschereccio.Tables[0].Rows[0]["IM"].ToString();
+                string codiceIccat = dsPeschereccio.Tables[0].Rows[0]["IN"].ToString();
+                string numeroImo = dsPeschereccio.Tables[0].Rows[0]["IM"].ToString();
 
                 // Empty optional identifiers are shown as "N.P." so the label is never left
                 // without a value.
                 if (rc.Equals(""))
                     rc = "N.P.";
-                if (im.Equals(""))
-                    im = "N.P.";
-                if (ir.Equals(""))
-                    ir = "N.P.";
+                if (codiceIccat.Equals(""))
+                    codiceIccat = "N.P.";
+                if (numeroImo.Equals(""))
+                    numeroImo = "N.P.";
 
                 // Each label spans one column and its value spans two, which fills exactly one row
                 // of the three-column table.
@@ -303,7 +300,7 @@ namespace elneTo.pdf
                 xx3_.Colspan = 1;
                 xx3_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx3_ = new PdfPCell(new Phrase(im, TIMES_ROMAN_BOLD_26));
+                PdfPCell xxx3_ = new PdfPCell(new Phrase(codiceIccat, TIMES_ROMAN_BOLD_26));
                 xxx3_.Border = PdfPCell.NO_BORDER;
                 xxx3_.Colspan = 2;
                 xxx3_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
@@ -313,7 +310,7 @@ namespace elneTo.pdf
                 xx4_.Colspan = 1;
                 xx4_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx4_ = new PdfPCell(new Phrase(ir, TIMES_ROMAN_BOLD_26));
+                PdfPCell xxx4_ = new PdfPCell(new Phrase(numeroImo, TIMES_ROMAN_BOLD_26));
                 xxx4_.Border = PdfPCell.NO_BORDER;
                 xxx4_.Colspan = 2;
                 xxx4_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
@@ -531,17 +528,15 @@ namespace elneTo.pdf
                 string ir = dsPeschereccio.Tables[0].Rows[0]["IR"].ToString();
                 string xr = dsPeschereccio.Tables[0].Rows[0]["XR"].ToString();
                 string rc = dsPeschereccio.Tables[0].Rows[0]["RC"].ToString();
-                string im = dsPeschereccio.Tables[0].Rows[0]["IN"].ToString();
-                // ir2 holds the IM column and is shown as "Numero Imo", while "im" holds IN and is
-                // shown as "Codice Iccat". Keep these pairings if the columns are renamed.
-                string ir2 = dsPeschereccio.Tables[0].Rows[0]["IM"].ToString();
+                string codiceIccat = dsPeschereccio.Tables[0].Rows[0]["IN"].ToString();
+                string numeroImo = dsPeschereccio.Tables[0].Rows[0]["IM"].ToString();
 
                 if (rc.Equals(""))
                     rc = "N.P.";
-                if (im.Equals(""))
-                    im = "N.P.";
-                if (ir2.Equals(""))
-                    ir2 = "N.P.";
+                if (codiceIccat.Equals(""))
+                    codiceIccat = "N.P.";
+                if (numeroImo.Equals(""))
+                    numeroImo = "N.P.";
 
 
                 PdfPCell ir_ = new PdfPCell(new Phrase("Numero di Registro: ", TIMES_ROMAN_BOLD));
@@ -591,7 +586,7 @@ namespace elneTo.pdf
                 im_.Colspan = 2;
                 im_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell im2_ = new PdfPCell(new Phrase(im  , TIMES_ROMAN));
+                PdfPCell im2_ = new PdfPCell(new Phrase(codiceIccat  , TIMES_ROMAN));
                 im2_.Border = PdfPCell.NO_BORDER;
                 im2_.Colspan = 3;
                 im2_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
@@ -601,7 +596,7 @@ namespace elneTo.pdf
                 im3_.Colspan = 2;
                 im3_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell im4_ = new PdfPCell(new Phrase(ir2  , TIMES_ROMAN));
+                PdfPCell im4_ = new PdfPCell(new Phrase(numeroImo  , TIMES_ROMAN));
                 im4_.Border = PdfPCell.NO_BORDER;
                 im4_.Colspan = 3;
                 im4_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;

@@ -69,8 +69,8 @@ namespace elneTo.pdf
                 {
                     bool isBarcaPartner = false;
                     string dataOraEvento = ds.Tables[0].Rows[i]["DA_TI"].ToString();
-                    string trasbordoReso = ds.Tables[0].Rows[i]["LR"].ToString();
-                    string insufDoc = ds.Tables[0].Rows[i]["IS"].ToString();
+                    string lrPescata = ds.Tables[0].Rows[i]["LR"].ToString();
+                    string flagIspezione = ds.Tables[0].Rows[i]["IS"].ToString();
                     string flagTonnoRosso = ds.Tables[0].Rows[i]["FLAG_TONNOROSSO"].ToString();
 
                     string lat = ds.Tables[0].Rows[i]["LT"].ToString();
@@ -88,13 +88,13 @@ namespace elneTo.pdf
 
                     // Flag columns hold "1" for set; any other value, including empty or DBNull,
                     // prints as a blank box instead of "X".
-                    if (trasbordoReso.Equals("1"))
+                    if (lrPescata.Equals("1"))
                     {
-                        trasbordoReso = "X";
+                        lrPescata = "X";
                     }
                     else
                     {
-                        trasbordoReso = "";
+                        lrPescata = "";
                     }
 
                     string flagPartner = ds.Tables[0].Rows[i]["FLAG_PARTNER"].ToString();
@@ -109,13 +109,13 @@ namespace elneTo.pdf
                         flagPartner = "";
                     }
 
-                    if (insufDoc.Equals("1"))
+                    if (flagIspezione.Equals("1"))
                     {
-                        insufDoc = "X";
+                        flagIspezione = "X";
                     }
                     else
                     {
-                        insufDoc = "";
+                        flagIspezione = "";
                     }
 
                     //nella stampa presente non viene utilizzato il flag per l utilizzo o meno delle coordinate, quindi
@@ -129,7 +129,7 @@ namespace elneTo.pdf
                     core.GPS.ConvertiCoordinate(lon, lat,out lonGrad, out latGrad);
 
                     aggiungiIntestazioneDichiarazionePesca(ref pdf, dataOraEvento, latGrad, lonGrad
-                        , trasbordoReso, flagPartner, insufDoc, zona_gsa, zona_gfcm,zona_fao, attrezzoUsato);
+                        , lrPescata, flagPartner, flagIspezione, zona_gsa, zona_gfcm,zona_fao, attrezzoUsato);
 
                     // With no gear rows only the event header is printed: no partner list, no
                     // bluefin blocks, no gear and no species lists.
@@ -253,12 +253,9 @@ namespace elneTo.pdf
                 }
             }
         }
-        /// <summary>
-        /// The parameter is named cont_cvt but carries the CVO key taken from CONT_CVO.
-        /// </summary>
-        private void aggiungiSpecieCVO(ref Document pdf, string progr, string cont_cvt)
+        private void aggiungiSpecieCVO(ref Document pdf, string progr, string cont_cvo)
         {
-            DataSet ds = estraiCvoSpe(progr, cont_cvt);
+            DataSet ds = estraiCvoSpe(progr, cont_cvo);
             for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
             {
                 string conteggioCvo = Utility.ConverteDaObjectToStringaDecimal(ds.Tables[0].Rows[i]["NQ"]);
@@ -359,10 +356,6 @@ namespace elneTo.pdf
 
             }
         }
-        /// <summary>
-        /// The column names do not match the variables: LUNGHEZZA is held in numero_targhetta,
-        /// TARGHETTA_CODE in nrc and STATO_DESC in NrScSN, and they are passed in that order.
-        /// </summary>
         private void aggiungiListaSensibili(ref Document pdf, String progr)
         {
             DataSet ds = estraiListaSensibili(progr);
@@ -373,15 +366,15 @@ namespace elneTo.pdf
                 {
                     string desNomC = ds.Tables[0].Rows[i]["NAME"].ToString();
                     string Peso = Utility.ConverteDaObjectToStringaDecimal(ds.Tables[0].Rows[i]["PESO"]);
-                    string NrScSN = ds.Tables[0].Rows[i]["STATO_DESC"].ToString();
-                    string nrc = ds.Tables[0].Rows[i]["TARGHETTA_CODE"].ToString();
-                    string numero_targhetta = ds.Tables[0].Rows[i]["LUNGHEZZA"].ToString();
+                    string stato = ds.Tables[0].Rows[i]["STATO_DESC"].ToString();
+                    string targhettaCode = ds.Tables[0].Rows[i]["TARGHETTA_CODE"].ToString();
+                    string lunghezza = ds.Tables[0].Rows[i]["LUNGHEZZA"].ToString();
                     string trapline = ds.Tables[0].Rows[i]["TRAPLINE"].ToString();
                     string azione = ds.Tables[0].Rows[i]["AZIONE_DESC"].ToString();
                     string flagTR = "";
                     string color = "";
 
-                    aggiungiSezioneSpecieSensibili(ref pdf,desNomC,NrScSN,Peso,numero_targhetta,nrc,trapline,flagTR,color,azione);
+                    aggiungiSezioneSpecieSensibili(ref pdf,desNomC,stato,Peso,lunghezza,targhettaCode,trapline,flagTR,color,azione);
 
                 }
             }

@@ -148,11 +148,11 @@ namespace elneTo.pdf
                     string da_ti = ds.Tables[0].Rows[i]["DA_TI"].ToString();
                     string po = ds.Tables[0].Rows[i]["PO"].ToString();
                     string irTrasbordoCedente = ds.Tables[0].Rows[i]["IRT"].ToString();
-                    string trasbTonniCatturaCedente = ds.Tables[0].Rows[i]["TT"].ToString();
-                    string trasbortoCala = ds.Tables[0].Rows[i]["TC"].ToString();
+                    string idRadioCedente = ds.Tables[0].Rows[i]["TT"].ToString();
+                    string paeseCedente = ds.Tables[0].Rows[i]["TC"].ToString();
                     string irNaveRicevente = ds.Tables[0].Rows[i]["RF"].ToString();
-                    string trasbTonniCatturaRicevente = ds.Tables[0].Rows[i]["TF"].ToString();
-                    string flagBandiera = ds.Tables[0].Rows[i]["FC"].ToString();
+                    string idRadioRicevente = ds.Tables[0].Rows[i]["TF"].ToString();
+                    string paeseRicevente = ds.Tables[0].Rows[i]["FC"].ToString();
                     bool flag_tonnoRosso = (ds.Tables[0].Rows[i]["FLAG_TONNOROSSO"].ToString().Equals("1"));
 
                     if (!Utility_di_validazione.isEmpty(po))
@@ -179,13 +179,13 @@ namespace elneTo.pdf
                     // it matches both, both are printed.
                     if (this.ir.ToUpper().Equals(irTrasbordoCedente.ToUpper()))
                     {
-                        aggiungiSezioneInfoNave(ref pdf, "info nave cedente", irNaveRicevente, trasbTonniCatturaRicevente, dlpaes.selectNomeBySigla(flagBandiera));
+                        aggiungiSezioneInfoNave(ref pdf, "info nave cedente", irNaveRicevente, idRadioRicevente, dlpaes.selectNomeBySigla(paeseRicevente));
                     }
                     if (this.ir.ToUpper().Equals(irNaveRicevente.ToUpper()))
                     {
                         // In this branch the flag is looked up from the TC column, while the
                         // branch above uses FC.
-                        aggiungiSezioneInfoNave(ref pdf, "info nave ricevente", irTrasbordoCedente, trasbTonniCatturaCedente, dlpaes.selectNomeBySigla(trasbortoCala));
+                        aggiungiSezioneInfoNave(ref pdf, "info nave ricevente", irTrasbordoCedente, idRadioCedente, dlpaes.selectNomeBySigla(paeseCedente));
                     }
 
                     aggiungiRigaBianca10(ref pdf);

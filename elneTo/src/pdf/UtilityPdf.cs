@@ -198,19 +198,19 @@ namespace elneTo.pdf
                 var writer = PdfWriter.GetInstance(doc, new FileStream(file, FileMode.Create));
 
                 //ricava dati peschereccio
-                DataSet cmdPeschereccio = estraiPeschereccio(App.GB.ir);
-                String ircs = cmdPeschereccio.Tables[0].Rows[0]["NA"].ToString();
-                String marinavmi = cmdPeschereccio.Tables[0].Rows[0]["XR"].ToString();
-                String matricola = cmdPeschereccio.Tables[0].Rows[0]["RC"].ToString();
-                String imbarca = cmdPeschereccio.Tables[0].Rows[0]["IN"].ToString();
-                String comune = cmdPeschereccio.Tables[0].Rows[0]["IM"].ToString();
+                DataSet dsPeschereccio = estraiPeschereccio(App.GB.ir);
+                String nomePeschereccio = dsPeschereccio.Tables[0].Rows[0]["NA"].ToString();
+                String targa = dsPeschereccio.Tables[0].Rows[0]["XR"].ToString();
+                String matricola = dsPeschereccio.Tables[0].Rows[0]["RC"].ToString();
+                String codiceIccat = dsPeschereccio.Tables[0].Rows[0]["IN"].ToString();
+                String numeroImo = dsPeschereccio.Tables[0].Rows[0]["IM"].ToString();
                 // Empty vessel fields are shown as "N.P." rather than left blank.
                 if (matricola.Equals(""))
                     matricola = "N.P.";
-                if (imbarca.Equals(""))
-                    imbarca = "N.P.";
-                if (comune.Equals(""))
-                    comune = "N.P.";
+                if (codiceIccat.Equals(""))
+                    codiceIccat = "N.P.";
+                if (numeroImo.Equals(""))
+                    numeroImo = "N.P.";
                 //====================================================
                 writer.PageEvent = this;
 
@@ -267,9 +267,8 @@ namespace elneTo.pdf
                     prodotto = etiRow["DESC_MET_PROD"].ToString();
                     flagSottotaglia = etiRow["FLAG_SOTTOTAGLIA"].ToString();
 
-                    // iBasPesId
                     string ma = "-";
-                    string calcPesId = "";
+                    string irPartner = "";
                     // The partner id is taken from the lot code: the text after the first '-', up
                     // to the first '/'. It is computed only when a '-' appears past the first
                     // character, otherwise it stays empty and no partner is printed.
@@ -279,7 +278,7 @@ namespace elneTo.pdf
                         var result2 = partita.Substring(tra + 1);
                         var split = result2.Split('/');
 
-                        calcPesId = split[0];
+                        irPartner = split[0];
                     }
                     // A label already printed at least once (N_STAMPE > 0) gets the RISTAMPA
                     // banner under the barcodes. An empty or non-numeric N_STAMPE throws here.
@@ -287,7 +286,7 @@ namespace elneTo.pdf
                     aggiungiHeader(tableHeader, partita);
                     // Vertical alignment 4 is top and horizontal 1 is centre in iText.
                     PdfPCell cellaHeader = cellaContenitore(tableHeader, 4, 1, 20, 20, 0, 10);
-                    aggiungiInfoEtichetta(tableConservazione, nomePeschereccio: ircs, targa: marinavmi, specie: SN, descSpecie: descSpecie, descSpecieScie: etiRow["DESCR_SN_SCIE"].ToString(), prodotto: prodotto, dataCattura: periodo, qta: etiRow["QTA"].ToString(), fornitore: fornitore, zona: zona, conservazione: conservazione, numEsemplari: etiRow["NUM_ESEMPLARI"].ToString(), attrezzo: attrezzo, dataScadenza: dataScadenza, ir_partner: calcPesId);
+                    aggiungiInfoEtichetta(tableConservazione, nomePeschereccio: nomePeschereccio, targa: targa, specie: SN, descSpecie: descSpecie, descSpecieScie: etiRow["DESCR_SN_SCIE"].ToString(), prodotto: prodotto, dataCattura: periodo, qta: etiRow["QTA"].ToString(), fornitore: fornitore, zona: zona, conservazione: conservazione, numEsemplari: etiRow["NUM_ESEMPLARI"].ToString(), attrezzo: attrezzo, dataScadenza: dataScadenza, ir_partner: irPartner);
                     PdfPCell cellaInfo = cellaContenitore(tableConservazione, 1, 1, 20, 20, 0, 0);
                     tableContenitore.AddCell(cellaHeader);
                     tableContenitore.AddCell(cellaInfo);
