@@ -265,116 +265,116 @@ namespace elneTo.pdf
 
                 // Each label spans one column and its value spans two, which fills exactly one row
                 // of the three-column table.
-                PdfPCell xr_ = new PdfPCell(new Phrase("Nome Peschereccio: ", TIMES_ROMAN_BOLD));
-                xr_.Border = PdfPCell.NO_BORDER;
-                xr_.Colspan = 1;
-                xr_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelNa_ = new PdfPCell(new Phrase("Nome Peschereccio: ", TIMES_ROMAN_BOLD));
+                labelNa_.Border = PdfPCell.NO_BORDER;
+                labelNa_.Colspan = 1;
+                labelNa_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
                 PdfPCell na_ = new PdfPCell(new Phrase(na,TIMES_ROMAN_BOLD_26));
                 na_.Border = PdfPCell.NO_BORDER;
                 na_.Colspan = 2;
                 na_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xx_ = new PdfPCell(new Phrase("Targa: ", TIMES_ROMAN_BOLD));
-                xx_.Border = PdfPCell.NO_BORDER;
-                xx_.Colspan = 1;
-                xx_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelXr_ = new PdfPCell(new Phrase("Targa: ", TIMES_ROMAN_BOLD));
+                labelXr_.Border = PdfPCell.NO_BORDER;
+                labelXr_.Colspan = 1;
+                labelXr_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx_ = new PdfPCell(new Phrase(xr, TIMES_ROMAN_BOLD_26));
-                xxx_.Border = PdfPCell.NO_BORDER;
-                xxx_.Colspan = 2;
-                xxx_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell xr_ = new PdfPCell(new Phrase(xr, TIMES_ROMAN_BOLD_26));
+                xr_.Border = PdfPCell.NO_BORDER;
+                xr_.Colspan = 2;
+                xr_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xx2_ = new PdfPCell(new Phrase("Ircs Radio: ", TIMES_ROMAN_BOLD));
-                xx2_.Border = PdfPCell.NO_BORDER;
-                xx2_.Colspan = 1;
-                xx2_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelRc_ = new PdfPCell(new Phrase("Ircs Radio: ", TIMES_ROMAN_BOLD));
+                labelRc_.Border = PdfPCell.NO_BORDER;
+                labelRc_.Colspan = 1;
+                labelRc_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx2_ = new PdfPCell(new Phrase(rc, TIMES_ROMAN_BOLD_26));
-                xxx2_.Border = PdfPCell.NO_BORDER;
-                xxx2_.Colspan = 2;
-                xxx2_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell rc_ = new PdfPCell(new Phrase(rc, TIMES_ROMAN_BOLD_26));
+                rc_.Border = PdfPCell.NO_BORDER;
+                rc_.Colspan = 2;
+                rc_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
         
-                PdfPCell xx3_ = new PdfPCell(new Phrase("Codice Iccat: ", TIMES_ROMAN_BOLD));
-                xx3_.Border = PdfPCell.NO_BORDER;
-                xx3_.Colspan = 1;
-                xx3_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelIccat_ = new PdfPCell(new Phrase("Codice Iccat: ", TIMES_ROMAN_BOLD));
+                labelIccat_.Border = PdfPCell.NO_BORDER;
+                labelIccat_.Colspan = 1;
+                labelIccat_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx3_ = new PdfPCell(new Phrase(codiceIccat, TIMES_ROMAN_BOLD_26));
-                xxx3_.Border = PdfPCell.NO_BORDER;
-                xxx3_.Colspan = 2;
-                xxx3_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell iccat_ = new PdfPCell(new Phrase(codiceIccat, TIMES_ROMAN_BOLD_26));
+                iccat_.Border = PdfPCell.NO_BORDER;
+                iccat_.Colspan = 2;
+                iccat_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xx4_ = new PdfPCell(new Phrase("Numero Imo: ", TIMES_ROMAN_BOLD));
-                xx4_.Border = PdfPCell.NO_BORDER;
-                xx4_.Colspan = 1;
-                xx4_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelImo_ = new PdfPCell(new Phrase("Numero Imo: ", TIMES_ROMAN_BOLD));
+                labelImo_.Border = PdfPCell.NO_BORDER;
+                labelImo_.Colspan = 1;
+                labelImo_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx4_ = new PdfPCell(new Phrase(numeroImo, TIMES_ROMAN_BOLD_26));
-                xxx4_.Border = PdfPCell.NO_BORDER;
-                xxx4_.Colspan = 2;
-                xxx4_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell imo_ = new PdfPCell(new Phrase(numeroImo, TIMES_ROMAN_BOLD_26));
+                imo_.Border = PdfPCell.NO_BORDER;
+                imo_.Colspan = 2;
+                imo_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xx5_ = new PdfPCell(new Phrase("Specie: ", TIMES_ROMAN_BOLD));
-                xx5_.Border = PdfPCell.NO_BORDER;
-                xx5_.Colspan = 1;
-                xx5_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelSpecie_ = new PdfPCell(new Phrase("Specie: ", TIMES_ROMAN_BOLD));
+                labelSpecie_.Border = PdfPCell.NO_BORDER;
+                labelSpecie_.Colspan = 1;
+                labelSpecie_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
                 // SPECIE, QTA, ZONA and PRE are printed as they are, without the "N.P."
                 // substitution applied to the vessel fields.
-                PdfPCell xxx5_ = new PdfPCell(new Phrase( SPECIE, TIMES_ROMAN_BOLD_26));
-                xxx5_.Border = PdfPCell.NO_BORDER;
-                xxx5_.Colspan = 2;
-                xxx5_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell specie_ = new PdfPCell(new Phrase( SPECIE, TIMES_ROMAN_BOLD_26));
+                specie_.Border = PdfPCell.NO_BORDER;
+                specie_.Colspan = 2;
+                specie_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xx6_ = new PdfPCell(new Phrase("Quantita': ", TIMES_ROMAN_BOLD));
-                xx6_.Border = PdfPCell.NO_BORDER;
-                xx6_.Colspan = 1;
-                xx6_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelQta_ = new PdfPCell(new Phrase("Quantita': ", TIMES_ROMAN_BOLD));
+                labelQta_.Border = PdfPCell.NO_BORDER;
+                labelQta_.Colspan = 1;
+                labelQta_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx6_ = new PdfPCell(new Phrase(QTA, TIMES_ROMAN_BOLD_26));
-                xxx6_.Border = PdfPCell.NO_BORDER;
-                xxx6_.Colspan = 2;
-                xxx6_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell qta_ = new PdfPCell(new Phrase(QTA, TIMES_ROMAN_BOLD_26));
+                qta_.Border = PdfPCell.NO_BORDER;
+                qta_.Colspan = 2;
+                qta_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xx7_ = new PdfPCell(new Phrase("Zona: ", TIMES_ROMAN_BOLD));
-                xx7_.Border = PdfPCell.NO_BORDER;
-                xx7_.Colspan = 1;
-                xx7_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelZona_ = new PdfPCell(new Phrase("Zona: ", TIMES_ROMAN_BOLD));
+                labelZona_.Border = PdfPCell.NO_BORDER;
+                labelZona_.Colspan = 1;
+                labelZona_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx7_ = new PdfPCell(new Phrase(ZONA, TIMES_ROMAN_BOLD_26));
-                xxx7_.Border = PdfPCell.NO_BORDER;
-                xxx7_.Colspan = 2;
-                xxx7_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell zona_ = new PdfPCell(new Phrase(ZONA, TIMES_ROMAN_BOLD_26));
+                zona_.Border = PdfPCell.NO_BORDER;
+                zona_.Colspan = 2;
+                zona_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xx8_ = new PdfPCell(new Phrase("Presentazione: ", TIMES_ROMAN_BOLD));
-                xx8_.Border = PdfPCell.NO_BORDER;
-                xx8_.Colspan = 1;
-                xx8_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell labelPre_ = new PdfPCell(new Phrase("Presentazione: ", TIMES_ROMAN_BOLD));
+                labelPre_.Border = PdfPCell.NO_BORDER;
+                labelPre_.Colspan = 1;
+                labelPre_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                PdfPCell xxx8_ = new PdfPCell(new Phrase(PRE, TIMES_ROMAN_BOLD_26));
-                xxx8_.Border = PdfPCell.NO_BORDER;
-                xxx8_.Colspan = 2;
-                xxx8_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
+                PdfPCell pre_ = new PdfPCell(new Phrase(PRE, TIMES_ROMAN_BOLD_26));
+                pre_.Border = PdfPCell.NO_BORDER;
+                pre_.Colspan = 2;
+                pre_.HorizontalAlignment = PdfPCell.ALIGN_LEFT;
 
-                table.AddCell(xr_);
+                table.AddCell(labelNa_);
                 table.AddCell(na_);
-                table.AddCell(xx_);
-                table.AddCell(xxx_);
-                table.AddCell(xx2_);
-                table.AddCell(xxx2_);
-                table.AddCell(xx3_);
-                table.AddCell(xxx3_);
-                table.AddCell(xx4_);
-                table.AddCell(xxx4_);
-                table.AddCell(xx5_);
-                table.AddCell(xxx5_);
-                table.AddCell(xx6_);
-                table.AddCell(xxx6_);
-                table.AddCell(xx7_);
-                table.AddCell(xxx7_);
-                table.AddCell(xx8_);
-                table.AddCell(xxx8_);
+                table.AddCell(labelXr_);
+                table.AddCell(xr_);
+                table.AddCell(labelRc_);
+                table.AddCell(rc_);
+                table.AddCell(labelIccat_);
+                table.AddCell(iccat_);
+                table.AddCell(labelImo_);
+                table.AddCell(imo_);
+                table.AddCell(labelSpecie_);
+                table.AddCell(specie_);
+                table.AddCell(labelQta_);
+                table.AddCell(qta_);
+                table.AddCell(labelZona_);
+                table.AddCell(zona_);
+                table.AddCell(labelPre_);
+                table.AddCell(pre_);
 
             }
 
