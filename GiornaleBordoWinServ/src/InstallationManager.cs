@@ -301,7 +301,7 @@ namespace GiornaleBordoWinServ
         {
             try
             {
-                var fileReleaseSaved = Directory.EnumerateFiles(GlobalVariables.LogDbPath + "\\GiornaleDiBordo*.dll");
+                var fileReleaseSaved = Directory.EnumerateFiles(GlobalVariables.LogDbPath, "GiornaleDiBordo*.dll");
 
                 int MaxRelease = -1;
                 int PartRelease = 0;

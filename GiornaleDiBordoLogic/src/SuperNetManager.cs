@@ -554,7 +554,7 @@ namespace GiornaleBordoWinServ
                     // The report is then marked as not transmitted.
                     byte[] b64Test = Convert.FromBase64String(MessageToSend);
 
-                    ris = MessageToBase(flussiOut.ID_INVIO.ToString().PadLeft(6, '0'), "<MSG><DT>1111111111111111;zza;a;za;ITA123456789;12/06/2012 11:18:51;1;</DT><A><DT>106;30/09/2011 14:56:00;ITNAP;</DT><AB>FIX;;;;;;</AB><AB>PTB;50;;;;;</AB><AC>CRQ;200;;;;;;;;</AC><AC>MSP;200;;;;;;;;</AC></A></MSG><MSG><DT>1111111111111111;zza;a;za;ITA123456789;12/06/2012 11:18:51;1;</DT><A><DT>106;30/09/2011 14:56:00;ITNAP;</DT><AB>FIX;;;;;;</AB><AB>PTB;50;;;;;</AB><AC>CRQ;200;;;;;;;;</AC><AC>MSP;200;;;;;;;;</AC></A></MSG><MSG><DT>1111111111111111;zza;a;za;ITA123456789;12/06/2012 11:18:51;1;</DT><A><DT>106;30/09/2011 14:56:00;ITNAP;</DT><AB>FIX;;;;;;</AB><AB>PTB;50;;;;;</AB><AC>CRQ;200;;;;;;;;</AC><AC>MSP;200;;;;;;;;</AC></A></MSG><MSG><DT>1111111111111111;zza;a;za;ITA123456789;12/06/2012 11:18:51;1;</DT><A><DT>106;30/09/2011 14:56:00;ITNAP;</DT><AB>FIX;;;;;;</AB><AB>PTB;50;;;;;</AB><AC>CRQ;200;;;;;;;;</AC><AC>MSP;200;;;;;;;;</AC></A></MSG><MSG><DT>1111111111111111;zza;a;za;ITA123456789;12/06/2012 11:18:51;1;</DT><A><DT>106;30/09/2011 14:56:00;ITNAP;</DT><AB>FIX;;;;;;</AB><AB>PTB;50;;;;;</AB><AC>CRQ;200;;;;;;;;</AC><AC>MSP;200;;;;;;;;</AC></A></MSG>");
+                    ris = MessageToBase(flussiOut.ID_INVIO.ToString().PadLeft(6, '0'), MessageToSend);
 
                     if (ris != 0)
                     {
@@ -727,6 +727,10 @@ namespace GiornaleBordoWinServ
                         {
                             gestoreMessaggi.OpenConnection();
                             gestoreMessaggi.SetNonTrasmesso(this.flussiOut.IR, this.flussiOut.ID_INVIO, this.flussiOut.DATA_INVIO, this.flussiOut.TIPO_TRASPORTO);
+                        }
+                        catch (Exception exFlusso)
+                        {
+                            GlobalRoutines.WriteEventErrorMessage("Errore in aggiornamento flusso non trasmesso: " + exFlusso.Message);
                         }
                         finally
                         {

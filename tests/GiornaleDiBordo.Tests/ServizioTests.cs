@@ -61,6 +61,11 @@ namespace GiornaleDiBordo.Tests
                 AmbienteServizio.ScriviImpostazioni(config, new Dictionary<string, string> { { "ThraneCOMBaudRate", "2400" } });
                 DllSettings.LoadDllSettings();
                 Assert.Equal(2400, DllSettings.ThraneCOMBaudRate);
+
+                // The releases saved in the same folder: the highest six-digit number before ".dll".
+                File.WriteAllBytes(Path.Combine(cartella, "GiornaleDiBordo000003.dll"), new byte[0]);
+                File.WriteAllBytes(Path.Combine(cartella, "GiornaleDiBordo000012.dll"), new byte[0]);
+                Assert.Equal(12, InstallationManager.GetMaxRelease());
             }
             finally
             {
