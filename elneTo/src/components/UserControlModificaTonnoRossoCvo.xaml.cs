@@ -33,6 +33,8 @@ namespace elneTo.components {
         private string numeroNelleRetiDaModificare = "";
         private string numeroS6DaModificare = "";
         private string numeroS8DaModificare = "";
+        private string quantitativoTotaleDaModificare_tl = "";
+        private string numeroTotaliDaModificare_tl = "";
 
         /// <summary>
         /// Subscribes to the main view's toolbar messages. The current view state is saved as the
@@ -92,6 +94,8 @@ namespace elneTo.components {
                     numeroNelleRetiDaModificare = "" + dt.Tables[0].Rows[0]["NB"];
                     numeroS6DaModificare = "" + dt.Tables[0].Rows[0]["S6"];
                     numeroS8DaModificare = "" + dt.Tables[0].Rows[0]["S8"];
+                    quantitativoTotaleDaModificare_tl = Utility.ConverteDaObjectToStringaDecimal(dt.Tables[0].Rows[0]["WT_TL"]);
+                    numeroTotaliDaModificare_tl = "" + dt.Tables[0].Rows[0]["NF_TL"];
 
                 } else {
                     // With no stored row there is nothing to take off, so the old values become
@@ -136,9 +140,13 @@ namespace elneTo.components {
                         Convert.ToInt32(numeroNelleRetiDaModificare),
                         Convert.ToInt32(numeroS6DaModificare),
                         Convert.ToInt32(numeroS8DaModificare),
-                        Utility.ConverteToDecimal(quantitativoTotale_tl),
-                        Utility.ConverteToInteger(numeroTotali_tl)
+                        Utility.ConverteToDecimal(quantitativoTotaleDaModificare_tl),
+                        Utility.ConverteToInteger(numeroTotaliDaModificare_tl)
                         );
+                    // The old figures are off the totals now: a second Conferma after an error
+                    // below must not take them off again.
+                    quantitativoTotaleDaModificare = numeroTotaliDaModificare = quantitativoNelleRetiDaModificare = numeroNelleRetiDaModificare = numeroS6DaModificare = numeroS8DaModificare = "0";
+                    quantitativoTotaleDaModificare_tl = numeroTotaliDaModificare_tl = "0";
 
                     dl_MV2JFCVO_SPE.updateQuantita(App.GB.progressivoPescata,
                         App.GB.contCVO,

@@ -138,14 +138,18 @@ namespace elneTo.components {
                     // taken off first, so the totals do not count both.
                     dl.sottraiQuantita(App.GB.progressivoPescata,
                         Utility.ConverteToDecimal(quantitativoTotaleDaModificare),
-                        Convert.ToInt32(numeroTotaliDaModificare),
+                        Utility.ConverteToInteger(numeroTotaliDaModificare),
                         Utility.ConverteToDecimal(quantitativoNelleRetiDaModificare),
-                        Convert.ToInt32(numeroNelleRetiDaModificare),
-                        Convert.ToInt32(numeroS6DaModificare),
-                        Convert.ToInt32(numeroS8DaModificare),
+                        Utility.ConverteToInteger(numeroNelleRetiDaModificare),
+                        Utility.ConverteToInteger(numeroS6DaModificare),
+                        Utility.ConverteToInteger(numeroS8DaModificare),
                         Utility.ConverteToDecimal(quantitativoTotaleDaModificare_tl),
                         Utility.ConverteToInteger(numeroTotaliDaModificare_tl)
                         );
+                    // The old figures are off the totals now: a second Conferma after an error
+                    // below must not take them off again.
+                    quantitativoTotaleDaModificare = numeroTotaliDaModificare = quantitativoNelleRetiDaModificare = numeroNelleRetiDaModificare = numeroS6DaModificare = numeroS8DaModificare = "0";
+                    quantitativoTotaleDaModificare_tl = numeroTotaliDaModificare_tl = "0";
 
                     dl_MV2JFCVT_SPE.updateQuantita(App.GB.progressivoPescata,
                         App.GB.contCVT,

@@ -96,7 +96,7 @@ namespace elneTo.components
                         "BFT",
                         Utility.ConverteToDecimal(quantitativoTotale),
                         Convert.ToInt32(numeroTotali),
-                        Convert.ToInt32(quantitativoNelleReti),
+                        Utility.ConverteToDecimal(quantitativoNelleReti),
                         Convert.ToInt32(numeroNelleReti),
                         "EST",
                         Convert.ToInt32(numeroS6),

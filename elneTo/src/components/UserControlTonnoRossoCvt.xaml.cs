@@ -85,16 +85,15 @@ namespace elneTo.components
                 try
                 {
                     DL_MV2JFCVT_SPE pescate_cov_spe = new DL_MV2JFCVT_SPE();
-                    // Convert.ToInt32 throws on text that is not a whole number (for example
-                    // "12.5") or that is beyond Int32 range. The catch below shows the message and
-                    // the user stays on this screen with nothing navigated.
+                    // Convert.ToInt32 throws on a count that is beyond Int32 range. The catch below
+                    // shows the message and the user stays on this screen with nothing navigated.
                     pescate_cov_spe.insert(App.GB.ir,
                                            App.GB.progressivoPescata,
                                            App.GB.contCVT,
                                            "BFT",
-                                           Convert.ToInt32(quantitativoTotale),
+                                           Utility.ConverteToDecimal(quantitativoTotale),
                                            Convert.ToInt32(numeroTotali),
-                                           Convert.ToInt32(quantitativoNelleReti),
+                                           Utility.ConverteToDecimal(quantitativoNelleReti),
                                            Convert.ToInt32(numeroNelleReti),
                                            "EST",
                                            Convert.ToInt32(numeroS6),

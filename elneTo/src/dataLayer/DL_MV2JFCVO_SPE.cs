@@ -14,7 +14,7 @@ namespace elneTo.dataLayer
     /// </summary>
     internal class DL_MV2JFCVO_SPE
     {
-        public void insert(string IR, string progressivoPescata, string cont_cvo, string SN, decimal WT, int NF, int NQ, int NB, string MM, int S6, int S8, decimal WT_TL, int NF_TL)
+        public void insert(string IR, string progressivoPescata, string cont_cvo, string SN, decimal WT, int NF, decimal NQ, int NB, string MM, int S6, int S8, decimal WT_TL, int NF_TL)
         {
             SqlCeConnection cn = null;
             SqlCeTransaction trans = null;
@@ -41,9 +41,8 @@ namespace elneTo.dataLayer
                 sqlCmd.Parameters.AddWithValue("@SN", SN);
                 sqlCmd.Parameters.AddWithValue("@WT", Utility.ConverteToDecimal(WT));
                 sqlCmd.Parameters.AddWithValue("@NF", NF);
-                // NQ comes in as an int and goes through the same decimal conversion as WT, so it
-                // is stored as a decimal.
-                sqlCmd.Parameters.AddWithValue("@NQ", Utility.ConverteToDecimal((decimal)NQ));
+                // NQ goes through the same decimal conversion as WT.
+                sqlCmd.Parameters.AddWithValue("@NQ", Utility.ConverteToDecimal(NQ));
                 sqlCmd.Parameters.AddWithValue("@NB", NB);
                 sqlCmd.Parameters.AddWithValue("@GE", codiceAttrezzo);
                 sqlCmd.Parameters.AddWithValue("@MM", MM);
