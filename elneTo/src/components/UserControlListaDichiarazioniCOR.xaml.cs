@@ -258,11 +258,11 @@ namespace elneTo.components
 
                 if ("Operazione di Pesca".Equals(tabella))
                 {
-                    // If the query fails, estraiAttrezzoPescata returns an empty DataSet. Then
-                    // Tables[0] does not exist and the next line throws.
+                    // If the query fails, estraiAttrezzoPescata returns an empty DataSet with no
+                    // tables, and the operation is listed without its lost gear.
                     DataSet pesca = estraiAttrezzoPescata(progr);
 
-                    if (pesca.Tables[0].Rows.Count != 0)
+                    if (pesca.Tables.Count != 0 && pesca.Tables[0].Rows.Count != 0)
                     {
                         dsTable.Rows.Add(progr, cod_invio, tabella, da_ti);
 

@@ -75,9 +75,8 @@ namespace elneTo.components
 			else
 			{
 				DL_MV2JFSPE b = new DL_MV2JFSPE();
-				// Only the highest progressive is compared, so species are detected only for the
-				// most recently numbered operation.
-				if (b.selectProgrMax() == App.GB.progressivoPescata)
+				// Species already stored for this operation, whichever it is.
+				if (b.selectSpeciePesca(App.GB.progressivoPescata).Tables[0].Rows.Count != 0)
 				{
 					specieInserite = true;
 				}

@@ -112,6 +112,9 @@ namespace elneTo.components {
                 // was set from the combo just above, so the saved value matches what the user
                 // sees.
                 ret = dO.magageSpecieRigetto(App.GB.cf, App.GB.ir, specie, pesoSpecieRigetto, dr["GE"].ToString(), App.GB.sottoTaglia ? "1" : "0");
+                // A failed save has shown its message; the entry stays on screen to be saved again.
+                if (!ret)
+                    return;
                 // The shared state is cleared after saving so the next discard entry starts empty;
                 // codiceAttrezzo is cleared here but not by Indietro, so going back keeps the last
                 // gear.
