@@ -608,10 +608,8 @@ namespace elneTo.pdf
         }
 
         /// <summary>
-        /// Every tag is checked with its own if rather than else-if, so a tag that matches more
-        /// than one branch runs all of them in the order written. "[MV2J_PNT]" does exactly that:
-        /// it adds the prior-notice-of-return block first and then the prior-notice-of-transfer
-        /// block. Matching is exact and case-sensitive, and the square brackets are part of each
+        /// Every tag is checked with its own if rather than else-if, and each tag matches one
+        /// branch. Matching is exact and case-sensitive, and the square brackets are part of each
         /// tag. An unknown tag adds nothing to the document.
         /// </summary>
         public void aggiungiDichiarazioni(ref Document pdf, string progr, string dichiarazione)
@@ -625,10 +623,6 @@ namespace elneTo.pdf
                 if (dichiarazione.Equals("[MV2J_FAR]"))
                 {
                     aggiungiDichiarazionePescata(ref pdf, progr);
-                }
-                if (dichiarazione.Equals("[MV2J_PNT]"))
-                {
-                    aggiungiDichiarazioneNotificaPreventivaRientro(ref pdf, progr);
                 }
                 if (dichiarazione.Equals("[MV2J_RTP]"))
                 {

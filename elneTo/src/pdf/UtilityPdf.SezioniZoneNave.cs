@@ -416,6 +416,7 @@ namespace elneTo.pdf
             tableTonnoRosso2.AddCell(cell112);
             tableTonnoRosso2.AddCell(cell112bis);
             tableTonnoRosso2.AddCell(cell112bis1);
+            pdf.Add(tableTonnoRosso2);
 
             aggiungiRigaBianca10(ref pdf);
 
