@@ -131,6 +131,16 @@ namespace GiornaleDiBordo.Tests
             }
             Assert.Equal(new[] { ("[MV2J_DEP]", (object)progr) }, pdf);
             Assert.Equal("Partenza", tabelle.Select("TABELLA = 'MV2J_DEP'").Single()["DESCRIZIONE"]);
+
+            // A later sent departure of each flag and an unsent one: DL_MV2J_DEP.selectPenultimoProgrInvi
+            // gives the sent departure before the last one of the same flag.
+            foreach (var (flag, codice) in new[] { ("0", "8"), ("1", "9"), ("0", (string)null) })
+            {
+                int altra = Esegui(Sql("T_MV2J_DEP_INSERT.sql"), ("@IR", IR), ("@DA_TI", new DateTime(2030, 3, 20, 6, 30, 0)), ("@PO", "ITANC"), ("@FLAG_TONNOROSSO", flag), ("@PREGRESSO_ENABLE", "N"), ("@GMT", 3600));
+                if (codice != null) Esegui("UPDATE [MV2J_DEP] SET [COD_INVIO]=@COD_INVIO WHERE PROGR=@PROGR", ("@COD_INVIO", codice), ("@PROGR", altra));
+            }
+            DataTable precedenti = Leggi(Letterale("DL_MV2J_DEP", "selectPenultimoProgrInvi", 2, "SELECT"), ("@FLAG_TONNOROSSO", "0"));
+            Assert.Equal(progr, Convert.ToInt32(precedenti.Rows[1]["PROGR"]));
         }
 
         [Fact]
@@ -202,12 +212,14 @@ namespace GiornaleDiBordo.Tests
             Esegui(Sql("T_MV2JFJCI_SPE_INSERT.sql"), ("@IR", IR), ("@PROGR", "9"), ("@CONT_JCI", "1"), ("@SN", "BFT"), ("@WT", 300.5), ("@NF", 4));
             Esegui(Sql("T_MV2JFCVO_SPE_INSERT.sql"), ("@IR", IR), ("@PROGR", "9"), ("@CONT_CVO", "1"), ("@SN", "BFT"), ("@WT", 200m), ("@NF", 2));
             Esegui(Sql("T_MV2JFCVT_SPE_INSERT.sql"), ("@IR", IR), ("@PROGR", "9"), ("@CONT_CVT", "1"), ("@SN", "BFT"), ("@WT", 100m), ("@NF", 1));
+            Esegui(Sql("T_MV2JFCVT_SPE_INSERT.sql"), ("@IR", IR), ("@PROGR", "9"), ("@CONT_CVT", "2"), ("@SN", "BFT"), ("@WT", 80m), ("@NF", 1));
 
-            // The message builders (restituisceMessaggio) read every row's WL and FL after WT and NF.
-            foreach (var (classe, parametri) in new[] { ("DL_MV2JFJCI_SPE", 2), ("DL_MV2JFCVO_SPE", 2), ("DL_MV2JFCVT_SPE", 1) })
+            // The message builders (restituisceMessaggio) read every row's WL and FL after WT and NF,
+            // each vessel's block its own rows.
+            foreach (var (classe, parametri) in new[] { ("DL_MV2JFJCI_SPE", 2), ("DL_MV2JFCVO_SPE", 2), ("DL_MV2JFCVT_SPE", 2) })
             {
                 string sql = Letterale(classe, "restituisceMessaggio", parametri, "SELECT");
-                DataRow r = (sql.Contains("@CONT_CVO") ? Leggi(sql, ("@PROGR", "9"), ("@CONT_CVO", "1")) : Leggi(sql, ("@PROGR", "9"))).Rows.Cast<DataRow>().Single();
+                DataRow r = Leggi(sql, new[] { ("@PROGR", (object)"9"), ("@CONT_CVO", "1"), ("@CONT_CVT", "1") }.Where(v => sql.Contains(v.Item1)).ToArray()).Rows.Cast<DataRow>().Single();
                 Assert.Equal("BFT", r["SN"]);
                 Assert.Equal(";;", r["WL"].ToString() + ";" + r["FL"].ToString() + ";");
             }

@@ -39,7 +39,7 @@ namespace elneTo.businessLayer
                     return false;
                 }
 
-                SqlCeConnection myConnection = new SqlCeConnection(App.GB.connstr);
+                using SqlCeConnection myConnection = new SqlCeConnection(App.GB.connstr);
                 myConnection.Open();
 
                 SqlCeCommand myCommandPartenza = new SqlCeCommand("SELECT MAX(DA_TI) AS DATA FROM MV2J_DEP WHERE (FLAG_TONNOROSSO = @FLAG_TONNOROSSO )  ", myConnection);
@@ -106,7 +106,7 @@ namespace elneTo.businessLayer
             {
                 DL_MV2J_DEP dep = new DL_MV2J_DEP();
 
-                SqlCeConnection myConnection = new SqlCeConnection(App.GB.connstr);
+                using SqlCeConnection myConnection = new SqlCeConnection(App.GB.connstr);
                 myConnection.Open();
                 SqlCeCommand myCommandFlagTR = new SqlCeCommand("SELECT FLAG_TONNOROSSO FROM MV2J_DEP WHERE (PROGR = @PROGR )  ", myConnection);
                 myCommandFlagTR.Parameters.AddWithValue("@PROGR", progr);
@@ -195,7 +195,7 @@ namespace elneTo.businessLayer
             {
                 DL_MV2J_DEP dep = new DL_MV2J_DEP();
 
-                SqlCeConnection myConnection = new SqlCeConnection(App.GB.connstr);
+                using SqlCeConnection myConnection = new SqlCeConnection(App.GB.connstr);
                 myConnection.Open();
 
                 SqlCeCommand myCommandIdTripDep = new SqlCeCommand("SELECT TOP 1 ID_TRIP FROM MV2J_DEP ORDER BY PROGR DESC", myConnection);
@@ -233,7 +233,7 @@ namespace elneTo.businessLayer
             {
                 DL_MV2J_DEP dep = new DL_MV2J_DEP();
 
-                SqlCeConnection myConnection = new SqlCeConnection(App.GB.connstr);
+                using SqlCeConnection myConnection = new SqlCeConnection(App.GB.connstr);
                 myConnection.Open();
 
                 SqlCeCommand myCommandDaTi = new SqlCeCommand("SELECT TOP 1 DA_TI FROM MV2J_DEP ORDER BY PROGR DESC", myConnection);

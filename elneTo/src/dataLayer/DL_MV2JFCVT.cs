@@ -202,8 +202,7 @@ namespace elneTo.dataLayer
 
         /// <summary>
         /// Builds one &lt;BF&gt;&lt;DT&gt;NA;IN;IR_CVT;RC;&lt;/DT&gt;...species...&lt;/BF&gt; block
-        /// per vessel of the catch. The species part is built per catch from progr, not per vessel.
-        /// With two vessels, each block therefore repeats the species of both.
+        /// per vessel of the catch, each with the species of that vessel (CONT_CVT).
         /// </summary>
         public string restituisceMessaggio(string progr)
         {
@@ -235,7 +234,7 @@ namespace elneTo.dataLayer
                             mess += "</DT>";
 
                             DL_MV2JFCVT_SPE dlSpeciali = new DL_MV2JFCVT_SPE();
-                            mess += dlSpeciali.restituisceMessaggio(progr);
+                            mess += dlSpeciali.restituisceMessaggio(progr, ds.Tables[0].Rows[i]["CONT_CVT"].ToString());
 
                             mess += "</BF>";
                         }
@@ -259,8 +258,8 @@ namespace elneTo.dataLayer
         }
 
         /// <summary>
-        /// Emits one &lt;MA&gt;...&lt;/MA&gt; per vessel, each holding the effort-zone text of the
-        /// whole catch. With no vessels the result is empty.
+        /// Emits one &lt;MA&gt;...&lt;/MA&gt; per vessel, each holding the effort-zone text of that
+        /// vessel's species. With no vessels the result is empty.
         /// </summary>
         public string restituisceMessaggioZonaDiSforzo(string progr)
         {
@@ -287,7 +286,7 @@ namespace elneTo.dataLayer
                             mess += "<MA>";
 
                             DL_MV2JFCVT_SPE dlSpeciali = new DL_MV2JFCVT_SPE();
-                            mess += dlSpeciali.restituisceMessaggioZonaDiSforzo(progr);
+                            mess += dlSpeciali.restituisceMessaggioZonaDiSforzo(progr, ds.Tables[0].Rows[i]["CONT_CVT"].ToString());
 
                             mess += "</MA>";
                         }

@@ -12,10 +12,10 @@ namespace elneTo.dataLayer
     class DL_MV2JFCVT_SPE
     {
         /// <summary>
-        /// Builds one &lt;BFA&gt; block per vessel row. It holds eleven values, each ending in ';',
+        /// Builds one &lt;BFA&gt; block per species row of the vessel. It holds eleven values, each ending in ';',
         /// then seven further ';' for empty trailing fields.
         /// </summary>
-        public string restituisceMessaggio(string progr)
+        public string restituisceMessaggio(string progr, string cont_cvt)
         {
             string dati = "";
             DataSet ds = new DataSet();
@@ -23,9 +23,10 @@ namespace elneTo.dataLayer
             try
             {
                 conn = new SqlCeConnection(App.GB.connstr);
-                string select = "SELECT * FROM MV2JFCVT_SPE WHERE PROGR=@PROGR ";
+                string select = "SELECT * FROM MV2JFCVT_SPE WHERE PROGR=@PROGR AND CONT_CVT=@CONT_CVT ";
                 SqlCeCommand command = new SqlCeCommand(select, conn);
                 command.Parameters.AddWithValue("@PROGR", progr);
+                command.Parameters.AddWithValue("@CONT_CVT", cont_cvt);
 
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 conn.Open();
@@ -80,7 +81,7 @@ namespace elneTo.dataLayer
         /// wrappers. Rows are therefore concatenated with no delimiter between them other than the
         /// ';' separators.
         /// </summary>
-        public string restituisceMessaggioZonaDiSforzo(string progr)
+        public string restituisceMessaggioZonaDiSforzo(string progr, string cont_cvt)
         {
             string dati = "";
             DataSet ds = new DataSet();
@@ -88,9 +89,10 @@ namespace elneTo.dataLayer
             try
             {
                 conn = new SqlCeConnection(App.GB.connstr);
-                string select = "SELECT * FROM MV2JFCVT_SPE WHERE PROGR=@PROGR ";
+                string select = "SELECT * FROM MV2JFCVT_SPE WHERE PROGR=@PROGR AND CONT_CVT=@CONT_CVT ";
                 SqlCeCommand command = new SqlCeCommand(select, conn);
                 command.Parameters.AddWithValue("@PROGR", progr);
+                command.Parameters.AddWithValue("@CONT_CVT", cont_cvt);
 
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 conn.Open();

@@ -378,9 +378,8 @@ namespace elneTo.dataLayer
         }
 
         /// <summary>
-        /// Returns the first column of the SELECT_SUM query, parsed as an int. It returns 0 if
-        /// there are no rows, if the sum is DBNull (its text is empty), if the value is not
-        /// integral (for example "12.5"), or if anything else throws.
+        /// Returns the first column of the SELECT_SUM query, truncated to an int. It returns 0 if
+        /// there are no rows, if the sum is DBNull, or if anything else throws.
         /// </summary>
         public int restituisci_somma_quantita(String codice)
         {
@@ -408,7 +407,7 @@ namespace elneTo.dataLayer
                 cmd.Parameters.AddWithValue("codice", codice);
                 reader = cmd.ExecuteReader();
                 reader.Read();
-                s = int.Parse(reader.GetValue(0).ToString());
+                s = (int)Convert.ToDecimal(reader.GetValue(0));
             }
             catch (Exception e)
             {

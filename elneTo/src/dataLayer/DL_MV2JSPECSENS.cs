@@ -321,10 +321,8 @@ namespace elneTo.dataLayer
         }
 
         /// <summary>
-        /// Total WT for one SN code, truncated to an int through string parsing. With no matching
-        /// rows SUM yields NULL, ToString gives an empty string, and Parse throws, so the result is
-        /// 0. The same happens with a fractional total such as "12.5", so 0 does not prove the
-        /// quantity is zero.
+        /// Total WT for one SN code, truncated to an int. With no matching rows SUM yields NULL,
+        /// the conversion throws, and the result is 0.
         /// </summary>
         public int restituisci_somma_quantita(string codice)
         {
@@ -346,7 +344,7 @@ namespace elneTo.dataLayer
                 selQry.Parameters.AddWithValue("codice", codice);
                 dt = selQry.ExecuteReader();
                 dt.Read();
-                ret = Int32.Parse(dt.GetValue(0).ToString());
+                ret = (int)Convert.ToDecimal(dt.GetValue(0));
             }
             catch (System.Exception ex)
             {

@@ -276,12 +276,12 @@ namespace elneTo.dataLayer
                 connection.Open();
                 
                 
-                // This takes the two highest PROGR values across all departures, with no
-                // FLAG_TONNOROSSO filter, so tonnoRosso does not affect the result. Rows[1] is the
-                // previous departure.
-                string _sqlStr = "SELECT TOP 2 PROGR, ID_TRIP FROM MV2J_DEP ORDER BY PROGR DESC";
+                // The two highest PROGR values among the sent departures (COD_INVIO IS NOT NULL,
+                // as in selectMaxProgrInvi) for the given flag. Rows[1] is the previous departure.
+                string _sqlStr = "SELECT TOP 2 PROGR, ID_TRIP FROM MV2J_DEP WHERE COD_INVIO IS NOT NULL AND FLAG_TONNOROSSO = @FLAG_TONNOROSSO ORDER BY PROGR DESC";
 
                 SqlCeCommand command = new SqlCeCommand(_sqlStr, connection);
+                command.Parameters.AddWithValue("@FLAG_TONNOROSSO", tonnoRosso);
                 SqlCeDataAdapter adapter = new SqlCeDataAdapter();
                 adapter.SelectCommand = command;
                 adapter.Fill(ds, "PROGR");
