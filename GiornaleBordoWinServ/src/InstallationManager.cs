@@ -55,8 +55,6 @@ namespace GiornaleBordoWinServ
             }
            
 
-            GlobalVariables.dllBinary = GlobalVariables.dllBinaryCandidate;
-            GlobalVariables.dllBinaryCandidate = null;
             GlobalVariables.InfoMessage = GlobalRoutines.AddMax(Environment.NewLine + "Istanziata nuova dll release: " + GlobalVariables.WorkCandidateInstance.Release, GlobalVariables.InfoMessage, 8192, true);
 
             int TimeOut = 0;
@@ -96,6 +94,9 @@ namespace GiornaleBordoWinServ
                 }
             }
 
+            // Solo una release avviata diventa l'ultima buona da ripristinare
+            GlobalVariables.dllBinary = GlobalVariables.dllBinaryCandidate;
+            GlobalVariables.dllBinaryCandidate = null;
             // L'istanza che abbiamo appena avviato diventa quella attiva
             GlobalVariables.WorkActiveInstance = GlobalVariables.WorkCandidateInstance;
             // eliminiamo la candidata che ormai non ci serve più
@@ -116,12 +117,21 @@ namespace GiornaleBordoWinServ
                 return;
             }
             InElab = true;
+            try
+            {
+                System.Threading.Thread.Sleep(5000);
 
-            System.Threading.Thread.Sleep(5000);
-
-            StartDll(e.FullPath);
-            System.Threading.Thread.Sleep(10000);
-            InElab = false;
+                StartDll(e.FullPath);
+                System.Threading.Thread.Sleep(10000);
+            }
+            catch (Exception ex)
+            {
+                GlobalRoutines.WriteEventErrorMessage("Errore nel caricamento della nuova dll: " + ex.Message + Environment.NewLine + " StackTrace: " + ex.StackTrace);
+            }
+            finally
+            {
+                InElab = false;
+            }
         }
 
         /// <summary>

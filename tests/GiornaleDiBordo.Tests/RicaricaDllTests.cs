@@ -46,6 +46,19 @@ namespace GiornaleDiBordo.Tests
                 Assert.Equal(release2, File.ReadAllBytes(dll));
                 Assert.Equal("9.9.9.9", client.GetServiceInfo().Release);
 
+                // A release that stops the running one but fails to start (its settings can't be read)
+                // is not kept: the next restore writes back the last release that started.
+                System.Threading.Thread.Sleep(12000);
+                File.WriteAllText(Path.Combine(amb.Cartella, "GiornaleDiBordoLogic.dll.config"), "<configuration>");
+                File.WriteAllBytes(dll, File.ReadAllBytes(Path.Combine(AmbienteServizio.Bin, "GiornaleDiBordoLogic.dll")));
+                File.SetLastWriteTime(dll, DateTime.Now);
+                Assert.True(AmbienteServizio.Attendi(() => amb.LogServizio.Contains("La nuova DLL non riesce ad effettuare lo start"), 60), amb.LogServizio);
+                System.Threading.Thread.Sleep(12000);
+                File.WriteAllBytes(dll, new byte[release2.Length + 4096]);
+                File.SetLastWriteTime(dll, DateTime.Now);
+                Assert.True(AmbienteServizio.Attendi(() => Regex.Matches(amb.LogServizio, "Tentativo di restore effettuato").Count == 2, 30), amb.LogServizio);
+                Assert.Equal(release2, File.ReadAllBytes(dll));
+
                 // The service's stop stops the active (reloaded) logic.
                 client.Close();
                 amb.FermaServizio();
