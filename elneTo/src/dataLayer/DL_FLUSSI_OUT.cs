@@ -177,11 +177,12 @@ namespace elneTo.dataLayer
                 conn.Open();
                 da.SelectCommand = cmd;
                 // Returns the row for codInvio from the transmission store under connstrFlussi. On
-                // error it returns an empty set with no message.
+                // error the message is logged and an empty set is returned.
                 da.Fill(ds, "INVIO");
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                Log.LogWrite(err.Message, Log.logType.error);
             }
             finally
             {

@@ -474,9 +474,7 @@ namespace elneTo.dataLayer
                         messaggio += dsNotificaRientro.Tables[0].Rows[i]["PC"].ToString() + ";";
                         messaggio += Utility.getDataFormattata(dsNotificaRientro.Tables[0].Rows[i]["DS"]) + ";";
                         messaggio += dsNotificaRientro.Tables[0].Rows[i]["ID_TRIP"].ToString() + ";";
-                        // DATA_SEZ goes in with ToString, not getDataFormattata, so its text
-                        // follows the current culture's DateTime format.
-                        messaggio += dsNotificaRientro.Tables[0].Rows[i]["DATA_SEZ"].ToString() + ";";
+                        messaggio += Utility.getDataFormattata(dsNotificaRientro.Tables[0].Rows[i]["DATA_SEZ"]) + ";";
                     }
                     messaggio += "</DT>";
                     flusso.setMessaggio(messaggio);
